@@ -1,0 +1,9 @@
+namespace Calsarex.ezEIP.Web.HttpModules.QueryString
+{
+    public enum QueryStringsMode
+    {
+        Debug = 2,
+        All = 0,
+        OnlyList = 1
+    }
+}

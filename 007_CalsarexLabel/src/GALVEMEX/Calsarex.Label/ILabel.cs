@@ -1,0 +1,7 @@
+namespace Calsarex.Label
+{
+    public interface ILabel
+    {
+    	bool CheckProperties();
+    }
+}

@@ -1,0 +1,276 @@
+namespace Calsarex.Service
+{
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Text;
+    using System.Web;
+    using Calsarex.Domain;
+    using Calsarex.Framework;
+    using Calsarex.Repository;
+
+    public class SensitiveWordService : DbBase<SensitiveWord>
+    {
+
+        private static IList<string> hash = new List<string>();
+        private static IList<string> ReplaceWord = new List<string>();
+        private static byte[] fastCheck = new byte[65535];
+        private static byte[] fastLength = new byte[65535];
+        private static BitArray charCheck = new BitArray(65535);
+        private static BitArray endCheck = new BitArray(65535);
+        private static int maxWordLength = 0;
+        private static int minWordLength = Int32.MaxValue;
+
+        /// <summary>
+        /// 获取数据
+        /// </summary>
+        /// <param name="where"></param>
+        /// <returns></returns>
+        public IList<SensitiveWord> GetList(string where)
+        {
+            where = String.IsNullOrEmpty(where) ? "" : " WHERE IsDel=0 AND " + where;
+            var tmp = this.Query<SensitiveWord>(where + " ORDER BY Sort DESC, CreateDate DESC");
+            return tmp.ToList();
+        }
+
+        public void InitBadWords()
+        {
+            hash = new List<string>();
+
+            IList<SensitiveWord> list = ServiceFactory.SensitiveWordService.GetList().ToList();
+
+            IList<string> hashSetw = new List<string>();
+            IList<string> hashstw = new List<string>();
+
+            foreach (SensitiveWord model in list)
+            {
+                if (!hashSetw.Contains(model.SensitiveWordName.ToLower()))
+                    hashSetw.Add(model.SensitiveWordName.ToLower());
+            }
+            string[] w = new string[hashSetw.Count];
+            string[] sw = new string[hashstw.Count];
+            hashSetw.CopyTo(w, 0);
+            hashstw.CopyTo(sw, 0);
+            int secount = 0;
+            foreach (string x in w)
+            {
+                maxWordLength = Math.Max(maxWordLength, x.Length);
+                minWordLength = Math.Min(minWordLength, x.Length);
+                // The first 7 letters are special-cased
+                for (int i = 0; i < 7 && i < x.Length; i++)
+                    fastCheck[(int)x[i]] |= (byte)(1 << i);
+                // Everything else goes together
+                for (int i = 7; i < x.Length; i++)
+                    fastCheck[(int)x[i]] |= 0x80;
+                // Mark the first and last letters
+                if (x.Length == 1)
+                    charCheck[(int)x[0]] = true;
+                else
+                {
+
+                    fastLength[(int)x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
+                    endCheck[(int)x[x.Length - 1]] = true;
+                    hash.Add(x.ToLower());
+                    ReplaceWord.Add(sw[secount]);
+                }
+                secount++;
+            }
+        }
+
+        public ActionResult HasBadWord(string word)
+        {
+            ActionResult result = new ActionResult();
+            result.Success = false;
+            int ci = 0; StringBuilder sbsenwords = new StringBuilder();
+            word = word.ToLower();
+            while (ci < word.Length)
+            {
+                int jump = 1;
+                if (ci > 0 || (fastCheck[word[ci]] & 0x1) == 0)
+                {
+                    while (ci < word.Length - 1 &&
+                           (fastCheck[word[++ci]] & 0x1) == 0)
+                    {
+                        /* Nothing to do here */
+                    }
+                }
+
+                char startChar = word[ci];
+                if (minWordLength == 1 && charCheck[(int)startChar])
+                {
+                    return result;
+                }
+                else
+                {
+                    // Loop through all the possible substrings, shortest to longest.
+                    for (int Di = 1; Di <= Math.Min(maxWordLength, word.Length - ci - 1); Di++)
+                    {
+                        char curChar = word[ci + Di];
+                        if ((fastCheck[curChar] & 0x1) == 0)
+                        {
+                            // We can jump as many letters as the shortest match is long
+                            jump++;
+                        }
+                        // Was this a potential match?
+                        if ((fastCheck[curChar] & (1 << Math.Min(Di, 7))) == 0)
+                        {
+
+                            break;
+                        }
+
+                        // Does the length fall within the correct range?
+                        if (Di + 1 < minWordLength)
+                        {
+
+                            continue;
+                        }
+
+                        // Is there a word of the right length?
+                        if ((fastLength[startChar] & (1 << Math.Min(Di - 1, 7))) == 0)
+                        {
+                            continue;
+                        }
+
+                        // Does it end on a good character?
+                        if (!endCheck[curChar])
+                        {
+                            continue;
+                        }
+
+                        string maybeBad = word.Substring(ci, Di + 1);
+                        if (hash.Contains(maybeBad.ToLower()))
+                        {
+                            sbsenwords.AppendFormat("{0},", maybeBad);
+                        }
+                    }
+                    ci += jump;
+                }
+            }
+            if (sbsenwords.Length > 0)
+            {
+                result.Message = sbsenwords.ToString().TrimEnd(',');
+                result.Success = true;
+                return result;
+            }
+            else return result;
+
+        }
+
+        public string ReplaceBadWord(string word)
+        {
+            string oldword=word;
+            ActionResult result = new ActionResult();
+            result.Success = false;
+            int ci = 0;
+            while (ci < word.Length)
+            {
+                int jump = 1;
+                if (ci > 0 || (fastCheck[word[ci]] & 0x1) == 0)
+                {
+                    while (ci < word.Length - 1 &&
+                           (fastCheck[word[++ci]] & 0x1) == 0)
+                    {
+                        /* Nothing to do here */
+                    }
+                }
+
+                char startChar = word[ci];
+                if (minWordLength == 1 && charCheck[(int)startChar])
+                {
+                    return word;
+                }
+                else
+                {
+                    // Loop through all the possible substrings, shortest to longest.
+                    for (int Di = 1; Di <= Math.Min(maxWordLength, word.Length - ci - 1); Di++)
+                    {
+                        char curChar = word[ci + Di];
+                        if ((fastCheck[curChar] & 0x1) == 0)
+                        {
+                            // We can jump as many letters as the shortest match is long
+                            jump++;
+                        }
+                        // Was this a potential match?
+                        if ((fastCheck[curChar] & (1 << Math.Min(Di, 7))) == 0)
+                        {
+
+                            break;
+                        }
+
+                        // Does the length fall within the correct range?
+                        if (Di + 1 < minWordLength)
+                        {
+
+                            continue;
+                        }
+
+                        // Is there a word of the right length?
+                        if ((fastLength[startChar] & (1 << Math.Min(Di - 1, 7))) == 0)
+                        {
+                            continue;
+                        }
+
+                        // Does it end on a good character?
+                        if (!endCheck[curChar])
+                        {
+                            continue;
+                        }
+
+                        string maybeBad = word.Substring(ci, Di + 1);
+                        for (int i = 0; i < hash.Count; i++)
+                        {
+                            if (hash[i].ToString().ToLower() == maybeBad.ToString().ToLower())
+                            {
+                                oldword = oldword.Replace(word.Substring(ci, Di + 1), ReplaceWord[i]);
+                            }
+                        }
+                       
+                    }
+                    ci += jump;
+                }
+
+            }
+
+            return oldword;
+        }
+
+        /// <summary>
+        /// 判断是否有敏感词
+        /// </summary>
+        /// <param name="word"></param>
+        /// <returns></returns>
+        public bool IsWord(string word)
+        {
+            var list = GetList();
+            int wordCnt = list.Count(p => p.SensitiveWordName.ToLower().Contains(word.ToLower()));
+            return wordCnt > 0;
+        }
+
+        /// <summary>
+        /// 添加日志
+        /// </summary>
+        /// <param name="model"></param>
+        /// <param name="cmd"></param>
+        public void SaveLog(SensitiveWord model, string cmd)
+        {
+            if (model != null)
+            {
+                if (cmd.Equals("insert", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("添加敏感词，名称【{0}】", model.SensitiveWordName));
+                else if (cmd.Equals("delete", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("删除敏感词，名称【{0}】", model.SensitiveWordName));
+                else if (cmd.Equals("update", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("修改敏感词，名称【{0}】", model.SensitiveWordName));
+            }
+        }
+
+        public void SaveLog(int primaryKey, string cmd)
+        {
+            var model = this.SingleOrDefault<SensitiveWord>(primaryKey);
+            if (model != null)
+            {
+                if (cmd.Equals("insert", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("添加敏感词，名称【{0}】", model.SensitiveWordName));
+                else if (cmd.Equals("delete", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("删除敏感词，名称【{0}】", model.SensitiveWordName));
+                else if (cmd.Equals("update", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("修改敏感词，名称【{0}】", model.SensitiveWordName));
+            }
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Linq;
+using Calsarex.Domain;
+using Calsarex.Framework;
+using Calsarex.Repository;
+
+namespace Calsarex.Service
+{
+    public class SubjectService : DbBase<Subject>
+    {
+        public IList<Subject> GetListBySubjectClassId(int subjectClassID)
+        {
+            IEnumerable<Subject> data = Query<Subject>("WHERE IsDel=0 AND SubjectClassID=@0 ORDER BY Sort DESC, CreateDate DESC", subjectClassID);
+            return data.ToList();
+        }
+
+        public IList<Subject> GetListSubsiteBySiteId(int siteId)
+        {
+            IEnumerable<Subject> data = Query<Subject>("WHERE IsDel=0 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId);
+            return data.ToList();
+        }
+
+        public bool ModifySort(int subjectId, long sort)
+        {
+            Update<Subject>("SET Sort=@0 WHERE SubjectID=@1", sort, subjectId);
+            return true;
+        }
+
+        public int GetSubjectClassId(int subjectId)
+        {
+            string strSql = @"select top 1 c.SubjectTypeId from dbo.Calsarex_Cnt_SubjectClass c,Calsarex_Cnt_Subject sub
+                                            where sub.SubjectClassId = c.SubjectClassId and sub.SubjectId = @0";
+            return this.SingleOrDefault<int>(strSql, subjectId);
+        }
+    }
+}
