@@ -1,0 +1,1 @@
+-- Calsarex schema for MariaDB (the code's MySql branch)

@@ -1,0 +1,31 @@
+#!/usr/bin/env bash
+# The test command: install, build, private MariaDB and site, the xunit tests under mono, "N passed, N failed".
+set -euo pipefail
+source "$(dirname "$0")/common.sh"
+install_packages
+build
+cleanup() { site_stop 8181; db_stop test; }
+trap cleanup EXIT
+db_start test 3307
+export CALSAREX_SITE="$RUN/site-test" CALSAREX_URL="http://127.0.0.1:8181"
+site_layout "$CALSAREX_SITE" 3307
+cp "$ROOT"/tests/Calsarex.Tests/bin/Debug/net48/Calsarex.Tests.dll "$CALSAREX_SITE/bin/"
+site_start "$CALSAREX_SITE" 8181 9181
+runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+set +e
+mono "$runner" "$ROOT/tests/Calsarex.Tests/bin/Debug/net48/Calsarex.Tests.dll" -noshadow -xml "$RUN/results.xml" | tee "$RUN/test.log"
+set -e
+read -r total failed errors < <(python3 - "$RUN/results.xml" <<'PY'
+import sys, xml.etree.ElementTree as ET
+t=f=e=0
+try:
+    for a in ET.parse(sys.argv[1]).getroot().iter('assembly'):
+        t+=int(a.get('total',0)); f+=int(a.get('failed',0)); e+=int(a.get('errors',0))
+except Exception: pass
+print(t, f, e)
+PY
+)
+failed=$((failed + errors))
+passed=$((total - failed))
+echo "$passed passed, $failed failed"
+[ "$total" -gt 0 ] && [ "$failed" -eq 0 ]
