@@ -4,16 +4,19 @@ set -euo pipefail
 source "$(dirname "$0")/common.sh"
 install_packages
 build
-cleanup() { site_stop 8181; db_stop test; }
+DBPORT=${CALSAREX_DB_PORT:-3307} WEBPORT=${CALSAREX_WEB_PORT:-8181}
+cleanup() { site_stop "$WEBPORT"; db_stop test; }
 trap cleanup EXIT
-db_start test 3307
-export CALSAREX_SITE="$RUN/site-test" CALSAREX_URL="http://127.0.0.1:8181"
-site_layout "$CALSAREX_SITE" 3307
-cp "$ROOT"/tests/Calsarex.Tests/bin/Debug/net48/Calsarex.Tests.dll "$CALSAREX_SITE/bin/"
-site_start "$CALSAREX_SITE" 8181 9181
+db_start test "$DBPORT"
+TESTBIN="$ROOT/tests/Calsarex.Tests/bin/Debug/net48"
+sed -i "s/Port=[0-9]*;/Port=$DBPORT;/" "$TESTBIN/Calsarex.Tests.dll.config"
+export CALSAREX_SITE="$RUN/site-test" CALSAREX_URL="http://127.0.0.1:$WEBPORT"
+site_layout "$CALSAREX_SITE" "$DBPORT"
+cp "$TESTBIN/Calsarex.Tests.dll" "$CALSAREX_SITE/bin/"
+site_start "$CALSAREX_SITE" "$WEBPORT" $((WEBPORT + 1000))
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
-mono "$runner" "$ROOT/tests/Calsarex.Tests/bin/Debug/net48/Calsarex.Tests.dll" -noshadow -xml "$RUN/results.xml" | tee "$RUN/test.log"
+mono "$runner" "$TESTBIN/Calsarex.Tests.dll" -noshadow -xml "$RUN/results.xml" | tee "$RUN/test.log"
 set -e
 read -r total failed errors < <(python3 - "$RUN/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
