@@ -27,7 +27,7 @@ build() {
 
 # db_start NAME PORT: a private MariaDB on 127.0.0.1:PORT with its data in .run/NAME, schema loaded.
 db_start() {
-  local dir="$RUN/$1" port=$2
+  local dir="$RUN/db-$1" port=$2
   rm -rf "$dir"; mkdir -p "$dir"
   mariadb-install-db --user=root --datadir="$dir/data" --auth-root-authentication-method=normal >/dev/null
   mariadbd --no-defaults --user=root --datadir="$dir/data" --socket="$dir/sock" --port="$port" \
@@ -42,7 +42,7 @@ db_start() {
 }
 
 db_stop() {
-  local dir="$RUN/$1"
+  local dir="$RUN/db-$1"
   [ -f "$dir/mariadbd.pid" ] && kill "$(cat "$dir/mariadbd.pid")" 2>/dev/null || true
   for _ in $(seq 40); do [ -S "$dir/sock" ] || break; sleep 0.25; done
 }
