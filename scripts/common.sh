@@ -13,7 +13,7 @@ install_packages() {
   command -v mariadbd >/dev/null || need="$need mariadb-server"
   [ -e /usr/lib/libgdiplus.so ] || [ -e /usr/lib/libgdiplus.so.0 ] || ls /usr/lib/*/libgdiplus.so* >/dev/null 2>&1 || need="$need libgdiplus"
   command -v python3 >/dev/null || need="$need python3"
-  python3 -c 'import pyftpdlib' 2>/dev/null || need="$need python3-pyftpdlib"
+  /usr/bin/python3 -c 'import pyftpdlib' 2>/dev/null || need="$need python3-pyftpdlib"
   if [ -n "$need" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
@@ -79,6 +79,27 @@ CONF
   echo $! > "$ng/nginx.pid.bg"
   for _ in $(seq 60); do curl -s -o /dev/null "http://127.0.0.1:$port/" && break; sleep 0.5; done
 }
+
+# mail_start DIR PORT: the SMTP receiver stand-in (stubs/smtp_receiver.py) on 127.0.0.1:PORT, each message a file in DIR.
+mail_start() {
+  rm -rf "$1"; mkdir -p "$1"
+  python3 "$ROOT/stubs/smtp_receiver.py" "$2" "$1" >"$1.log" 2>&1 &
+  echo $! > "$1.pid"
+  port_wait "$2"
+}
+
+# ftp_start DIR PORT: Debian's pyftpdlib on 127.0.0.1:PORT, user calsarex/calsarex, writable, rooted at DIR.
+ftp_start() {
+  rm -rf "$1"; mkdir -p "$1"
+  /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p "$2" -w -d "$1" -u calsarex -P calsarex >"$1.log" 2>&1 &
+  echo $! > "$1.pid"
+  port_wait "$2"
+}
+
+port_wait() { for _ in $(seq 40); do (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && break; sleep 0.25; done; }
+
+# bg_stop DIR: stops what mail_start or ftp_start started for DIR.
+bg_stop() { [ -f "$1.pid" ] && kill "$(cat "$1.pid")" 2>/dev/null || true; }
 
 site_stop() {
   local ng="$RUN/nginx-$1"

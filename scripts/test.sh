@@ -1,13 +1,17 @@
 #!/usr/bin/env bash
-# The test command: install, build, private MariaDB and site, the xunit tests under mono, "N passed, N failed".
+# The test command: install, build, private MariaDB, site, mail and FTP servers, the xunit tests under mono, "N passed, N failed".
 set -euo pipefail
 source "$(dirname "$0")/common.sh"
 install_packages
 build
 DBPORT=${CALSAREX_DB_PORT:-3307} WEBPORT=${CALSAREX_WEB_PORT:-8181}
-cleanup() { site_stop "$WEBPORT"; db_stop test; }
+export CALSAREX_SMTP_PORT=${CALSAREX_SMTP_PORT:-$((WEBPORT + 2000))} CALSAREX_FTP_PORT=${CALSAREX_FTP_PORT:-$((WEBPORT + 3000))}
+export CALSAREX_MAIL_DIR="$RUN/mail-test" CALSAREX_FTP_DIR="$RUN/ftp-test"
+cleanup() { site_stop "$WEBPORT"; db_stop test; bg_stop "$CALSAREX_MAIL_DIR"; bg_stop "$CALSAREX_FTP_DIR"; }
 trap cleanup EXIT
 db_start test "$DBPORT"
+mail_start "$CALSAREX_MAIL_DIR" "$CALSAREX_SMTP_PORT"
+ftp_start "$CALSAREX_FTP_DIR" "$CALSAREX_FTP_PORT"
 TESTBIN="$ROOT/tests/Calsarex.Tests/bin/Debug/net48"
 sed -i "s/Port=[0-9]*;/Port=$DBPORT;/" "$TESTBIN/Calsarex.Tests.dll.config"
 export CALSAREX_SITE="$RUN/site-test" CALSAREX_URL="http://127.0.0.1:$WEBPORT"
