@@ -367,7 +367,7 @@ namespace Calsarex.Service
 
         public IList<ConfigStrategy> GetListBySettingId(int settingid)
         {
-            DataSet ds = ServiceFactory.ConfigStrategyService.Query("SELECT * FROM Calsarex_Dev_ConfigStrategy WHERE IsDel=0 AND ConfigSettingId={0}".FormatWith(settingid));
+            DataSet ds = Repository.DbHelper.CurrentDb.Query("SELECT * FROM Calsarex_Dev_ConfigStrategy WHERE IsDel=0 AND ConfigSettingId={0}".FormatWith(settingid));
             if (ds != null && ds.Tables.Count > 0)
             {
                 IList<ConfigStrategy> csList = new List<ConfigStrategy>();

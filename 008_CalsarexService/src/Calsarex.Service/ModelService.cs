@@ -286,7 +286,7 @@ namespace Calsarex.Service
             string sql = "SELECT DISTINCT TableName FROM calsarex_dev_column col"
             +" LEFT JOIN calsarex_dev_model wdm ON col.modelid=wdm.modelid"
             +" WHERE col.isdel=0 AND wdm.isdel=0 AND siteid=@0 AND col.modulemark NOT IN ("+ modulemark + ")";
-            return Query(sql, siteid).Tables[0];
+            return DbHelper.CurrentDb.Query(sql, siteid).Tables[0];
         }
 
         /// <summary>

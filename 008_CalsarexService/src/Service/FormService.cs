@@ -175,7 +175,7 @@ namespace Calsarex.Service
             var sql = @"SELECT frm.FormId,col.ColumnName,frm.FieldAlias,col.ColumnId
                         FROM CALSAREX_DEV_FORM frm INNER JOIN CALSAREX_DEV_COLUMN col ON frm.ColumnId=col.ColumnId
                         WHERE col.SiteID=@0 and col.IsDel=0 AND frm.FieldId=@1";
-            return Query(sql, siteId, fieldId).Tables[0];
+            return Repository.DbHelper.CurrentDb.Query(sql, siteId, fieldId).Tables[0];
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Calsarex.Service
                         FROM CALSAREX_DEV_FORM frm INNER JOIN CALSAREX_DEV_COLUMN col ON frm.ColumnId=col.ColumnId
                         WHERE col.SiteID=@0 and col.IsDel=0 AND frm.FormId<>@1 AND frm.FieldId=(SELECT FieldId FROM CALSAREX_DEV_FORM WHERE FormId=@1)";
            
-            return Query(sql, siteId, formId).Tables[0];
+            return Repository.DbHelper.CurrentDb.Query(sql, siteId, formId).Tables[0];
         }
         /// <summary>
         /// 添加表单

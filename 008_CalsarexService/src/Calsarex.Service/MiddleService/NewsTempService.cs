@@ -117,7 +117,7 @@ namespace Calsarex.Service
             }
 
             string strSql = "Select TempID from Calsarex_Oa_NewsTemp where IsDel=0 AND IsIn=0 AND ConfigID=@0 AND ChannelID=@1";
-            DataTable dt = Query(strSql, configId, channelId).Tables[0];
+            DataTable dt = DbHelper.CurrentDb.Query(strSql, configId, channelId).Tables[0];
             BeginTransaction();
             try
             {
@@ -149,7 +149,7 @@ namespace Calsarex.Service
         {
             //EIP文章表
             string sql = "SELECT c.tablename,a.titlemappingfield,a.contentmappingfield,a.issuedatemappingfield FROM calsarex_oa_newsconfig a inner join calsarex_dev_column m on a.eipcolumnid = m.columnid and m.IsDel=0 inner join calsarex_dev_model c on m.modelid = c.modelid where a.ModelId=@0 Order By c.tablename Desc";
-            DataSet set = Query(sql, modelId);
+            DataSet set = DbHelper.CurrentDb.Query(sql, modelId);
             DataTable dt = set.Tables[0];
             if (dt.Rows.Count > 0)
             {
