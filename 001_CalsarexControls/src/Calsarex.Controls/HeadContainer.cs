@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using Calsarex.Controls.UI;
-using Calsarex.Controls.Model;
 using Calsarex.Language;
 using Calsarex.Security.Service;
 using Calsarex.Security.Domain;

@@ -18,9 +18,6 @@ using Calsarex.Security;
 using Calsarex.Security.Domain;
 using Calsarex.Security.Service;
 using Calsarex.Service;
-using Calsarex.Service.EzEIP.LeaveWords;
-using Calsarex.Service.EzEIP.WorkFlow;
-using Calsarex.Service.EzEIP.WorkFlow.Implements;
 
 namespace Calsarex.ezEIP.Web
 {

@@ -6,7 +6,6 @@ namespace Calsarex.Service
     using System.Linq;
     using System.Web;
     using Calsarex.Domain;
-    using Calsarex.EnumType;
     using Calsarex.Framework;
     using Calsarex.Repository;
     using Calsarex.Security;

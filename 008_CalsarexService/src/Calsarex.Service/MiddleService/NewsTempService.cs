@@ -5,7 +5,6 @@ using Calsarex.Domain;
 using Calsarex.Framework;
 using Calsarex.Language;
 using Calsarex.Repository;
-using Calsarex.ezEIP.EnumType;
 using System.Data;
 
 

@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Calsarex.Controls.Model;
 using Calsarex.Domain;
 using Calsarex.Framework;
 using Calsarex.Language;

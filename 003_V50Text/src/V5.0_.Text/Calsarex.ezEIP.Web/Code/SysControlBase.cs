@@ -9,8 +9,6 @@ using Calsarex.Service;
 using System.Text.RegularExpressions;
 using Calsarex.Language;
 using Calsarex.Domain;
-using Calsarex.Service.EnumType;
-using Calsarex.Domain.EnumType;
 
 namespace Calsarex.ezEIP.Web
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Calsarex.Config;
 using Calsarex.Domain;
 using Calsarex.Framework;
-using Calsarex.JsonViewModel;
 using Calsarex.Language;
 using Calsarex.Repository;
-using Calsarex.ezEIP.EnumType;
 
 namespace Calsarex.Service
 {

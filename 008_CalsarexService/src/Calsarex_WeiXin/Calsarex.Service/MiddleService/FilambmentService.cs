@@ -1,6 +1,5 @@
 using Calsarex.Domain;
 using Calsarex.Repository;
-using Calsarex.ezEIP.EnumType;
 
 namespace Calsarex.Service
 {

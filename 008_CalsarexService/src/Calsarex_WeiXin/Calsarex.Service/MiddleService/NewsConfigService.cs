@@ -1,5 +1,4 @@
 using System;
-using Calsarex.ezEIP.EnumType;
 using Calsarex.Repository;
 using System.Linq;
 using System.Collections.Generic;

@@ -54,7 +54,7 @@ namespace Calsarex.Label.Static
                 }
                 //获得目标URL
                 string httpPath = owhirUrl + aspxPath;
-                string regKey = ObjExt.ToStr(AppSettingUtil.GetString("RegKey")) == "" ? "ezeip" : ObjExt.ToStr(AppSettingUtil.GetString("RegKey"));
+                string regKey = Framework.ObjExt.ToStr(AppSettingUtil.GetString("RegKey")) == "" ? "ezeip" : Framework.ObjExt.ToStr(AppSettingUtil.GetString("RegKey"));
                 if (httpPath.Contains("?"))
                 {
                     httpPath = httpPath + "&ezeip=" + regKey;
