@@ -507,7 +507,7 @@ namespace Calsarex.ezEIP.Web
         /// <summary>
         /// 语言包转换
         /// </summary>
-        public void LanguageControl(DropDownList control)
+        public void LanguageControl(System.Web.UI.WebControls.DropDownList control)
         {
             foreach (ListItem item in control.Items)
             {
@@ -515,7 +515,7 @@ namespace Calsarex.ezEIP.Web
             }
         }
 
-        public void LanguageControl(RadioButtonList control)
+        public void LanguageControl(System.Web.UI.WebControls.RadioButtonList control)
         {
             foreach (ListItem item in control.Items)
             {
@@ -523,7 +523,7 @@ namespace Calsarex.ezEIP.Web
             }
         }
 
-        public void LanguageControl(CheckBoxList control)
+        public void LanguageControl(System.Web.UI.WebControls.CheckBoxList control)
         {
             foreach (ListItem item in control.Items)
             {
