@@ -18,9 +18,6 @@ using Calsarex.Security;
 using Calsarex.Security.Domain;
 using Calsarex.Security.Service;
 using Calsarex.Service;
-using Calsarex.Service.EzEIP.LeaveWords;
-using Calsarex.Service.EzEIP.WorkFlow;
-using Calsarex.Service.EzEIP.WorkFlow.Implements;
 
 namespace Calsarex.ezEIP.Web
 {
@@ -510,7 +507,7 @@ namespace Calsarex.ezEIP.Web
         /// <summary>
         /// 语言包转换
         /// </summary>
-        public void LanguageControl(DropDownList control)
+        public void LanguageControl(System.Web.UI.WebControls.DropDownList control)
         {
             foreach (ListItem item in control.Items)
             {
@@ -518,7 +515,7 @@ namespace Calsarex.ezEIP.Web
             }
         }
 
-        public void LanguageControl(RadioButtonList control)
+        public void LanguageControl(System.Web.UI.WebControls.RadioButtonList control)
         {
             foreach (ListItem item in control.Items)
             {
@@ -526,7 +523,7 @@ namespace Calsarex.ezEIP.Web
             }
         }
 
-        public void LanguageControl(CheckBoxList control)
+        public void LanguageControl(System.Web.UI.WebControls.CheckBoxList control)
         {
             foreach (ListItem item in control.Items)
             {
