@@ -44,7 +44,8 @@ namespace Calsarex.Tests
         [Fact]
         public void ConfigGettersReadTheShippedFiles()
         {
-            Assert.Equal("15|25|35|50|100;10240;127.0.0.1:2525;欢迎注册成为本站会员。;9;False;True", SiteRunner.Host.Configs());
+            string smtp = Environment.GetEnvironmentVariable("CALSAREX_SMTP_PORT") ?? "2525";
+            Assert.Equal("15|25|35|50|100;10240;127.0.0.1:" + smtp + ";欢迎注册成为本站会员。;9;False;True", SiteRunner.Host.Configs());
         }
 
         [Fact]

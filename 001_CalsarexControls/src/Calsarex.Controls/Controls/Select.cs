@@ -30,7 +30,7 @@ namespace Calsarex.Controls.UI.Controls
                 IList<System.Web.UI.WebControls.ListItem> options = ServiceFactory.DynamicFormService.GetOptionsInSubject(Field,Form,formOption, RequestUtil.Instance.GetQueryInt("subjectid", 0)); ;
                 //如果为栏目并且是选择上级栏目的情况下过滤被选中的栏目防止死循环或形成非法栏目结构
                 //防止父类是自己的情况
-                Model model = ServiceFactory.ModelService.GetModelByColumnID(Column.ColumnId);
+                Model model = ServiceFactory.ModelService.GetModelByColumnId(Column.ColumnId);
                 if (model != null)
                 {
                     if (model.ModuleMark.Contains("Category_") && Field.FieldName.ToLower() == "parentid")

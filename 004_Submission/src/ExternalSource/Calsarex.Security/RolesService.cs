@@ -551,10 +551,12 @@ namespace Calsarex.Security
         /// <param name="roleId"></param>
         /// <param name="siteId"></param>
         /// <returns></returns>
-        public bool IsRoleHaveCategoryColumnRes(string categoryId, int columnId, int roleId, int siteId)
+        public bool IsRoleHaveCategoryColumnRes(string categoryId, int columnId, int roleId, int siteId, int subjectId = 0)
         {
             if (roleId == 1) return true;//管理员无属性
             List<string> columnMenuJurisdictionList = GetCategoryJurisdictionListByRoleId(roleId);
+            if (subjectId > 0)
+                return columnMenuJurisdictionList.Contains(string.Format("category|siteId{0}|{1}|{2}|{3}", siteId, columnId, categoryId, subjectId));
             return columnMenuJurisdictionList.Contains(string.Format("category|siteId{0}|{1}|{2}", siteId, columnId, categoryId));
         }
         /// <summary>
@@ -662,6 +664,29 @@ namespace Calsarex.Security
                     DeleteRoleJurisdiction(type, r.RoleId, delTxt);
                 }
                 return 1;
+            }
+        }
+
+        /// <summary>
+        /// 复制栏目时,各角色对源栏目的权限同样赋给新栏目
+        /// </summary>
+        /// <param name="type">0菜单,1栏目,2子站栏目,3主体栏目,4工作流,5分类</param>
+        public void CopyColumnJurisdiction(int srcSiteId, int newSiteId, int type, int srcColumnId, int newColumnId)
+        {
+            string src = string.Format("|siteId{0}|{1}", srcSiteId, srcColumnId);
+            string dst = string.Format("|siteId{0}|{1}", newSiteId, newColumnId);
+            foreach (Roles roles in GetList())
+            {
+                List<string> list = type == 0 ? GetMenuJurisdictionListByRoleId(roles.RoleId)
+                    : type == 1 ? GetColumnJurisdictionListByRoleId(roles.RoleId)
+                    : type == 2 ? GetSubSiteColumnJurisdictionListByRoleId(roles.RoleId)
+                    : type == 3 ? GetSubjectColumnJurisdictionListByRoleId(roles.RoleId)
+                    : type == 4 ? GetWorkFlowJurisdictionListByRoleId(roles.RoleId)
+                    : GetCategoryJurisdictionListByRoleId(roles.RoleId);
+                List<string> copies = list.Select(s => s + "|").Where(s => s.Contains(src + "|"))
+                    .Select(s => s.Replace(src + "|", dst + "|").TrimEnd('|')).ToList();
+                if (copies.Count > 0)
+                    AddRoleJurisdiction(type, roles.RoleId, string.Join(",", copies.ToArray()));
             }
         }
 

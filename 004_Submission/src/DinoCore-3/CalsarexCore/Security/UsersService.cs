@@ -67,7 +67,7 @@ namespace Calsarex.Security
                     }
                     if (rDelete)
                     {
-                        ServiceFactory.OperateLogService.Save("删除管理员【"+model.LoginName+"】");
+                        Calsarex.Service.ServiceFactory.OperateLogService.Save("删除管理员【"+model.LoginName+"】");
                         rcount = Delete(model);//删除用户
 
                     }

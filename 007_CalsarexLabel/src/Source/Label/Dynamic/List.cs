@@ -482,7 +482,7 @@ namespace Calsarex.Label.Dynamic
                 string tableName = ""; Model objModel = null;
                 if (ColumnID != 0)
                 {
-                    objModel = ServiceFactory.ModelService.GetModelByColumnID(ColumnID);
+                    objModel = ServiceFactory.ModelService.GetModelByColumnId(ColumnID);
                     if (objModel == null)
                         return;
                     if (OtherColumnID.ToStr().Trim().IsEmpty())

@@ -328,7 +328,7 @@ namespace Calsarex.Label.Dynamic
             {
                 string tableName = "";
                 //TypeID 当做PageColumnId
-                Model aimmodel = ServiceFactory.ModelService.GetModelByColumnID(ColumnID);
+                Model aimmodel = ServiceFactory.ModelService.GetModelByColumnId(ColumnID);
                 if (aimmodel != null)
                 {
                     tableName = aimmodel.TableName;

@@ -157,7 +157,7 @@ namespace Calsarex.Label.Dynamic
                     #region 查询模型表名如果是父栏目，则需要找出自己父栏目的模型表名
                     string query = @"SELECT TableName FROM calsarex_dev_column wdc INNER JOIN calsarex_dev_model wdm ON wdc.modelid=wdm.modelid WHERE columnid=" + ColumnID;
                     modelTableName = DbHelper.CurrentDb.ExecuteScalar<string>(query) + "_Category";
-                    Calsarex.Domain.Column rootColumn = ServiceFactory.ColumnService.GetCategoryByMarkParentID(ColumnID);
+                    Calsarex.Domain.Column rootColumn = ServiceFactory.ColumnService.GetCategoryByMarkParentId(ColumnID);
                     if (rootColumn != null)
                     {
                         currenctColumnId = rootColumn.ColumnId;
@@ -226,7 +226,7 @@ namespace Calsarex.Label.Dynamic
                 string str = "#";
                 if (this.DataRow.Table.Columns.Contains("TypeID") && columnIdField != "")
                 {
-                    IList<Column> columnList = ServiceFactory.ColumnService.GetMarkListByColumnID((DataRow["typeid"]).ToInt());
+                    IList<Column> columnList = ServiceFactory.ColumnService.GetMarkListByColumnId((DataRow["typeid"]).ToInt());
                     Column parentColumn = columnList.Where(p => p.MarkParentId == 0).FirstOrDefault();
                     if (parentColumn != null)
                     {
