@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+
+namespace Calsarex.Tests
+{
+    /// <summary>
+    /// 在测试站点（$CALSAREX_SITE，由测试命令布置）的 ASP.NET 域里、一个请求之中调用测试类的静态方法；
+    /// 以及向 Web 主机（$CALSAREX_URL）发请求。
+    /// </summary>
+    public class SiteHost : MarshalByRefObject
+    {
+        static readonly Lazy<SiteHost> host = new Lazy<SiteHost>(() => (SiteHost)ApplicationHost.CreateApplicationHost(
+            typeof(SiteHost), "/", Environment.GetEnvironmentVariable("CALSAREX_SITE")));
+
+        public static string Url
+        {
+            get { return Environment.GetEnvironmentVariable("CALSAREX_URL"); }
+        }
+
+        public static string Folder
+        {
+            get { return Environment.GetEnvironmentVariable("CALSAREX_SITE"); }
+        }
+
+        /// <summary>type.method(args) in the site's domain, within a request for pageAndQuery ("page.aspx?a=1")</summary>
+        public static object Run(Type type, string method, string pageAndQuery, params object[] args)
+        {
+            return host.Value.Invoke(type.FullName, method, pageAndQuery, args);
+        }
+
+        public object Invoke(string type, string method, string pageAndQuery, object[] args)
+        {
+            string[] parts = pageAndQuery.Split(new[] { '?' }, 2);
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest(parts[0], parts.Length > 1 ? parts[1] : "", new StringWriter()));
+            try
+            {
+                return Type.GetType(type).GetMethod(method).Invoke(null, args);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>GET from the web host; returns status code and body</summary>
+        public static string Get(string path, out HttpStatusCode status, string cookie = null)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Url + "/" + path.TrimStart('/'));
+            request.AllowAutoRedirect = false;
+            if (cookie != null) request.Headers[HttpRequestHeader.Cookie] = cookie;
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+            using (response)
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+            {
+                status = response.StatusCode;
+                return reader.ReadToEnd();
+            }
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+    }
+}
