@@ -49,6 +49,13 @@ namespace Calsarex.Tests
                     CacheUtil.Instance.SetCache("other", "c");
                     CacheUtil.Instance.RemoveContainStr("news_");
                     return CacheUtil.Instance.GetCache("news_1") + "|" + CacheUtil.Instance.GetCache("other");
+                case "script":
+                    var p = new System.Web.UI.Page();
+                    HttpContext.Current.Handler = p;
+                    ScriptUtil.Instance.Alert("");
+                    bool empty = p.ClientScript.IsStartupScriptRegistered(typeof(string), Guid.Empty.ToString("N"));
+                    ScriptUtil.Instance.Alert("已保存", "list.aspx");
+                    return empty + "|" + p.ClientScript.IsStartupScriptRegistered(typeof(string), Guid.Empty.ToString("N"));
             }
             return null;
         }
@@ -82,6 +89,12 @@ namespace Calsarex.Tests
         public void CacheUtilRemovesKeysContainingText()
         {
             Assert.Equal("|c", WebRunner.Do("a.aspx", "", null, "cache"));
+        }
+
+        [Fact]
+        public void ScriptUtilRegistersAlertOnlyForAMessage()
+        {
+            Assert.Equal("False|True", WebRunner.Do("a.aspx", "", null, "script"));
         }
 
         [Fact]
