@@ -146,7 +146,7 @@ namespace Calsarex.Repository
         {
             PocoData data = PocoData.For(poco.GetType());
             object key = data.GetKey(poco);
-            bool autoKey = data.KeyProperty != null && PocoData.IsNewKey(key);
+            bool autoKey = data.KeyProperty != null; //主键都是自增的（sequenceName）：复制来的实体也取新主键
             List<PropertyInfo> columns = data.Columns.Where(p => !(autoKey && p == data.KeyProperty)).ToList();
             string sql = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", data.TableName,
                 string.Join(",", columns.Select(p => "`" + p.Name + "`")),

@@ -164,7 +164,7 @@ namespace Calsarex.Service
                             if (oldSubjectColumn != null)
                             {
                                 SubjectColumn newSubjectColumn = ModelFactory<SubjectColumn>.Clone(oldSubjectColumn);
-                                newSubjectColumn.SubjectColumnId = newColumnId;
+                                newSubjectColumn.ColumnId = newColumnId;
                                 newSubjectColumn.SubjectId = keyValue.Value;
                                 int subjectColumnId = ServiceFactory.SubjectColumnService.Insert(newSubjectColumn).ToInt();
                             }

@@ -426,19 +426,19 @@ namespace Calsarex.Service
 
         public static void CopyFolder(string strFromPath, string strToPath)
         {
-            strFromPath = strFromPath.Replace("/", "\\");
-            strToPath = strToPath.Replace("/", "\\");
+            strFromPath = strFromPath.Replace('/', Path.DirectorySeparatorChar);
+            strToPath = strToPath.Replace('/', Path.DirectorySeparatorChar);
             if (Directory.Exists(strFromPath))
             {
 
                 //取得要拷贝的文件夹名
-                string strFolderName = strFromPath.Substring(strFromPath.LastIndexOf("\\") + 1, strFromPath.Length - strFromPath.LastIndexOf("\\") - 1);
+                string strFolderName = strFromPath.Substring(strFromPath.LastIndexOf(Path.DirectorySeparatorChar) + 1, strFromPath.Length - strFromPath.LastIndexOf(Path.DirectorySeparatorChar) - 1);
 
                 //如果目标中不存在拷贝的文件夹名
-                if (!Directory.Exists(strToPath + "\\" + strFolderName))
+                if (!Directory.Exists(strToPath + Path.DirectorySeparatorChar + strFolderName))
                 {
 
-                    Directory.CreateDirectory(strToPath + "\\" + strFolderName);
+                    Directory.CreateDirectory(strToPath + Path.DirectorySeparatorChar + strFolderName);
                 }
 
                 //取得要拷贝的文件夹中的文件
@@ -449,9 +449,9 @@ namespace Calsarex.Service
                
                 for (int i = 0; i < strFiles.Length; i++)
                 {
-                    string strFileName = strFiles[i].Substring(strFiles[i].LastIndexOf("\\") + 1,
-                         strFiles[i].Length - strFiles[i].LastIndexOf("\\") - 1);
-                    File.Copy(strFiles[i], strToPath + "\\" + strFolderName + "\\" + strFileName, true);
+                    string strFileName = strFiles[i].Substring(strFiles[i].LastIndexOf(Path.DirectorySeparatorChar) + 1,
+                         strFiles[i].Length - strFiles[i].LastIndexOf(Path.DirectorySeparatorChar) - 1);
+                    File.Copy(strFiles[i], strToPath + Path.DirectorySeparatorChar + strFolderName + Path.DirectorySeparatorChar + strFileName, true);
 
                     
                 }
@@ -465,8 +465,8 @@ namespace Calsarex.Service
                 {
                     if (subdirs[i].ToString().ToLower()!=".svn")
                     {
-                        string sourcePath = strFromPath + "\\" + subdirs[i].ToString();
-                        CopyFolder(sourcePath, strToPath + "\\" + strFolderName);
+                        string sourcePath = strFromPath + Path.DirectorySeparatorChar + subdirs[i].ToString();
+                        CopyFolder(sourcePath, strToPath + Path.DirectorySeparatorChar + strFolderName);
                     }
                 }
             }
