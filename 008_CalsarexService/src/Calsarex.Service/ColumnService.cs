@@ -591,7 +591,11 @@ namespace Calsarex.Service
         {
             int columnCreateMode = 0;
             if (columnPath.IsEmpty())
-                columnCreateMode = ExecuteScalar<int>("select top 1 CreateMode from Calsarex_Sit_SiteInfo where Path = @0 ", sitePath);
+                columnCreateMode = ExecuteScalar<int>(CurrentDbType.CurDbType == EnumType.DbType.MySql ? "select CreateMode from Calsarex_Sit_SiteInfo where Path = @0 limit 1" : "select top 1 CreateMode from Calsarex_Sit_SiteInfo where Path = @0 ", sitePath);
+            else if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
+                columnCreateMode = DbHelper.CurrentDb.FirstOrDefault<int>(@"(select c.CreateMode,1 from Calsarex_Dev_Column c ,Calsarex_Sit_SiteInfo s where c.SiteId = s.SiteId and c.Path = @0 and s.Path =@1 and c.IsDel=0 limit 1)
+                    union (select CreateMode ,2 from Calsarex_Sit_SiteInfo where Path =@1)
+                    union (select c.CreateMode ,3 from Calsarex_Dev_Column c ,Calsarex_Sit_SiteInfo s where c.SiteId = s.SiteId and c.Path = @0 and s.Path =@2 and c.IsDel=0 limit 1)", columnPath, sitePath, defaultSitePath);
             else
             {
                 columnCreateMode = DbHelper.CurrentDb.FirstOrDefault<int>(@"select top 1 c.CreateMode,1 from Calsarex_Dev_Column c ,Calsarex_Sit_SiteInfo s
@@ -1841,6 +1845,7 @@ GROUP BY sit.SiteID,sit.SiteName";
                     if (model != null)
                     {
                         string categorySql = string.Format("SELECT top 1 CategoryId FROM {0} WHERE TypeID={1} AND {2}={3} ORDER BY Sort DESC,CreateDate DESC", model.TableName, columnId, model.TableName + "_PId", itemId);
+                        if (CurrentDbType.CurDbType == EnumType.DbType.MySql) categorySql = categorySql.Replace("SELECT top 1", "SELECT") + " LIMIT 1";
                        
                         categoryId = DbHelper.CurrentDb.ExecuteScalar<string>(categorySql);
                     }
@@ -1858,6 +1863,7 @@ GROUP BY sit.SiteID,sit.SiteName";
         {
             string path = "";
             string sql = "SELECT TOP 1 * FROM Calsarex_Dev_Column WHERE ParentId=@0 AND (MarkType='' OR MarkType IS NULL) AND IsDel=0 ORDER BY Sort ASC,CreateDate ASC";
+            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) sql = sql.Replace("SELECT TOP 1", "SELECT") + " LIMIT 1";
 
 
             Column column = this.SingleOrDefault(sql, columnId);

@@ -350,7 +350,7 @@ namespace Calsarex.Service
             DataTable dtModelFields = DbHelper.CurrentDb.Query(oSql, tableParam).Tables[0];
 
             string folderPath = HttpContext.Current.Server.MapPath("~/App_Code/Model/");
-            string fileFullPath = folderPath + "\\" + model.TableName + ".cs";
+            string fileFullPath = folderPath + model.TableName + ".cs";
 
             StringBuilder oSbuilder = new StringBuilder();
             oSbuilder.AppendLine("/*");
@@ -435,7 +435,7 @@ namespace Calsarex.Service
                 return false;
             }
             string folderPath = HttpContext.Current.Server.MapPath("~/App_Code/Model/");
-            string fileFullPath = folderPath + "\\" + model.TableName + ".cs";
+            string fileFullPath = folderPath + model.TableName + ".cs";
 
             StringBuilder oSbuilder = new StringBuilder();
             oSbuilder.AppendLine("/*");
@@ -540,7 +540,7 @@ namespace Calsarex.Service
             }
 
             string folderPath = HttpContext.Current.Server.MapPath("~/App_Code/Model/");
-            string fileFullPath = folderPath + "\\" + tableName + "_" + columnId + ".cs";
+            string fileFullPath = folderPath + tableName + "_" + columnId + ".cs";
 
             StringBuilder oSbuilder = new StringBuilder();
             oSbuilder.AppendLine("/*");

@@ -30,6 +30,7 @@ namespace Calsarex.Service
         {
             string strSql = @"select top 1 c.SubjectTypeId from dbo.Calsarex_Cnt_SubjectClass c,Calsarex_Cnt_Subject sub
                                             where sub.SubjectClassId = c.SubjectClassId and sub.SubjectId = @0";
+            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) strSql = strSql.Replace("top 1 ", "").Replace("dbo.", "") + " LIMIT 1";
             return this.SingleOrDefault<int>(strSql, subjectId);
         }
     }

@@ -259,7 +259,10 @@ namespace Calsarex.Service
                         break;
                     case "nvarchar":
                     case "varchar":
-                        sql = sql.FormatWith("`" + fieldName + "` varchar(" + fieldLength.ToString() + ")");
+                        if (fieldLength > 4000)
+                            sql = sql.FormatWith("`" + fieldName + "` longtext");
+                        else
+                            sql = sql.FormatWith("`" + fieldName + "` varchar(" + fieldLength.ToString() + ")");
                         break;
                     case "ntext":
                     case "text":
