@@ -24,7 +24,7 @@ namespace Calsarex.Tests
             Calsarex.Security.ServiceFactory.UsersService.Insert(new Users { LoginName = name, RolesId = roleId, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, LastLoginTime = DateTime.Now });
             var cookie = new HttpCookie(Calsarex.Security.Service.AuthenticateHelper.UserCookieKey);
             cookie.Values[Calsarex.Security.Service.AuthenticateHelper.UserNameCookieKey] = TripleDESUtil.Encrypt(name);
-            HttpContext.Current.Request.Cookies.Add(cookie);
+            HttpContext.Current.Request.Cookies.Set(cookie);
             return name;
         }
 

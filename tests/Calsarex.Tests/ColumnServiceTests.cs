@@ -1,0 +1,92 @@
+using System;
+using System.Linq;
+using Calsarex.Domain;
+using Calsarex.Framework;
+using Calsarex.Repository;
+using Calsarex.Service;
+using Xunit;
+
+namespace Calsarex.Tests
+{
+    public class ColumnServiceTests
+    {
+        internal static SiteInfo NewSite()
+        {
+            SiteInfo site = ModelFactory<SiteInfo>.Insten();
+            site.SiteName = SiteInfoServiceTests.NewName("站");
+            site.Path = SiteInfoServiceTests.NewName("s");
+            site.CreateMode = 1;
+            site.SiteId = ServiceFactory.SiteInfoService.Save(site);
+            return site;
+        }
+
+        private static int RoleWithoutRights()
+        {
+            return Calsarex.Security.ServiceFactory.RolesService.Insert(new Calsarex.Security.Domain.Roles { RoleName = SiteInfoServiceTests.NewName("r"), ParentId = 2, Depth = 2, CreateDate = DateTime.Now, UpdateDate = DateTime.Now }).ToInt();
+        }
+
+        public static string ManageColumns()
+        {
+            SiteInfoServiceTests.Login(2);
+            int logs = SiteInfoServiceTests.LogCount("添加栏目，名称【");
+            var service = ServiceFactory.ColumnService;
+            SiteInfo site = NewSite();
+            Model model = ModelServiceTests.AddModel();
+            service.AddColumns(0, site.SiteId, "新闻#" + model.ModelName + "\r\n-国内\r\n--北京\r\n-国际\r\n关于");
+            var tree = service.GetListByNoRemark(0, site.SiteId);
+            Column news = tree[0];
+            Column category = service.GetCategoryByMarkParentId(news.ColumnId);
+            string added = string.Join(",", tree.Select(c => c.LevelNum + c.ColumnName)) + ";" + news.Path + ";" + news.ModuleMark + ";"
+                + ServiceFactory.FormService.GetListByColumnId(news.ColumnId).Count + ";" + category.ColumnName + ";" + service.IsCategoryParent(news.ColumnId) + ";"
+                + (SiteInfoServiceTests.LogCount("添加栏目，名称【") - logs) + ";" + string.Join(",", service.GetList(0, site.SiteId, 0, 0).Select(c => c.ColumnName).OrderBy(n => n, StringComparer.Ordinal));
+
+            // 复制：表单、子栏目和类别栏目一起复制
+            int copyId = service.CopyColumn(news.ColumnId, "新闻副本", news.Path + "copy", 0, 0, site.SiteId, 0, false);
+            string copied = string.Join(",", ServiceFactory.FormService.GetListByColumnId(copyId).Count, service.GetAllChildrenColumn(copyId, site.SiteId).Count,
+                service.GetCategoryByMarkParentId(copyId).ColumnName);
+
+            // 修改、移动、排序、删除
+            Column about = tree.Last();
+            about.ColumnName = "关于我们";
+            service.UpdateColumn(about);
+            service.UpdateColumnMove(news.ColumnId, 5, about.ColumnId);
+            service.ModifyColumnSort(tree[1].ColumnId, 9);
+            news.ListTemp = tree[3].ListTemp = "list.html";
+            news.CreateMode = tree[3].CreateMode = 1;
+            service.UpdateColumn(news);
+            service.UpdateColumn(tree[3]);
+            service.DeleteColumn(copyId);
+            var moved = service.GetAllChildrenColumn(news.ColumnId, site.SiteId);
+            string changed = string.Join(",", moved.Select(c => c.ColumnName)) + ";" + service.GetListAllColumn(site.SiteId).Count + ";"
+                + service.GetListByMarkParentId(copyId).Count + ";" + service.GetParentsById(moved.First(c => c.ColumnName == "北京").ColumnId);
+
+            // 角色筛选：有权限的角色看到全部，无权限的角色一个也看不到
+            string json = service.GetColumnJson(0, site.SiteId);
+            int roleId = RoleWithoutRights();
+            string roles = service.GetColumnList(0, 2, site.SiteId, "", true).Count + "," + service.GetColumnList(0, roleId, site.SiteId, "", true, true, 0, 0).Count;
+            SiteInfoServiceTests.Login(roleId);
+            roles += "," + service.GetColumnJson(0, site.SiteId);
+
+            // 链接
+            string links = string.Join(",", service.GetColumnListLink(news.ColumnId, 2), service.GetColumnShowLink(news.ColumnId),
+                service.GetColumnListLink(news.ColumnId, "page=2&ezeip=1", 0), service.GetFirstChildColumnUrlIdByColumnId(news.ColumnId),
+                service.GetCreateModeByPath(news.Path, site.Path, "cn"), service.GetCreateModeByPath("", site.Path, "cn"));
+            return string.Join("|", added, copied, changed, json.Contains("\"text\":\"新闻<em class='light'>[" + news.ColumnId + "]</em>\""), roles, links);
+        }
+
+        [Fact]
+        public void AddCopyUpdateMoveSortDeleteAndListColumns()
+        {
+            string[] r = ((string)SiteHost.Run(typeof(ColumnServiceTests), "ManageColumns", "admin/column.aspx")).Split('|');
+            // 批量添加：层级、拼音路径、模型的表单与类别栏目、日志；带前缀的树
+            Assert.Equal("0新闻,1国内,2北京,1国际,0关于;c65b0C95fb;News_v0.0.01;17;类别;True;5;　│　└─北京,　└─国际,　├─国内,关于,新闻", r[0]);
+            Assert.Equal("17,3,类别", r[1]);
+            // 移动与排序后的子栏目；删除是软删除，只连带类别栏目（复制来的子栏目仍在）
+            Assert.Matches("^国际,关于我们,国内,北京;8;0;\\d+,\\d+,\\d+$", r[2]);
+            Assert.Equal("True", r[3]);
+            // 角色筛选：isShowClient 按上级角色（2）的权限；无权限的角色看到空树
+            Assert.Equal("5,5,[]", r[4]);
+            Assert.Matches("^(/s[0-9a-f]{8}/c65b0C95fb/)list\\.html,\\1info\\.html,\\1list_page_2\\.html,/s[0-9a-f]{8}/c56fdC9645/list\\.html,1,1$", r[5]);
+        }
+    }
+}
