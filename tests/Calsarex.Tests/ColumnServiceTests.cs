@@ -88,5 +88,63 @@ namespace Calsarex.Tests
             Assert.Equal("5,5,[]", r[4]);
             Assert.Matches("^(/s[0-9a-f]{8}/c65b0C95fb/)list\\.html,\\1info\\.html,\\1list_page_2\\.html,/s[0-9a-f]{8}/c56fdC9645/list\\.html,1,1$", r[5]);
         }
+
+        public static string Subjects()
+        {
+            SiteInfoServiceTests.Login(2);
+            SiteInfo site = NewSite();
+            int classId = ServiceFactory.SubjectClassService.Insert(new SubjectClass { SiteId = site.SiteId, SubjectTypeId = 2, SubjectClassName = "专题", CreateDate = DateTime.Now, UpdateDate = DateTime.Now }).ToInt();
+            int subjectId = ServiceFactory.SubjectService.Insert(new Subject { SiteId = site.SiteId, SubjectClassId = classId, SubjectName = "两会", CreateDate = DateTime.Now, UpdateDate = DateTime.Now }).ToInt();
+            ServiceFactory.ColumnService.Insert(new Column { SiteId = site.SiteId, SubId = classId, ParentId = -10, ColumnName = "专题首页", DefaultTemp = "index.html", CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
+            int columnId = SiteInfoServiceTests.AddColumn(site.SiteId, "sc", 0, 0, classId);
+            var names = ServiceFactory.SubjectColumnService;
+            names.Save(columnId, subjectId, "旧名");
+            int nameId = names.Save(columnId, subjectId, "两会新闻");
+            names.ModifySort(nameId, 3);
+            ServiceFactory.SubjectClassService.ModifySort(classId, 4);
+            ServiceFactory.SubjectService.ModifySort(subjectId, 5);
+
+            var service = ServiceFactory.ColumnService;
+            string lists = string.Join(",", ServiceFactory.SubjectClassService.GetSubjectClassList(site.SiteId).Single().Sort, ServiceFactory.SubjectClassService.GetSubsiteClassList(site.SiteId).Count,
+                ServiceFactory.SubjectService.GetListBySubjectClassId(classId).Single().Sort, ServiceFactory.SubjectService.GetListSubsiteBySiteId(site.SiteId).Count,
+                ServiceFactory.SubjectService.GetSubjectClassId(subjectId), names.Query("WHERE ColumnId=@0", columnId).Single().Sort, names.GetColumnName(columnId, subjectId, true),
+                service.GetSubjectColumnList(0, classId, subjectId).Single().ColumnName, service.GetSubjectIndexColumn(classId).ColumnName,
+                service.GetSubjectColumns(site.SiteId).Count, service.GetListCount(2, site.SiteId));
+            string shows = string.Join(",", service.GetSubjectList(2, 2, site.SiteId, false).Select(m => m.ResultType + ":" + m.Name));
+            string json = service.GetSubjectColumnJson(0, site.SiteId, 2);
+            return string.Join("|", lists, shows, json.Contains("两会<em class='light'>[" + subjectId + "]</em>") && json.Contains("\"text\":\"sc<em class='light'>[" + columnId + "]</em>\""));
+        }
+
+        [Fact]
+        public void SubjectsTheirColumnsAndNames()
+        {
+            string[] r = ((string)SiteHost.Run(typeof(ColumnServiceTests), "Subjects", "admin/subject.aspx")).Split('|');
+            Assert.Equal("4,0,5,1,2,3,两会新闻,两会新闻,专题首页,2,1", r[0]);
+            Assert.Equal("subjectclass:<b>专题</b>,subject: &nbsp;└─两会,subjectcolumn:&nbsp; &nbsp;└─两会新闻", r[1]);
+            Assert.Equal("True", r[2]);
+        }
+
+        public static string Categories()
+        {
+            SiteInfoServiceTests.Login(1);
+            Model model = ModelServiceTests.AddModel();
+            int columnId = SiteInfoServiceTests.AddColumn(1, SiteInfoServiceTests.NewName("c"), 0, model.ModelId);
+            var service = ServiceFactory.ColumnService;
+            Column category = service.GetCategoryByMarkParentId(columnId);
+            string table = model.TableName + "_Category";
+            int parent = DbHelper.CurrentDb.Insert("", "INSERT INTO " + table + " (TypeID,CategoryName,ParentId,IsDel) VALUES (@0,'国内',0,0)", category.ColumnId).ToInt();
+            int child = DbHelper.CurrentDb.Insert("", "INSERT INTO " + table + " (TypeID,CategoryName,ParentId,IsDel) VALUES (@0,'北京',@1,0)", category.ColumnId, parent).ToInt();
+            int item = DbHelper.CurrentDb.Insert("", "INSERT INTO " + model.TableName + " (TypeID,CategoryID,Sort,CreateDate) VALUES (@0,@1,1,NOW())", columnId, child).ToInt();
+            return string.Join("|", service.GetCategorysByColumn(columnId, child.ToStr(), "CategoryName") == child + "*北京," + parent + "*国内",
+                service.GetCurrentCategorysByColumn(columnId, parent.ToStr(), "CategoryName") == parent + "*国内",
+                service.GetCategoryIdByItemId(columnId, item) == child.ToStr(), service.GetMarkListByColumnId(category.ColumnId).Count,
+                ServiceFactory.ModelService.GetModelByColumnId(category.ColumnId).TableName == table);
+        }
+
+        [Fact]
+        public void CategoryColumnOfAModelColumn()
+        {
+            Assert.Equal("True|True|True|2|True", SiteHost.Run(typeof(ColumnServiceTests), "Categories", "admin/column.aspx"));
+        }
     }
 }
