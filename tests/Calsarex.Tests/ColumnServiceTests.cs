@@ -111,6 +111,7 @@ namespace Calsarex.Tests
                 service.GetSubjectColumnList(0, classId, subjectId).Single().ColumnName, service.GetSubjectIndexColumn(classId).ColumnName,
                 service.GetSubjectColumns(site.SiteId).Count, service.GetListCount(2, site.SiteId));
             string shows = string.Join(",", service.GetSubjectList(2, 2, site.SiteId, false).Select(m => m.ResultType + ":" + m.Name));
+            SiteInfoServiceTests.Login(1);
             string json = service.GetSubjectColumnJson(0, site.SiteId, 2);
             return string.Join("|", lists, shows, json.Contains("两会<em class='light'>[" + subjectId + "]</em>") && json.Contains("\"text\":\"sc<em class='light'>[" + columnId + "]</em>\""));
         }
