@@ -49,7 +49,7 @@ namespace Calsarex.Tests
 
         public static string SaveCopyAndLinks()
         {
-            Login(1);
+            string user = Login(1);
             string path = NewName("s");
             var service = ServiceFactory.SiteInfoService;
             SiteInfo site = ModelFactory<SiteInfo>.Insten();
@@ -85,7 +85,8 @@ namespace Calsarex.Tests
                 File.Exists(HttpContext.Current.Server.MapPath("~/" + newPath + "/template/index.html")),
                 newSubject.SubjectName, ServiceFactory.SubjectColumnService.GetColumnName(newSubjectCol.ColumnId, newSubject.SubjectId),
                 service.GetSitePath(siteId) == path, service.GetSiteUrlLinkAspx("site," + siteId + ",a=1&b=2", null),
-                service.GetSiteUrlLinkAspx("site," + path, null), service.GetDefaultSite().Path, LogCount("添加站点SEO，名称【" + site.SiteName + "】"));
+                service.GetSiteUrlLinkAspx("site," + path, null), service.GetDefaultSite().Path, LogCount("添加站点SEO，名称【" + site.SiteName + "】"),
+                ServiceFactory.OperateLogService.FirstOrDefault("WHERE Description LIKE @0", "%" + site.SiteName + "%").CreateUser == user);
         }
 
         [Fact]
@@ -100,6 +101,7 @@ namespace Calsarex.Tests
             Assert.Matches("^/s[0-9a-f]{8}/index\\.html$", r[10]);
             Assert.Equal("cn", r[11]);
             Assert.Equal("1", r[12]);
+            Assert.Equal("True", r[13]);
         }
 
         public static string SwitchDefault()
