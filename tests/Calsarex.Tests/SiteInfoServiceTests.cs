@@ -92,7 +92,6 @@ namespace Calsarex.Tests
         [Fact]
         public void SaveCopyAndLinkASite()
         {
-            string path = "";
             string[] r = ((string)SiteHost.Run(typeof(SiteInfoServiceTests), "SaveCopyAndLinks", "admin/site.aspx")).Split('|');
             Assert.Equal("True", r[0]);
             Assert.StartsWith("已存在目录为", r[1]);
