@@ -3,38 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Web;
-using System.Web.Hosting;
 using Calsarex.Framework;
 using Xunit;
 
 namespace Calsarex.Tests
 {
-    /// <summary>
-    /// 在站点目录（$CALSAREX_SITE）的 ASP.NET 域中执行，一次一个请求
-    /// </summary>
-    public class WebRunner : MarshalByRefObject
+    public class FrameworkTests
     {
-        private class Request : SimpleWorkerRequest
+        public static string Run(string job)
         {
-            private readonly string _cookie;
-            public Request(string page, string query, string cookie, TextWriter w) : base(page, query, w) { _cookie = cookie; }
-            public override string GetKnownRequestHeader(int index)
-            {
-                return index == HeaderCookie ? _cookie : base.GetKnownRequestHeader(index);
-            }
-        }
-
-        private static readonly Lazy<WebRunner> Host = new Lazy<WebRunner>(() =>
-            (WebRunner)ApplicationHost.CreateApplicationHost(typeof(WebRunner), "/", Environment.GetEnvironmentVariable("CALSAREX_SITE")));
-
-        public static string Do(string page, string query, string cookie, string job)
-        {
-            return Host.Value.Run(page, query, cookie, job);
-        }
-
-        public string Run(string page, string query, string cookie, string job)
-        {
-            HttpContext.Current = new HttpContext(new Request(page, query, cookie, new StringWriter()));
             switch (job)
             {
                 case "query":
@@ -59,42 +36,44 @@ namespace Calsarex.Tests
             }
             return null;
         }
-    }
 
-    public class FrameworkTests
-    {
+        private static string Web(string cookie, string pageAndQuery, string job)
+        {
+            return (string)SiteHost.RunWithCookie(cookie, typeof(FrameworkTests), "Run", pageAndQuery, job);
+        }
+
         [Fact]
         public void RequestUtilReadsQueryAndRebuildsUrls()
         {
-            Assert.Equal("5|7|/list.aspx?itemid=5&b=x&page=2", WebRunner.Do("list.aspx", "itemid=5&b=x&page=1", null, "query"));
+            Assert.Equal("5|7|/list.aspx?itemid=5&b=x&page=2", Web(null, "list.aspx?itemid=5&b=x&page=1", "query"));
             // 静态页：参数写在文件名中
-            Assert.Equal("0|7|/list_page_2.html", WebRunner.Do("list_page_1.html", "", null, "query"));
+            Assert.Equal("0|7|/list_page_2.html", Web(null, "list_page_1.html", "query"));
         }
 
         [Fact]
         public void SafetyUtilFlagsInjectionInQuery()
         {
-            Assert.Equal("True", WebRunner.Do("a.aspx", "id=1%20and%201=1", null, "safety"));
-            Assert.Equal("True", WebRunner.Do("a.aspx", "q=%3Cscript%3E", null, "safety"));
-            Assert.Equal("False", WebRunner.Do("a.aspx", "id=5&q=news", null, "safety"));
+            Assert.Equal("True", Web(null, "a.aspx?id=1%20and%201=1", "safety"));
+            Assert.Equal("True", Web(null, "a.aspx?q=%3Cscript%3E", "safety"));
+            Assert.Equal("False", Web(null, "a.aspx?id=5&q=news", "safety"));
         }
 
         [Fact]
         public void CookieUtilReadsRequestAndWritesResponseCookies()
         {
-            Assert.Equal("v|v2", WebRunner.Do("a.aspx", "", "c=k=v", "cookie"));
+            Assert.Equal("v|v2", Web("c=k=v", "a.aspx", "cookie"));
         }
 
         [Fact]
         public void CacheUtilRemovesKeysContainingText()
         {
-            Assert.Equal("|c", WebRunner.Do("a.aspx", "", null, "cache"));
+            Assert.Equal("|c", Web(null, "a.aspx", "cache"));
         }
 
         [Fact]
         public void ScriptUtilRegistersAlertOnlyForAMessage()
         {
-            Assert.Equal("False|True", WebRunner.Do("a.aspx", "", null, "script"));
+            Assert.Equal("False|True", Web(null, "a.aspx", "script"));
         }
 
         [Fact]

@@ -26,16 +26,37 @@ namespace Calsarex.Tests
             get { return Environment.GetEnvironmentVariable("CALSAREX_SITE"); }
         }
 
+        private class Request : SimpleWorkerRequest
+        {
+            private readonly string cookie;
+
+            public Request(string page, string query, string cookie) : base(page, query, new StringWriter())
+            {
+                this.cookie = cookie;
+            }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderCookie ? cookie : base.GetKnownRequestHeader(index);
+            }
+        }
+
         /// <summary>type.method(args) in the site's domain, within a request for pageAndQuery ("page.aspx?a=1")</summary>
         public static object Run(Type type, string method, string pageAndQuery, params object[] args)
         {
-            return host.Value.Invoke(type.FullName, method, pageAndQuery, args);
+            return host.Value.Invoke(null, type.FullName, method, pageAndQuery, args);
         }
 
-        public object Invoke(string type, string method, string pageAndQuery, object[] args)
+        /// <summary>the same, the request carrying a Cookie header ("a=1; b=k=v")</summary>
+        public static object RunWithCookie(string cookie, Type type, string method, string pageAndQuery, params object[] args)
+        {
+            return host.Value.Invoke(cookie, type.FullName, method, pageAndQuery, args);
+        }
+
+        public object Invoke(string cookie, string type, string method, string pageAndQuery, object[] args)
         {
             string[] parts = pageAndQuery.Split(new[] { '?' }, 2);
-            HttpContext.Current = new HttpContext(new SimpleWorkerRequest(parts[0], parts.Length > 1 ? parts[1] : "", new StringWriter()));
+            HttpContext.Current = new HttpContext(new Request(parts[0], parts.Length > 1 ? parts[1] : "", cookie));
             try
             {
                 return Type.GetType(type).GetMethod(method).Invoke(null, args);
