@@ -156,7 +156,7 @@ namespace Calsarex.Service
         /// <param name="list"></param>
         private static void ReadWebConfigXml(IList<ConfigStrategy> list)
         {
-            string file = WebUtil.Instance.AppPath() + "web.config";
+            string file = WebUtil.Instance.AppPath() + "Web.config";
             file = XmlUtil.GetMapPath(file);
             if (File.Exists(file))
             {
@@ -229,7 +229,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public bool ReadXmlOfWebConfig(string key, string value)
         {
-            string file = WebUtil.Instance.AppPath() + "web.config";
+            string file = WebUtil.Instance.AppPath() + "Web.config";
             file = HttpContext.Current.Server.MapPath(file);
             if (File.Exists(file))
             {
@@ -306,7 +306,7 @@ namespace Calsarex.Service
         {
             try
             {
-                string file = WebUtil.Instance.AppPath() + "web.config";
+                string file = WebUtil.Instance.AppPath() + "Web.config";
                 file = HttpContext.Current.Server.MapPath(file);
                 using (var fileStream = File.OpenRead(file))
                 {

@@ -49,7 +49,7 @@ namespace Calsarex.Service
                     hashSetw.Add(model.SensitiveWordName.ToLower());
             }
             string[] w = new string[hashSetw.Count];
-            string[] sw = new string[hashstw.Count];
+            string[] sw = new string[hashSetw.Count];
             hashSetw.CopyTo(w, 0);
             hashstw.CopyTo(sw, 0);
             int secount = 0;

@@ -36,7 +36,7 @@ namespace Calsarex.Service
                 }
             }
             string[] words = new string[list.Count];//敏感单词
-            string[] replaceWords = new string[list2.Count];
+            string[] replaceWords = new string[list.Count];
             list.CopyTo(words, 0);
             list2.CopyTo(replaceWords, 0);
             int i = 0;

@@ -127,7 +127,7 @@ namespace Calsarex.Service
                     {
                         continue;
                     }
-                    Execute(sql, channelId, model.Title, model.Content, model.IssueTime);
+                    Execute(sql, ServiceFactory.NewsConfigService.SingleOrDefault<NewsConfig>(configId).EipColumnId, model.Title, model.Content, model.IssueTime);
 
                     model.IsIn = true;
                     model.UpdateDate = System.DateTime.Now;
@@ -147,7 +147,7 @@ namespace Calsarex.Service
         private string GetPutInSql(int modelId)
         {
             //EIP文章表
-            string sql = "SELECT c.tablename,a.titlemappingfield,a.contentmappingfield,a.issuedatemappingfield FROM calsarex_oa_newsconfig a inner join calsarex_dev_column m on a.eipcolumnid = m.columnid and m.IsDel=0 inner join calsarex_dev_model c on m.modelid = c.modelid where a.ModelId=@0 Order By c.tablename Desc";
+            string sql = "SELECT c.tablename,a.titlemappingfield,a.contentmappingfield,a.issuedatemappingfield FROM calsarex_oa_newsconfig a inner join calsarex_dev_column m on a.eipcolumnid = m.columnid and m.IsDel=0 inner join calsarex_dev_model c on m.modelid = c.modelid where a.ConfigId=@0 Order By c.tablename Desc";
             DataSet set = DbHelper.CurrentDb.Query(sql, modelId);
             DataTable dt = set.Tables[0];
             if (dt.Rows.Count > 0)
