@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Calsarex.Domain;
 using Calsarex.Framework;
 using Calsarex.Service;
@@ -24,6 +25,7 @@ namespace Calsarex.Tests
             Assert.Equal("网上，不要广告", words.ReplaceBadWord(text));
             Assert.True(words.IsWord("赌"));
             Assert.False(words.IsWord("正常"));
+            Assert.Equal("Casino", words.GetList("SensitiveWordName='casino'").Single().SensitiveWordName);
 
             BadWordsFilter.InitBadWords();
             Assert.Equal("赌博,casino", BadWordsFilter.HasBadWord(text).Message);

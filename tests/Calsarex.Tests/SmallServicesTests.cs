@@ -179,6 +179,7 @@ namespace Calsarex.Tests
             Assert.Equal("操作成功", news.PutInSingle(temps[0], channel, config));
             Assert.Equal("操作成功", news.PutInSingle(temps[0], channel, config));
             Assert.Equal("操作失败", news.PutInSingle(temps[1], channel, -1));
+            Assert.Equal("操作成功", news.PutInBatch(temps[1] + ",0", config));
             Assert.Equal("操作成功", news.PutInAll(channel, config));
             Assert.Equal(new[] { "新闻1", "新闻2", "新闻3" }, news.Query<string>("SELECT Title FROM " + table + " WHERE TypeID=@0 AND IssueTime='2026-01-02' ORDER BY Title", col.ColumnId));
             Assert.All(temps, t => Assert.True(news.SingleOrDefault(t).IsIn));
