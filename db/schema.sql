@@ -416,7 +416,6 @@ CREATE TABLE `Calsarex_Oa_NewsConfig` (
   `EipColumnId` INT NOT NULL DEFAULT 0,
   `ContentMappingField` VARCHAR(255) NULL,
   `OAChannelID` VARCHAR(50) NULL,
-  `ModelId` INT NOT NULL DEFAULT 0,
   `TitleMappingField` VARCHAR(100) NULL,
   `IssueDateMappingField` VARCHAR(100) NULL,
   `CreateDate` DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP, `CreateUser` VARCHAR(50) NULL,
