@@ -5,6 +5,9 @@ using System.Text;
 using System.Web;
 using System.Web.Hosting;
 
+// 测试共用一个数据库和一个站点（有的测试改写站点的配置文件），依次运行
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Calsarex.Tests
 {
     /// <summary>
