@@ -668,25 +668,25 @@ namespace Calsarex.Security
         }
 
         /// <summary>
-        /// 复制栏目时,各角色对源栏目的权限同样赋给新栏目
+        /// 复制栏目时,角色对源栏目的权限同样赋给新栏目(经AddRoleJurisdiction一直向上父级角色增加)
+        /// 栏目、工作流、分类权限为 ...|siteId站点|栏目...,子站、主体栏目权限为 ...|栏目|siteId站点|...
         /// </summary>
-        /// <param name="type">0菜单,1栏目,2子站栏目,3主体栏目,4工作流,5分类</param>
-        public void CopyColumnJurisdiction(int srcSiteId, int newSiteId, int type, int srcColumnId, int newColumnId)
+        /// <param name="roleId">角色ID(ColumnService.CopyColumn传2,同AddRoleJurisdiction(1, 2, functions)的系统管理员)</param>
+        public void CopyColumnJurisdiction(int srcSiteId, int newSiteId, int roleId, int srcColumnId, int newColumnId)
         {
-            string src = string.Format("|siteId{0}|{1}", srcSiteId, srcColumnId);
-            string dst = string.Format("|siteId{0}|{1}", newSiteId, newColumnId);
-            foreach (Roles roles in GetList())
+            for (int type = 1; type <= 5; type++)
             {
-                List<string> list = type == 0 ? GetMenuJurisdictionListByRoleId(roles.RoleId)
-                    : type == 1 ? GetColumnJurisdictionListByRoleId(roles.RoleId)
-                    : type == 2 ? GetSubSiteColumnJurisdictionListByRoleId(roles.RoleId)
-                    : type == 3 ? GetSubjectColumnJurisdictionListByRoleId(roles.RoleId)
-                    : type == 4 ? GetWorkFlowJurisdictionListByRoleId(roles.RoleId)
-                    : GetCategoryJurisdictionListByRoleId(roles.RoleId);
-                List<string> copies = list.Select(s => s + "|").Where(s => s.Contains(src + "|"))
-                    .Select(s => s.Replace(src + "|", dst + "|").TrimEnd('|')).ToList();
+                string format = type == 2 || type == 3 ? "|{1}|siteId{0}|" : "|siteId{0}|{1}|";
+                string src = string.Format(format, srcSiteId, srcColumnId), dst = string.Format(format, newSiteId, newColumnId);
+                List<string> list = type == 1 ? GetColumnJurisdictionListByRoleId(roleId)
+                    : type == 2 ? GetSubSiteColumnJurisdictionListByRoleId(roleId)
+                    : type == 3 ? GetSubjectColumnJurisdictionListByRoleId(roleId)
+                    : type == 4 ? GetWorkFlowJurisdictionListByRoleId(roleId)
+                    : GetCategoryJurisdictionListByRoleId(roleId);
+                List<string> copies = list.Select(s => (s + "|").Replace(src, dst).TrimEnd('|'))
+                    .Where(s => !list.Contains(s)).ToList();
                 if (copies.Count > 0)
-                    AddRoleJurisdiction(type, roles.RoleId, string.Join(",", copies.ToArray()));
+                    AddRoleJurisdiction(type, roleId, string.Join(",", copies.ToArray()));
             }
         }
 
