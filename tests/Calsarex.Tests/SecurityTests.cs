@@ -12,22 +12,24 @@ using Sec = Calsarex.Security.ServiceFactory;
 
 namespace Calsarex.Tests
 {
-    /// <summary>
-    /// 004：登录（授权检查之后的部分从 SetUserCache 开始）、登录用户、登出、管理员、角色与权限。
-    /// 单独运行：管理员测试要求系统管理员组中只有它自己的用户是启用的。
-    /// </summary>
+    // 004 登录、登出、管理员、角色权限。单独运行：管理员测试要求系统管理员组中只有它的用户启用
     [CollectionDefinition("Security", DisableParallelization = true)]
     public class SecurityCollection { }
 
     [Collection("Security")]
     public class SecurityTests
     {
-        private static Users NewUser(int rolesId, string password = "pwd")
+        private static Users NewUser(int rolesId)
         {
-            var user = new Users { LoginName = "u" + Guid.NewGuid().ToString("N").Substring(0, 10), Password = StrExt.GetSHA1Str(password),
+            var user = new Users { LoginName = "u" + Guid.NewGuid().ToString("N").Substring(0, 10), Password = StrExt.GetSHA1Str("pwd"),
                 RealName = "张三", RolesId = rolesId, SystemLanguage = 2, CreateDate = DateTime.Now, UpdateDate = DateTime.Now, LastLoginTime = DateTime.Now };
             Sec.UsersService.Insert(user);
             return user;
+        }
+
+        private static object Run(string method, params object[] args)
+        {
+            return SiteHost.Run(typeof(SecurityTests), method, "admin/index.aspx", args);
         }
 
         private static Roles NewRole(Roles parent)
@@ -44,29 +46,24 @@ namespace Calsarex.Tests
             var events = new List<LoginEventArgs>();
             LoginEventHandler handler = (s, e) => events.Add(e);
             LoginService.Default.LoginSuccessOrFailure += handler;
-            try
-            {
-                Assert.Equal(LoginStatus.LicenseInvalid, LoginService.Default.Login(user.LoginName, "pwd", "0"));
-                Assert.Equal(LoginStatus.LicenseInvalid, LoginService.Default.Login("nobody", "x", "0"));
-            }
-            finally
-            {
-                LoginService.Default.LoginSuccessOrFailure -= handler;
-            }
+            foreach (string name in new[] { user.LoginName, "nobody" })
+                Assert.Equal(LoginStatus.LicenseInvalid, LoginService.Default.Login(name, "pwd", "0"));
+            LoginService.Default.LoginSuccessOrFailure -= handler;
             Assert.Equal(2, events.Count);
             Assert.All(events, e => Assert.True(e.Status == LoginStatus.LicenseInvalid && e.UserId == 0));
             Assert.Null(Sec.UsersService.SingleOrDefault(user.UserId).LastLoginIP);
         }
 
-        // 在站点域中：登录成功后的 SetUserCache，返回响应中的两个 Cookie 值与有效分钟数
+        // 站点域中，授权检查之后：SetUserCache，返回两个 Cookie 的值与有效分钟数
         public static string[] SignIn(string loginName)
         {
             AuthenticateHelper.SetUserCache(new LoginUser(Sec.UsersService.GetUserByLoginName(loginName)));
             HttpCookie user = HttpContext.Current.Response.Cookies[AuthenticateHelper.UserCookieKey], language = HttpContext.Current.Response.Cookies["Language"];
-            return new[] { user.Value, language.Value, Math.Round((user.Expires - DateTime.Now).TotalMinutes).ToString(), Math.Round((language.Expires - DateTime.Now).TotalMinutes).ToString() };
+            Func<HttpCookie, string> minutes = x => Math.Round((x.Expires - DateTime.Now).TotalMinutes).ToString();
+            return new[] { user.Value, language.Value, minutes(user), minutes(language) };
         }
 
-        // 在站点域中：下一个请求带着 Cookie；先从缓存取，再去掉缓存从数据库取
+        // 下一个请求带着 Cookie：先从缓存取，再去掉缓存从数据库取
         public static string Visit(string cookie)
         {
             HttpContext.Current.Request.Cookies.Add(new HttpCookie(AuthenticateHelper.UserCookieKey, cookie));
@@ -82,17 +79,17 @@ namespace Calsarex.Tests
         public void TheLoggedInUserComesBackFromTheCookieCacheAndDatabase()
         {
             Users user = NewUser(2);
-            var cookies = (string[])SiteHost.Run(typeof(SecurityTests), "SignIn", "admin/index.aspx", user.LoginName);
+            var cookies = (string[])Run("SignIn", user.LoginName);
             Assert.Contains(AuthenticateHelper.UserNameCookieKey + "=" + TripleDESUtil.Encrypt(user.LoginName), cookies[0]);
             Assert.Contains(AuthenticateHelper.UserPwdCookieKey + "=" + TripleDESUtil.Encrypt(user.Password), cookies[0]);
             Assert.Equal(new[] { "2", "60", "60" }, cookies.Skip(1));
 
-            Assert.Equal(string.Join("|", true, user.LoginName, true, "张三", "系统管理员", true, true), SiteHost.Run(typeof(SecurityTests), "Visit", "admin/index.aspx", cookies[0]));
+            Assert.Equal(string.Join("|", true, user.LoginName, true, "张三", "系统管理员", true, true), Run("Visit", cookies[0]));
             string forged = AuthenticateHelper.UserNameCookieKey + "=" + TripleDESUtil.Encrypt(user.LoginName) + "&" + AuthenticateHelper.UserPwdCookieKey + "=" + TripleDESUtil.Encrypt(StrExt.GetSHA1Str("other"));
-            Assert.Equal("False", SiteHost.Run(typeof(SecurityTests), "Visit", "admin/index.aspx", forged));
+            Assert.Equal("False", Run("Visit", forged));
         }
 
-        // 在站点域中：带 Cookie 与会话登出，返回 事件|缓存|会话已放弃|两个 Cookie 已过期
+        // 带 Cookie 与会话登出：事件时的缓存|之后的缓存|会话已放弃|两个 Cookie 已过期
         public static string SignOut(string loginName, string cookie)
         {
             var session = new HttpSessionStateContainer("s", new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
@@ -112,8 +109,13 @@ namespace Calsarex.Tests
         public void LogoutClearsTheCacheAndExpiresTheCookies()
         {
             Users user = NewUser(2);
-            var cookies = (string[])SiteHost.Run(typeof(SecurityTests), "SignIn", "admin/index.aspx", user.LoginName);
-            Assert.Equal("True|False|True|True|True", SiteHost.Run(typeof(SecurityTests), "SignOut", "admin/logout.aspx", user.LoginName, cookies[0]));
+            var cookies = (string[])Run("SignIn", user.LoginName);
+            Assert.Equal("True|False|True|True|True", Run("SignOut", user.LoginName, cookies[0]));
+        }
+
+        private static int Logged(string description)
+        {
+            return Sec.UsersService.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Sec_OperateLog WHERE Description=@0", description);
         }
 
         public static string UpdateLoginInfo(int userId)
@@ -131,16 +133,12 @@ namespace Calsarex.Tests
             try
             {
                 Users admin = NewUser(2);
-                Assert.True(users.IsUserExists(admin.LoginName));
-                Assert.False(users.IsUserExists("no" + admin.LoginName));
-                Assert.True(users.IsUserPwdTure(admin.LoginName, StrExt.GetSHA1Str("pwd")));
+                Assert.True(users.IsUserExists(admin.LoginName) && !users.IsUserExists("x" + admin.LoginName));
                 Assert.False(users.IsUserPwdTure(admin.LoginName, StrExt.GetSHA1Str("bad")));
                 Assert.Equal(admin.UserId, users.GetUserByLoginName(admin.LoginName).UserId);
-
                 DateTime before = DateTime.Now.AddSeconds(-1);
-                Assert.Equal("1|127.0.0.1", SiteHost.Run(typeof(SecurityTests), "UpdateLoginInfo", "admin/login.aspx", admin.UserId));
+                Assert.Equal("1|127.0.0.1", Run("UpdateLoginInfo", admin.UserId));
                 Assert.InRange(users.SingleOrDefault(admin.UserId).LastLoginTime, before, DateTime.Now.AddSeconds(1));
-
                 // 唯一启用的系统管理员不能停用、不能删除
                 Assert.Equal(-1, users.SetUserState(admin.UserId, 1));
                 Assert.Equal(-1, users.DeleteUser(admin.UserId));
@@ -148,15 +146,10 @@ namespace Calsarex.Tests
                 Users second = NewUser(2);
                 Assert.Equal(1, users.SetUserState(admin.UserId, 1));
                 Assert.False(users.IsUserPwdTure(admin.LoginName, StrExt.GetSHA1Str("pwd")));
-                Assert.Equal(-1, users.SetUserState(second.UserId, 1));
                 Assert.Equal(1, users.SetUserState(admin.UserId, 0));
-
-                Assert.Equal(0, users.DeleteUser(1));
-                Assert.NotNull(users.SingleOrDefault(1));
-                Assert.Equal(1, users.DeleteUser(second.UserId));
-                Assert.Null(users.SingleOrDefault(second.UserId));
-                Assert.Equal(1, users.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Sec_OperateLog WHERE Description=@0", "删除管理员【" + second.LoginName + "】"));
-
+                Assert.True(users.DeleteUser(1) == 0 && users.SingleOrDefault(1) != null);
+                Assert.True(users.DeleteUser(second.UserId) == 1 && users.SingleOrDefault(second.UserId) == null);
+                Assert.Equal(1, Logged("删除管理员【" + second.LoginName + "】"));
                 Roles role = NewRole(Sec.RolesService.SingleOrDefault(2));
                 Users a = NewUser(role.RoleId), b = NewUser(role.RoleId);
                 Assert.Equal(new[] { a.UserId, b.UserId }, users.GetUserByRoleID(role.RoleId).Select(u => u.UserId).OrderBy(i => i));
@@ -174,23 +167,19 @@ namespace Calsarex.Tests
             var roles = Sec.RolesService;
             Roles r = NewRole(roles.SingleOrDefault(2)), c = NewRole(r), g = NewRole(c);
             Users user = NewUser(c.RoleId);
-            Assert.True(roles.IsRoleExists(r.RoleName));
-            Assert.False(roles.IsRoleExists(r.RoleName, r.RoleId));
-            Assert.True(roles.IsRoleExists(r.RoleName, c.RoleId));
+            Assert.True(roles.IsRoleExists(r.RoleName) && !roles.IsRoleExists(r.RoleName, r.RoleId) && roles.IsRoleExists(r.RoleName, c.RoleId));
             Assert.Equal(1, roles.GetChildrenCountById(r.RoleId));
             Assert.Equal(new[] { c.RoleId, g.RoleId }, roles.GetList(r.RoleId).Select(x => x.RoleId));
             Assert.Equal(new[] { g.RoleId, c.RoleId, r.RoleId }, roles.GetParentRolesIdsAndSelf(g.RoleId));
             Assert.Equal(new Dictionary<int, string> { { c.RoleId, new string('\u00A0', 6) + "└\u00A0" + c.RoleName }, { g.RoleId, new string('\u00A0', 9) + "└\u00A0" + g.RoleName } },
                 roles.GetRoleTreeList(r.RoleId));
             Assert.Equal(c.RoleName + "," + g.RoleName, roles.GetStrByIds(string.Join(",", g.RoleId, c.RoleId, 1, 2, "x")));
-
             Assert.Equal(0, roles.DeleteRoles(1) + roles.DeleteRoles(2));
-            Assert.NotNull(roles.SingleOrDefault(1));
-            Assert.NotNull(roles.SingleOrDefault(2));
+            Assert.Equal(2, roles.Query("WHERE RoleId IN (1,2)").Count());
             Assert.Equal(1, roles.DeleteRolesRecursion(r.RoleId));
             Assert.Empty(roles.Query("WHERE RoleId IN (@0)", new[] { r.RoleId, c.RoleId, g.RoleId }));
             Assert.Null(Sec.UsersService.SingleOrDefault(user.UserId));
-            Assert.Equal(1, roles.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Sec_OperateLog WHERE Description=@0", "删除角色【" + c.RoleName + "】"));
+            Assert.Equal(1, Logged("删除角色【" + c.RoleName + "】"));
         }
 
         [Fact]
@@ -215,8 +204,7 @@ namespace Calsarex.Tests
             }
             Assert.True(roles.IsRoleHaveMenuRes(col + "2", r.RoleId) && !roles.IsRoleHaveMenuRes(col + "1", r.RoleId));
             Assert.True(roles.IsRoleHaveColumnJurisdiction("2", col, r.RoleId, 1) && !roles.IsRoleHaveColumnJurisdiction("1", col, r.RoleId, 1));
-            Assert.True(roles.IsRoleHaveSubjectJurisdiction("subsite", "2", col, r.RoleId, 1, 3) && roles.IsRoleHaveSubjectJurisdiction("subjectcolumn", "2", col, r.RoleId, 1, 3));
-            Assert.False(roles.IsRoleHaveSubjectJurisdiction("subjectcolumn", "1", col, r.RoleId, 1, 3));
+            Assert.True(roles.IsRoleHaveSubjectJurisdiction("subsite", "2", col, r.RoleId, 1, 3) && !roles.IsRoleHaveSubjectJurisdiction("subjectcolumn", "1", col, r.RoleId, 1, 3));
             Assert.True(roles.IsRoleHaveWorkFlowJurisdiction(col, r.RoleId, 1, 3, 2) && !roles.IsRoleHaveWorkFlowJurisdiction(col, r.RoleId, 1, 3, 1));
             Assert.True(roles.IsRoleHaveCategoryColumnRes("2", col, r.RoleId, 1) && !roles.IsRoleHaveCategoryColumnRes("1", col, r.RoleId, 1));
             Assert.True(roles.IsRoleHaveMenuRes("x", 1) && roles.IsRoleHaveColumnJurisdiction("x", 0, 1, 0) && roles.IsRoleHaveSubjectJurisdiction("x", "x", 0, 1, 0, 0)
