@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Web;
 using Calsarex.Framework;
@@ -92,6 +93,36 @@ namespace Calsarex.Tests
             string page = util.GetHttpPageCode(url + "/collect-test.html", Encoding.UTF8);
             Assert.Equal("<a href=\"a1.html\">新闻</a>", util.GetBody(page, "<div id=\"list\">", "</div>", false, false));
             Assert.Equal("$GetFalse", util.GetHttpPageCode("http://127.0.0.1:1/none.html", Encoding.UTF8));
+        }
+
+        [Fact]
+        public void AttributableAreaUtilReadsTheIpServiceAnswer()
+        {
+            // 查询地址由代理设置指向本机的一个小服务，不访问外部地址
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+            try
+            {
+                listener.BeginAcceptTcpClient(r =>
+                {
+                    using (var client = listener.EndAcceptTcpClient(r))
+                    {
+                        var stream = client.GetStream();
+                        stream.Read(new byte[4096], 0, 4096);
+                        string json = "{\"code\":0,\"data\":{\"country\":\"\\u4e2d\\u56fd\",\"area\":\"\",\"region\":\"\\u6d59\\u6c5f\",\"city\":\"\\u676d\\u5dde\"}}";
+                        byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + json.Length + "\r\nConnection: close\r\n\r\n" + json);
+                        stream.Write(answer, 0, answer.Length);
+                    }
+                }, null);
+                Assert.Equal("中国--浙江-杭州-", AttributableAreaUtil.Instance.GetAreaNameByIP("1.2.3.4"));
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+                listener.Stop();
+            }
         }
     }
 }
