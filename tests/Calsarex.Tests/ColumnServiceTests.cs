@@ -43,7 +43,7 @@ namespace Calsarex.Tests
             // 复制：表单、子栏目和类别栏目一起复制
             int copyId = service.CopyColumn(news.ColumnId, "新闻副本", news.Path + "copy", 0, 0, site.SiteId, 0, false);
             string copied = string.Join(",", ServiceFactory.FormService.GetListByColumnId(copyId).Count, service.GetAllChildrenColumn(copyId, site.SiteId).Count,
-                service.GetCategoryByMarkParentId(copyId).ColumnName);
+                service.GetCategoryByMarkParentId(copyId).ColumnName, Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction("view", copyId, 2, site.SiteId));
 
             // 修改、移动、排序、删除
             Column about = tree.Last();
@@ -80,7 +80,7 @@ namespace Calsarex.Tests
             string[] r = ((string)SiteHost.Run(typeof(ColumnServiceTests), "ManageColumns", "admin/column.aspx")).Split('|');
             // 批量添加：层级、拼音路径、模型的表单与类别栏目、日志；带前缀的树
             Assert.Equal("0新闻,1国内,2北京,1国际,0关于;c65b0C95fb;News_v0.0.01;17;类别;True;5;　│　└─北京,　└─国际,　├─国内,关于,新闻", r[0]);
-            Assert.Equal("17,3,类别", r[1]);
+            Assert.Equal("17,3,类别,True", r[1]);
             // 移动与排序后的子栏目；删除是软删除，只连带类别栏目（复制来的子栏目仍在）
             Assert.Matches("^国际,关于我们,国内,北京;8;0;\\d+,\\d+,\\d+$", r[2]);
             Assert.Equal("True", r[3]);
