@@ -139,13 +139,26 @@ namespace Calsarex.Tests
             return string.Join("|", service.GetCategorysByColumn(columnId, child.ToStr(), "CategoryName") == child + "*北京," + parent + "*国内",
                 service.GetCurrentCategorysByColumn(columnId, parent.ToStr(), "CategoryName") == parent + "*国内",
                 service.GetCategoryIdByItemId(columnId, item) == child.ToStr(), service.GetMarkListByColumnId(category.ColumnId).Count,
-                ServiceFactory.ModelService.GetModelByColumnId(category.ColumnId).TableName == table);
+                ServiceFactory.ModelService.GetModelByColumnId(category.ColumnId).TableName == table, ServiceFactory.ModuleService.IsHaveFunction(columnId, "delete"),
+                ServiceFactory.ModuleService.IsHaveFunction(columnId, "audit"), Changed(columnId, category.ColumnId));
+        }
+
+        /// <summary>改换栏目的模型：表单按新模型重建，类别栏目换成新模型的</summary>
+        private static string Changed(int columnId, int oldCategoryId)
+        {
+            Model other = ModelServiceTests.AddModel();
+            Column column = ServiceFactory.ColumnService.SingleOrDefault(columnId);
+            column.ModelId = other.ModelId;
+            ServiceFactory.ColumnService.UpdateColumn(column);
+            Column category = ServiceFactory.ColumnService.GetCategoryByMarkParentId(columnId);
+            return string.Join(",", ServiceFactory.FormService.GetListByColumnId(columnId).Count(f => f.ModelId == other.ModelId), ServiceFactory.ColumnService.SingleOrDefault(oldCategoryId).IsDel,
+                ServiceFactory.ModelService.SingleOrDefault(category.ModelId).ParentId == other.ModelId, ServiceFactory.ColumnService.SingleOrDefault(columnId).ModuleMark);
         }
 
         [Fact]
         public void CategoryColumnOfAModelColumn()
         {
-            Assert.Equal("True|True|True|2|True", SiteHost.Run(typeof(ColumnServiceTests), "Categories", "admin/column.aspx"));
+            Assert.Equal("True|True|True|2|True|True|False|17,True,True,News_v0.0.01", SiteHost.Run(typeof(ColumnServiceTests), "Categories", "admin/column.aspx"));
         }
     }
 }

@@ -72,9 +72,12 @@ namespace Calsarex.Tests
             ServiceFactory.ModelService.CreateModelEntity(model.ModelId);
             string file = HttpContext.Current.Server.MapPath("~/App_Code/Model/" + t + ".cs");
             string source = File.ReadAllText(file);
+            ServiceFactory.ModelService.CreateEntity(model.ModelId);
+            string fromTable = File.ReadAllText(file);
             File.Delete(file);
             string entity = string.Join(",", source.Contains("public class " + t + " : Calsarex.Domain.DomainBase"), source.Contains("public string Title { get; set; }"),
-                source.Contains("public decimal Price { get; set; }"), source.Contains("Author"));
+                source.Contains("public decimal Price { get; set; }"), source.Contains("Author"),
+                fromTable.Contains("public int " + t + "_PID {"), fromTable.Contains("public int? TypeID {"), fromTable.Contains("public string Photo {"), fromTable.Contains("public DateTime? CreateDate {"));
 
             ServiceFactory.ModelService.DeleteModel(model);
             string dropped = string.Join(",", db.IsExsitTable(t), db.IsExsitTable(t + "_Category"), ServiceFactory.ModelService.SingleOrDefault(category.ModelId) == null);
@@ -91,7 +94,7 @@ namespace Calsarex.Tests
             Assert.Matches("^“Select”为系统保留名称,表Calsarex_U_[0-9a-f]{8}中已存在列Title,是/否$", r[2]);
             Assert.Equal("CAST(Author AS  CHAR(250)),鲁迅", r[3]);
             Assert.Equal("False,False,True", r[4]);
-            Assert.Equal("True,True,True,False", r[5]);
+            Assert.Equal("True,True,True,False,True,True,True,False", r[5]);
             Assert.Equal("False,False,True", r[6]);
             Assert.Equal("1", r[7]);
             Assert.StartsWith("MySQL 10.", r[8]);

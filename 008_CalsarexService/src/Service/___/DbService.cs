@@ -260,7 +260,7 @@ namespace Calsarex.Service
                     case "nvarchar":
                     case "varchar":
                         if (fieldLength > 4000)
-                            sql = sql.FormatWith("`" + fieldName + "` longtext");
+                            sql = sql.FormatWith("`" + fieldName + "` text");
                         else
                             sql = sql.FormatWith("`" + fieldName + "` varchar(" + fieldLength.ToString() + ")");
                         break;
