@@ -49,7 +49,8 @@ namespace Calsarex.Tests
             string tables = string.Join(",", db.IsExsitTable(t), db.IsExsitTable(t + "_Bak"), db.IsExsitTable(t + "_Category"),
                 db.IsExsitColumn(t, "Title"), db.IsExsitColumn(t + "_Bak", t + "_PID"), db.IsExsitColumn(t + "_Bak", "Content"),
                 db.IsExsitColumn(t + "_Category", "CategoryName"), ServiceFactory.FieldService.GetListByModelId(model.ModelId).Count,
-                category.ModelName == model.ModelName + "[类别]");
+                category.ModelName == model.ModelName + "[类别]", string.Join(",", new[] { t, t + "_Bak", t + "_Category" }.Select(n =>
+                Calsarex.Repository.DbHelper.CurrentDb.ExecuteScalar<int>("SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA=DATABASE() AND TABLE_NAME=@0", n))));
 
             var fields = ServiceFactory.FieldService;
             int authorId = fields.AddField(NewField(model, "Author", FieldType.Text), model.ModelId);
@@ -89,7 +90,7 @@ namespace Calsarex.Tests
         public void AddModelAndFieldsChangeTheTables()
         {
             string[] r = ((string)SiteHost.Run(typeof(ModelServiceTests), "ModelsAndFields", "admin/model.aspx")).Split('|');
-            Assert.Equal("True,True,True,True,True,True,True,17,True", r[0]);
+            Assert.Equal("True,True,True,True,True,True,True,17,True,18,19,15", r[0]);
             Assert.Equal("True,True,nvarchar,2048,decimal", r[1]);
             Assert.Matches("^“Select”为系统保留名称,表Calsarex_U_[0-9a-f]{8}中已存在列Title,是/否$", r[2]);
             Assert.Equal("CAST(Author AS  CHAR(250)),鲁迅", r[3]);
