@@ -150,6 +150,8 @@ namespace Calsarex.Service
             if (num <= total)
             {
                 string text = "SELECT top 1 Sort FROM ( SELECT top {0} * FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) d Order By Sort".FormatWith(num, model.TableName);
+                if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
+                    text = "SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc LIMIT {0}) d Order By Sort LIMIT 1".FormatWith(num, model.TableName);
 
                 targetSortValue = DbHelper.CurrentDb.ExecuteScalar<object>(text, columnId, subjectId).ToLong();
 
@@ -683,7 +685,7 @@ namespace Calsarex.Service
                             {
                                 continue;
                             }
-                            listColumnValue.Add(field.FieldName, dr[field.FieldName].ToStr());                              
+                            listColumnValue.Add(field.FieldName, dr[field.FieldName]);                              
                     }
 
 
@@ -707,7 +709,7 @@ namespace Calsarex.Service
                         }
                         else
                         {
-                            string sqlInsert = ServiceFactory.DynamicFormService.GetInsertSql(columnId, toSubjectID, listColumnValue);
+                            string sqlInsert = ServiceFactory.DynamicFormService.GetInsertSql(toTypeID, toSubjectID, listColumnValue);
                             object[] args = listColumnValue.Select(p => p.Value).ToArray();
                             DbHelper.CurrentDb.Insert(model.TableName + "_PID", sqlInsert, args);
                         }

@@ -259,6 +259,9 @@ namespace Calsarex.Service
                         break;
                     case "nvarchar":
                     case "varchar":
+                        if (fieldLength > 4000)
+                            sql = sql.FormatWith("`" + fieldName + "` longtext");
+                        else
                         sql = sql.FormatWith("`" + fieldName + "` varchar(" + fieldLength.ToString() + ")");
                         break;
                     case "ntext":
@@ -521,7 +524,7 @@ namespace Calsarex.Service
                     if (CurrentDbType.CurDbType == EnumType.DbType.SqlServer)
                         value = "N'{0}'".FormatWith(columnValue.ToDateTime());
                     else if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
-                        value = "'{0}'".FormatWith(columnValue.ToDateTime());
+                        value = "'{0}'".FormatWith(columnValue.ToDateTime().ToString("yyyy-MM-dd HH:mm:ss"));
                     else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                         value = "to_date('{0}','YYYY-MM-DD HH24:MI:SS')".FormatWith(columnValue.ToDateTime());
                     break;
