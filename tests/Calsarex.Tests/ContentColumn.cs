@@ -41,9 +41,9 @@ namespace Calsarex.Tests
         }
 
         /// <summary>新增一条内容（管理员编辑页的方式：DynamicFormService 的 INSERT 语句）</summary>
-        public static int AddItem(int columnId, string title, long sort, params object[] more)
+        public static int AddItem(int columnId, long sort, params object[] more)
         {
-            var values = new Dictionary<string, object> { { "Title", title }, { "Sort", sort }, { "IsDel", false }, { "State", 0 },
+            var values = new Dictionary<string, object> { { "Sort", sort }, { "IsDel", false }, { "State", 0 },
                 { "CreateDate", DateTime.Now }, { "UpdateDate", DateTime.Now }, { "CreateUser", "admin" } };
             for (int i = 0; i < more.Length; i += 2) values[(string)more[i]] = more[i + 1];
             string sql = ServiceFactory.DynamicFormService.GetInsertSql(columnId, 0, values);
