@@ -61,7 +61,7 @@ namespace Calsarex.Tests
             return DbHelper.CurrentDb.ExecuteScalar<object>("SELECT {0} FROM {1} WHERE {1}_PID=@0".FormatWith(field, Table(columnId)), itemId).ToStr();
         }
 
-        private static void AddField(int columnId, string fieldName, string alias, FieldType type, string bindText)
+        public static void AddField(int columnId, string fieldName, string alias, FieldType type, string bindText)
         {
             Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(columnId);
             Field field = ModelFactory<Field>.Insten();
