@@ -19,7 +19,7 @@ namespace Calsarex.Service
         /// </summary>
         public string GetOptionText(int formId, string value)
         {
-            return GetOptionText(formId, value, -99999);
+            return GetOptionText(formId, value, 0);
         }
 
         /// <summary>
