@@ -3,6 +3,8 @@
 set -euo pipefail
 ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 RUN="$ROOT/.run"
+# the code joins paths with "\\" and names files in any case, as on Windows: Mono maps them
+export MONO_IOMAP=all
 mkdir -p "$RUN"
 
 install_packages() {

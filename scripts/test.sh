@@ -17,6 +17,7 @@ sed -i "s/Port=[0-9]*;/Port=$DBPORT;/" "$TESTBIN/Calsarex.Tests.dll.config"
 export CALSAREX_SITE="$RUN/site-test" CALSAREX_URL="http://127.0.0.1:$WEBPORT"
 site_layout "$CALSAREX_SITE" "$DBPORT"
 sed -i "s|<Port>[0-9]*</Port>|<Port>$CALSAREX_SMTP_PORT</Port>|" "$CALSAREX_SITE/admin/Config/EmailConfig.config"
+sed -i "s|<FtpAddress>.*</FtpAddress>|<FtpAddress>127.0.0.1:$CALSAREX_FTP_PORT</FtpAddress>|; s|<FtpUserName>.*</FtpUserName>|<FtpUserName>calsarex</FtpUserName>|; s|<FtpPassword>.*</FtpPassword>|<FtpPassword>calsarex</FtpPassword>|" "$CALSAREX_SITE/admin/Config/UploadConfig.config"
 cp "$TESTBIN/Calsarex.Tests.dll" "$CALSAREX_SITE/bin/"
 site_start "$CALSAREX_SITE" "$WEBPORT" $((WEBPORT + 1000))
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

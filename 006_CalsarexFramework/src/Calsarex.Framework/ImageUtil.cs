@@ -51,7 +51,7 @@ namespace Calsarex.Framework
         /// </summary>
         public void MakeThumbnail(string srcPath, string thumbPath, int width, int height)
         {
-            using (Image src = Image.FromFile(srcPath))
+            using (Image src = Image.FromFile(Local(srcPath)))
             {
                 double scale = Math.Min((double)width / src.Width, (double)height / src.Height);
                 int w = Math.Max(1, (int)(src.Width * scale)), h = Math.Max(1, (int)(src.Height * scale));
@@ -62,7 +62,7 @@ namespace Calsarex.Framework
                         g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                         g.DrawImage(src, 0, 0, w, h);
                     }
-                    bmp.Save(thumbPath, src.RawFormat.Guid == ImageFormat.MemoryBmp.Guid ? ImageFormat.Jpeg : src.RawFormat);
+                    bmp.Save(Local(thumbPath), src.RawFormat.Guid == ImageFormat.MemoryBmp.Guid ? ImageFormat.Jpeg : src.RawFormat);
                 }
             }
         }
@@ -74,7 +74,7 @@ namespace Calsarex.Framework
         /// <param name="transparency">不透明度 0-255</param>
         public void MakeTextMark(string srcPath, string destPath, string text, FontFamily font, Color color, WatermarkPosition pos, object proportion, int transparency)
         {
-            using (Image src = Image.FromFile(srcPath))
+            using (Image src = Image.FromFile(Local(srcPath)))
             using (var bmp = new Bitmap(src))
             {
                 using (Graphics g = Graphics.FromImage(bmp))
@@ -85,7 +85,7 @@ namespace Calsarex.Framework
                     Point p = Locate(bmp.Size, Size.Ceiling(size), pos);
                     g.DrawString(text, f, brush, p.X, p.Y);
                 }
-                bmp.Save(destPath, src.RawFormat);
+                bmp.Save(Local(destPath), src.RawFormat);
             }
         }
 
@@ -96,8 +96,8 @@ namespace Calsarex.Framework
         /// <param name="proportion">为真时水印图宽度不超过图片宽度的 1/4</param>
         public bool MakeImageWatermark(string srcPath, string destPath, string markImagePath, string tempPath, WatermarkPosition pos, int transparency, object proportion)
         {
-            using (Image src = Image.FromFile(srcPath))
-            using (Image mark = Image.FromFile(markImagePath))
+            using (Image src = Image.FromFile(Local(srcPath)))
+            using (Image mark = Image.FromFile(Local(markImagePath)))
             using (var bmp = new Bitmap(src))
             {
                 Size size = mark.Size;
@@ -112,7 +112,7 @@ namespace Calsarex.Framework
                     Point p = Locate(bmp.Size, size, pos);
                     g.DrawImage(mark, new Rectangle(p, size), 0, 0, mark.Width, mark.Height, GraphicsUnit.Pixel, attr);
                 }
-                bmp.Save(tempPath, src.RawFormat);
+                bmp.Save(Local(tempPath), src.RawFormat);
             }
             File.Copy(tempPath, destPath, true);
             return true;
@@ -141,6 +141,14 @@ namespace Calsarex.Framework
             path = path ?? "";
             int i = path.LastIndexOfAny(new[] { '/', '\\' }) + 1;
             return path.Insert(i, prefix);
+        }
+
+        /// <summary>
+        /// 调用方按 Windows 用 \ 拼接路径；GDI+ 自己打开文件，按本机分隔符给它
+        /// </summary>
+        private static string Local(string path)
+        {
+            return path.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         private static int Alpha(int transparency)

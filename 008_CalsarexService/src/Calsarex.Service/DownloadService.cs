@@ -38,7 +38,7 @@ namespace Calsarex.Service
                     }
 
                     string sql = "UPDATE " + download.TableName + " SET " + download.DownloadsField +
-                                          " = ISNULL(" + download.DownloadsField + ", 0) + 1 " +
+                                          " = " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "IFNULL(" : "ISNULL(") + download.DownloadsField + ", 0) + 1 " +
                                           "WHERE 1=1 " + itemSql + " ";
 
                     DbHelper.CurrentDb.ExecuteScalar<int>(sql);

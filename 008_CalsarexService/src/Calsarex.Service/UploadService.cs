@@ -63,7 +63,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public List<string> GetPathListByRealName(string realName)
         {
-            var model = ServiceFactory.UploadService.Query<string>("Select Path from Calsarex_Ext_Upload WHERE Name like '%'+@0+'%' ", realName);
+            var model = ServiceFactory.UploadService.Query<string>("Select Path from Calsarex_Ext_Upload WHERE Name like " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%') " : "'%'+@0+'%' "), realName);
             return model.ToList();
         }
     }

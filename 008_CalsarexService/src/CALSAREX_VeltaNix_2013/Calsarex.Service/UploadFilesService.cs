@@ -127,7 +127,7 @@ namespace Calsarex.Service
             //读取当前目录和所有子目录下的文件
             repeaterDirector(out ListFiles, path, searchKeyWord);
 
-            var uploads = ServiceFactory.UploadService.Query<Upload>("WHERE name like '%'+@0+'%'", searchKeyWord);
+            var uploads = ServiceFactory.UploadService.Query<Upload>(CurrentDbType.CurDbType == EnumType.DbType.MySql ? "WHERE name like CONCAT('%',@0,'%')" : "WHERE name like '%'+@0+'%'", searchKeyWord);
 
             foreach (var item in uploads)
             {
@@ -900,7 +900,7 @@ namespace Calsarex.Service
                     //缩略图生成地址
                     string thPath = savePath + @"\" + reFilename;
                     //判断宽度大小 大于宽度进行缩放处理
-                    Image image = Image.FromFile(imgPath);
+                    Image image = Image.FromFile(imgPath.Replace('\\', Path.DirectorySeparatorChar));
                     if (image.Width > w && image.Height>h)
                     {
                         Calsarex.Framework.ImageUtil.Instance.MakeThumbnail(imgPath, thPath, w, h);
@@ -944,7 +944,7 @@ namespace Calsarex.Service
                     //缩略图生成地址
                     string thPath = savePath + @"\" + reFilename;
                     //判断宽度大小 大于宽度进行缩放处理
-                    Image image = Image.FromFile(imgPath);
+                    Image image = Image.FromFile(imgPath.Replace('\\', Path.DirectorySeparatorChar));
                     if (image.Width > w && image.Height > h)
                     {
                         Calsarex.Framework.ImageUtil.Instance.MakeThumbnail(imgPath, thPath, w, h);
@@ -971,7 +971,7 @@ namespace Calsarex.Service
             string filePath = savePath + saveFileName;
             string waterPath = savePath + "w_" + saveFileName;
 
-            if (!savePath.Contains(":\\"))
+            if (!savePath.Contains(":\\") && !savePath.StartsWith(HttpRuntime.AppDomainAppPath))
             {
                 filePath = System.Web.HttpContext.Current.Server.MapPath(filePath);
                 waterPath = System.Web.HttpContext.Current.Server.MapPath(waterPath);

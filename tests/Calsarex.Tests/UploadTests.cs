@@ -1,0 +1,183 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
+using Calsarex.Domain;
+using Calsarex.Repository;
+using Calsarex.Service;
+using Xunit;
+
+namespace Calsarex.Tests
+{
+    public class UploadTests
+    {
+        /// <summary>a POST whose body carries files as multipart/form-data</summary>
+        private class PostRequest : SimpleWorkerRequest
+        {
+            private readonly byte[] body;
+
+            public PostRequest(byte[] body) : base("upload.aspx", "", new StringWriter())
+            {
+                this.body = body;
+            }
+
+            public override string GetHttpVerbName() { return "POST"; }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderContentType ? "multipart/form-data; boundary=b0"
+                    : index == HeaderContentLength ? body.Length.ToString() : base.GetKnownRequestHeader(index);
+            }
+
+            public override byte[] GetPreloadedEntityBody() { return body; }
+
+            public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+        }
+
+        /// <summary>in the site's domain: the current request becomes a POST of these files (name, bytes, name, bytes...)</summary>
+        internal static HttpFileCollection Post(params object[] nameAndBytes)
+        {
+            var body = new MemoryStream();
+            Action<string> write = s => { byte[] b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); };
+            for (int i = 0; i < nameAndBytes.Length; i += 2)
+            {
+                write("--b0\r\nContent-Disposition: form-data; name=\"f" + i + "\"; filename=\"" + nameAndBytes[i] + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                var bytes = (byte[])nameAndBytes[i + 1];
+                body.Write(bytes, 0, bytes.Length);
+                write("\r\n");
+            }
+            write("--b0--\r\n");
+            HttpContext.Current = new HttpContext(new PostRequest(body.ToArray()));
+            return HttpContext.Current.Request.Files;
+        }
+
+        private static byte[] Png(int width, int height)
+        {
+            using (var bmp = new Bitmap(width, height))
+            using (var m = new MemoryStream())
+            {
+                using (Graphics g = Graphics.FromImage(bmp)) g.Clear(Color.Navy);
+                bmp.Save(m, ImageFormat.Png);
+                return m.ToArray();
+            }
+        }
+
+        private static string Error(Action action)
+        {
+            try { action(); return null; }
+            catch (Exception e) { return e.Message; }
+        }
+
+        public static string[] UploadFileAndImage()
+        {
+            string root = HttpContext.Current.Server.MapPath("~/uploadfiles/");
+            HttpFileCollection files = Post("a.txt", Encoding.UTF8.GetBytes("hello"), "a.exe", new byte[1], "p.png", Png(300, 200));
+            var service = ServiceFactory.UploadFilesService;
+            var form = new Form { Width = 100, Height = 50 };
+            ServiceFactory.FormService.Insert(form);
+
+            string file = service.UploadFileBeDateDir(files[0], root, "");
+            string thumb = service.UploadImageBeDateDir(files[2], root, "", form.FormId, false);
+            string image = thumb.Replace("th_", "");
+            string day = image.Substring(0, image.LastIndexOf('/') + 1);
+            service.Watermark(root + day, image.Substring(day.Length), "");
+            int marked;
+            using (var bmp = new Bitmap(root + image))
+                marked = Enumerable.Range(150, 150).SelectMany(x => Enumerable.Range(150, 50).Select(y => bmp.GetPixel(x, y))).Count(c => c.ToArgb() != Color.Navy.ToArgb());
+            string size;
+            using (var th = Image.FromFile(root + thumb)) size = th.Width + "x" + th.Height;
+
+            return new[]
+            {
+                file, File.ReadAllText(root + file), thumb, size, (marked > 0).ToString(),
+                Error(() => service.UploadFileBeDateDir(files[1], root, "")),
+                Error(() => service.UploadImageBeDateDir(files[0], root, "", false)),
+                Error(() => new DeskUploadFilesService().UploadImage(files[2], root, 0)),
+                Error(() => new DeskUploadFilesService().UploadImage(files[0], root, 10))
+            };
+        }
+
+        [Fact]
+        public void UploadsFileAndImageIntoDateFoldersWithChecksThumbnailAndWatermark()
+        {
+            var r = (string[])SiteHost.Run(typeof(UploadTests), "UploadFileAndImage", "upload.aspx");
+            string day = DateTime.Now.ToString("yyyy/MM/dd/");
+            Assert.Matches("^" + day + @"\d{17}\.txt$", r[0]);
+            Assert.Equal("hello", r[1]);
+            Assert.Matches("^" + day + @"th_\d{17}\.png$", r[2]);
+            Assert.Equal("75x50", r[3]);
+            Assert.Equal("True", r[4]);
+            Assert.Equal("后缀名为exe的文件不被支持", r[5]);
+            Assert.Equal("后缀名为txt的文件不被支持", r[6]);
+            Assert.Equal("ImgMaxErr", r[7]);
+            Assert.Equal("ImgTypeErr", r[8]);
+        }
+
+        public static string[] FtpUpload()
+        {
+            string day = DateTime.Now.ToString("yyyy/MM/dd/");
+            new FtpHelper("one.txt", new MemoryStream(Encoding.UTF8.GetBytes("1")), day).Upload();
+            new FtpHelper(@"c:\x\two.txt", new MemoryStream(Encoding.UTF8.GetBytes("2")), day).Upload();
+            string dir = Path.Combine(Environment.GetEnvironmentVariable("CALSAREX_FTP_DIR"), "uploadfiles/" + day);
+            return new[] { File.ReadAllText(dir + "one.txt"), File.ReadAllText(dir + "two.txt") };
+        }
+
+        [Fact]
+        public void FtpModePutsFilesOnTheFtpServerInTheirDateFolder()
+        {
+            Assert.Equal(new[] { "1", "2" }, (string[])SiteHost.Run(typeof(UploadTests), "FtpUpload", "upload.aspx"));
+        }
+
+        public static string[] FileManager()
+        {
+            string root = HttpContext.Current.Server.MapPath("~/uploadfiles/");
+            string folder = root + "fm" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var service = ServiceFactory.UploadFilesService;
+            service.CreateDirectory(folder);
+            string again = Error(() => service.CreateDirectory(folder));
+            string saved = service.UploadFile(Post("原名.txt", new byte[] { 65 })[0], folder);
+            string realName = saved.Substring(saved.LastIndexOfAny(new[] { '/', '\\' }) + 1);
+            ServiceFactory.UploadService.Insert(new Upload { Name = "原名.txt", RealName = realName, Path = saved.Replace(root, ""), CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
+
+            var list = service.GetFolderAndFile(root, root).Rows.Cast<System.Data.DataRow>().Where(d => (string)d["Name"] == Path.GetFileName(folder)).Select(d => (string)d["Type"]);
+            var inside = service.GetFolderAndFile(root, folder).Rows.Cast<System.Data.DataRow>().Select(d => d["Name"] + "|" + d["RealName"] + "|" + d["Type"]);
+            var found = service.GetFileByPath(root, folder, "原名").Rows.Cast<System.Data.DataRow>().Select(d => (string)d["RealName"]);
+            bool renamedFile = FileSystemHelper.RenameFile(saved, folder + "/b.txt");
+            bool renamedFolder = FileSystemHelper.RenameFolder(folder, folder + "x");
+            service.Delete(folder + "x/b.txt");
+            service.Delete(folder + "x");
+            return new[] { again, realName, string.Join(",", list), string.Join(",", inside), string.Join(",", found), renamedFile + "," + renamedFolder, Directory.Exists(folder + "x").ToString() };
+        }
+
+        [Fact]
+        public void FileManagerCreatesBrowsesSearchesRenamesAndDeletes()
+        {
+            var r = (string[])SiteHost.Run(typeof(UploadTests), "FileManager", "upload.aspx");
+            Assert.EndsWith("已存在", r[0]);
+            Assert.Equal("Folder", r[2]);
+            Assert.Equal("原名.txt|" + r[1] + "|File", r[3]);
+            Assert.Equal(r[1], r[4]);
+            Assert.Equal("True,True", r[5]);
+            Assert.Equal("False", r[6]);
+        }
+
+        [Fact]
+        public void DownloadCountsUpInTheItemsField()
+        {
+            var db = DbHelper.CurrentDb;
+            db.Execute("CREATE TABLE IF NOT EXISTS Calsarex_U_DlTest (Calsarex_U_DlTest_PID INT AUTO_INCREMENT PRIMARY KEY, TypeId INT, IsDel BIT NOT NULL DEFAULT 0, Hits INT NULL)");
+            int item = Convert.ToInt32(db.Insert("Calsarex_U_DlTest_PID", "INSERT INTO Calsarex_U_DlTest (TypeId) VALUES (7)"));
+            string guid = Guid.NewGuid().ToString();
+            new DownloadService().Insert(new Download { Guid = guid, TableName = "Calsarex_U_DlTest", DownloadsField = "Hits", ColumnId = 7, ItemId = item, CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
+
+            var service = new DownloadService();
+            Assert.True(service.SetDownloadsAndDelete(service.GetDownloadByGuId(guid)));
+            Assert.True(service.SetDownloadsAndDelete(service.GetDownloadByGuId(guid)));
+            Assert.Equal(2, db.ExecuteScalar<int>("SELECT Hits FROM Calsarex_U_DlTest WHERE Calsarex_U_DlTest_PID=@0", item));
+        }
+    }
+}
