@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using Calsarex.Domain;
+using Calsarex.Framework;
+using Calsarex.Repository;
+using Calsarex.Service;
+using Xunit;
+
+namespace Calsarex.Tests
+{
+    public class MemberEmailTests
+    {
+        private static int Member(string name, string email, int type)
+        {
+            return Convert.ToInt32(DbHelper.CurrentDb.Insert("Calsarex_Mem_Member_PID",
+                "INSERT INTO Calsarex_Mem_Member (LoginName, Password, Email, MemberType, State) VALUES (@0, @1, @2, @3, 0)",
+                name, TripleDESUtil.Encrypt("pw-" + name), email, type));
+        }
+
+        private static string State(SendEmailRecord r)
+        {
+            r = new SendEmailRecordService().SingleOrDefault(r.RecordId);
+            return string.Join("|", r.SendState, r.Category, r.SuccessMemberIds, r.SuccessEmail, r.FailMemberIds, r.FailEmail);
+        }
+
+        public static string[] SendAndResend(string tag)
+        {
+            int type = new Random().Next(1000, 1000000);
+            int id1 = Member("a" + tag, "a-" + tag + "@test.local", type), id2 = Member("b" + tag, "b-" + tag + "@test.local", type);
+            var field = new Field { FieldName = "LoginName", FieldType = (int)FieldType.Text, CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
+            ServiceFactory.FieldService.Insert(field);
+            ServiceFactory.FormService.Insert(new Form { ColumnId = 1, FieldId = field.FieldId, CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
+            var records = new SendEmailRecordService();
+            int ok, fail;
+
+            // 延迟群发：发给会员组的全部会员
+            var later = new SendEmailRecord { Title = "later", Content = "{LoginName}/{Password}", Category = 1, MemberGroupId = type, SendState = 3, CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
+            records.Insert(later);
+            records.ResendEamil(later.RecordId, out ok, out fail);
+            string laterState = ok + "," + fail + "|" + State(later);
+
+            // 重发失败的：一个地址无效
+            var failed = new SendEmailRecord { Title = "t", Content = "c", Category = 0, SendState = 0, FailMemberIds = id1 + "," + id2, FailEmail = "a-" + tag + "@test.local;not-an-address;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
+            records.Insert(failed);
+            records.ResendFailEamil(failed.RecordId, "again", "hi {LoginName}", out ok, out fail);
+            string failedState = ok + "," + fail + "|" + State(failed);
+
+            // 邮件表发送的全部重发
+            var list = new SendEmailRecord { Title = "t", Content = "c", Category = 2, SendState = 2, SuccessEmail = "c-" + tag + "@test.local;", FailEmail = "d-" + tag + "@test.local;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
+            records.Insert(list);
+            records.ResendAllEamil(list.RecordId, "all", "plain", out ok, out fail);
+            string listState = ok + "," + fail + "|" + State(list);
+
+            return new[]
+            {
+                ServiceFactory.MemberService.MemberAuthentication(id1), ServiceFactory.MemberService.MemberRetakePassword(id2),
+                laterState, failedState, listState, id1 + "," + id2
+            };
+        }
+
+        [Fact]
+        public void MemberMailIsFilledFromTheMemberAndSentResentAndRecorded()
+        {
+            string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+            var r = (string[])SiteHost.Run(typeof(MemberEmailTests), "SendAndResend", "member.aspx", tag);
+            string id1 = r[5].Split(',')[0], id2 = r[5].Split(',')[1];
+
+            Assert.StartsWith("a" + tag + "，您好！请点击链接完成会员验证：<a href=\"", r[0]);
+            Assert.Contains("member/Success.aspx?userid=" + id1 + "&loginname=a" + tag + "\">", r[0]);
+            Assert.Equal("b" + tag + "，您好！您的密码是：pw-b" + tag, r[1]);
+            Assert.Equal("2,0|1|1|" + r[5] + "|a-" + tag + "@test.local;b-" + tag + "@test.local;||", r[2]);
+            Assert.Equal("1,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;", r[3]);
+            Assert.Equal("2,0|1|2||c-" + tag + "@test.local;d-" + tag + "@test.local;||", r[4]);
+
+            var mails = Directory.GetFiles(Environment.GetEnvironmentVariable("CALSAREX_MAIL_DIR"), "*.eml")
+                .Select(File.ReadAllText).Where(m => m.Contains(tag + "@test.local")).ToList();
+            Assert.Equal(5, mails.Count);
+            Assert.Single(mails, m => m.Contains("X-Envelope-To: <a-" + tag) && m.Contains("Subject: later") && m.Contains("a" + tag + "/pw-a" + tag));
+            Assert.Single(mails, m => m.Contains("X-Envelope-To: <a-" + tag) && m.Contains("Subject: again") && m.Contains("hi a" + tag));
+        }
+    }
+}
