@@ -3,7 +3,7 @@
 set -euo pipefail
 ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 RUN="$ROOT/.run"
-# the code joins paths with "\\" and names files in any case, as on Windows: Mono maps them
+# the code joins paths with "\" as on Windows: Mono maps them to "/"
 export MONO_IOMAP=all
 mkdir -p "$RUN"
 

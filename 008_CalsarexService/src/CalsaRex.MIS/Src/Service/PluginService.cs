@@ -108,7 +108,7 @@ namespace Calsarex.Service
                                     //6.模块处理解压 1、解压文件到对应的安装目录中                        
                                     //建立目录
                                     FileSystemHelper.CreateFolder(Folder);
-                                    MoveFile(strSaveFolder, Folder, "module.config");
+                                    MoveFile(strSaveFolder, Folder, "Module.config");
                                     MoveFile(strSaveFolder, Folder, "menu.config");
                                     MoveFile(strSaveFolder, Folder, "readme.txt");
                                     MoveFile(strSaveFolder, Folder, "modulesql.sql");
@@ -261,7 +261,7 @@ namespace Calsarex.Service
                                     //6.模块处理解压 1、解压文件到对应的安装目录中                        
                                     //建立目录
                                     FileSystemHelper.CreateFolder(strPluginFolder);
-                                    MoveFile(FolderPath, strPluginFolder, "module.config");
+                                    MoveFile(FolderPath, strPluginFolder, "Module.config");
                                     MoveFile(FolderPath, strPluginFolder, "menu.config");
                                     MoveFile(FolderPath, strPluginFolder, "readme.txt");
                                     MoveFile(FolderPath, strPluginFolder, "modulesql.sql");

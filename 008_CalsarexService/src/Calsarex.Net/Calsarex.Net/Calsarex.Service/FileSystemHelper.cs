@@ -449,8 +449,7 @@ namespace Calsarex.Service
                
                 for (int i = 0; i < strFiles.Length; i++)
                 {
-                    string strFileName = strFiles[i].Substring(strFiles[i].LastIndexOf("\\") + 1,
-                         strFiles[i].Length - strFiles[i].LastIndexOf("\\") - 1);
+                    string strFileName = Path.GetFileName(strFiles[i]);
                     File.Copy(strFiles[i], strToPath + "\\" + strFolderName + "\\" + strFileName, true);
 
                     
@@ -463,9 +462,9 @@ namespace Calsarex.Service
              
                 for (int i = 0; i < subdirs.Length; i++)
                 {
-                    if (subdirs[i].ToString().ToLower()!=".svn")
+                    if (subdirs[i].Name.ToLower()!=".svn")
                     {
-                        string sourcePath = strFromPath + "\\" + subdirs[i].ToString();
+                        string sourcePath = strFromPath + "\\" + subdirs[i].Name;
                         CopyFolder(sourcePath, strToPath + "\\" + strFolderName);
                     }
                 }
