@@ -119,17 +119,30 @@ namespace Calsarex.Tests
 
         public static string[] FtpUpload()
         {
-            string day = DateTime.Now.ToString("yyyy/MM/dd/");
-            new FtpHelper("one.txt", new MemoryStream(Encoding.UTF8.GetBytes("1")), day).Upload();
-            new FtpHelper(@"c:\x\two.txt", new MemoryStream(Encoding.UTF8.GetBytes("2")), day).Upload();
-            string dir = Path.Combine(Environment.GetEnvironmentVariable("CALSAREX_FTP_DIR"), "uploadfiles/" + day);
-            return new[] { File.ReadAllText(dir + "one.txt"), File.ReadAllText(dir + "two.txt") };
+            string config = HttpContext.Current.Server.MapPath("~/admin/Config/UploadConfig.config"), text = File.ReadAllText(config);
+            File.WriteAllText(config, text.Replace("<UpLoadType>0</UpLoadType>", "<UpLoadType>1</UpLoadType>"));
+            try
+            {
+                string root = HttpContext.Current.Server.MapPath("~/uploadfiles/");
+                HttpFileCollection files = Post("a.txt", Encoding.UTF8.GetBytes("1"), "p.png", Png(20, 10));
+                string image = ServiceFactory.UploadFilesService.UploadImageBeDateDir(files[1], root, "", false);
+                string file = ServiceFactory.UploadFilesService.UploadFile(files[0], root + "fm");
+                string ftp = Path.Combine(Environment.GetEnvironmentVariable("CALSAREX_FTP_DIR"), "uploadfiles/");
+                return new[] { image, File.Exists(ftp + image) + "," + File.Exists(root + image), File.ReadAllText(ftp + "fm/" + file) };
+            }
+            finally
+            {
+                File.WriteAllText(config, text);
+            }
         }
 
         [Fact]
-        public void FtpModePutsFilesOnTheFtpServerInTheirDateFolder()
+        public void FtpModePutsFilesOnTheFtpServer()
         {
-            Assert.Equal(new[] { "1", "2" }, (string[])SiteHost.Run(typeof(UploadTests), "FtpUpload", "upload.aspx"));
+            var r = (string[])SiteHost.Run(typeof(UploadTests), "FtpUpload", "upload.aspx");
+            Assert.Matches("^" + DateTime.Now.ToString("yyyy/MM/dd/") + @"\d{17}\.png$", r[0]);
+            Assert.Equal("True,False", r[1]);
+            Assert.Equal("1", r[2]);
         }
 
         public static string[] FileManager()
