@@ -72,33 +72,43 @@ namespace Calsarex.Tests
             catch (Exception e) { return e.Message; }
         }
 
+        private static bool Marked(string path)
+        {
+            using (var bmp = new Bitmap(File.OpenRead(path)))
+                return Enumerable.Range(150, 150).SelectMany(x => Enumerable.Range(150, 50).Select(y => bmp.GetPixel(x, y))).Any(c => c.ToArgb() != Color.Navy.ToArgb());
+        }
+
         public static string[] UploadFileAndImage()
         {
             string root = HttpContext.Current.Server.MapPath("~/uploadfiles/");
-            HttpFileCollection files = Post("a.txt", Encoding.UTF8.GetBytes("hello"), "a.exe", new byte[1], "p.png", Png(300, 200));
-            var service = ServiceFactory.UploadFilesService;
-            var form = new Form { Width = 100, Height = 50 };
-            ServiceFactory.FormService.Insert(form);
-
-            string file = service.UploadFileBeDateDir(files[0], root, "");
-            string thumb = service.UploadImageBeDateDir(files[2], root, "", form.FormId, false);
-            string image = thumb.Replace("th_", "");
-            string day = image.Substring(0, image.LastIndexOf('/') + 1);
-            service.Watermark(root + day, image.Substring(day.Length), "");
-            int marked;
-            using (var bmp = new Bitmap(root + image))
-                marked = Enumerable.Range(150, 150).SelectMany(x => Enumerable.Range(150, 50).Select(y => bmp.GetPixel(x, y))).Count(c => c.ToArgb() != Color.Navy.ToArgb());
-            string size;
-            using (var th = Image.FromFile(root + thumb)) size = th.Width + "x" + th.Height;
-
-            return new[]
+            string config = HttpContext.Current.Server.MapPath("~/admin/Config/PictureConfig.config"), text = File.ReadAllText(config);
+            File.WriteAllText(config, text.Replace("<IsAutoMakeWatermark>false<", "<IsAutoMakeWatermark>true<"));
+            try
             {
-                file, File.ReadAllText(root + file), thumb, size, (marked > 0).ToString(),
-                Error(() => service.UploadFileBeDateDir(files[1], root, "")),
-                Error(() => service.UploadImageBeDateDir(files[0], root, "", false)),
-                Error(() => new DeskUploadFilesService().UploadImage(files[2], root, 0)),
-                Error(() => new DeskUploadFilesService().UploadImage(files[0], root, 10))
-            };
+                HttpFileCollection files = Post("a.txt", Encoding.UTF8.GetBytes("hello"), "a.exe", new byte[1], "p.png", Png(300, 200));
+                var service = ServiceFactory.UploadFilesService;
+                var form = new Form { Width = 100, Height = 50 };
+                ServiceFactory.FormService.Insert(form);
+
+                string file = service.UploadFileBeDateDir(files[0], root, "");
+                string thumb = service.UploadImageBeDateDir(files[2], root, "", form.FormId, true);
+                string size;
+                using (var th = Image.FromFile(root + thumb)) size = th.Width + "x" + th.Height;
+                string image = service.UploadImage(files[2], root, "", new FormUpload { IsWaterMark = true });
+
+                return new[]
+                {
+                    file, File.ReadAllText(root + file), thumb, size, Marked(root + thumb.Replace("th_", "")) + "," + Marked(image),
+                    Error(() => service.UploadFileBeDateDir(files[1], root, "")),
+                    Error(() => service.UploadImageBeDateDir(files[0], root, "", false)),
+                    Error(() => new DeskUploadFilesService().UploadImage(files[2], root, 0)),
+                    Error(() => new DeskUploadFilesService().UploadImage(files[0], root, 10))
+                };
+            }
+            finally
+            {
+                File.WriteAllText(config, text);
+            }
         }
 
         [Fact]
@@ -108,9 +118,9 @@ namespace Calsarex.Tests
             string day = DateTime.Now.ToString("yyyy/MM/dd/");
             Assert.Matches("^" + day + @"\d{17}\.txt$", r[0]);
             Assert.Equal("hello", r[1]);
-            Assert.Matches("^" + day + @"th_\d{17}\.png$", r[2]);
+            Assert.Matches("^" + day + @"th_w_\d{17}\.png$", r[2]);
             Assert.Equal("75x50", r[3]);
-            Assert.Equal("True", r[4]);
+            Assert.Equal("True,True", r[4]);
             Assert.Equal("后缀名为exe的文件不被支持", r[5]);
             Assert.Equal("后缀名为txt的文件不被支持", r[6]);
             Assert.Equal("ImgMaxErr", r[7]);
