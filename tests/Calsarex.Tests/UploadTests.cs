@@ -169,11 +169,15 @@ namespace Calsarex.Tests
             var list = service.GetFolderAndFile(root, root).Rows.Cast<System.Data.DataRow>().Where(d => (string)d["Name"] == Path.GetFileName(folder)).Select(d => (string)d["Type"]);
             var inside = service.GetFolderAndFile(root, folder).Rows.Cast<System.Data.DataRow>().Select(d => d["Name"] + "|" + d["RealName"] + "|" + d["Type"]);
             var found = service.GetFileByPath(root, folder, "原名").Rows.Cast<System.Data.DataRow>().Select(d => (string)d["RealName"]);
+            var infos = FileSystemHelper.GetDirectoryInfos(root, (FsoMethod)0, "", "", Path.GetFileName(folder), "").Rows.Cast<System.Data.DataRow>().Select(d => d["name"] + "|" + d["type"] + "|" + d["size"]);
+            int total;
+            var uploads = ServiceFactory.UploadService;
+            string named = uploads.GetFileName("x/" + realName) + "|" + string.Join(",", uploads.GetPathListByRealName("原名")) + "|" + uploads.Page(out total, 1, 10, "RealName='" + realName + "'", "FileId").Single().Name + total;
             bool renamedFile = FileSystemHelper.RenameFile(saved, folder + "/b.txt");
             bool renamedFolder = FileSystemHelper.RenameFolder(folder, folder + "x");
             service.Delete(folder + "x/b.txt");
             service.Delete(folder + "x");
-            return new[] { again, realName, string.Join(",", list), string.Join(",", inside), string.Join(",", found), renamedFile + "," + renamedFolder, Directory.Exists(folder + "x").ToString() };
+            return new[] { again, realName, string.Join(",", list), string.Join(",", inside), string.Join(",", found), renamedFile + "," + renamedFolder, Directory.Exists(folder + "x").ToString(), named, saved.Replace(root, ""), string.Join(",", infos) };
         }
 
         [Fact]
@@ -186,6 +190,8 @@ namespace Calsarex.Tests
             Assert.Equal(r[1], r[4]);
             Assert.Equal("True,True", r[5]);
             Assert.Equal("False", r[6]);
+            Assert.Equal("原名.txt|" + r[8] + "|原名.txt1", r[7]);
+            Assert.Equal(r[8].Substring(0, r[8].IndexOfAny(new[] { '/', '\\' })) + "|1|1", r[9]);
         }
 
         [Fact]
