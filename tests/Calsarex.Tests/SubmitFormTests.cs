@@ -118,7 +118,7 @@ namespace Calsarex.Tests
         [Fact]
         public void FormCodeIsMadeAndAPostedFormIsCheckedFilteredUploadedAndSaved()
         {
-            Assert.Equal("True True True True False标题 True 你是**&lt;b&gt; 0,True,2 hello True True",
+            Assert.Equal("True True True True False标题 True 你是&lt;b&gt; 0,True,2 hello True True",
                 SiteHost.Run(typeof(SubmitFormTests), "CodeAndPost", "submit.aspx", "OpsForm" + Guid.NewGuid().ToString("N").Substring(0, 6)));
         }
 

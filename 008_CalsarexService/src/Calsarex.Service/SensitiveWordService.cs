@@ -72,7 +72,7 @@ namespace Calsarex.Service
                     fastLength[(int)x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
                     endCheck[(int)x[x.Length - 1]] = true;
                     hash.Add(x.ToLower());
-                    ReplaceWord.Add(new string('*', x.Length));
+                    ReplaceWord.Add(sw[secount]);
                 }
                 secount++;
             }
