@@ -78,7 +78,7 @@ namespace Calsarex.Tests
             File.Delete(file);
             string entity = string.Join(",", source.Contains("public class " + t + " : Calsarex.Domain.DomainBase"), source.Contains("public string Title { get; set; }"),
                 source.Contains("public decimal Price { get; set; }"), source.Contains("Author"),
-                fromTable.Contains("public int " + t + "_PID {"), fromTable.Contains("public int? TypeID {"), fromTable.Contains("public string Photo {"), fromTable.Contains("public DateTime? CreateDate {"));
+                fromTable.Contains("public int " + t + "_PID {"), fromTable.Contains("public int? TypeID {"), fromTable.Contains("public string Title {"), fromTable.Contains("public DateTime? CreateDate {"));
 
             ServiceFactory.ModelService.DeleteModel(model);
             string dropped = string.Join(",", db.IsExsitTable(t), db.IsExsitTable(t + "_Category"), ServiceFactory.ModelService.SingleOrDefault(category.ModelId) == null);

@@ -426,19 +426,19 @@ namespace Calsarex.Service
 
         public static void CopyFolder(string strFromPath, string strToPath)
         {
-            strFromPath = strFromPath.Replace('/', Path.DirectorySeparatorChar);
-            strToPath = strToPath.Replace('/', Path.DirectorySeparatorChar);
+            strFromPath = strFromPath.Replace("/", "\\");
+            strToPath = strToPath.Replace("/", "\\");
             if (Directory.Exists(strFromPath))
             {
 
                 //取得要拷贝的文件夹名
-                string strFolderName = strFromPath.Substring(strFromPath.LastIndexOf(Path.DirectorySeparatorChar) + 1, strFromPath.Length - strFromPath.LastIndexOf(Path.DirectorySeparatorChar) - 1);
+                string strFolderName = strFromPath.Substring(strFromPath.LastIndexOf("\\") + 1, strFromPath.Length - strFromPath.LastIndexOf("\\") - 1);
 
                 //如果目标中不存在拷贝的文件夹名
-                if (!Directory.Exists(strToPath + Path.DirectorySeparatorChar + strFolderName))
+                if (!Directory.Exists(strToPath + "\\" + strFolderName))
                 {
 
-                    Directory.CreateDirectory(strToPath + Path.DirectorySeparatorChar + strFolderName);
+                    Directory.CreateDirectory(strToPath + "\\" + strFolderName);
                 }
 
                 //取得要拷贝的文件夹中的文件
@@ -449,9 +449,8 @@ namespace Calsarex.Service
                
                 for (int i = 0; i < strFiles.Length; i++)
                 {
-                    string strFileName = strFiles[i].Substring(strFiles[i].LastIndexOf(Path.DirectorySeparatorChar) + 1,
-                         strFiles[i].Length - strFiles[i].LastIndexOf(Path.DirectorySeparatorChar) - 1);
-                    File.Copy(strFiles[i], strToPath + Path.DirectorySeparatorChar + strFolderName + Path.DirectorySeparatorChar + strFileName, true);
+                    string strFileName = Path.GetFileName(strFiles[i]);
+                    File.Copy(strFiles[i], strToPath + "\\" + strFolderName + "\\" + strFileName, true);
 
                     
                 }
@@ -463,10 +462,10 @@ namespace Calsarex.Service
              
                 for (int i = 0; i < subdirs.Length; i++)
                 {
-                    if (subdirs[i].ToString().ToLower()!=".svn")
+                    if (subdirs[i].Name.ToLower()!=".svn")
                     {
-                        string sourcePath = strFromPath + Path.DirectorySeparatorChar + subdirs[i].ToString();
-                        CopyFolder(sourcePath, strToPath + Path.DirectorySeparatorChar + strFolderName);
+                        string sourcePath = strFromPath + "\\" + subdirs[i].Name;
+                        CopyFolder(sourcePath, strToPath + "\\" + strFolderName);
                     }
                 }
             }
