@@ -1556,31 +1556,31 @@ GROUP BY sit.SiteID,sit.SiteName";
                     {
                         if (column.ModuleMark.ToStr().ToLower() == "singlepage_v0.0.01")
                         {
-                            path += "index{0}".FormatWith(extension);
+                            path += "index_{1}{0}".FormatWith(extension, column.ColumnId);
                         }
                         else
                         {
                             if (urlType == 1)
                             {
-                                path += "index{0}".FormatWith(extension);
+                                path += "index_{1}{0}".FormatWith(extension, column.ColumnId);
                             }
                             else if (urlType == 2)
                             {
-                                path += "list{0}".FormatWith(extension);
+                                path += "list_{1}{0}".FormatWith(extension, column.ColumnId);
                             }
                             else if (urlType == 3)
                             {
-                                path += "info{0}".FormatWith(extension);
+                                path += "info_{1}{0}".FormatWith(extension, column.ColumnId);
                             }
                             else
                             {
                                 if (!column.DefaultTemp.IsEmpty())
                                 {
-                                    path += "index{0}".FormatWith(extension);
+                                    path += "index_{1}{0}".FormatWith(extension, column.ColumnId);
                                 }
                                 else
                                 {
-                                    path += "list{0}".FormatWith(extension);
+                                    path += "list_{1}{0}".FormatWith(extension, column.ColumnId);
                                 }
                             }
                         }
@@ -1646,11 +1646,11 @@ GROUP BY sit.SiteID,sit.SiteName";
                 {
                     if (column.CreateMode == 1)
                     {
-                        path += "info.html";
+                        path += "info_{0}.html".FormatWith(column.ColumnId);
                     }
                     else
                     {
-                        path += "info.aspx";
+                        path += "info_{0}.aspx".FormatWith(column.ColumnId);
                     }
                 }
 

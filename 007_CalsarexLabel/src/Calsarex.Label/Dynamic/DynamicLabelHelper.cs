@@ -666,6 +666,10 @@ namespace Calsarex.Label.Dynamic
                     case "list":
                     case "category":
                     case "inforarea":
+                    case "menu":
+                    case "relation":
+                    case "fileinfor":
+                    case "iflabel":
                         convertValue = GetTemplateLabel(evalStr, match.Value,
                                                         "calsarex_" + lableIndex);
                         templateText = templateText.Replace(match.Value, convertValue);

@@ -126,13 +126,13 @@ namespace Calsarex.Label.Dynamic
                         //如果是静态
                         if (column.CreateMode == 1)
                         {
-                            pageUrl = string.Format("{0}{1}/info_itemId_{2}.html", AppName, column.Path, attachData[model.TableName + "_PID"]);
+                            pageUrl = string.Format("{0}{1}/info_{3}_itemId_{2}.html", AppName, column.Path, attachData[model.TableName + "_PID"], column.ColumnId);
                         }
                         //如果是动态
                         else if (column.CreateMode == 2)
                         {
                      
-                            pageUrl = string.Format("{0}{1}/info.aspx?itemId={2}", AppName, column.Path, attachData[model.TableName + "_PID"]);
+                            pageUrl = string.Format("{0}{1}/info_{3}.aspx?itemId={2}", AppName, column.Path, attachData[model.TableName + "_PID"], column.ColumnId);
 
                                     
                         }
