@@ -10,19 +10,21 @@ using Xunit;
 
 namespace Calsarex.Tests
 {
+    /// <summary>模板发布成页面，页面由 Web 主机提供，各置标读数据库</summary>
     public class LabelTests
     {
-        /// <summary>在站点域内：一个文章模型、一个栏目及其信息，写模板</summary>
-        public static int MakeColumn(string path, string[] titles)
+        /// <summary>在站点域内：一个文章模型、其栏目（titles 以 | 分隔的信息，Sort 依次 1、2…），栏目的三个模板名为 {path}_index/list/info.html</summary>
+        public static int MakeColumn(string path, string titles, int parentId)
         {
             var model = new Model { ModelName = "新闻" + path, TableName = "Calsarex_U_" + path, ModuleMark = "1" };
             ServiceFactory.ModelService.AddModel(model);
-            var column = new Column { ColumnName = "栏目" + path, ModelId = model.ModelId, SiteId = 1, Path = path, CreateMode = 2,
+            var column = new Column { ColumnName = "栏目" + path, ModelId = model.ModelId, SiteId = 1, ParentId = parentId, Path = path, CreateMode = 2, IsShow = true,
                                       DefaultTemp = path + "_index.html", ListTemp = path + "_list.html", ContentTemp = path + "_info.html" };
             int id = ServiceFactory.ColumnService.AddColumn(column);
-            for (int i = 0; i < titles.Length; i++)
+            string[] items = titles.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < items.Length; i++)
                 DbHelper.CurrentDb.Execute("INSERT INTO " + model.TableName + " (TypeID, Title, Content, Sort, CreateDate, IsDel) VALUES (@0, @1, @2, @3, @4, 0)",
-                                           id, titles[i], "内容" + i, i + 1, DateTime.Now.AddDays(-i));
+                                           id, items[i], "内容" + items[i], i + 1, DateTime.Now.AddDays(-i));
             return id;
         }
 
@@ -33,9 +35,34 @@ namespace Calsarex.Tests
             File.WriteAllText(file, text);
         }
 
+        /// <summary>在站点域内：写栏目的首页、列表、内容模板（#id# 为栏目ID，#parent# 为父栏目ID）并发布栏目</summary>
+        public static void PublishColumn(int id, string index, string list, string info)
+        {
+            Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(id);
+            WriteTemplate(column.Path + "_index.html", index.Replace("#id#", id.ToString()).Replace("#parent#", column.ParentId.ToString()));
+            WriteTemplate(column.Path + "_list.html", list.Replace("#id#", id.ToString()).Replace("#parent#", column.ParentId.ToString()));
+            WriteTemplate(column.Path + "_info.html", info.Replace("#id#", id.ToString()).Replace("#parent#", column.ParentId.ToString()));
+            LabelHelper.Instance.BuildColumn(1, 1, column, ServiceFactory.SiteInfoService.SingleOrDefault<SiteInfo>(1), true, true, true, false);
+        }
+
+        public static int BuildColumn(string path, string titles, string index, string list, string info)
+        {
+            int id = MakeColumn(path, titles, 0);
+            PublishColumn(id, index, list, info);
+            return id;
+        }
+
+        private static string Get(string path)
+        {
+            HttpStatusCode status;
+            string body = SiteHost.Get(path, out status);
+            Assert.True(status == HttpStatusCode.OK, path + ": " + status + "\n" + body);
+            return body;
+        }
+
         public static string Publish()
         {
-            int id = MakeColumn("news", new[] { "第一条", "第二条", "第三条" });
+            int id = MakeColumn("news", "第一条|第二条|第三条", 0);
             SiteInfo site = ServiceFactory.SiteInfoService.SingleOrDefault<SiteInfo>(1);
             site.CreateMode = 2;
             site.DefaultTemp = "index.html";
@@ -44,11 +71,10 @@ namespace Calsarex.Tests
                 + "<wtl:list id=\"news\" columnid=\"" + id + "\" count=\"2\"><li><a href=\"{$PageUrl}\">{$Title}</a></li></wtl:list>\n"
                 + "<inc:bottom runat=\"server\" note=\"页脚\" />\n</body></html>");
             WriteTemplate("include/bottom.html", "<p>{note}</p>");
-            WriteTemplate("news_list.html", "<ul><wtl:list columnid=\"" + id + "\"><li>{$Title}</li></wtl:list></ul>");
             Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(id);
             LabelHelper.Instance.BuildInclude(3, 1, site);
             LabelHelper.Instance.BuildHome(3, 2, site);
-            LabelHelper.Instance.BuildColumn(3, 3, column, site, true, true, true, false);
+            PublishColumn(id, "<wtl:list columnid=\"#id#\">{$Title};</wtl:list>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>", "");
             string status = File.ReadAllText(HttpContext.Current.Server.MapPath(LabelHelper.BuildXmlPath));
             return id + "\n" + status;
         }
@@ -58,12 +84,86 @@ namespace Calsarex.Tests
         {
             string result = (string)SiteHost.Run(typeof(LabelTests), "Publish", "admin/publish.aspx");
             Console.WriteLine(result);
-            HttpStatusCode status;
-            Console.WriteLine(SiteHost.Get("index.aspx", out status));
-            Console.WriteLine(status);
+            Console.WriteLine(Get("index.aspx"));
             int id = int.Parse(result.Split('\n')[0]);
-            Console.WriteLine(SiteHost.Get("news/list_" + id + ".aspx", out status));
-            Console.WriteLine(status);
+            Console.WriteLine(Get("news/list_" + id + ".aspx"));
+        }
+
+        [Fact]
+        public void ListsWithWhereOrderCountTopAndPaging()
+        {
+            int id = (int)SiteHost.Run(typeof(LabelTests), "BuildColumn", "admin/publish.aspx", "lst", "甲|乙|丙|丁|戊",
+                "<wtl:list id=\"a\" columnid=\"#id#\" count=\"3\" where=\"Sort>{0}\" where1=\"1\" order=\"Sort ASC\" topwhere=\"Title='{0}'\" topwhere1=\"丙\" topkeyname=\"Calsarex_U_lst_PID\"><top>[{$Title}]</top>{$ItemIndexFromOne}{$Title};</wtl:list>\n"
+                + "<wtl:list id=\"p\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"p\" pagesize=\"2\" footer=\"3\"></wtl:pager>\n"
+                + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric>\r\n<a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>\r\n</Numeric></Content></wtl:pager>\n"
+                + "<wtl:pagerepeater sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort\" allowpaging=\"true\" pagesize=\"4\">{$Title},</wtl:pagerepeater>",
+                "<wtl:list id=\"e\" columnid=\"#id#\" needpage=\"true\">{$Title}</wtl:list>", "");
+            Console.WriteLine(Get("lst/index_" + id + ".aspx?page=2"));
+            Console.WriteLine(Get("lst/list_" + id + ".aspx?page=2"));
+        }
+
+        public static int OneItem()
+        {
+            int parent = MakeColumn("one", "", 0);
+            Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(parent);
+            column.ImageUrl = "banner.jpg";
+            ServiceFactory.ColumnService.Update(column);
+            int id = MakeColumn("onec", "一|二|三", parent);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET Content='files/a.txt' WHERE Title='二'");
+            string file = HttpContext.Current.Server.MapPath("~/uploadfiles/files/a.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, new string('x', 2048));
+            DbHelper.CurrentDb.Insert(new Upload { Name = "说明书", RealName = "a.txt", Path = "files/a.txt" });
+            PublishColumn(id, "", "",
+                "<wtl:inforarea>[{$Title}|{$Content}]</wtl:inforarea>\n"
+                + "<wtl:content type=\"prepage\" isautolink=\"true\" nulltip=\"无\"></wtl:content>|<wtl:content type=\"nextpage\" lefttext=\"下:\"></wtl:content>\n"
+                + "<wtl:column></wtl:column>|<wtl:column parent=\"true\" field=\"Path\"></wtl:column>|<wtl:column field=\"NoSuch\"></wtl:column>\n"
+                + "<wtl:banner></wtl:banner>\n"
+                + "<wtl:fileinfor field=\"Content\" downloadsfield=\"Sort\">{$Name}|{$RealName}|{$Size}|{$Count}|{$DownloadUrl}</wtl:fileinfor>\n"
+                + "<wtl:many splitstr=\"红,绿,蓝\" count=\"2\">{$ItemIndexFromOne}{$value};</wtl:many>\n"
+                + "<wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#id#\">是本栏目</wtl:iflabel><wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#parent#\">是父栏目</wtl:iflabel>");
+            return id;
+        }
+
+        [Fact]
+        public void OneItemLabels()
+        {
+            int id = (int)SiteHost.Run(typeof(LabelTests), "OneItem", "admin/publish.aspx");
+            Console.WriteLine(Get("onec/info_" + id + ".aspx?itemid=2"));
+            Console.WriteLine(Get("onec/info_" + id + ".aspx"));
+        }
+    
+        public static string Navigation()
+        {
+            int nav = MakeColumn("nav", "", 0), nava = MakeColumn("nava", "无类", nav), navb = MakeColumn("navb", "", nav), navaa = MakeColumn("navaa", "", nava);
+            int mark = ServiceFactory.ColumnService.GetCategoryByMarkParentId(nava).ColumnId;
+            Func<string, int, int> category = (name, parent) => Convert.ToInt32(DbHelper.CurrentDb.Insert("Calsarex_U_nava_Category_PID",
+                "INSERT INTO Calsarex_U_nava_Category (TypeID, CategoryName, ParentId, IsDel, Sort, CreateDate) VALUES (@0, @1, @2, 0, 0, @3)", mark, name, parent, DateTime.Now));
+            int fruit = category("水果", 0), apple = category("苹果", fruit), veg = category("蔬菜", 0);
+            DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_U_nava (TypeID, Title, CategoryID, Sort, IsDel) VALUES (@0, '红苹果', @1, 5, 0), (@0, '白菜', @2, 6, 0)", nava, apple, veg);
+
+            var subjectClass = new SubjectClass { SiteId = 1, SubjectClassName = "专题类" };
+            DbHelper.CurrentDb.Insert(subjectClass);
+            var subject = new Subject { SubjectClassId = subjectClass.SubjectClassId, SiteId = 1, SubjectName = "专题" };
+            DbHelper.CurrentDb.Insert(subject);
+            int sub = MakeColumn("subj", "", 0), subc = MakeColumn("subjc", "", sub);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET SiteType=@0 WHERE ColumnId IN (@1, @2)", subjectClass.SubjectClassId, sub, subc);
+            DbHelper.CurrentDb.Insert(new SubjectColumn { ColumnId = subc, SubjectId = subject.SubjectId, ColumnName = "专题里的名字" });
+
+            PublishColumn(nava, "<wtl:menu columnid=\"#id#\" menutype=\"1\">{$ColumnName};</wtl:menu>|<wtl:menu columnid=\"#id#\" menutype=\"2\">{$ColumnName};</wtl:menu>|"
+                + "<wtl:menu columnid=\"#id#\" menutype=\"3\">{$ColumnName}={$PageUrl};</wtl:menu>|<wtl:menu columnid=\"#id#\" menutype=\"3\" onlyone=\"true\">{$ColumnName};</wtl:menu>|"
+                + "<wtl:menu columnid=\"" + sub + "\" subjectid=\"" + subject.SubjectId + "\" menutype=\"1\">{$ColumnName};</wtl:menu>\n"
+                + "<wtl:category columnid=\"#id#\" isparentcolumnid=\"true\">{$CategoryName}={$CategoryPageUrl};</wtl:category>\n"
+                + "<wtl:list columnid=\"#id#\" categoryid=\"{@cid}\">{$Title};</wtl:list>", "", "");
+            return nava + "," + fruit;
+        }
+
+        [Fact]
+        public void MenuAndCategory()
+        {
+            string[] ids = ((string)SiteHost.Run(typeof(LabelTests), "Navigation", "admin/publish.aspx")).Split(',');
+            Console.WriteLine(Get("nava/index_" + ids[0] + ".aspx?cid=" + ids[1]));
+            Console.WriteLine(Get("nava/index_" + ids[0] + ".aspx"));
         }
     }
 }

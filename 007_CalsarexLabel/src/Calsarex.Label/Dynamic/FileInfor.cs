@@ -112,6 +112,7 @@ namespace Calsarex.Label.Dynamic
                     if (col.WorkFlow > 0)
                     {
                         sql = string.Format("SELECT Top 1 State FROM {1} WHERE TypeID={2}  ORDER BY UpdateDate DESC", Field, tableName, ColumnId);
+                        if (CurrentDbType.CurDbType == EnumType.DbType.MySql) sql = string.Format("SELECT State FROM {0} WHERE TypeID={1}  ORDER BY UpdateDate DESC LIMIT 1", tableName, ColumnId);
                         if (DbHelper.CurrentDb.SingleOrDefault<int>(sql) == -1)
                             sql = string.Format("SELECT @field FROM {0} WHERE TypeID={1} AND State=-1 ORDER BY UpdateDate DESC", tableName, ColumnId);
                         else

@@ -214,6 +214,7 @@ namespace Calsarex.Label.Dynamic
                 foreach (DataRow dr in dt.Rows)
                 {
                     string subjectSql = "Select top 1 ColumnId,ColumnName,ColumnNameStage From Calsarex_Cnt_SubjectColumn Where SubjectId=@0 And ColumnId=@1";
+                    if (CurrentDbType.CurDbType == EnumType.DbType.MySql) subjectSql = "Select ColumnId,ColumnName,ColumnNameStage From Calsarex_Cnt_SubjectColumn Where SubjectId=@0 And ColumnId=@1 Limit 1";
                     DataTable tmpDt = DbHelper.CurrentDb.Query(subjectSql, SubjectId, dr["ColumnId"].ToInt()).Tables[0];
                     if (tmpDt.Rows.Count > 0)
                     {
@@ -275,6 +276,7 @@ namespace Calsarex.Label.Dynamic
                             string tableNameSql = @"SELECT TableName FROM calsarex_dev_column wdc INNER JOIN calsarex_dev_model wdm ON wdc.modelid=wdm.modelid WHERE columnid=@0 and wdc.IsDel=0";
                             string tableName = DbHelper.CurrentDb.ExecuteScalar<string>(tableNameSql, c.ColumnId);
                             string markSql = "SELECT top 1 {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
+                            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) markSql = "SELECT {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC LIMIT 1".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
                             int markId = DbHelper.CurrentDb.SingleOrDefault<int>(markSql);
                             if (markId > 0)
                                 urlParam += urlParam.IsEmpty() ? "lcid=" + markId : "&lcid=" + markId;
@@ -327,6 +329,7 @@ namespace Calsarex.Label.Dynamic
                             string tableNameSql = @"SELECT TableName FROM calsarex_dev_column wdc INNER JOIN calsarex_dev_model wdm ON wdc.modelid=wdm.modelid WHERE columnid=@0 and wdc.IsDel=0";
                             string tableName = DbHelper.CurrentDb.ExecuteScalar<string>(tableNameSql, c.ColumnId);
                             string markSql = "SELECT top 1 {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
+                            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) markSql = "SELECT {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC LIMIT 1".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
                             int markId = DbHelper.CurrentDb.SingleOrDefault<int>(markSql);
                             if (markId > 0)
                                 urlParam += urlParam.IsEmpty() ? "lcid=" + markId : "&lcid=" + markId;
