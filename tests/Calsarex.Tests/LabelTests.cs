@@ -165,5 +165,73 @@ namespace Calsarex.Tests
             Console.WriteLine(Get("nava/index_" + ids[0] + ".aspx?cid=" + ids[1]));
             Console.WriteLine(Get("nava/index_" + ids[0] + ".aspx"));
         }
+    
+        public static int Furniture()
+        {
+            int id = MakeColumn("wid", "甲|乙", 0);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_wid SET MetaTitle='信息标题' WHERE Title='甲'");
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET MetaTitle='栏目标题', MetaKeyword='栏目关键字' WHERE ColumnId=@0", id);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Sit_SiteInfo SET MetaTitle='站点标题', MetaDesc='站点描述', CopyRight='版权所有', Icp='京ICP备1号' WHERE SiteId=1");
+            DbHelper.CurrentDb.Insert(new Relation { MainPrimaryId = 1, MainColumnId = id, AttachColumnId = id, AttachPrimaryId = 2 });
+            DbHelper.CurrentDb.Insert(new Relation { MainPrimaryId = 1, MainColumnId = id, LinkTitle = "外链", LinkUrl = "http://example.com/" });
+            DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_Dev_SubmitForm (ColumnId, Name, InvokeCode) VALUES (@0, '留言', '<form id=\"msg\"></form>')", id);
+            string tools = HttpContext.Current.Server.MapPath("~/admin/Config/ToolsConfig.config");
+            File.WriteAllText(tools, File.ReadAllText(tools).Replace("<OnLineServiceEnable>false", "<OnLineServiceEnable>true").Replace("<OnLineServicContent></OnLineServicContent>", "<OnLineServicContent>&lt;i&gt;客服&lt;/i&gt;</OnLineServicContent>"));
+            string image = HttpContext.Current.Server.MapPath("~/uploadfiles/files/p.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(image));
+            File.WriteAllBytes(image, new byte[] { 1 });
+            PublishColumn(id, "", "",
+                "<wtl:seo></wtl:seo><wtl:seo justshownear=\"true\" ishideauthor=\"true\"></wtl:seo>\n"
+                + "<wtl:system type=\"copyright\"></wtl:system>|<wtl:system type=\"record\"></wtl:system>|<wtl:system type=\"sitename\"></wtl:system>|<wtl:system type=\"metakey\"></wtl:system>|<wtl:system type=\"uploadfilespath\"></wtl:system>|<wtl:system></wtl:system>\n"
+                + "<wtl:resource isloadjquery=\"false\"></wtl:resource><wtl:removecolor></wtl:removecolor><wtl:service></wtl:service><wtl:statis></wtl:statis>\n"
+                + "<wtl:vote columnid=\"7\" submittext=\"投\"></wtl:vote><wtl:survey columnid=\"8\"></wtl:survey>\n"
+                + "<wtl:webform formid=\"留言\"></wtl:webform>|<wtl:webform formid=\"999\"></wtl:webform>|<wtl:webform></wtl:webform>\n"
+                + "<wtl:play filename=\"files/p.jpg\" width=\"100\" height=\"80\"></wtl:play>|<wtl:play filename=\"files/no.wmv\"></wtl:play>\n"
+                + "<wtl:previewfield field=\"Title\"></wtl:previewfield><% Calsarex.Framework.CacheUtil.Instance.SetCache(Calsarex.Label.Dynamic.PreviewField.CacheName, new System.Collections.Generic.Dictionary<string, object> { { \"Title\", \"预览的标题\" }, { \"Date\", \"2026-01-02 08:00\" } }); %>"
+                + "<wtl:previewfield field=\"Title\" length=\"2\"></wtl:previewfield>|<wtl:previewfield field=\"Date\" format=\"yyyy年M月d日\"></wtl:previewfield>\n"
+                + "<wtl:relation>{$Title}={$PageUrl};</wtl:relation>");
+            return id;
+        }
+
+        [Fact]
+        public void HeadFurnitureAndWidgets()
+        {
+            int id = (int)SiteHost.Run(typeof(LabelTests), "Furniture", "admin/publish.aspx");
+            Console.WriteLine(Get("wid/info_" + id + ".aspx?itemid=1"));
+        }
+    
+        /// <summary>带 Host 头的请求：StaticLabelHelper 以它取站点地址</summary>
+        private class HostRequest : System.Web.Hosting.SimpleWorkerRequest
+        {
+            public HostRequest() : base("admin/publish.aspx", "", new StringWriter()) { }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderHost ? new Uri(SiteHost.Url).Authority : base.GetKnownRequestHeader(index);
+            }
+        }
+
+        public static string StaticColumn()
+        {
+            int id = MakeColumn("sta", "一|二", 0);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET CreateMode=1 WHERE ColumnId=@0", id);
+            PublishColumn(id, "", "<wtl:list columnid=\"#id#\">{$Title}={$PageUrl};</wtl:list><a href=\"list_#id#.aspx?page=2\">2</a>", "");
+            HttpContext.Current = new HttpContext(new HostRequest());
+            string html = "/sta/list_" + id + ".html";
+            bool built = Calsarex.Label.Static.StaticLabelHelper.Instance.Build(html);
+            int logs = ServiceFactory.CreateLogService.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Cnt_CreateLog WHERE CreateType='Column' AND CreateId=@0 AND HtmlPath=@1", id, html.TrimStart('/'));
+            return id + "\n" + built + "\n" + logs + "\n" + Calsarex.Label.Static.StaticLabelHelper.Instance.GetHtmlBySource(File.ReadAllText(HttpContext.Current.Server.MapPath(html)));
+        }
+
+        [Fact]
+        public void StaticColumnWrittenFromItsAspx()
+        {
+            string result = (string)SiteHost.Run(typeof(LabelTests), "StaticColumn", "admin/publish.aspx");
+            Console.WriteLine(result);
+            string id = result.Split('\n')[0];
+            HttpStatusCode status;
+            Console.WriteLine(SiteHost.Get("sta/list_" + id + ".aspx", out status) + status);
+            Console.WriteLine(SiteHost.Get("sta/list_" + id + ".aspx?ezeip=ezeip", out status) + status);
+        }
     }
 }
