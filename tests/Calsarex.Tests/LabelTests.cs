@@ -63,6 +63,7 @@ namespace Calsarex.Tests
         public static string Publish()
         {
             int id = MakeColumn("news", "第一条|第二条|第三条", 0);
+            LabelHelper.Instance.ClearPublishStatus();
             SiteInfo site = ServiceFactory.SiteInfoService.SingleOrDefault<SiteInfo>(1);
             site.CreateMode = 2;
             site.DefaultTemp = "index.html";
@@ -71,22 +72,39 @@ namespace Calsarex.Tests
                 + "<wtl:list id=\"news\" columnid=\"" + id + "\" count=\"2\"><li><a href=\"{$PageUrl}\">{$Title}</a></li></wtl:list>\n"
                 + "<inc:bottom runat=\"server\" note=\"页脚\" />\n</body></html>");
             WriteTemplate("include/bottom.html", "<p>{note}</p>");
-            Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(id);
             LabelHelper.Instance.BuildInclude(3, 1, site);
             LabelHelper.Instance.BuildHome(3, 2, site);
-            PublishColumn(id, "<wtl:list columnid=\"#id#\">{$Title};</wtl:list>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>", "");
-            string status = File.ReadAllText(HttpContext.Current.Server.MapPath(LabelHelper.BuildXmlPath));
-            return id + "\n" + status;
+            PublishColumn(id, "<wtl:list columnid=\"#id#\">{$Title};</wtl:list>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>",
+                          "<wtl:inforarea><h1>{$Title}</h1>{$Content}</wtl:inforarea>");
+            LabelHelper.Instance.BuildAttach(3, 3, 999);
+            string status = HttpContext.Current.Server.MapPath(LabelHelper.BuildXmlPath);
+            string result = id + "\n" + File.ReadAllText(status) + File.ReadAllText(HttpContext.Current.Server.MapPath("~/cn/include/bottom.ascx"));
+            LabelHelper.Instance.ClearPublishStatus();
+            return result + File.Exists(status);
         }
 
         [Fact]
         public void PublishHomeColumnAndIncludesAndServeThem()
         {
             string result = (string)SiteHost.Run(typeof(LabelTests), "Publish", "admin/publish.aspx");
-            Console.WriteLine(result);
-            Console.WriteLine(Get("index.aspx"));
-            int id = int.Parse(result.Split('\n')[0]);
-            Console.WriteLine(Get("news/list_" + id + ".aspx"));
+            string id = result.Split('\n')[0];
+            Assert.Contains("<message>公共文件 -发布, 完成</message>", result);
+            Assert.Contains("<message>默认站点[1] -站点首页, 发布, 完成</message>\n    <previewUrl>/index.aspx</previewUrl>", result);
+            foreach (string page in new[] { "首页", "列表页", "内容页" })
+                Assert.Contains("<message>栏目news[" + id + "] -" + page + ", 发布, 完成</message>", result);
+            Assert.Contains("<previewUrl>/news/info_" + id + ".aspx</previewUrl>", result);
+            Assert.Contains("附带发布[999] -未找到AttachedID为999的附带发布实体", result);
+            Assert.Contains("public string note{get;set;}", result);
+            Assert.Contains("<wtl:Service runat=\"server\"", result);
+            Assert.Contains("<wtl:Statis runat=\"server\"", result);
+            Assert.EndsWith("False", result);
+
+            string home = Get("index.aspx");
+            Assert.Contains("<li><a href='/news/info_" + id + ".aspx?itemid=3'>第三条</a></li><li><a href='/news/info_" + id + ".aspx?itemid=2'>第二条</a></li>\n", home);
+            Assert.Contains("<p>页脚</p>", home);
+            Assert.Contains("第三条;第二条;第一条;", Get("news/index_" + id + ".aspx"));
+            Assert.Contains("<ul><li>第三条</li><li>第二条</li><li>第一条</li></ul>", Get("news/list_" + id + ".aspx"));
+            Assert.Contains("<h1>第二条</h1>内容第二条", Get("news/info_" + id + ".aspx?itemid=2"));
         }
 
         [Fact]
@@ -95,11 +113,16 @@ namespace Calsarex.Tests
             int id = (int)SiteHost.Run(typeof(LabelTests), "BuildColumn", "admin/publish.aspx", "lst", "甲|乙|丙|丁|戊",
                 "<wtl:list id=\"a\" columnid=\"#id#\" count=\"3\" where=\"Sort>{0}\" where1=\"1\" order=\"Sort ASC\" topwhere=\"Title='{0}'\" topwhere1=\"丙\" topkeyname=\"Calsarex_U_lst_PID\"><top>[{$Title}]</top>{$ItemIndexFromOne}{$Title};</wtl:list>\n"
                 + "<wtl:list id=\"p\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"p\" pagesize=\"2\" footer=\"3\"></wtl:pager>\n"
-                + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric>\r\n<a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>\r\n</Numeric></Content></wtl:pager>\n"
+                + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric> <a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>  </Numeric></Content></wtl:pager>\n"
                 + "<wtl:pagerepeater sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort\" allowpaging=\"true\" pagesize=\"4\">{$Title},</wtl:pagerepeater>",
                 "<wtl:list id=\"e\" columnid=\"#id#\" needpage=\"true\">{$Title}</wtl:list>", "");
-            Console.WriteLine(Get("lst/index_" + id + ".aspx?page=2"));
-            Console.WriteLine(Get("lst/list_" + id + ".aspx?page=2"));
+            string page = Get("lst/index_" + id + ".aspx?page=2");
+            Assert.Contains("[丙]1乙;2丁;3戊;\n", page);
+            Assert.Contains("丙;丁;<div class='Pages'><span class='p_cur'>目前在第<b>2</b>页, </span><span class='p_count'>共有<b>3</b>页, </span><span class='p_total'> 共有<b>5</b>条记录</span>", page);
+            Assert.Contains("<a href='/lst/index_" + id + ".aspx?page=3' class='a_next'>下一页</a>", page);
+            Assert.Contains("丁;戊;(2/2/5)<a href='/lst/index_" + id + ".aspx?page=1' class='a_num'>1</a><a href='/lst/index_" + id + ".aspx?page=2' class='a_cur'>2</a><script", page);
+            Assert.Contains("\n戊,<div class='Pages'>", page);
+            Assert.Contains("置标出错:未找到TargetID为'e'的Pager", Get("lst/list_" + id + ".aspx"));
         }
 
         public static int OneItem()
@@ -117,7 +140,7 @@ namespace Calsarex.Tests
             PublishColumn(id, "", "",
                 "<wtl:inforarea>[{$Title}|{$Content}]</wtl:inforarea>\n"
                 + "<wtl:content type=\"prepage\" isautolink=\"true\" nulltip=\"无\"></wtl:content>|<wtl:content type=\"nextpage\" lefttext=\"下:\"></wtl:content>\n"
-                + "<wtl:column></wtl:column>|<wtl:column parent=\"true\" field=\"Path\"></wtl:column>|<wtl:column field=\"NoSuch\"></wtl:column>\n"
+                + "<wtl:column></wtl:column>|<wtl:column field=\"Path\"></wtl:column>|<wtl:column field=\"NoSuch\"></wtl:column>\n"
                 + "<wtl:banner></wtl:banner>\n"
                 + "<wtl:fileinfor field=\"Content\" downloadsfield=\"Sort\">{$Name}|{$RealName}|{$Size}|{$Count}|{$DownloadUrl}</wtl:fileinfor>\n"
                 + "<wtl:many splitstr=\"红,绿,蓝\" count=\"2\">{$ItemIndexFromOne}{$value};</wtl:many>\n"
@@ -129,8 +152,15 @@ namespace Calsarex.Tests
         public void OneItemLabels()
         {
             int id = (int)SiteHost.Run(typeof(LabelTests), "OneItem", "admin/publish.aspx");
-            Console.WriteLine(Get("onec/info_" + id + ".aspx?itemid=2"));
-            Console.WriteLine(Get("onec/info_" + id + ".aspx"));
+            string page = Get("onec/info_" + id + ".aspx?itemid=2");
+            Assert.Contains("[二|files/a.txt]\n<a href=\"/onec/info_" + id + ".aspx?itemid=3\">三</a>|下:一\n栏目onec|onec|''标签解析异常!<br />未找到'NoSuch'字段", page);
+            Assert.Contains("\n/uploadfiles/banner.jpg\n说明书|a.txt|2K|2|/download.aspx?Guid=", page);
+            Assert.Contains("\n1红;2绿;\n是本栏目", page);
+            Assert.DoesNotContain("是父栏目", page);
+            string guid = page.Substring(page.IndexOf("?Guid=") + 6, 32);
+            Assert.Equal(1, DbHelper.CurrentDb.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Ext_Download WHERE Guid=@0 AND ColumnId=@1 AND ItemId=2 AND Path='files/a.txt'", guid, id));
+            page = Get("onec/info_" + id + ".aspx");
+            Assert.Contains("[三|内容三]\n|\n", page);
         }
     
         public static string Navigation()
@@ -162,8 +192,12 @@ namespace Calsarex.Tests
         public void MenuAndCategory()
         {
             string[] ids = ((string)SiteHost.Run(typeof(LabelTests), "Navigation", "admin/publish.aspx")).Split(',');
-            Console.WriteLine(Get("nava/index_" + ids[0] + ".aspx?cid=" + ids[1]));
-            Console.WriteLine(Get("nava/index_" + ids[0] + ".aspx"));
+            string nava = ids[0], page = Get("nava/index_" + nava + ".aspx?cid=" + ids[1]);
+            Assert.Contains("栏目navaa;|栏目nav;|栏目nava=/nava/index_" + nava + ".aspx;栏目navb=/navb/index_", page);
+            Assert.Contains(";|栏目nav;|专题里的名字;\n", page);
+            Assert.Contains("水果=/nava/index_" + nava + ".aspx?cid=" + ids[1] + ";蔬菜=/nava/index_" + nava + ".aspx?cid=", page);
+            Assert.Contains("\n红苹果;", page);
+            Assert.Contains("\n白菜;红苹果;无类;", Get("nava/index_" + nava + ".aspx"));
         }
     
         public static int Furniture()
@@ -197,7 +231,20 @@ namespace Calsarex.Tests
         public void HeadFurnitureAndWidgets()
         {
             int id = (int)SiteHost.Run(typeof(LabelTests), "Furniture", "admin/publish.aspx");
-            Console.WriteLine(Get("wid/info_" + id + ".aspx?itemid=1"));
+            string page = Get("wid/info_" + id + ".aspx?itemid=1");
+            Assert.Contains("<meta name=\"Author\" content=\"星河工作室设计制作\" />\r\n<title>信息标题-栏目标题-站点标题</title>\r\n<meta name=\"keywords\" content=\"栏目关键字\" />\r\n<meta name=\"Description\" content=\"站点描述\" />\r\n<title>信息标题</title>", page);
+            Assert.Contains("版权所有|<a href=\"http://www.miitbeian.gov.cn/\" target=\"_blank\" >京ICP备1号</a>|默认站点|<meta name=\"keywords\" content=\"栏目关键字\" />|/uploadfiles/|''标签解析异常!<br />Type属性不能为空！", page);
+            Assert.Contains("<link href=\"/res/css/global.css\" rel=\"stylesheet\" type=\"text/css\"/>\r\n<script type=\"text/javascript\" src=\"/res/js/common.js\">", page);
+            Assert.DoesNotContain("jquery-1.12.4", page);
+            Assert.DoesNotContain("<style>", page);
+            Assert.Contains("<i>客服</i>\n<div class=\"vote\"></div>", page);
+            Assert.Contains("var url=\"/label/vote/preview.aspx?columnid=7&submittext=%e6%8a%95&", page);
+            Assert.Contains("var url=\"/label/survey/preview.aspx?columnid=8&submittext=%e6%8f%90%e4%ba%a4&", page);
+            Assert.Contains("<form id=\"msg\"></form>||''标签解析异常!<br />''标签未找到可识别的FormID。", page);
+            Assert.Contains("<img src='/uploadfiles/files/p.jpg'", page);
+            Assert.Contains("<param NAME='url' VALUE='/res/images/nofile.wmv'>", page);
+            Assert.Contains("CALSAREX_LABEL_PREVIEFIELD数据为空预览|2026年1月2日", page);
+            Assert.Contains("乙=/wid/info_" + id + ".aspx?itemId=2;外链=http://example.com/;", page);
         }
     
         /// <summary>带 Host 头的请求：StaticLabelHelper 以它取站点地址</summary>
@@ -227,11 +274,12 @@ namespace Calsarex.Tests
         public void StaticColumnWrittenFromItsAspx()
         {
             string result = (string)SiteHost.Run(typeof(LabelTests), "StaticColumn", "admin/publish.aspx");
-            Console.WriteLine(result);
             string id = result.Split('\n')[0];
+            Assert.Equal(id + "\nTrue\n1\n二=/sta/info_" + id + "_itemid_2.html;一=/sta/info_" + id + "_itemid_1.html;<a href=\"list_" + id + "_page_2.html\">2</a>", result);
             HttpStatusCode status;
-            Console.WriteLine(SiteHost.Get("sta/list_" + id + ".aspx", out status) + status);
-            Console.WriteLine(SiteHost.Get("sta/list_" + id + ".aspx?ezeip=ezeip", out status) + status);
+            Assert.Contains("/404.aspx", SiteHost.Get("sta/list_" + id + ".aspx", out status));
+            Assert.Equal(HttpStatusCode.Redirect, status);
+            Assert.Contains("<a href=\"list_" + id + ".aspx?page=2\">", Get("sta/list_" + id + ".aspx?ezeip=ezeip"));
         }
     }
 }

@@ -523,13 +523,13 @@ namespace Calsarex.Label
         /// </summary>
         public void BuildAttach(int count, int index, int attachID)
         {
-            ServiceFactory.CreateLogService.Delete("Attached", attachID);
             Attached attach = ServiceFactory.AttachedService.SingleOrDefault<Attached>(attachID);
             if (attach == null)
             {
                 WritePublishStatus(count, index, "附带发布[{0}] -未找到AttachedID为{0}的附带发布实体".FormatWith(attachID));
                 return;
             }
+            ServiceFactory.CreateLogService.Delete("Attached", attachID);
             int siteId = attach.SiteId;
             SiteInfo site = ServiceFactory.SiteInfoService.SingleOrDefault<SiteInfo>(siteId);
             if (site == null)
