@@ -114,6 +114,7 @@ namespace Calsarex.Tests
                 "<wtl:list id=\"a\" columnid=\"#id#\" count=\"3\" where=\"Sort>{0}\" where1=\"1\" order=\"Sort ASC\" topwhere=\"Title='{0}'\" topwhere1=\"丙\" topkeyname=\"Calsarex_U_lst_PID\"><top>[{$Title}]</top>{$ItemIndexFromOne}{$Title};</wtl:list>\n"
                 + "<wtl:list id=\"p\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"p\" pagesize=\"2\" footer=\"3\"></wtl:pager>\n"
                 + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric> <a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>  </Numeric></Content></wtl:pager>\n"
+                + "<wtl:list id=\"r\" columnid=\"#id#\" needpage=\"true\"></wtl:list><wtl:pager id=\"pr\" targetid=\"r\" pagesize=\"4\" language=\"英语\" isstatic=\"true\"></wtl:pager>\n"
                 + "<wtl:pagerepeater sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort\" allowpaging=\"true\" pagesize=\"4\">{$Title},</wtl:pagerepeater>",
                 "<wtl:list id=\"e\" columnid=\"#id#\" needpage=\"true\">{$Title}</wtl:list>", "");
             string page = Get("lst/index_" + id + ".aspx?page=2");
@@ -122,6 +123,8 @@ namespace Calsarex.Tests
             Assert.Contains("<a href='/lst/index_" + id + ".aspx?page=3' class='a_next'>下一页</a>", page);
             Assert.Contains("丁;戊;(2/2/5)<a href='/lst/index_" + id + ".aspx?page=1' class='a_num'>1</a><a href='/lst/index_" + id + ".aspx?page=2' class='a_cur'>2</a><script", page);
             Assert.Contains("\n戊,<div class='Pages'>", page);
+            Assert.Contains("<span class='p_cur'>Current page<b>2</b>, </span><span class='p_count'>Total Pages<b>2</b>", page);
+            Assert.Contains("<a href='/lst/index_" + id + "_page_1.html' class='a_prev'>Prev</a>", page);
             Assert.Contains("置标出错:未找到TargetID为'e'的Pager", Get("lst/list_" + id + ".aspx"));
         }
 
@@ -132,7 +135,8 @@ namespace Calsarex.Tests
             column.ImageUrl = "banner.jpg";
             ServiceFactory.ColumnService.Update(column);
             int id = MakeColumn("onec", "一|二|三", parent);
-            DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET Content='files/a.txt' WHERE Title='二'");
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET Content='files/a.txt', CategoryID=2 WHERE Title='二'");
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET CategoryID=1 WHERE Title<>'二'");
             string file = HttpContext.Current.Server.MapPath("~/uploadfiles/files/a.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, new string('x', 2048));
@@ -144,6 +148,7 @@ namespace Calsarex.Tests
                 + "<wtl:banner></wtl:banner>\n"
                 + "<wtl:fileinfor field=\"Content\" downloadsfield=\"Sort\">{$Name}|{$RealName}|{$Size}|{$Count}|{$DownloadUrl}</wtl:fileinfor>\n"
                 + "<wtl:many splitstr=\"红,绿,蓝\" count=\"2\">{$ItemIndexFromOne}{$value};</wtl:many>\n"
+                + "<wtl:content type=\"prepage\"></wtl:content>/<wtl:content type=\"prepage\" enablecategory=\"true\"></wtl:content>\n"
                 + "<wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#id#\">是本栏目</wtl:iflabel><wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#parent#\">是父栏目</wtl:iflabel>");
             return id;
         }
@@ -155,10 +160,11 @@ namespace Calsarex.Tests
             string page = Get("onec/info_" + id + ".aspx?itemid=2");
             Assert.Contains("[二|files/a.txt]\n<a href=\"/onec/info_" + id + ".aspx?itemid=3\">三</a>|下:一\n栏目onec|onec|''标签解析异常!<br />未找到'NoSuch'字段", page);
             Assert.Contains("\n/uploadfiles/banner.jpg\n说明书|a.txt|2K|2|/download.aspx?Guid=", page);
-            Assert.Contains("\n1红;2绿;\n是本栏目", page);
+            Assert.Contains("\n1红;2绿;\n三/\n是本栏目", page);
             Assert.DoesNotContain("是父栏目", page);
             string guid = page.Substring(page.IndexOf("?Guid=") + 6, 32);
             Assert.Equal(1, DbHelper.CurrentDb.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Ext_Download WHERE Guid=@0 AND ColumnId=@1 AND ItemId=2 AND Path='files/a.txt'", guid, id));
+            Assert.Contains("\n二/三\n", Get("onec/info_" + id + ".aspx?itemid=1"));
             page = Get("onec/info_" + id + ".aspx");
             Assert.Contains("[三|内容三]\n|\n", page);
         }
