@@ -74,7 +74,7 @@ namespace Calsarex.Tests
             WriteTemplate("include/bottom.html", "<p>{note}</p>");
             LabelHelper.Instance.BuildInclude(3, 1, site);
             LabelHelper.Instance.BuildHome(3, 2, site);
-            PublishColumn(id, "<wtl:list columnid=\"#id#\">{$Title};</wtl:list>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>",
+            PublishColumn(id, "<wtl:list columnid=\"#id#\" count=\"1\">{$Title,2}|{$CreateDate,yyyy}|{$ItemIndex}/{$ItemCount};</wtl:list>\n{$SysPath}|{$UploadPath}|{$SitePath}|{$Url,#id#}|{$Url,#id#,2}|{@kw}|{@kw,false}|{@q,x,无}|<img {$nopic}/>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>",
                           "<wtl:inforarea><h1>{$Title}</h1>{$Content}</wtl:inforarea>");
             LabelHelper.Instance.BuildAttach(3, 3, 999);
             string status = HttpContext.Current.Server.MapPath(LabelHelper.BuildXmlPath);
@@ -102,7 +102,8 @@ namespace Calsarex.Tests
             string home = Get("index.aspx");
             Assert.Contains("<li><a href='/news/info_" + id + ".aspx?itemid=3'>第三条</a></li><li><a href='/news/info_" + id + ".aspx?itemid=2'>第二条</a></li>\n", home);
             Assert.Contains("<p>页脚</p>", home);
-            Assert.Contains("第三条;第二条;第一条;", Get("news/index_" + id + ".aspx"));
+            Assert.Contains("第三...|" + DateTime.Now.AddDays(-2).Year + "|0/1;\n/|/uploadfiles/|/cn/|/news/index_" + id + ".aspx|/news/list_" + id + ".aspx|甲|<script>x</script>甲|无|<img onerror='this.src=\"/res/images/nopic.jpg\"'/>",
+                            Get("news/index_" + id + ".aspx?kw=" + Uri.EscapeDataString("<script>x</script>甲")));
             Assert.Contains("<ul><li>第三条</li><li>第二条</li><li>第一条</li></ul>", Get("news/list_" + id + ".aspx"));
             Assert.Contains("<h1>第二条</h1>内容第二条", Get("news/info_" + id + ".aspx?itemid=2"));
         }
@@ -188,6 +189,7 @@ namespace Calsarex.Tests
 
             PublishColumn(nava, "<wtl:menu columnid=\"#id#\" menutype=\"1\">{$ColumnName};</wtl:menu>|<wtl:menu columnid=\"#id#\" menutype=\"2\">{$ColumnName};</wtl:menu>|"
                 + "<wtl:menu columnid=\"#id#\" menutype=\"3\">{$ColumnName}={$PageUrl};</wtl:menu>|<wtl:menu columnid=\"#id#\" menutype=\"3\" onlyone=\"true\">{$ColumnName};</wtl:menu>|"
+                + "<wtl:category columnid=\"#id#\" isparentcolumnid=\"true\">{$CategoryName}:<wtl:list columnid=\"#id#\" where=\"CategoryID={0}\" where1=\"{$Calsarex_U_nava_Category_PID}\">{$Title}({$CategoryName,parent}),</wtl:list>;</wtl:category>|"
                 + "<wtl:menu columnid=\"" + sub + "\" subjectid=\"" + subject.SubjectId + "\" menutype=\"1\">{$ColumnName};</wtl:menu>\n"
                 + "<wtl:category columnid=\"#id#\" isparentcolumnid=\"true\">{$CategoryName}={$CategoryPageUrl};</wtl:category>\n"
                 + "<wtl:list columnid=\"#id#\" categoryid=\"{@cid}\">{$Title};</wtl:list>", "", "");
@@ -200,7 +202,7 @@ namespace Calsarex.Tests
             string[] ids = ((string)SiteHost.Run(typeof(LabelTests), "Navigation", "admin/publish.aspx")).Split(',');
             string nava = ids[0], page = Get("nava/index_" + nava + ".aspx?cid=" + ids[1]);
             Assert.Contains("栏目navaa;|栏目nav;|栏目nava=/nava/index_" + nava + ".aspx;栏目navb=/navb/index_", page);
-            Assert.Contains(";|栏目nav;|专题里的名字;\n", page);
+            Assert.Contains(";|栏目nav;|水果:;蔬菜:白菜(蔬菜),;|专题里的名字;\n", page);
             Assert.Contains("水果=/nava/index_" + nava + ".aspx?cid=" + ids[1] + ";蔬菜=/nava/index_" + nava + ".aspx?cid=", page);
             Assert.Contains("\n红苹果;", page);
             Assert.Contains("\n白菜;红苹果;无类;", Get("nava/index_" + nava + ".aspx"));
