@@ -120,9 +120,9 @@ namespace Calsarex.Tests
                 "<wtl:list id=\"e\" columnid=\"#id#\" needpage=\"true\">{$Title}</wtl:list>", "");
             string page = Get("lst/index_" + id + ".aspx?page=2");
             Assert.Contains("[丙]1乙;2丁;3戊;\n", page);
-            Assert.Contains("丙;丁;<div class='Pages'><span class='p_cur'>目前在第<b>2</b>页, </span><span class='p_count'>共有<b>3</b>页, </span><span class='p_total'> 共有<b>5</b>条记录</span>", page);
+            Assert.Contains("丙;乙;<div class='Pages'><span class='p_cur'>目前在第<b>2</b>页, </span><span class='p_count'>共有<b>3</b>页, </span><span class='p_total'> 共有<b>5</b>条记录</span>", page);
             Assert.Contains("<a href='/lst/index_" + id + ".aspx?page=3' class='a_next'>下一页</a>", page);
-            Assert.Contains("丁;戊;(2/2/5)<a href='/lst/index_" + id + ".aspx?page=1' class='a_num'>1</a><a href='/lst/index_" + id + ".aspx?page=2' class='a_cur'>2</a><script", page);
+            Assert.Contains("乙;甲;(2/2/5)<a href='/lst/index_" + id + ".aspx?page=1' class='a_num'>1</a><a href='/lst/index_" + id + ".aspx?page=2' class='a_cur'>2</a><script", page);
             Assert.Contains("\n戊,<div class='Pages'>", page);
             Assert.Contains("<span class='p_cur'>Current page<b>2</b>, </span><span class='p_count'>Total Pages<b>2</b>", page);
             Assert.Contains("<a href='/lst/index_" + id + "_page_1.html' class='a_prev'>Prev</a>", page);

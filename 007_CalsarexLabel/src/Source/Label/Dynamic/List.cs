@@ -461,7 +461,7 @@ namespace Calsarex.Label.Dynamic
                     {
                         rowCount = "  LIMIT 0,{0} ".FormatWith(Count);
                     }
-                    NewSql = "SELECT " + Fields + " FROM (SELECT * FROM {0} WHERE 1=1 {1} ORDER BY {2} " + rowCount + ") TT  LIMIT  {3} OFFSET  {4} ";
+                    NewSql = "SELECT " + Fields + " FROM (SELECT * FROM {0} WHERE 1=1 {1} ORDER BY {2} " + rowCount + ") TT ORDER BY {2} LIMIT  {3} OFFSET  {4} ";
                     GetAllRecordSql = "SELECT " + Fields + " FROM {0} WHERE 1=1 {1} ORDER BY {2} " + rowCount + " ";
                     GetCountSql = "SELECT COUNT(*) FROM (SELECT " + Fields + " FROM {0} WHERE 1=1 {1} ORDER BY {2} " + rowCount + ") TT ";
                 }
