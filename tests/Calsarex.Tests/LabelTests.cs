@@ -77,6 +77,10 @@ namespace Calsarex.Tests
             PublishColumn(id, "<wtl:list columnid=\"#id#\" count=\"1\">{$Title,2}|{$CreateDate,yyyy}|{$ItemIndex}/{$ItemCount};</wtl:list>\n{$SysPath}|{$UploadPath}|{$SitePath}|{$Url,#id#}|{$Url,#id#,2}|{@kw}|{@kw,false}|{@q,x,无}|<img {$nopic}/>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>",
                           "<wtl:inforarea><h1>{$Title}</h1>{$Content}</wtl:inforarea>");
             LabelHelper.Instance.BuildAttach(3, 3, 999);
+            WriteTemplate("about.html", "<wtl:system type=\"sitename\"></wtl:system>");
+            var attached = new Attached { Names = "关于", TemplateUrl = "about.html", CreateFileUrl = "about.aspx", CreateMode = 2, SiteId = 1 };
+            DbHelper.CurrentDb.Insert(attached);
+            LabelHelper.Instance.BuildAttach(3, 3, attached.AttachedId);
             string status = HttpContext.Current.Server.MapPath(LabelHelper.BuildXmlPath);
             string result = id + "\n" + File.ReadAllText(status) + File.ReadAllText(HttpContext.Current.Server.MapPath("~/cn/include/bottom.ascx"));
             LabelHelper.Instance.ClearPublishStatus();
@@ -94,6 +98,7 @@ namespace Calsarex.Tests
                 Assert.Contains("<message>栏目news[" + id + "] -" + page + ", 发布, 完成</message>", result);
             Assert.Contains("<previewUrl>/news/info_" + id + ".aspx</previewUrl>", result);
             Assert.Contains("附带发布[999] -未找到AttachedID为999的附带发布实体", result);
+            Assert.Contains("<message>关于[附带发布 -1] -附带发布, 完成</message>\n    <previewUrl>/about.aspx</previewUrl>", result);
             Assert.Contains("public string note{get;set;}", result);
             Assert.Contains("<wtl:Service runat=\"server\"", result);
             Assert.Contains("<wtl:Statis runat=\"server\"", result);
@@ -102,6 +107,7 @@ namespace Calsarex.Tests
             string home = Get("index.aspx");
             Assert.Contains("<li><a href='/news/info_" + id + ".aspx?itemid=3'>第三条</a></li><li><a href='/news/info_" + id + ".aspx?itemid=2'>第二条</a></li>\n", home);
             Assert.Contains("<p>页脚</p>", home);
+            Assert.Equal("默认站点", Get("about.aspx"));
             Assert.Contains("第三...|" + DateTime.Now.AddDays(-2).Year + "|0/1;\n/|/uploadfiles/|/cn/|/news/index_" + id + ".aspx|/news/list_" + id + ".aspx|甲|<script>x</script>甲|无|<img onerror='this.src=\"/res/images/nopic.jpg\"'/>",
                             Get("news/index_" + id + ".aspx?kw=" + Uri.EscapeDataString("<script>x</script>甲")));
             Assert.Contains("<ul><li>第三条</li><li>第二条</li><li>第一条</li></ul>", Get("news/list_" + id + ".aspx"));
@@ -175,8 +181,9 @@ namespace Calsarex.Tests
             int nav = MakeColumn("nav", "", 0), nava = MakeColumn("nava", "无类", nav), navb = MakeColumn("navb", "", nav), navaa = MakeColumn("navaa", "", nava);
             int mark = ServiceFactory.ColumnService.GetCategoryByMarkParentId(nava).ColumnId;
             Func<string, int, int> category = (name, parent) => Convert.ToInt32(DbHelper.CurrentDb.Insert("Calsarex_U_nava_Category_PID",
-                "INSERT INTO Calsarex_U_nava_Category (TypeID, CategoryName, ParentId, IsDel, Sort, CreateDate) VALUES (@0, @1, @2, 0, 0, @3)", mark, name, parent, DateTime.Now));
-            int fruit = category("水果", 0), apple = category("苹果", fruit), veg = category("蔬菜", 0);
+                "INSERT INTO Calsarex_U_nava_Category (TypeID, CategoryName, ParentId, IsDel, Sort, CreateDate) VALUES (@0, @1, @2, 0, @3, @4)", mark, name, parent, name.Length, DateTime.Now));
+            int fruit = category("水果", 0), apple = category("苹果", fruit), veg = category("蔬菜类", 0);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET IsCategory=1, IsCategoryShow=1 WHERE ColumnId=@0", nava);
             DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_U_nava (TypeID, Title, CategoryID, Sort, IsDel) VALUES (@0, '红苹果', @1, 5, 0), (@0, '白菜', @2, 6, 0)", nava, apple, veg);
 
             var subjectClass = new SubjectClass { SiteId = 1, SubjectClassName = "专题类" };
@@ -193,7 +200,7 @@ namespace Calsarex.Tests
                 + "<wtl:menu columnid=\"" + sub + "\" subjectid=\"" + subject.SubjectId + "\" menutype=\"1\">{$ColumnName};</wtl:menu>\n"
                 + "<wtl:category columnid=\"#id#\" isparentcolumnid=\"true\">{$CategoryName}={$CategoryPageUrl};</wtl:category>\n"
                 + "<wtl:list columnid=\"#id#\" categoryid=\"{@cid}\">{$Title};</wtl:list>", "", "");
-            return nava + "," + fruit;
+            return nava + "," + fruit + "," + veg;
         }
 
         [Fact]
@@ -201,9 +208,9 @@ namespace Calsarex.Tests
         {
             string[] ids = ((string)SiteHost.Run(typeof(LabelTests), "Navigation", "admin/publish.aspx")).Split(',');
             string nava = ids[0], page = Get("nava/index_" + nava + ".aspx?cid=" + ids[1]);
-            Assert.Contains("栏目navaa;|栏目nav;|栏目nava=/nava/index_" + nava + ".aspx;栏目navb=/navb/index_", page);
-            Assert.Contains(";|栏目nav;|水果:;蔬菜:白菜(蔬菜),;|专题里的名字;\n", page);
-            Assert.Contains("水果=/nava/index_" + nava + ".aspx?cid=" + ids[1] + ";蔬菜=/nava/index_" + nava + ".aspx?cid=", page);
+            Assert.Contains("栏目navaa;|栏目nav;|栏目nava=/nava/index_" + nava + ".aspx?lcid=" + ids[2] + ";栏目navb=/navb/index_", page);
+            Assert.Contains(";|栏目nav;|蔬菜类:白菜(蔬菜类),;水果:;|专题里的名字;\n", page);
+            Assert.Contains("蔬菜类=/nava/index_" + nava + ".aspx?cid=" + ids[2] + ";水果=/nava/index_" + nava + ".aspx?cid=" + ids[1] + ";", page);
             Assert.Contains("\n红苹果;", page);
             Assert.Contains("\n白菜;红苹果;无类;", Get("nava/index_" + nava + ".aspx"));
         }
