@@ -75,7 +75,7 @@ namespace Calsarex.Tests
             LabelHelper.Instance.BuildInclude(3, 1, site);
             LabelHelper.Instance.BuildHome(3, 2, site);
             PublishColumn(id, "<wtl:list columnid=\"#id#\" count=\"1\">{$Title,2}|{$CreateDate,yyyy}|{$ItemIndex}/{$ItemCount};</wtl:list>\n{$SysPath}|{$UploadPath}|{$SitePath}|{$Url,#id#}|{$Url,#id#,2}|{@kw}|{@kw,false}|{@q,x,无}|<img {$nopic}/>", "<ul><wtl:list columnid=\"#id#\"><li>{$Title}</li></wtl:list></ul>",
-                          "<wtl:inforarea><h1>{$Title}</h1>{$Content}</wtl:inforarea>");
+                          "<wtl:inforarea><h1>{$Title}</h1>{$Content}<i>{$CategoryID,area}|{$Title,th}</i></wtl:inforarea>");
             LabelHelper.Instance.BuildAttach(3, 3, 999);
             WriteTemplate("about.html", "<wtl:system type=\"sitename\"></wtl:system>");
             var attached = new Attached { Names = "关于", TemplateUrl = "about.html", CreateFileUrl = "about.aspx", CreateMode = 2, SiteId = 1 };
@@ -111,7 +111,7 @@ namespace Calsarex.Tests
             Assert.Contains("第三...|" + DateTime.Now.AddDays(-2).Year + "|0/1;\n/|/uploadfiles/|/cn/|/news/index_" + id + ".aspx|/news/list_" + id + ".aspx|甲|<script>x</script>甲|无|<img onerror='this.src=\"/res/images/nopic.jpg\"'/>",
                             Get("news/index_" + id + ".aspx?kw=" + Uri.EscapeDataString("<script>x</script>甲")));
             Assert.Contains("<ul><li>第三条</li><li>第二条</li><li>第一条</li></ul>", Get("news/list_" + id + ".aspx"));
-            Assert.Contains("<h1>第二条</h1>内容第二条", Get("news/info_" + id + ".aspx?itemid=2"));
+            Assert.Contains("<h1>第二条</h1>内容第二条<i>|th_第二条</i>", Get("news/info_" + id + ".aspx?itemid=2"));
         }
 
         [Fact]
