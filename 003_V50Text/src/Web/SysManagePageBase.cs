@@ -855,6 +855,7 @@ namespace Calsarex.ezEIP.Web
                     errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$Message}", Message, RegexOptions.IgnoreCase);
                     errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$Description}", Description, RegexOptions.IgnoreCase);
                     Response.Write(errorTemplateContent);
+                    Server.ClearError();
                 }
             }
         }

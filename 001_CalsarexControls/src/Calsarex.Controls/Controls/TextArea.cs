@@ -37,7 +37,7 @@ namespace Calsarex.Controls.UI.Controls
                 }
 
                 // 设置宽高
-                html += @" style=""{0};{1}"" ".FormatWith(Form.Height != 0 ? "height:" + Form.Height.ToStr() : "", Form.Width != 0 ? "width::" + Form.Width.ToStr() : "");
+                html += @" style=""{0};{1}"" ".FormatWith(Form.Height != 0 ? "height:" + Form.Height.ToStr() : "", Form.Width != 0 ? "width:" + Form.Width.ToStr() : "");
                 if (!Form.TipText.IsEmpty())
                 {
                     html += @"data-toggle=""tooltip"" data-placement=""top"" title=""{0}"" ".FormatWith(Form.TipText.ToLang());

@@ -1,0 +1,113 @@
+using System.Linq;
+using System.Web;
+using Calsarex.Controls.UI.Controls;
+using Calsarex.Domain;
+using Xunit;
+
+namespace Calsarex.Tests
+{
+    public class AdminControlTests
+    {
+        const string ControlsPage = @"<%@ Page Language=""C#"" Inherits=""Calsarex.ezEIP.Web.SysManagePageBase"" %>
+<%@ Import Namespace=""System.Linq"" %>
+<script runat=""server"">
+void Page_Load(object sender, EventArgs e)
+{
+    pager.RecordCount = 23;
+    list.Text = string.Join("","", Enumerable.Range(1, 23).Skip((pager.CurrentPageIndex - 1) * pager.PageSize).Take(pager.PageSize));
+}
+</script>
+<html><head runat=""server""><calsarex:HeadContainer runat=""server"" /></head><body><form runat=""server"">
+<calsarex:ChildrenPageControl runat=""server"" />
+<calsarex:AccessController runat=""server"" ResourceName=""add""><span id=""add"">添加</span></calsarex:AccessController>
+<calsarex:AccessController runat=""server"" ResourceName=""delete""><span id=""del"">删除</span></calsarex:AccessController>
+<div id=""list""><asp:Literal ID=""list"" runat=""server"" /></div><calsarex:CalsarexPager ID=""pager"" runat=""server"" />
+</form></body></html>";
+
+        [Fact]
+        public void AccessHeadFrameCheckAndPagerOnAnAdminPage()
+        {
+            string page = AdminSite.Page("controls.aspx", ControlsPage);
+            int site = AdminSite.SiteId, column = AdminSite.NewColumn("产品");
+            int role = AdminSite.Insert("INSERT INTO Calsarex_Sec_Roles (RoleName,ColumnJurisdiction,SubjectColumnJurisdiction) VALUES ('编辑',@0,@1)",
+                string.Format("add|siteId{0}|{1}", site, column), string.Format("subjectcolumn|delete|{0}|siteId{1}|7", column, site));
+            string cookie = AdminSite.NewUser(role, 2, "green");
+
+            string html = AdminSite.Get(page + "?columnid=" + column + "&page=2", cookie);
+            Assert.Contains("<span id=\"add\">", html);
+            Assert.DoesNotContain("<span id=\"del\">", html);
+            Assert.Contains("/admin/res/script/common.js?language=en", html);
+            Assert.Contains("/admin/res/css/green.css", html);
+            Assert.Contains("top.location='/admin/Default.aspx';", html);
+            // 每页条数取 SystemConfig.PageSetting 的第一项
+            Assert.Contains("<div id=\"list\">16,17,18,19,20,21,22,23</div>", html);
+            Assert.Contains("显示第 16 到第 23 条记录，共23条记录", html);
+
+            // 专题栏目按专题权限；每页条数可由 ?PageSize= 指定
+            html = AdminSite.Get(page + "?columnid=" + column + "&subjectid=7&PageSize=10&page=2", cookie);
+            Assert.DoesNotContain("<span id=\"add\">", html);
+            Assert.Contains("<span id=\"del\">", html);
+            Assert.Contains("<div id=\"list\">11,12,13,14,15,16,17,18,19,20</div>", html);
+            Assert.Contains("显示第 11 到第 20 条记录，共23条记录", html);
+            Assert.Contains("?columnid=" + column + "&amp;subjectid=7&amp;PageSize=10&amp;page=3\">></a>", html);
+        }
+
+        /// <summary>在 Web 主机的页面中调用：按字段定义输出各表单控件的 HTML</summary>
+        public static string Fields()
+        {
+            var column = new Column { ColumnId = 9 };
+            int formId = Query("formid");
+            var title = new Form { FormId = formId, DefaultValue = "@title", IsAllowNull = false, TipText = "标题", IsBold = true, IsLengthCalc = true };
+            var email = new Form { FormId = formId + 1, IsAllowNull = true, MaxLength = 50 };
+            var code = new Form { FormId = formId + 2, ValidateExpression = "^\\d{3}$", ValidateType = "编号" };
+            var memo = new Form { FormId = formId + 3, IsAllowNull = true, Width = 300, DefaultValue = "无" };
+            var time = new Form { FormId = formId, IsAllowNull = true };
+            var parts = new Control[]
+            {
+                new TextBox(column, title, new Field { FieldName = "Title", TypeLength = 100 }, RegularEnum.Never),
+                new TextBox(column, email, new Field { FieldName = "Email", TypeLength = 100 }, RegularEnum.Email),
+                new TextBox(column, code, new Field { FieldName = "Code" }, RegularEnum.Custom),
+                new TextBox(column, code, new Field { FieldName = "Pwd" }, RegularEnum.Password),
+                new TextBox(column, email, new Field { FieldName = "TypeId" }, RegularEnum.Never),
+                new TextArea(column, memo, new Field { FieldName = "Memo", TypeLength = 200 }, RegularEnum.Never),
+                new TimePicker(column, time, new Field { FieldName = "PubDate" }, RegularEnum.Never),
+                new Editer(column, memo, new Field { FieldName = "Body" }, RegularEnum.Never),
+            };
+            return string.Join("\n<hr/>\n", parts.Select(p => p.Render(p is TimePicker ? "2026-12-10 08:05:00" : "")));
+        }
+
+        private static int Query(string name)
+        {
+            return int.Parse(HttpContext.Current.Request.QueryString[name]);
+        }
+
+        [Fact]
+        public void FieldRenderersWriteTheFormFieldsHtml()
+        {
+            int formId = new System.Random().Next(100000, 900000);
+            AdminSite.Insert("INSERT INTO Calsarex_Dev_FormDate (FormId,DateFormat) VALUES (@0,'yyyy-mm-dd')", formId);
+            string page = AdminSite.Page("fields.aspx", @"<%@ Page Language=""C#"" %><%= Calsarex.Tests.AdminControlTests.Fields() %>");
+            string[] html = AdminSite.Get(page + "?formid=" + formId + "&title=春节", null).Split(new[] { "\n<hr/>\n" }, System.StringSplitOptions.None);
+
+            // 默认值 @title 取自地址栏；必填、长度、提示、加粗和长度计算
+            Assert.StartsWith("<div class=\"input-group\"><input type=\"text\" class=\"form-control\" id=\"txtTitle\" name=\"Title\" value=\"春节\" required=\"true\"  maxlength=\"100\"", html[0]);
+            Assert.Contains("title=\"标题\"", html[0]);
+            Assert.Contains("name=\"hidBolder_" + formId + "\"", html[0]);
+            Assert.Contains("function lengthCalc_" + formId + "()", html[0]);
+            // 按 RegularEnum 的验证属性
+            Assert.Contains("maxlength=\"50\"", html[1]);
+            Assert.Contains(" pattern=\"^\\w+([-+.']\\w+)*@\\w+([-.]\\w+)*\\.\\w+([-.]\\w+)*$\" data-bv-regexp-message=\"邮箱格式不正确\" ", html[1]);
+            Assert.DoesNotContain("required", html[1]);
+            Assert.Contains(" pattern=\"^\\d{3}$\" data-bv-regexp-message=\"编号字符格式不正确\" ", html[2]);
+            Assert.Contains("<input type=\"password\"", html[3]);
+            Assert.Contains("value=\"9\"", html[4]);
+            Assert.StartsWith(" <textarea name=\"Memo\" class=\"form-control\" rows=\"6\"  maxlength=\"200\"  style=\";width:300\" >无</textarea>", html[5]);
+            // 日期格式取自 FormDate
+            Assert.Contains("name='PubDate' value='2026-12-10'", html[6]);
+            Assert.Contains("language:  'zh-CN',format:  'yyyy-mm-dd',", html[6]);
+            // SystemConfig.Editor 为 ueditor
+            Assert.Contains("<script id=\"Body\" name=\"Body\"   type=\"text/plain\" style=\"height:300px; \"></script><textarea  id=\"ueditor_" + (formId + 3) + "\"", html[7]);
+            Assert.Contains("var ueBody = UE.getEditor('Body');", html[7]);
+        }
+    }
+}
