@@ -13,6 +13,7 @@ install_packages() {
   command -v mariadbd >/dev/null || need="$need mariadb-server"
   [ -e /usr/lib/libgdiplus.so ] || [ -e /usr/lib/libgdiplus.so.0 ] || ls /usr/lib/*/libgdiplus.so* >/dev/null 2>&1 || need="$need libgdiplus"
   command -v python3 >/dev/null || need="$need python3"
+  command -v node >/dev/null || need="$need nodejs"
   /usr/bin/python3 -c 'import pyftpdlib' 2>/dev/null || need="$need python3-pyftpdlib"
   if [ -n "$need" ]; then
     apt-get update -qq
