@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
+using System;
 using Xunit;
 
 namespace Calsarex.Tests
@@ -73,7 +73,7 @@ console.log(['ddlType', 'cblTags', 'rblSex', 'dbDay', 'sbTitle', 'sbMail'].map(i
             {
                 foreach (string hidden in new[] { "__VIEWSTATE", "__EVENTVALIDATION" })
                     fields[hidden] = Regex.Match(html, "id=\"" + hidden + "\" value=\"([^\"]*)\"").Groups[1].Value;
-                byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => f.Key + "=" + HttpUtility.UrlEncode(f.Value))));
+                byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => f.Key + "=" + Uri.EscapeDataString(f.Value))));
                 request.Method = "POST";
                 request.ContentType = "application/x-www-form-urlencoded";
                 using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
