@@ -57,7 +57,7 @@ namespace Calsarex.Controls.UI.Controls
                         html += @" required=""true"" ";
                     }
                     html = html.TrimEnd(',');
-                    html += @""">";
+                    html += ">";
                     html += @"<option value="""" {1}>{0}</option > ".FormatWith("==请选择==".ToLang(), defaultSelected);
                     foreach (var item in options)
                     {
