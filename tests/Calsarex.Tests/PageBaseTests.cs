@@ -85,7 +85,7 @@ void Page_Load(object sender, EventArgs e)
 }
 </script>
 <html><head runat=""server""><title>t</title></head><body><form runat=""server"">
-<div id=""info""><%= CurrentUserName %>|<%= CurrentUserId > 0 %>|<%= CurrentUserRolesName %>|<%= IsDevUser %>|<%= IsSuperUser %>|<%= IsCurrentRoleMenuRes(""12"") %>|<%= IsCurrentRoleMenuRes(""13"") %>|<%= IsRoleHaveColumnRes(""add"") %>|<%= IsRoleHaveColumnRes(""edit"") %>|<%= ColumnName %>|<%= BackPageUrl %></div>
+<div id=""info""><%= CurrentUserName %>|<%= CurrentUserId > 0 %>|<%= CurrentUserRolesName %>|<%= IsDevUser %>|<%= IsSuperUser %>|<%= IsCurrentRoleMenuRes(""12"") %>|<%= IsCurrentRoleMenuRes(""13"") %>|<%= IsRoleHaveColumnRes(""add"") %>|<%= IsRoleHaveColumnRes(""edit"") %>|<%= IsCurrentRoleWorkFolw(3) %>|<%= IsCurrentRoleWorkFolw(4) %>|<%= ColumnName %>|<%= BackPageUrl %></div>
 <uc:Box runat=""server"" />
 <asp:LinkButton ID=""lbDelete"" runat=""server"" /><asp:Button ID=""btnSave"" runat=""server"" Text=""保存"" />
 <asp:DropDownList ID=""ddlState"" runat=""server""><asp:ListItem Text=""删除"" Value=""1"" /><asp:ListItem Text=""请选择"" Value=""2"" /></asp:DropDownList>
@@ -108,8 +108,9 @@ void Page_Load(object sender, EventArgs e)
             AdminSite.Page("admin.master", Master);
             string page = AdminSite.Page("manage.aspx", ManagePage), content = AdminSite.Page("content.aspx", Content);
             int site = AdminSite.SiteId, column = AdminSite.NewColumn("新闻中心");
-            int role = AdminSite.Insert("INSERT INTO Calsarex_Sec_Roles (RoleName,MenuJurisdiction,ColumnJurisdiction,SubjectColumnJurisdiction) VALUES ('编辑','12,15',@0,@1)",
-                string.Format("add|siteId{0}|{1},edit|siteId{0}|{1}", site, column), string.Format("subjectcolumn|add|{0}|siteId{1}|7", column, site));
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET WorkFlow=1 WHERE ColumnId=@0", column);
+            int role = AdminSite.Insert("INSERT INTO Calsarex_Sec_Roles (RoleName,MenuJurisdiction,ColumnJurisdiction,SubjectColumnJurisdiction,WorkFlowJurisdiction) VALUES ('编辑','12,15',@0,@1,@2)",
+                string.Format("add|siteId{0}|{1},edit|siteId{0}|{1}", site, column), string.Format("subjectcolumn|add|{0}|siteId{1}|7", column, site), string.Format("workFlow3|siteId{0}|{1}", site, column));
 
             // 未登录：页面与母版页都转到登录页
             Assert.Contains("/admin/Login.aspx", AdminSite.Get(page, null, HttpStatusCode.Found));
@@ -118,15 +119,15 @@ void Page_Load(object sender, EventArgs e)
             string cookie = AdminSite.NewUser(role, 0, "");
             string html = AdminSite.Get(page + "?columnid=" + column + "&BackPageUrl=List.aspx", cookie);
             string user = html.Split(new[] { "<div id=\"info\">" }, StringSplitOptions.None)[1].Split('|')[0];
-            // 栏目权限还要看模块有没有该功能：edit 角色有而模块没有
-            Assert.Contains("<div id=\"info\">" + user + "|True|编辑|False|False|True|False|True|False|新闻中心|list.aspx</div>", html);
+            // 栏目权限还要看模块有没有该功能：edit 角色有而模块没有；工作流按流程
+            Assert.Contains("<div id=\"info\">" + user + "|True|编辑|False|False|True|False|True|False|True|False|新闻中心|list.aspx</div>", html);
             Assert.Contains("TipMessage('已保存', function(){ location.href = 'list.aspx';});", html);
             Assert.Contains("<span id=\"box\">" + user + "|True|list.aspx|" + site + "</span>", html);
             Assert.Contains("location.href = '/admin/list.aspx'", html);
             Assert.Contains("onclick=\"return calsarex.dialog.confirm(&#39;确定保存？&#39;, function(){ __doPostBack(&#39;btnSave&#39;,&#39;&#39;) })", html);
-            // 专题栏目按专题权限
-            Assert.Contains("|True|False|新闻中心|", AdminSite.Get(page + "?columnid=" + column + "&subjectid=7", cookie));
-            Assert.Contains("|False|False|新闻中心|", AdminSite.Get(page + "?columnid=" + column + "&subjectid=8", cookie));
+            // 专题栏目按专题权限（工作流也按专题）
+            Assert.Contains("|True|False|False|False|新闻中心|", AdminSite.Get(page + "?columnid=" + column + "&subjectid=7", cookie));
+            Assert.Contains("|False|False|False|False|新闻中心|", AdminSite.Get(page + "?columnid=" + column + "&subjectid=8", cookie));
             // 控件基类只接受本站地址
             Assert.Contains("|True||" + site + "</span>", AdminSite.Get(page + "?BackPageUrl=http://evil.com/", cookie));
             Assert.Contains("TipError('保存 失败')", AdminSite.Get(page + "?err=1", cookie));
