@@ -76,6 +76,14 @@ void Page_Load(object sender, EventArgs e)
             return string.Join("\n<hr/>\n", parts.Select(p => p.Render(p is TimePicker ? "2026-12-10 08:05:00" : "")));
         }
 
+        /// <summary>在 Web 主机的页面中调用：选项字段按 FormOption.SelectedType 输出（下拉、单选、多选、弹窗选择）</summary>
+        public static string Selects()
+        {
+            int formId = Query("formid");
+            return string.Join("\n<hr/>\n", new[] { 0, 1, 2, 3 }.Select(i => new Select(new Column { ColumnId = 9 },
+                new Form { FormId = formId + i, IsAllowNull = i != 1 }, new Field { FieldName = "Kind", FieldId = 3 }, RegularEnum.Never).Render(i == 2 ? "1,2" : "2")));
+        }
+
         private static int Query(string name)
         {
             return int.Parse(HttpContext.Current.Request.QueryString[name]);
@@ -108,6 +116,26 @@ void Page_Load(object sender, EventArgs e)
             // SystemConfig.Editor 为 ueditor
             Assert.Contains("<script id=\"Body\" name=\"Body\"   type=\"text/plain\" style=\"height:300px; \"></script><textarea  id=\"ueditor_" + (formId + 3) + "\"", html[7]);
             Assert.Contains("var ueBody = UE.getEditor('Body');", html[7]);
+        }
+    
+        [Fact]
+        public void SelectWritesEachOptionKind()
+        {
+            int formId = new System.Random().Next(100000, 900000);
+            for (int i = 0; i < 4; i++)
+                AdminSite.Insert("INSERT INTO Calsarex_Dev_FormOption (FormId,BindType,BindText,SelectedType) VALUES (@0,1,'1|新闻,2|公告',@1)", formId + i, new[] { 1, 2, 3, 5 }[i]);
+            string page = AdminSite.Page("selects.aspx", @"<%@ Page Language=""C#"" %><%= Calsarex.Tests.AdminControlTests.Selects() %>");
+            string[] html = AdminSite.Get(page + "?formid=" + formId + "&subjectid=4", null).Split(new[] { "\n<hr/>\n" }, System.StringSplitOptions.None);
+
+            Assert.Equal("<select class=\"form-control\" name=\"Kind\"  ><option value=\"\"  selected=\"selected\" >==请选择==</option > <option value=\"1\" >新闻</option > "
+                + "<option value=\"2\"  selected=\"selected\" >公告</option > </select>", html[0]);
+            // 必填的单选默认选中第一项，已有值的项也选中
+            Assert.Equal("<ul class=\"list\"><li><input type=\"radio\" id=\"Kind_1\" name=\"Kind\" value=\"1\"  checked=\"checked\"  /><label for=\"Kind_1\" >新闻</label></li>"
+                + "<li><input type=\"radio\" id=\"Kind_2\" name=\"Kind\" value=\"2\"  checked=\"checked\"  /><label for=\"Kind_2\" >公告</label></li></ul>", html[1]);
+            Assert.Equal(2, html[2].Split(new[] { "type=\"checkbox\"" }, System.StringSplitOptions.None).Length - 1);
+            Assert.Equal(2, html[2].Split(new[] { "checked=\"checked\"" }, System.StringSplitOptions.None).Length - 1);
+            Assert.Contains("value=\"公告\"", html[3]);
+            Assert.Contains("dialog-url=\"/admin/modulemark/common/diamond_select.aspx?formid=" + (formId + 3) + "&fieldid=3&value=2&subjectid=4&callback=setDiamondPickerValue_" + (formId + 3) + "\"", html[3]);
         }
     }
 }
