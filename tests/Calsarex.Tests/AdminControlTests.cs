@@ -117,7 +117,7 @@ void Page_Load(object sender, EventArgs e)
             Assert.Contains("<script id=\"Body\" name=\"Body\"   type=\"text/plain\" style=\"height:300px; \"></script><textarea  id=\"ueditor_" + (formId + 3) + "\"", html[7]);
             Assert.Contains("var ueBody = UE.getEditor('Body');", html[7]);
         }
-    
+
         [Fact]
         public void SelectWritesEachOptionKind()
         {
