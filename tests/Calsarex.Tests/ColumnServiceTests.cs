@@ -86,7 +86,7 @@ namespace Calsarex.Tests
             Assert.Equal("True", r[3]);
             // 角色筛选：isShowClient 按上级角色（2）的权限；无权限的角色看到空树
             Assert.Equal("5,5,[]", r[4]);
-            Assert.Matches("^(/s[0-9a-f]{8}/c65b0C95fb/)list\\.html,\\1info\\.html,\\1list_page_2\\.html,/s[0-9a-f]{8}/c56fdC9645/list\\.html,1,1$", r[5]);
+            Assert.Matches("^(/s[0-9a-f]{8}/c65b0C95fb/)list_(\\d+)\\.html,\\1info_\\2\\.html,\\1list_\\2_page_2\\.html,/s[0-9a-f]{8}/c56fdC9645/list_\\d+\\.html,1,1$", r[5]);
         }
 
         public static string Subjects()

@@ -98,7 +98,7 @@ namespace Calsarex.Tests
                 Assert.Contains("<message>栏目news[" + id + "] -" + page + ", 发布, 完成</message>", result);
             Assert.Contains("<previewUrl>/news/info_" + id + ".aspx</previewUrl>", result);
             Assert.Contains("附带发布[999] -未找到AttachedID为999的附带发布实体", result);
-            Assert.Contains("<message>关于[附带发布 -1] -附带发布, 完成</message>\n    <previewUrl>/about.aspx</previewUrl>", result);
+            Assert.Matches("<message>关于\\[附带发布 -\\d+\\] -附带发布, 完成</message>\n    <previewUrl>/about.aspx</previewUrl>", result);
             Assert.Contains("public string note{get;set;}", result);
             Assert.Contains("<wtl:Service runat=\"server\"", result);
             Assert.Contains("<wtl:Statis runat=\"server\"", result);

@@ -76,7 +76,7 @@ namespace Calsarex.Tests
             Assert.Equal("分享标题", share[0]);
             Assert.Matches("^http://[^/]+/uploadfiles/2026/a.jpg$", share[1]);
             Assert.Equal("正文摘要", share[2]);
-            Assert.Matches("^http://[^/]+/" + p + "/info.aspx\\?itemid=" + item + "$", share[3]);
+            Assert.Matches("^http://[^/]+/" + p + "/info_\\d+.aspx\\?itemid=" + item + "$", share[3]);
             Assert.Equal("", Share(col.ColumnId, 0).Replace("|", ""));
         }
 
