@@ -120,7 +120,7 @@ namespace Calsarex.Tests
             int id = (int)SiteHost.Run(typeof(LabelTests), "BuildColumn", "admin/publish.aspx", "lst", "甲|乙|丙|丁|戊",
                 "<wtl:list id=\"a\" columnid=\"#id#\" count=\"3\" where=\"Sort>{0}\" where1=\"1\" order=\"Sort ASC\" topwhere=\"Title='{0}'\" topwhere1=\"丙\" topkeyname=\"Calsarex_U_lst_PID\"><top>[{$Title}]</top>{$ItemIndexFromOne}{$Title};</wtl:list>\n"
                 + "<wtl:list id=\"p\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"p\" pagesize=\"2\" footer=\"3\"></wtl:pager>\n"
-                + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric> <a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>  </Numeric></Content></wtl:pager>\n"
+                + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric>\n<a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>\n</Numeric></Content></wtl:pager>\n"
                 + "<wtl:list id=\"r\" columnid=\"#id#\" needpage=\"true\"></wtl:list><wtl:pager id=\"pr\" targetid=\"r\" pagesize=\"4\" language=\"英语\" isstatic=\"true\"></wtl:pager>\n"
                 + "<wtl:pagerepeater sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort\" allowpaging=\"true\" pagesize=\"4\">{$Title},</wtl:pagerepeater>",
                 "<wtl:list id=\"e\" columnid=\"#id#\" needpage=\"true\">{$Title}</wtl:list>", "");

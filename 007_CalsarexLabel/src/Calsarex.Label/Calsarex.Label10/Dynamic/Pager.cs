@@ -286,7 +286,7 @@ namespace Calsarex.Label.Dynamic {
                 var numericValue = regNumeric.Match(sContent).Value.Trim();
                 if(!String.IsNullOrEmpty(numericValue)) {
                     //获取循环内容
-                    string originTemplate = numericValue.Substring(10, numericValue.Length - 22).Trim();
+                    string originTemplate = numericValue.Substring(9, numericValue.Length - 19).Trim();
                     //先获取正则匹配的值，提高循环效率
                     string[] matchResult = GetReplaceMatch(originTemplate);
                     //循环产生页码URL
