@@ -52,6 +52,8 @@ namespace Calsarex.Tests
             seen.Add(show(dynamic.GetOptionsInSubject(null, level, text, 0)));
             seen.Add(dynamic.GetOptionText(level.FormId, home.ToString(), 0));
             seen.Add(dynamic.GetCategoryParentName(categoryTable, "CategoryName", categoryTable + "_PID", home.ToString()));
+            // 选择框的关键字搜索：带上级名称
+            seen.Add(string.Join("|", ServiceFactory.FormOptionService.GetZTreeNodeLevelInSubject(text, 0, 0, 1, 10, "国").Select(p => p.name)));
 
             Form category = forms["CategoryID"];
             FormOption content = ServiceFactory.FormOptionService.GetFormOptionByFormID(category.FormId);
@@ -63,7 +65,7 @@ namespace Calsarex.Tests
         [Fact]
         public void OptionsAndTheirTextComeFromCustomTextSqlTableOrContentCategory()
         {
-            Assert.Equal("1=高|2=低 低,高 南京 N=新闻|H=└─国内 国内 新闻 > 国内 N=新闻 国内",
+            Assert.Equal("1=高|2=低 低,高 南京 N=新闻|H=└─国内 国内 新闻 > 国内 新闻 > 国内 N=新闻 国内",
                 SiteHost.Run(typeof(DynamicFormTests), "OptionsByBindType", "admin/content.aspx", "OpsOpt" + Guid.NewGuid().ToString("N").Substring(0, 6)));
         }
     }

@@ -498,7 +498,7 @@ namespace Calsarex.Service
                     string typeID = formOption.BindKeyId.ToStr();
                     string sqlString = "SELECT Count(1) FROM {0} WHERE IsDel=0 AND TypeID IN({1}) {2} {3} {4}".FormatWith(
                         tableName, typeID, subjectID != -99999 ? "AND SubjectID=" + subjectID : "",
-                        isKeywordNotNull ? "" : " AND ParentId=" + parentID, isKeywordNotNull ? " AND " + text + " LIKE '%'+@0+'%' " : "");
+                        isKeywordNotNull ? "" : " AND ParentId=" + parentID, isKeywordNotNull ? " AND " + text + " LIKE " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") + " " : "");
                     count = DbHelper.CurrentDb.ExecuteScalar<object>(sqlString, keyword).ToInt();
                 }
                 //按内容目录绑定
@@ -522,7 +522,7 @@ namespace Calsarex.Service
 
                     string sqlString = "SELECT COUNT(1) FROM {0} WHERE IsDel=0 AND TypeID={1} {2} {3} {4}".FormatWith(
                         tableName, categoryColumn, subjectID != -999999 ? "AND SubjectID=" + subjectID : "",
-                        isKeywordNotNull ? "" : "AND ParentId=" + parentID, isKeywordNotNull ? "AND " + text + " LIKE '%'+@0+'%'" : "");
+                        isKeywordNotNull ? "" : "AND ParentId=" + parentID, isKeywordNotNull ? "AND " + text + " LIKE " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") : "");
                     count = DbHelper.CurrentDb.ExecuteScalar<object>(sqlString, keyword).ToInt();
                 }
             }
@@ -636,7 +636,7 @@ namespace Calsarex.Service
                 if (cate != null) categoryColumn = cate.ColumnId;
                 String sqlString = "SELECT {0},{1},ParentId FROM {2} WHERE IsDel=0 AND TypeID={3} {4} {5} {6} ORDER BY Sort DESC, CreateDate DESC".FormatWith(
                         text, value, tableName, categoryColumn, subjectID != -999999 ? "AND SubjectID=" + subjectID : "",
-                        isKeywordNotNull ? "" : "AND ParentId=" + parentID, isKeywordNotNull ? "AND " + text + " LIKE '%'+@0+'%'" : "");
+                        isKeywordNotNull ? "" : "AND ParentId=" + parentID, isKeywordNotNull ? "AND " + text + " LIKE " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") : "");
 
                 int maxLevel = 999;
                 Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
@@ -738,7 +738,7 @@ namespace Calsarex.Service
 
             string sqlString = "SELECT {0},{1},ParentId FROM {2} WHERE IsDel=0 AND TypeID IN({3}) {4} {5} {6} ORDER BY Sort DESC, CreateDate DESC".FormatWith(
                 text, value, tableName, typeID, subjectID != -99999 ? "AND SubjectID=" + subjectID : "",
-                isKeywordNotNull ? "" : " AND ParentId=" + parentID, isKeywordNotNull ? " AND " + text + " LIKE '%'+@0+'%' " : "");
+                isKeywordNotNull ? "" : " AND ParentId=" + parentID, isKeywordNotNull ? " AND " + text + " LIKE " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") + " " : "");
             DataTable dt;
             if (parentID > 0)
             {
