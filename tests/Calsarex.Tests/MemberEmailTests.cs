@@ -11,10 +11,11 @@ namespace Calsarex.Tests
 {
     public class MemberEmailTests
     {
+        // 审核通过（State=-1）：会员栏目（栏目 1）有无工作流，群发都找得到
         private static int Member(string name, string email, int type)
         {
             return Convert.ToInt32(DbHelper.CurrentDb.Insert("Calsarex_Mem_Member_PID",
-                "INSERT INTO Calsarex_Mem_Member (LoginName, Password, Email, MemberType, State) VALUES (@0, @1, @2, @3, 0)",
+                "INSERT INTO Calsarex_Mem_Member (LoginName, Password, Email, MemberType, State) VALUES (@0, @1, @2, @3, -1)",
                 name, TripleDESUtil.Encrypt("pw-" + name), email, type));
         }
 
