@@ -26,14 +26,9 @@ namespace Calsarex.Tests
                     CacheUtil.Instance.SetCache("news_1", "a");
                     CacheUtil.Instance.SetCache("other", "c");
                     CacheUtil.Instance.RemoveContainStr("news_");
-                    return CacheUtil.Instance.GetCache("news_1") + "|" + CacheUtil.Instance.GetCache("other");
-                case "script":
-                    var p = new System.Web.UI.Page();
-                    HttpContext.Current.Handler = p;
-                    ScriptUtil.Instance.Alert("");
-                    bool empty = p.ClientScript.IsStartupScriptRegistered(typeof(string), Guid.Empty.ToString("N"));
-                    ScriptUtil.Instance.Alert("已保存", "list.aspx");
-                    return empty + "|" + p.ClientScript.IsStartupScriptRegistered(typeof(string), Guid.Empty.ToString("N"));
+                    CacheUtil.Instance.SetCache("twice", "1");
+                    CacheUtil.Instance.SetCache("twice", "2");
+                    return CacheUtil.Instance.GetCache("news_1") + "|" + CacheUtil.Instance.GetCache("other") + "|" + CacheUtil.Instance.GetCache("twice");
             }
             return null;
         }
@@ -66,15 +61,20 @@ namespace Calsarex.Tests
         }
 
         [Fact]
-        public void CacheUtilRemovesKeysContainingText()
+        public void CacheUtilRemovesKeysContainingTextAndReplacesAValueSetAgain()
         {
-            Assert.Equal("|c", Web(null, "a.aspx", "cache"));
+            Assert.Equal("|c|2", Web(null, "a.aspx", "cache"));
         }
 
         [Fact]
-        public void ScriptUtilRegistersAlertOnlyForAMessage()
+        public void ScriptUtilWritesEachAlertOfAPageAndNoneForNoMessage()
         {
-            Assert.Equal("False|True", Web(null, "a.aspx", "script"));
+            HttpStatusCode status;
+            string page = SiteHost.Get(AdminSite.Page("alerts.aspx", "<%@ Page Language=\"C#\" %><script runat=\"server\">protected void Page_Load(object s, EventArgs e) {"
+                + " Calsarex.Framework.ScriptUtil.Instance.Alert(\"\"); Calsarex.Framework.ScriptUtil.Instance.Alert(\"one\"); Calsarex.Framework.ScriptUtil.Instance.Alert(\"two\", \"list.aspx\"); }</script><form runat=\"server\"></form>"), out status);
+            Assert.Contains("alert('one');", page);
+            Assert.Contains("alert('two');window.location.href='list.aspx';", page);
+            Assert.DoesNotContain("alert('')", page);
         }
 
         [Fact]

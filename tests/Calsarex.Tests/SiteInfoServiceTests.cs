@@ -120,5 +120,21 @@ namespace Calsarex.Tests
         {
             Assert.Equal("moved|1|False", SiteHost.Run(typeof(SiteInfoServiceTests), "SwitchDefault", "admin/site.aspx"));
         }
+
+        public static int CopyMissingThenLog(string description)
+        {
+            ServiceFactory.SiteInfoService.CopySite(-1, "无", "none");
+            int column = ServiceFactory.ColumnService.CopyColumn(-1, "无", "none", 0, 0, 1, 0, false);
+            ServiceFactory.OperateLogService.Save(description);
+            return column;
+        }
+
+        [Fact]
+        public void CopyingAMissingSiteOrColumnEndsItsTransaction()
+        {
+            string description = NewName("复制不存在的站点和栏目后");
+            Assert.Equal(0, SiteHost.Run(typeof(SiteInfoServiceTests), "CopyMissingThenLog", "admin/site.aspx", description));
+            Assert.Equal(1, LogCount(description));
+        }
     }
 }

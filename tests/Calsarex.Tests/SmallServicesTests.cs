@@ -38,6 +38,11 @@ namespace Calsarex.Tests
             Assert.All(page, a => Assert.Equal(position.Name, a.PositionName));
             Assert.True(adverts.DeleteByPositionID(position.APID));
             Assert.Empty(adverts.Page(1, 2, position.APID, out count));
+
+            // 广告位置的操作日志以位置命名
+            positions.SaveLog("delete", position.APID);
+            positions.SaveLog(position.APID, "update");
+            Assert.Equal(2, positions.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Sec_OperateLog WHERE Description IN (@0, @1)", "删除广告位置，名称【" + position.Name + "】", "修改广告位置，名称【" + position.Name + "】"));
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace Calsarex.Framework
             var page = HttpContext.Current.Handler as Page;
             if (page == null) return;
             string script = string.Format("alert('{0}');", HttpUtility.JavaScriptStringEncode(message));
-            page.ClientScript.RegisterStartupScript(typeof (string), new Guid().ToString("N"), script, true);
+            page.ClientScript.RegisterStartupScript(typeof (string), Guid.NewGuid().ToString("N"), script, true);
         }
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Calsarex.Framework
             if (page == null) return;
             string script = string.Format("alert('{0}');window.location.href='{1}';",
                 HttpUtility.JavaScriptStringEncode(message), HttpUtility.JavaScriptStringEncode(url));
-            page.ClientScript.RegisterStartupScript(typeof (string), new Guid().ToString("N"), script, true);
+            page.ClientScript.RegisterStartupScript(typeof (string), Guid.NewGuid().ToString("N"), script, true);
         }
 
         #region - 单一实例类 -

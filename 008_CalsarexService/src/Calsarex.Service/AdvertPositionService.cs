@@ -46,24 +46,12 @@ namespace Calsarex.Service
 
         public void SaveLog(int primaryKey, string cmd)
         {
-            var model = this.SingleOrDefault<Advert>(primaryKey);
-            if (model != null)
-            {
-                if (cmd.Equals("insert", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("添加广告，名称【{0}】，位置名称【{1}】", model.Name, model.PositionName));
-                else if (cmd.Equals("delete", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("删除广告，名称【{0}】，位置名称【{1}】", model.Name, model.PositionName));
-                else if (cmd.Equals("update", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("修改广告，名称【{0}】，位置名称【{1}】", model.Name, model.PositionName));
-            }
+            SaveLog(this.SingleOrDefault<AdvertPosition>(primaryKey), cmd);
         }
 
         public void SaveLog(string cmd, int positionId)
         {
-            var model = this.SingleOrDefault<Advert>(positionId);
-            if (model != null)
-            {
-                if (cmd.Equals("insert", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("添加广告，名称【{0}】，位置名称【{1}】", model.Name, model.PositionName));
-                else if (cmd.Equals("delete", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("删除广告，名称【{0}】，位置名称【{1}】", model.Name, model.PositionName));
-                else if (cmd.Equals("update", StringComparison.OrdinalIgnoreCase)) ServiceFactory.OperateLogService.Save(string.Format("修改广告，名称【{0}】，位置名称【{1}】", model.Name, model.PositionName));
-            }
+            SaveLog(this.SingleOrDefault<AdvertPosition>(positionId), cmd);
         }
     }
 }

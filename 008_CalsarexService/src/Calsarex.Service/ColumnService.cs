@@ -759,7 +759,10 @@ namespace Calsarex.Service
             {
                 Column srcColumn = this.SingleOrDefault(sourceColumnId);
                 if (srcColumn == null)
+                {
+                    CompleteTransaction();
                     return 0;
+                }
                 Column column = ModelFactory<Column>.Clone(srcColumn);
                 column.ColumnName = newColumnName;
                 column.Path = newColumnPath;

@@ -85,7 +85,7 @@ namespace Calsarex.Service
                 //获取所有栏目
                 var allColumnList = ServiceFactory.ColumnService.GetList().Where(p => !p.IsDel && p.MarkType.IsEmpty());
                 var sourceSiteInfo = SingleOrDefault(sourceSiteId);
-                if (sourceSiteInfo == null) return;
+                if (sourceSiteInfo == null) { CompleteTransaction(); return; }
 
                 #region 复制站点
 

@@ -44,7 +44,7 @@ namespace Calsarex.Framework
 
         public void SetCache(string key, object value, int sec)
         {
-            HttpContext.Current.Cache.Add(key, value, null, DateTime.Now.AddSeconds(sec), TimeSpan.Zero,CacheItemPriority.High, null);
+            HttpContext.Current.Cache.Insert(key, value, null, DateTime.Now.AddSeconds(sec), TimeSpan.Zero,CacheItemPriority.High, null);
         }
 
         public void SetCache(string key, Object value, CacheDependency dep)
