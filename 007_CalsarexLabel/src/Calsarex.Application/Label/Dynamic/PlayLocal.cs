@@ -113,6 +113,9 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         public bool CheckProperties()
         {
+            //Width、Height 与 WebControl 的同名，页面解析器未能赋值时它们在 Attributes 中
+            if (Attributes["width"] != null) Width = Attributes["width"].ToInt();
+            if (Attributes["height"] != null) Height = Attributes["height"].ToInt();
             if (Width <= 0)
                 throw (new Exception("属性Width的值必须赋值，同时大于0！"));
             if (Height <= 0)

@@ -134,6 +134,8 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         public bool CheckProperties()
         {
+            //Parent 与 Control.Parent 同名，页面解析器未能赋值时它在 Attributes 中
+            if (Attributes["parent"] != null) this.Parent = Attributes["parent"].ToBoolean();
             this.ColumnID = GetCurrentPageColumnId(this.ColumnID.ToInt(0), PageColumn).ToStr();  //获取当前页栏目的栏目id
 
             if (Field.IsEmpty())
