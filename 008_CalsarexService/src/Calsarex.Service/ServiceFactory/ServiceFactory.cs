@@ -40,6 +40,11 @@ namespace Calsarex.Service
             get { return new DbService(); }
         }
 
+        public static DownloadService DownloadService
+        {
+            get { return new DownloadService(); }
+        }
+
         public static DynamicFormService DynamicFormService
         {
             get { return new DynamicFormService(); }
