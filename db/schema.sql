@@ -586,3 +586,20 @@ INSERT INTO `Calsarex_Sec_Roles` (`RoleId`, `ParentId`, `Depth`, `RoleName`) VAL
 INSERT INTO `Calsarex_Dev_Module` (`ModuleId`, `ParentId`, `ModuleName`, `ModuleMark`, `AttachName`, `FunctionIDs`, `IsSubsite`, `Sort`) VALUES
   (1, 0, '文章', 'News_v0.0.01', '', '1,2,3,4', 0, 1),
   (2, 1, '类别', 'Category_v0.0.01', 'Category', '1,2,3,4', 0, 2);
+
+-- 会员：会员模型建在 Calsarex_Mem_Member 上，栏目 1 是会员栏目（MemberService 读它的表单和工作流）；
+-- 代码读到的会员表各列一个字段和表单
+INSERT INTO `Calsarex_Dev_Model` (`ModelId`, `ModelName`, `TableName`) VALUES
+  (1, '会员', 'Calsarex_Mem_Member');
+INSERT INTO `Calsarex_Dev_Column` (`ColumnId`, `ColumnName`, `ModelId`) VALUES
+  (1, '会员', 1);
+INSERT INTO `Calsarex_Dev_Field` (`FieldId`, `ModelId`, `FieldName`, `FieldAlias`, `FieldType`) VALUES
+  (1, 1, 'LoginName', '用户名', 1),
+  (2, 1, 'Email', '邮箱', 1),
+  (3, 1, 'Password', '密码', 14),
+  (4, 1, 'MemberType', '会员组', 5);
+INSERT INTO `Calsarex_Dev_Form` (`FormId`, `ColumnId`, `ModelId`, `FieldId`, `FieldAlias`) VALUES
+  (1, 1, 1, 1, '用户名'),
+  (2, 1, 1, 2, '邮箱'),
+  (3, 1, 1, 3, '密码'),
+  (4, 1, 1, 4, '会员组');

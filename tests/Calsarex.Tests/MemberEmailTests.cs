@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Calsarex.Domain;
 using Calsarex.Framework;
 using Calsarex.Repository;
@@ -29,14 +30,11 @@ namespace Calsarex.Tests
         {
             int type = new Random().Next(1000, 1000000);
             int id1 = Member("a" + tag, "a-" + tag + "@test.local", type), id2 = Member("b" + tag, "b-" + tag + "@test.local", type);
-            var field = new Field { FieldName = "LoginName", FieldType = (int)FieldType.Text, CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
-            ServiceFactory.FieldService.Insert(field);
-            ServiceFactory.FormService.Insert(new Form { ColumnId = 1, FieldId = field.FieldId, CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
             var records = new SendEmailRecordService();
             int ok, fail;
 
             // 延迟群发：发给会员组的全部会员
-            var later = new SendEmailRecord { Title = "later", Content = "{LoginName}/{Password}", Category = 1, MemberGroupId = type, SendState = 3, CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
+            var later = new SendEmailRecord { Title = "later", Content = "{LoginName}/{Email}/{Password}", Category = 1, MemberGroupId = type, SendState = 3, CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
             records.Insert(later);
             records.ResendEamil(later.RecordId, out ok, out fail);
             string laterState = ok + "," + fail + "|" + State(later);
@@ -55,8 +53,7 @@ namespace Calsarex.Tests
 
             return new[]
             {
-                ServiceFactory.MemberService.MemberAuthentication(id1), ServiceFactory.MemberService.MemberRetakePassword(id2),
-                laterState, failedState, listState, id1 + "," + id2
+                ServiceFactory.MemberService.MemberRetakePassword(id2), laterState, failedState, listState, id1 + "," + id2
             };
         }
 
@@ -65,19 +62,23 @@ namespace Calsarex.Tests
         {
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             var r = (string[])SiteHost.Run(typeof(MemberEmailTests), "SendAndResend", "member.aspx", tag);
-            string id1 = r[5].Split(',')[0], id2 = r[5].Split(',')[1];
+            string id1 = r[4].Split(',')[0], id2 = r[4].Split(',')[1];
 
-            Assert.StartsWith("a" + tag + "，您好！请点击链接完成会员验证：<a href=\"", r[0]);
-            Assert.Contains("member/Success.aspx?userid=" + id1 + "&loginname=a" + tag + "\">", r[0]);
-            Assert.Equal("b" + tag + "，您好！您的密码是：pw-b" + tag, r[1]);
-            Assert.Equal("2,0|1|1|" + r[5] + "|a-" + tag + "@test.local;b-" + tag + "@test.local;||", r[2]);
-            Assert.Equal("1,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;", r[3]);
-            Assert.Equal("2,0|1|2||c-" + tag + "@test.local;d-" + tag + "@test.local;||", r[4]);
+            // 会员验证邮件的链接指向网站的真实地址（在 Web 主机提供的页面中生成）
+            HttpStatusCode status;
+            string page = AdminSite.Page("member-mail.aspx", "<%@ Page Language=\"C#\" %><%= Calsarex.Service.ServiceFactory.MemberService.MemberAuthentication(int.Parse(Request.QueryString[\"id\"])) %>");
+            string url = SiteHost.Url + "/member/Success.aspx?userid=" + id1 + "&loginname=a" + tag;
+            Assert.Equal("a" + tag + "，您好！请点击链接完成会员验证：<a href=\"" + url + "\">" + url + "</a>", SiteHost.Get(page + "?id=" + id1, out status));
+            Assert.Equal("b" + tag + "，您好！您的密码是：pw-b" + tag, r[0]);
+            Assert.Equal("2,0|1|1|" + r[4] + "|a-" + tag + "@test.local;b-" + tag + "@test.local;||", r[1]);
+            Assert.Equal("1,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;", r[2]);
+            Assert.Equal("2,0|1|2||c-" + tag + "@test.local;d-" + tag + "@test.local;||", r[3]);
 
             var mails = Directory.GetFiles(Environment.GetEnvironmentVariable("CALSAREX_MAIL_DIR"), "*.eml")
                 .Select(File.ReadAllText).Where(m => m.Contains(tag + "@test.local")).ToList();
             Assert.Equal(5, mails.Count);
-            Assert.Single(mails, m => m.Contains("X-Envelope-To: <a-" + tag) && m.Contains("Subject: later") && m.Contains("a" + tag + "/pw-a" + tag));
+            Assert.Single(mails, m => m.Contains("X-Envelope-To: <a-" + tag) && m.Contains("Subject: later") && m.Contains("a" + tag + "/a-" + tag + "@test.local/pw-a" + tag));
+            Assert.Single(mails, m => m.Contains("X-Envelope-To: <b-" + tag) && m.Contains("Subject: later") && m.Contains("b" + tag + "/b-" + tag + "@test.local/pw-b" + tag));
             Assert.Single(mails, m => m.Contains("X-Envelope-To: <a-" + tag) && m.Contains("Subject: again") && m.Contains("hi a" + tag));
         }
     }

@@ -19,6 +19,19 @@ namespace Calsarex.Tests
         static readonly Lazy<SiteHost> host = new Lazy<SiteHost>(() => (SiteHost)ApplicationHost.CreateApplicationHost(
             typeof(SiteHost), "/", Environment.GetEnvironmentVariable("CALSAREX_SITE")));
 
+        /// <summary>a new ASP.NET domain on the test site, its application started by a first request as the web host starts it (Global.asax)</summary>
+        public static SiteHost Start()
+        {
+            var site = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", Folder);
+            site.FirstRequest();
+            return site;
+        }
+
+        public void FirstRequest()
+        {
+            HttpRuntime.ProcessRequest(new SimpleWorkerRequest("start.txt", "", new StringWriter()));
+        }
+
         public static string Url
         {
             get { return Environment.GetEnvironmentVariable("CALSAREX_URL"); }

@@ -98,8 +98,6 @@ namespace Calsarex.Tests
             var none = new Dictionary<string, KeyValuePair<string, byte[]>>();
             seen.Add(Post(col, submit, new Dictionary<string, string> { { title, "" } }, none, out args, out email, out sql, out msg) + msg);
 
-            DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_Ext_SensitiveWord (SensitiveWordName) VALUES ('坏蛋')");
-            ServiceFactory.SensitiveWordService.InitBadWords();
             var files = new Dictionary<string, KeyValuePair<string, byte[]>> {
                 { photo, new KeyValuePair<string, byte[]>("p.png", Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==")) },
                 { attach, new KeyValuePair<string, byte[]>("a.txt", Encoding.ASCII.GetBytes("hello")) } };
@@ -118,8 +116,10 @@ namespace Calsarex.Tests
         [Fact]
         public void FormCodeIsMadeAndAPostedFormIsCheckedFilteredUploadedAndSaved()
         {
+            // 敏感词在网站启动前存入，由启动（Global.asax）建起过滤表
+            DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_Ext_SensitiveWord (SensitiveWordName) VALUES ('坏蛋')");
             Assert.Equal("True True True True False标题 True 你是&lt;b&gt; 0,True,2 hello True True",
-                SiteHost.Run(typeof(SubmitFormTests), "CodeAndPost", "submit.aspx", "OpsForm" + Guid.NewGuid().ToString("N").Substring(0, 6)));
+                SiteHost.Start().Invoke(null, typeof(SubmitFormTests).FullName, "CodeAndPost", "submit.aspx", new object[] { "OpsForm" + Guid.NewGuid().ToString("N").Substring(0, 6) }));
         }
 
         public static string MemberPost(string name)
