@@ -71,8 +71,10 @@ http {
   uwsgi_temp_path $ng; scgi_temp_path $ng; client_max_body_size 50m;
   server {
     listen 127.0.0.1:$port; root $site;
-    location / { fastcgi_pass 127.0.0.1:$fport; include /etc/nginx/fastcgi_params;
+    location / { fastcgi_pass 127.0.0.1:$fport; include /etc/nginx/fastcgi_params; fastcgi_param HTTP_HOST \$http_host;
       fastcgi_param PATH_INFO ""; fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name; }
+    # a missing .html goes to the custom 404 page as IIS hands it on (the static mode builds it there)
+    location ~* \.html\$ { try_files \$uri "/404.aspx?404;http://\$http_host\$uri"; }
   }
 }
 CONF

@@ -144,14 +144,16 @@ namespace Calsarex.Tests
             int id = MakeColumn("onec", "一|二|三", parent);
             DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET Content='files/a.txt', CategoryID=2 WHERE Title='二'");
             DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET CategoryID=1 WHERE Title<>'二'");
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_U_onec SET Content='files/b.txt' WHERE Title='一'");
             string file = HttpContext.Current.Server.MapPath("~/uploadfiles/files/a.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, new string('x', 2048));
+            File.WriteAllText(HttpContext.Current.Server.MapPath("~/uploadfiles/files/b.txt"), "b");
             DbHelper.CurrentDb.Insert(new Upload { Name = "说明书", RealName = "a.txt", Path = "files/a.txt" });
             PublishColumn(id, "", "",
                 "<wtl:inforarea>[{$Title}|{$Content}]</wtl:inforarea>\n"
                 + "<wtl:content type=\"prepage\" isautolink=\"true\" nulltip=\"无\"></wtl:content>|<wtl:content type=\"nextpage\" lefttext=\"下:\"></wtl:content>\n"
-                + "<wtl:column></wtl:column>|<wtl:column field=\"Path\"></wtl:column>|<wtl:column field=\"NoSuch\"></wtl:column>\n"
+                + "<wtl:column></wtl:column>|<wtl:column parent=\"true\"></wtl:column>|<wtl:column field=\"Path\"></wtl:column>|<wtl:column field=\"NoSuch\"></wtl:column>\n"
                 + "<wtl:banner></wtl:banner>\n"
                 + "<wtl:fileinfor field=\"Content\" downloadsfield=\"Sort\">{$Name}|{$RealName}|{$Size}|{$Count}|{$DownloadUrl}</wtl:fileinfor>\n"
                 + "<wtl:many splitstr=\"红,绿,蓝\" count=\"2\">{$ItemIndexFromOne}{$value};</wtl:many>\n"
@@ -165,15 +167,30 @@ namespace Calsarex.Tests
         {
             int id = (int)SiteHost.Run(typeof(LabelTests), "OneItem", "admin/publish.aspx");
             string page = Get("onec/info_" + id + ".aspx?itemid=2");
-            Assert.Contains("[二|files/a.txt]\n<a href=\"/onec/info_" + id + ".aspx?itemid=3\">三</a>|下:一\n栏目onec|onec|''标签解析异常!<br />未找到'NoSuch'字段", page);
+            Assert.Contains("[二|files/a.txt]\n<a href=\"/onec/info_" + id + ".aspx?itemid=3\">三</a>|下:一\n栏目onec|栏目one|onec|''标签解析异常!<br />未找到'NoSuch'字段", page);
             Assert.Contains("\n/uploadfiles/banner.jpg\n说明书|a.txt|2K|2|/download.aspx?Guid=", page);
             Assert.Contains("\n1红;2绿;\n三/\n是本栏目", page);
             Assert.DoesNotContain("是父栏目", page);
             string guid = page.Substring(page.IndexOf("?Guid=") + 6, 32);
             Assert.Equal(1, DbHelper.CurrentDb.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Ext_Download WHERE Guid=@0 AND ColumnId=@1 AND ItemId=2 AND Path='files/a.txt'", guid, id));
+
             Assert.Contains("\n二/三\n", Get("onec/info_" + id + ".aspx?itemid=1"));
             page = Get("onec/info_" + id + ".aspx");
             Assert.Contains("[三|内容三]\n|\n", page);
+
+            // 下载链接：送出文件（以其名称），下次浏览时下载数（这里是 Sort）多一；未知的 Guid 为 404
+            var web = new WebClient { Encoding = System.Text.Encoding.UTF8 };
+            Assert.Equal(new string('x', 2048), web.DownloadString(SiteHost.Url + "/download.aspx?Guid=" + guid));
+            Assert.Contains("说明书", Uri.UnescapeDataString(web.ResponseHeaders["Content-Disposition"]));
+            Assert.Contains("\n说明书|a.txt|2K|3|", Get("onec/info_" + id + ".aspx?itemid=2"));
+            page = Get("onec/info_" + id + ".aspx?itemid=1");
+            Assert.Contains("\nb.txt|b.txt|1B|1|/download.aspx?Guid=", page);
+            Assert.Equal("b", web.DownloadString(SiteHost.Url + "/download.aspx?Guid=" + page.Substring(page.IndexOf("?Guid=") + 6, 32)));
+            Assert.Contains("b.txt", web.ResponseHeaders["Content-Disposition"]);
+            Assert.Contains("\nb.txt|b.txt|1B|2|", Get("onec/info_" + id + ".aspx?itemid=1"));
+            HttpStatusCode status;
+            SiteHost.Get("download.aspx?Guid=" + Guid.NewGuid().ToString("N"), out status);
+            Assert.Equal(HttpStatusCode.NotFound, status);
         }
     
         public static string Navigation()
@@ -235,7 +252,7 @@ namespace Calsarex.Tests
                 + "<wtl:resource isloadjquery=\"false\"></wtl:resource><wtl:removecolor></wtl:removecolor><wtl:service></wtl:service><wtl:statis></wtl:statis>\n"
                 + "<wtl:vote columnid=\"7\" submittext=\"投\"></wtl:vote><wtl:survey columnid=\"8\"></wtl:survey>\n"
                 + "<wtl:webform formid=\"留言\"></wtl:webform>|<wtl:webform formid=\"999\"></wtl:webform>|<wtl:webform></wtl:webform>\n"
-                + "<wtl:play filename=\"files/p.jpg\" width=\"100\" height=\"80\"></wtl:play>|<wtl:play filename=\"files/no.wmv\"></wtl:play>\n"
+                + "<wtl:play filename=\"files/p.jpg\" width=\"640\" height=\"360\"></wtl:play>|<wtl:play filename=\"files/no.wmv\"></wtl:play>|<wtl:play filename=\"files/p.jpg\" width=\"0\"></wtl:play>\n"
                 + "<wtl:previewfield field=\"Title\"></wtl:previewfield><% Calsarex.Framework.CacheUtil.Instance.SetCache(Calsarex.Label.Dynamic.PreviewField.CacheName, new System.Collections.Generic.Dictionary<string, object> { { \"Title\", \"预览的标题\" }, { \"Date\", \"2026-01-02 08:00\" } }); %>"
                 + "<wtl:previewfield field=\"Title\" length=\"2\"></wtl:previewfield>|<wtl:previewfield field=\"Date\" format=\"yyyy年M月d日\"></wtl:previewfield>\n"
                 + "<wtl:relation>{$Title}={$PageUrl};</wtl:relation>");
@@ -256,45 +273,59 @@ namespace Calsarex.Tests
             Assert.Contains("var url=\"/label/vote/preview.aspx?columnid=7&submittext=%e6%8a%95&", page);
             Assert.Contains("var url=\"/label/survey/preview.aspx?columnid=8&submittext=%e6%8f%90%e4%ba%a4&", page);
             Assert.Contains("<form id=\"msg\"></form>||''标签解析异常!<br />''标签未找到可识别的FormID。", page);
-            Assert.Contains("<img src='/uploadfiles/files/p.jpg'", page);
+            Assert.Contains("<img src='/uploadfiles/files/p.jpg' Width='640' Height='360'", page);
             Assert.Contains("<param NAME='url' VALUE='/res/images/nofile.wmv'>", page);
+            Assert.Contains("</object>\r\n|''标签解析异常!<br />属性Width的值必须赋值，同时大于0！", page);
             Assert.Contains("CALSAREX_LABEL_PREVIEFIELD数据为空预览|2026年1月2日", page);
             Assert.Contains("乙=/wid/info_" + id + ".aspx?itemId=2;外链=http://example.com/;", page);
         }
     
-        /// <summary>带 Host 头的请求：StaticLabelHelper 以它取站点地址</summary>
-        private class HostRequest : System.Web.Hosting.SimpleWorkerRequest
+        public static string StaticSite()
         {
-            public HostRequest() : base("admin/publish.aspx", "", new StringWriter()) { }
-
-            public override string GetKnownRequestHeader(int index)
-            {
-                return index == HeaderHost ? new Uri(SiteHost.Url).Authority : base.GetKnownRequestHeader(index);
-            }
+            int id = MakeColumn("sta", "一|二", 0), dynamic = MakeColumn("dyn", "一", 0);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET CreateMode=1 WHERE ColumnId=@0", id);
+            PublishColumn(id, "", "<wtl:list columnid=\"#id#\">{$Title}={$PageUrl};</wtl:list>", "<wtl:inforarea>{$Title}</wtl:inforarea>");
+            PublishColumn(dynamic, "", "<wtl:list columnid=\"#id#\">{$Title};</wtl:list>", "");
+            SiteInfo site = ColumnServiceTests.NewSite();
+            site.DefaultTemp = "home.html";
+            ServiceFactory.SiteInfoService.Update(site);
+            File.WriteAllText(HttpContext.Current.Server.MapPath("~/" + site.Path + "/template/home.html"), "<wtl:system type=\"sitename\"></wtl:system>");
+            LabelHelper.Instance.BuildHome(1, 1, site);
+            WriteTemplate("stat.html", "<wtl:system type=\"sitename\"></wtl:system>");
+            var attached = new Attached { Names = "静态", TemplateUrl = "stat.html", CreateFileUrl = "stat.html", CreateMode = 1, SiteId = 1 };
+            DbHelper.CurrentDb.Insert(attached);
+            return string.Join(",", id, dynamic, site.SiteId, site.Path, site.SiteName, attached.AttachedId);
         }
 
-        public static string StaticColumn()
+        private static int Logs(string type, string id)
         {
-            int id = MakeColumn("sta", "一|二", 0);
-            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET CreateMode=1 WHERE ColumnId=@0", id);
-            PublishColumn(id, "", "<wtl:list columnid=\"#id#\">{$Title}={$PageUrl};</wtl:list><a href=\"list_#id#.aspx?page=2\">2</a>", "");
-            HttpContext.Current = new HttpContext(new HostRequest());
-            string html = "/sta/list_" + id + ".html";
-            bool built = Calsarex.Label.Static.StaticLabelHelper.Instance.Build(html);
-            int logs = ServiceFactory.CreateLogService.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Cnt_CreateLog WHERE CreateType='Column' AND CreateId=@0 AND HtmlPath=@1", id, html.TrimStart('/'));
-            return id + "\n" + built + "\n" + logs + "\n" + Calsarex.Label.Static.StaticLabelHelper.Instance.GetHtmlBySource(File.ReadAllText(HttpContext.Current.Server.MapPath(html)));
+            return ServiceFactory.CreateLogService.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Cnt_CreateLog WHERE CreateType=@0 AND CreateId=@1", type, id);
         }
 
         [Fact]
-        public void StaticColumnWrittenFromItsAspx()
+        public void StaticModeBuildsAMissingHtmlFromItsAspxOnItsFirstRequest()
         {
-            string result = (string)SiteHost.Run(typeof(LabelTests), "StaticColumn", "admin/publish.aspx");
-            string id = result.Split('\n')[0];
-            Assert.Equal(id + "\nTrue\n1\n二=/sta/info_" + id + "_itemid_2.html;一=/sta/info_" + id + "_itemid_1.html;<a href=\"list_" + id + "_page_2.html\">2</a>", result);
+            string[] ids = ((string)SiteHost.Run(typeof(LabelTests), "StaticSite", "admin/publish.aspx")).Split(',');
+            string id = ids[0], list = "sta/list_" + id + ".html";
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal("二=/sta/info_" + id + "_itemid_2.html;一=/sta/info_" + id + "_itemid_1.html;", Get(list));
+                Assert.Equal("二", Get("sta/info_" + id + "_itemid_2.html"));
+                Assert.Equal(ids[4], Get("index_" + ids[3] + ".html"));
+                Assert.Equal(2, Logs("Column", id));
+                Assert.Equal(1, Logs("Site", ids[2]));
+            }
+            Assert.True(File.Exists(Path.Combine(SiteHost.Folder, list)));
             HttpStatusCode status;
+            SiteHost.Get("dyn/list_" + ids[1] + ".html", out status);
+            Assert.Equal(HttpStatusCode.NotFound, status);
             Assert.Contains("/404.aspx", SiteHost.Get("sta/list_" + id + ".aspx", out status));
             Assert.Equal(HttpStatusCode.Redirect, status);
-            Assert.Contains("<a href=\"list_" + id + ".aspx?page=2\">", Get("sta/list_" + id + ".aspx?ezeip=ezeip"));
+            Assert.Contains("一=", Get("sta/list_" + id + ".aspx?ezeip=ezeip"));
+
+            // 静态的附带发布页在发布时（一个由 Web 主机提供的请求中）取其 .aspx 写成 .html
+            Get(AdminSite.Page("publish-attached.aspx", "<%@ Page Language=\"C#\" %><% Calsarex.Label.LabelHelper.Instance.BuildAttach(1, 1, int.Parse(Request.QueryString[\"id\"])); %>") + "?id=" + ids[5]);
+            Assert.Equal("默认站点", File.ReadAllText(Path.Combine(SiteHost.Folder, "stat.html")));
         }
     }
 }
