@@ -16,13 +16,17 @@ namespace Calsarex.Tests
     /// </summary>
     public class SiteHost : MarshalByRefObject
     {
-        static readonly Lazy<SiteHost> host = new Lazy<SiteHost>(() => (SiteHost)ApplicationHost.CreateApplicationHost(
-            typeof(SiteHost), "/", Environment.GetEnvironmentVariable("CALSAREX_SITE")));
+        static readonly Lazy<SiteHost> host = new Lazy<SiteHost>(Create);
+
+        private static SiteHost Create()
+        {
+            return (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", Folder);
+        }
 
         /// <summary>a new ASP.NET domain on the test site, its application started by a first request as the web host starts it (Global.asax)</summary>
         public static SiteHost Start()
         {
-            var site = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", Folder);
+            SiteHost site = Create();
             site.FirstRequest();
             return site;
         }
