@@ -54,13 +54,13 @@ namespace Calsarex.Tests
             Assert.Null(Sec.UsersService.SingleOrDefault(user.UserId).LastLoginIP);
         }
 
-        // 站点域中，授权检查之后：SetUserCache，返回两个 Cookie 的值与有效分钟数
+        // 站点域中，授权检查之后：SetUserCache，返回两个 Cookie 的值与有效分钟数、登录 Cookie 是否 HttpOnly
         public static string[] SignIn(string loginName)
         {
             AuthenticateHelper.SetUserCache(new LoginUser(Sec.UsersService.GetUserByLoginName(loginName)));
             HttpCookie user = HttpContext.Current.Response.Cookies[AuthenticateHelper.UserCookieKey], language = HttpContext.Current.Response.Cookies["Language"];
             Func<HttpCookie, string> minutes = x => Math.Round((x.Expires - DateTime.Now).TotalMinutes).ToString();
-            return new[] { user.Value, language.Value, minutes(user), minutes(language) };
+            return new[] { user.Value, language.Value, minutes(user), minutes(language), user.HttpOnly.ToString() };
         }
 
         // 下一个请求带着 Cookie：先从缓存取，再去掉缓存从数据库取
@@ -82,11 +82,24 @@ namespace Calsarex.Tests
             var cookies = (string[])Run("SignIn", user.LoginName);
             Assert.Contains(AuthenticateHelper.UserNameCookieKey + "=" + TripleDESUtil.Encrypt(user.LoginName), cookies[0]);
             Assert.Contains(AuthenticateHelper.UserPwdCookieKey + "=" + TripleDESUtil.Encrypt(user.Password), cookies[0]);
-            Assert.Equal(new[] { "2", "60", "60" }, cookies.Skip(1));
+            Assert.Equal(new[] { "2", "60", "60", "True" }, cookies.Skip(1));
 
             Assert.Equal(string.Join("|", true, user.LoginName, true, "张三", "系统管理员", true, true), Run("Visit", cookies[0]));
             string forged = AuthenticateHelper.UserNameCookieKey + "=" + TripleDESUtil.Encrypt(user.LoginName) + "&" + AuthenticateHelper.UserPwdCookieKey + "=" + TripleDESUtil.Encrypt(StrExt.GetSHA1Str("other"));
             Assert.Equal("False", Run("Visit", forged));
+            // 改了密码再登录，请求还带着旧 Cookie：新 Cookie 带新密码，之后的请求仍是登录用户
+            Sec.UsersService.Execute("UPDATE Calsarex_Sec_Users SET Password=@0 WHERE UserId=@1", StrExt.GetSHA1Str("new"), user.UserId);
+            cookies = (string[])SiteHost.RunWithCookie(AuthenticateHelper.UserCookieKey + "=" + cookies[0], typeof(SecurityTests), "SignIn", "admin/index.aspx", user.LoginName);
+            Assert.StartsWith("True|", (string)Run("Visit", cookies[0]));
+            Assert.Equal("True", cookies[4]);
+        }
+
+        [Fact]
+        public void ResourcesAreCheckedAgainstTheUsersOwn()
+        {
+            var user = new LoginUser { Resources = new Dictionary<string, string> { { "menu", "菜单" } } };
+            Assert.True(user.HasAllResources("menu") && user.HasAnyResources("column", "menu") && user.HasResource("menu"));
+            Assert.False(user.HasAllResources("menu", "column") || user.HasAnyResources("column") || new LoginUser { Resources = null }.HasAllResources("menu"));
         }
 
         // 带 Cookie 与会话登出：事件时的缓存|之后的缓存|会话已放弃|两个 Cookie 已过期

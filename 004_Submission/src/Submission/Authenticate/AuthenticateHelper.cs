@@ -197,6 +197,7 @@ namespace Calsarex.Security.Service
                 if (userCookie == null || string.IsNullOrEmpty(userCookie[UserNameCookieKey]) || string.IsNullOrEmpty(userCookie[UserPwdCookieKey]))
                 {
                     userCookie = new HttpCookie(UserCookieKey);
+                    userCookie.HttpOnly = true;
                     userCookie.Values[UserNameCookieKey] = TripleDESUtil.Encrypt(userName);
                     userCookie.Values[UserPwdCookieKey] = TripleDESUtil.Encrypt(user.Password);
                     if (sysModel.TimeOut >= 10)
@@ -224,8 +225,9 @@ namespace Calsarex.Security.Service
                 {
                     string cookieUserName = TripleDESUtil.Decrypt(userCookie[UserNameCookieKey]);
                     cookieUserName = cookieUserName.Trim();
-                    if (!cookieUserName.Equals(userName, StringComparison.OrdinalIgnoreCase))
+                    if (!cookieUserName.Equals(userName, StringComparison.OrdinalIgnoreCase) || TripleDESUtil.Decrypt(userCookie[UserPwdCookieKey]) != user.Password)
                     {
+                        userCookie.HttpOnly = true;
                         userCookie.Values[UserNameCookieKey] = TripleDESUtil.Encrypt(userName);
                         userCookie.Values[UserPwdCookieKey] = TripleDESUtil.Encrypt(user.Password);
 

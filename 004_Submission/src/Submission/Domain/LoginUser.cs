@@ -102,17 +102,17 @@ namespace Calsarex.Security
         public virtual bool HasAllResources(params string[] requiredResources)
         {
             
-            return true;
+            return requiredResources.All(HasResource);
         }
 
         public virtual bool HasAnyResources(params string[] requiredResources)
         {
-            return false;
+            return requiredResources.Any(HasResource);
         }
 
         public virtual bool HasResource(string requiredResource)
         {
-            return false;
+            return resources != null && resources.ContainsKey(requiredResource);
         }
     }
 }
