@@ -5,11 +5,11 @@ using System.Text;
 namespace Calsarex.Framework
 {
     /// <summary>
-    /// 3DES 加解密，密文为大写十六进制（可直接放入 Cookie）
+    /// 3DES 加解密，密文为大写十六进制（可直接放入 Cookie）；密钥取自 web.config 的 appSettings/TripleDESKey（16 或 24 个字符）
     /// </summary>
     public static class TripleDESUtil
     {
-        private static readonly byte[] Key = Encoding.ASCII.GetBytes("Calsarex.ezEIP.TripleDES");
+        private static readonly byte[] Key = Encoding.ASCII.GetBytes(AppSettingUtil.GetString("TripleDESKey"));
         private static readonly byte[] IV = Encoding.ASCII.GetBytes("Calsarex");
 
         public static string Encrypt(string plain)
