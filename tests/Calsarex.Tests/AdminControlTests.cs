@@ -76,12 +76,23 @@ void Page_Load(object sender, EventArgs e)
             return string.Join("\n<hr/>\n", parts.Select(p => p.Render(p is TimePicker ? "2026-12-10 08:05:00" : "")));
         }
 
+        /// <summary>在 Web 主机的页面中调用：编辑已有记录时各控件写出保存的值</summary>
+        public static string Saved()
+        {
+            var column = new Column { ColumnId = 9 };
+            var form = new Form { FormId = Query("formid"), DefaultValue = "@title", IsAllowNull = true };
+            return string.Join("\n<hr/>\n", new TextBox(column, form, new Field { FieldName = "Title" }, RegularEnum.Never).Render("5\" x 3\""),
+                new TextArea(column, form, new Field { FieldName = "Memo" }, RegularEnum.Never).Render("a<b"),
+                new TimePicker(column, form, new Field { FieldName = "PubDate" }, RegularEnum.Never).Render("8 o'clock"));
+        }
+
         /// <summary>在 Web 主机的页面中调用：选项字段按 FormOption.SelectedType 输出（下拉、单选、多选、弹窗选择）</summary>
         public static string Selects()
         {
             int formId = Query("formid");
-            return string.Join("\n<hr/>\n", new[] { 0, 1, 2, 3 }.Select(i => new Select(new Column { ColumnId = 9 },
-                new Form { FormId = formId + i, IsAllowNull = i != 1 }, new Field { FieldName = "Kind", FieldId = 3 }, RegularEnum.Never).Render(i == 2 ? "1,2" : "2")));
+            return string.Join("\n<hr/>\n", new[] { 0, 1, 2, 3, 4 }.Select(i => new Select(new Column { ColumnId = 9 },
+                new Form { FormId = formId + i, IsAllowNull = i != 1, DefaultValue = i == 1 ? "1" : null }, new Field { FieldName = "Kind", FieldId = 3 }, RegularEnum.Never)
+                .Render(new[] { "2", "2", "1,A<B", "A<B", "2,A<B" }[i])));
         }
 
         private static int Query(string name)
@@ -113,6 +124,12 @@ void Page_Load(object sender, EventArgs e)
             // 日期格式取自 FormDate
             Assert.Contains("name='PubDate' value='2026-12-10'", html[6]);
             Assert.Contains("language:  'zh-CN',format:  'yyyy-mm-dd',", html[6]);
+            // 编辑已有记录：已有值不被 @ 默认值替换，值按写出的位置编码
+            page = AdminSite.Page("saved.aspx", @"<%@ Page Language=""C#"" %><%= Calsarex.Tests.AdminControlTests.Saved() %>");
+            string[] saved = AdminSite.Get(page + "?formid=" + formId + "&title=春节", null).Split(new[] { "\n<hr/>\n" }, System.StringSplitOptions.None);
+            Assert.Contains("name=\"Title\" value=\"5&quot; x 3&quot;\"", saved[0]);
+            Assert.Contains(">a&lt;b</textarea>", saved[1]);
+            Assert.Contains("name='PubDate' value='8 o&#39;clock'", saved[2]);
             // SystemConfig.Editor 为 ueditor
             Assert.Contains("<script id=\"Body\" name=\"Body\"   type=\"text/plain\" style=\"height:300px; \"></script><textarea  id=\"ueditor_" + (formId + 3) + "\"", html[7]);
             Assert.Contains("var ueBody = UE.getEditor('Body');", html[7]);
@@ -122,20 +139,27 @@ void Page_Load(object sender, EventArgs e)
         public void SelectWritesEachOptionKind()
         {
             int formId = new System.Random().Next(100000, 900000);
-            for (int i = 0; i < 4; i++)
-                AdminSite.Insert("INSERT INTO Calsarex_Dev_FormOption (FormId,BindType,BindText,SelectedType) VALUES (@0,1,'1|新闻,2|公告',@1)", formId + i, new[] { 1, 2, 3, 5 }[i]);
+            for (int i = 0; i < 5; i++)
+                AdminSite.Insert("INSERT INTO Calsarex_Dev_FormOption (FormId,BindType,BindText,SelectedType) VALUES (@0,1,'1|新闻,2|公告,A<B|5\" x 3\"',@1)", formId + i, new[] { 1, 2, 3, 5, 6 }[i]);
             string page = AdminSite.Page("selects.aspx", @"<%@ Page Language=""C#"" %><%= Calsarex.Tests.AdminControlTests.Selects() %>");
             string[] html = AdminSite.Get(page + "?formid=" + formId + "&subjectid=4", null).Split(new[] { "\n<hr/>\n" }, System.StringSplitOptions.None);
 
             Assert.Equal("<select class=\"form-control\" name=\"Kind\"  ><option value=\"\"  selected=\"selected\" >==请选择==</option > <option value=\"1\" >新闻</option > "
-                + "<option value=\"2\"  selected=\"selected\" >公告</option > </select>", html[0]);
-            // 必填的单选默认选中第一项，已有值的项也选中
+                + "<option value=\"2\"  selected=\"selected\" >公告</option > <option value=\"A&lt;B\" >5&quot; x 3&quot;</option > </select>", html[0]);
+            // 必填的单选默认选中第一项，已有值的项也选中（表单有默认值时也是）
             Assert.Equal("<ul class=\"list\"><li><input type=\"radio\" id=\"Kind_1\" name=\"Kind\" value=\"1\"  checked=\"checked\"  /><label for=\"Kind_1\" >新闻</label></li>"
-                + "<li><input type=\"radio\" id=\"Kind_2\" name=\"Kind\" value=\"2\"  checked=\"checked\"  /><label for=\"Kind_2\" >公告</label></li></ul>", html[1]);
-            Assert.Equal(2, html[2].Split(new[] { "type=\"checkbox\"" }, System.StringSplitOptions.None).Length - 1);
+                + "<li><input type=\"radio\" id=\"Kind_2\" name=\"Kind\" value=\"2\"  checked=\"checked\"  /><label for=\"Kind_2\" >公告</label></li>"
+                + "<li><input type=\"radio\" id=\"Kind_A&lt;B\" name=\"Kind\" value=\"A&lt;B\"  /><label for=\"Kind_A&lt;B\" >5&quot; x 3&quot;</label></li></ul>", html[1]);
+            Assert.Equal(3, html[2].Split(new[] { "type=\"checkbox\"" }, System.StringSplitOptions.None).Length - 1);
             Assert.Equal(2, html[2].Split(new[] { "checked=\"checked\"" }, System.StringSplitOptions.None).Length - 1);
-            Assert.Contains("value=\"公告\"", html[3]);
-            Assert.Contains("dialog-url=\"/admin/modulemark/common/diamond_select.aspx?formid=" + (formId + 3) + "&fieldid=3&value=2&subjectid=4&callback=setDiamondPickerValue_" + (formId + 3) + "\"", html[3]);
+            Assert.Contains("value=\"A&lt;B\"  checked=\"checked\"  /><label for=\"Kind_A&lt;B\"  >5&quot; x 3&quot;</label>", html[2]);
+            // 弹窗选择：显示的标题、隐藏的值和弹窗地址里的值
+            Assert.Contains("value=\"5&quot; x 3&quot;\"", html[3]);
+            Assert.Contains("name=\"Kind\" value=\"A&lt;B\"", html[3]);
+            Assert.Contains("dialog-url=\"/admin/modulemark/common/diamond_select.aspx?formid=" + (formId + 3) + "&fieldid=3&value=A%3cB&subjectid=4&callback=setDiamondPickerValue_" + (formId + 3) + "\"", html[3]);
+            Assert.Contains("value=\"公告|5&quot; x 3&quot;\"", html[4]);
+            Assert.Contains("name=\"Kind\" value=\"2,A&lt;B\"", html[4]);
+            Assert.Contains("&value=2%2cA%3cB&", html[4]);
         }
     }
 }

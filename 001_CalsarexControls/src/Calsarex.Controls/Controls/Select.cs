@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Web;
 
 using Calsarex.Domain;
 using Calsarex.Service;
@@ -61,7 +62,7 @@ namespace Calsarex.Controls.UI.Controls
                     html += @"<option value="""" {1}>{0}</option > ".FormatWith("==请选择==".ToLang(), defaultSelected);
                     foreach (var item in options)
                     {
-                        html += @"<option value=""{0}"" {2}>{1}</option > ".FormatWith(item.Value, item.Text, item.Value == val ? defaultSelected : "");
+                        html += @"<option value=""{0}"" {2}>{1}</option > ".FormatWith(HttpUtility.HtmlAttributeEncode(item.Value), HttpUtility.HtmlEncode(item.Text), item.Value == val ? defaultSelected : "");
                     }
                     html += "</select>";
                     return html;
@@ -85,12 +86,12 @@ namespace Calsarex.Controls.UI.Controls
                         }
 
                         // 2. 如果存在选中项, 则设置该项选中
-                        if (Form.DefaultValue.IsEmpty() && options[i].Value == val)
+                        if (options[i].Value == val)
                         {
                             defaultSelected = @" checked=""checked"" ";
                         }
 
-                        html += @"<li><input type=""radio"" id=""{0}_{1}"" name=""{0}"" value=""{1}"" {3} /><label for=""{0}_{1}"" {4}>{2}</label></li>".FormatWith(Field.FieldName, options[i].Value, options[i].Text.ToLang(), defaultSelected, toolTipStr);
+                        html += @"<li><input type=""radio"" id=""{0}_{1}"" name=""{0}"" value=""{1}"" {3} /><label for=""{0}_{1}"" {4}>{2}</label></li>".FormatWith(Field.FieldName, HttpUtility.HtmlAttributeEncode(options[i].Value), HttpUtility.HtmlEncode(options[i].Text.ToLang()), defaultSelected, toolTipStr);
                     }
                     html += "</ul>";
                     return html;
@@ -99,7 +100,7 @@ namespace Calsarex.Controls.UI.Controls
                 // 3.多选按钮
                 else if (formOption.SelectedType == 3)
                 {
-                    var checkbox = val.Split(',');
+                    var checkbox = val.ToLower().Split(',');
                     html += @"<ul class=""list"">";
                     for (int i = 0; i < options.Count; i++)
                     {
@@ -118,7 +119,7 @@ namespace Calsarex.Controls.UI.Controls
                         {
                             defaultSelected = @" checked=""checked"" ";
                         }
-                        html += @"<li><input type=""checkbox"" id=""{0}_{1}"" name=""{0}"" value=""{1}"" {3} /><label for=""{0}_{1}"" {4} >{2}</label></li>".FormatWith(Field.FieldName, options[i].Value, options[i].Text.ToLang(), defaultSelected, toolTipStr);
+                        html += @"<li><input type=""checkbox"" id=""{0}_{1}"" name=""{0}"" value=""{1}"" {3} /><label for=""{0}_{1}"" {4} >{2}</label></li>".FormatWith(Field.FieldName, HttpUtility.HtmlAttributeEncode(options[i].Value), HttpUtility.HtmlEncode(options[i].Text.ToLang()), defaultSelected, toolTipStr);
                     }
                     html += "</ul>";
                     return html;
@@ -126,10 +127,10 @@ namespace Calsarex.Controls.UI.Controls
                 else if (formOption.SelectedType == 5)
                 {
                     var title = ServiceFactory.DynamicFormService.GetOptionsTextInSubject(Field, Form, formOption, RequestUtil.Instance.GetQueryInt("subjectid", 0), val);
-                    var dialogUrl = @"{0}modulemark/common/diamond_select.aspx?formid={1}&fieldid={2}&value={3}&subjectid={4}&callback=setDiamondPickerValue_{5}".FormatWith(SysPath, Form.FormId, Field.FieldId, val, RequestUtil.Instance.GetQueryInt("subjectid", 0), Form.FormId);
+                    var dialogUrl = @"{0}modulemark/common/diamond_select.aspx?formid={1}&fieldid={2}&value={3}&subjectid={4}&callback=setDiamondPickerValue_{5}".FormatWith(SysPath, Form.FormId, Field.FieldId, HttpUtility.UrlEncode(val), RequestUtil.Instance.GetQueryInt("subjectid", 0), Form.FormId);
                     html += "<div class=\"input-group\">";
-                    html += @"<input id=""{0}"" name=""{0}"" disabled=""disabled"" class=""{1}"" value=""{2}"" {3} {4}/>".FormatWith(Field.FieldName + Form.FormId, ClassName, title, Form.IsAllowNull ? "" : @"required=""true""", toolTipStr);
-                    html += @"<input type=""hidden"" id=""{0}"" name=""{0}"" value=""{1}"" />".FormatWith(Field.FieldName, val);
+                    html += @"<input id=""{0}"" name=""{0}"" disabled=""disabled"" class=""{1}"" value=""{2}"" {3} {4}/>".FormatWith(Field.FieldName + Form.FormId, ClassName, HttpUtility.HtmlAttributeEncode(title), Form.IsAllowNull ? "" : @"required=""true""", toolTipStr);
+                    html += @"<input type=""hidden"" id=""{0}"" name=""{0}"" value=""{1}"" />".FormatWith(Field.FieldName, HttpUtility.HtmlAttributeEncode(val));
                     html += @"<span class=""input-group-addon pointer"" id=""span_{3}"" dialog-url=""{2}"" for=""{0}"">{1}</span>".FormatWith(Field.FieldName, "选择".ToLang(), dialogUrl, Field.FieldName + Form.FormId);
                     html += "</div>";
 
@@ -156,10 +157,10 @@ namespace Calsarex.Controls.UI.Controls
                     if (!title.IsEmpty())
                         title = title.TrimEnd('|');
 
-                    var dialogUrl = @"{0}modulemark/common/diamond_select.aspx?formid={1}&fieldid={2}&value={3}&subjectid={4}&callback=setDiamondPickerValue_{5}".FormatWith(SysPath, Form.FormId, Field.FieldId, val, RequestUtil.Instance.GetQueryInt("subjectid", 0), Form.FormId);
+                    var dialogUrl = @"{0}modulemark/common/diamond_select.aspx?formid={1}&fieldid={2}&value={3}&subjectid={4}&callback=setDiamondPickerValue_{5}".FormatWith(SysPath, Form.FormId, Field.FieldId, HttpUtility.UrlEncode(val), RequestUtil.Instance.GetQueryInt("subjectid", 0), Form.FormId);
                     html += "<div class=\"input-group\">";
-                    html += @"<input id=""{0}"" name=""{0}"" disabled=""disabled"" class=""{1}"" value=""{2}"" {3} {4}/>".FormatWith(Field.FieldName + Form.FormId, ClassName, title, Form.IsAllowNull ? "" : @"required=""true""", toolTipStr);
-                    html += @"<input type=""hidden"" id=""{0}"" name=""{0}"" value=""{1}"" />".FormatWith(Field.FieldName, val);
+                    html += @"<input id=""{0}"" name=""{0}"" disabled=""disabled"" class=""{1}"" value=""{2}"" {3} {4}/>".FormatWith(Field.FieldName + Form.FormId, ClassName, HttpUtility.HtmlAttributeEncode(title), Form.IsAllowNull ? "" : @"required=""true""", toolTipStr);
+                    html += @"<input type=""hidden"" id=""{0}"" name=""{0}"" value=""{1}"" />".FormatWith(Field.FieldName, HttpUtility.HtmlAttributeEncode(val));
                     html += @"<span class=""input-group-addon pointer"" id=""span_{3}"" dialog-url=""{2}"" for=""{0}"">{1}</span>".FormatWith(Field.FieldName, "选择".ToLang(), dialogUrl, Field.FieldName + Form.FormId);
                     html += "</div>";
 

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 using Calsarex.Framework;
 using Calsarex.Language;
 
@@ -43,7 +44,7 @@ namespace Calsarex.Controls.UI.Controls
                     html += @"data-toggle=""tooltip"" data-placement=""top"" title=""{0}"" ".FormatWith(Form.TipText.ToLang());
                 }
                 html = html.TrimEnd(',');
-                html += @">{0}</textarea>".FormatWith(val);
+                html += @">{0}</textarea>".FormatWith(HttpUtility.HtmlEncode(val));
                 
                 if (Form.IsLengthCalc)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 
 using Calsarex.Framework;
 using Calsarex.Language;
@@ -25,7 +26,7 @@ namespace Calsarex.Controls.UI.Controls
                 // defaultValue 含有 @ 动态请求时 如从query请求
                 if (!Form.DefaultValue.IsEmpty())
                 {
-                    if (Form.DefaultValue.StartsWith("@")) // 如含有@符号动态请求
+                    if (Form.DefaultValue.StartsWith("@") && val == Form.DefaultValue) // 如含有@符号且输入值为空时动态请求
                     {
                         var trimStr = Form.DefaultValue.TrimStart('@');
                         val = RequestUtil.Instance.GetQueryString(trimStr);
@@ -33,7 +34,7 @@ namespace Calsarex.Controls.UI.Controls
                 }
                 val = GetFormFieldValue(val);
                 string html = @"<input {3} class=""{2}"" id=""txt{0}"" name=""{0}"" value=""{1}"""
-                    .FormatWith(Field.FieldName, val, Form.IsColor ? "pick-a-color " + ClassName : ClassName,
+                    .FormatWith(Field.FieldName, HttpUtility.HtmlAttributeEncode(val), Form.IsColor ? "pick-a-color " + ClassName : ClassName,
                     Regular == RegularEnum.Password ? @"type=""password""" : @"type=""text""");
 
                 if (!Form.IsAllowNull)

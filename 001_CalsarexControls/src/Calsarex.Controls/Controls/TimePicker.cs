@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Web;
 using Calsarex.Framework;
 using Calsarex.Language;
 using Calsarex.Service;
@@ -66,7 +67,7 @@ namespace Calsarex.Controls.UI.Controls
                     toolTipStr = @"data-toggle=""tooltip"" data-placement=""top"" title=""{0}"" ".FormatWith(Form.TipText.ToLang());
                 }
                 htmlStr.AppendFormat(@"<div class=""input-group date form_datetime col-md-5"" id=""div{0}"">" + line, Form.FormId);
-                htmlStr.Append(@"<input id='time_{0}' type='text' readonly=""readonly"" class='{1}' name='{0}' value='{2}' {3} ".FormatWith(Field.FieldName, ClassName, val, toolTipStr));
+                htmlStr.Append(@"<input id='time_{0}' type='text' readonly=""readonly"" class='{1}' name='{0}' value='{2}' {3} ".FormatWith(Field.FieldName, ClassName, HttpUtility.HtmlAttributeEncode(val), toolTipStr));
                 if (!Form.IsAllowNull)
                 {
                     htmlStr.Append(" required='true' ");
