@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
+using System.Text.RegularExpressions;
+using System.Web;
 using Calsarex.Domain;
 using Calsarex.Service;
 using Calsarex.Repository;
@@ -15,7 +17,7 @@ namespace Calsarex.Component.DataExport.Service
         /// <summary>
         /// ForbidSqlKeyword 禁止执行的sql关键词
         /// </summary>
-        public static string[] ForbidSqlKeyword = { "ALTER", "UPDATE", "DELETE", "DROP", "CREATE", "COMMIT" };
+        public static string[] ForbidSqlKeyword = { "ALTER", "UPDATE", "DELETE", "DROP", "CREATE", "COMMIT", "INSERT", "TRUNCATE", "MERGE", "RENAME" };
 
         #region ctr+
         private static DataExportService _instance;
@@ -116,7 +118,7 @@ namespace Calsarex.Component.DataExport.Service
         {
             bool isForbid = false;
             sql = sql.ToLower().Replace("\r", " ").Replace("\n", " ");//处理\r\n情况
-            string[] strs = sql.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+            string[] strs = Regex.Split(sql, @"\W+");//关键词前后可为任意非单词字符（空格、制表符、分号、括号等）
             foreach (var str in strs)
             {
                 foreach (var key in ForbidSqlKeyword)
@@ -162,7 +164,7 @@ namespace Calsarex.Component.DataExport.Service
                 foreach (DataColumn dc in dt.Columns)
                 {
                     string cName = dc.ColumnName;
-                    tb.Append(string.Format("<th scope='col'>{0}</th>", cName));
+                    tb.Append(string.Format("<th scope='col'>{0}</th>", HttpUtility.HtmlEncode(cName)));
                 }
                 tb.Append("</tr>");
                 //行
@@ -172,7 +174,7 @@ namespace Calsarex.Component.DataExport.Service
                     foreach (DataColumn dc in dt.Columns)
                     {
                         string value = dr[dc.ColumnName].ToString();
-                        tb.Append(string.Format("<td>{0}</td>", value));
+                        tb.Append(string.Format("<td>{0}</td>", HttpUtility.HtmlEncode(value)));
                     }
                     tb.Append("</tr>");
                 }
