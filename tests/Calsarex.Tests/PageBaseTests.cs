@@ -77,14 +77,14 @@ namespace Calsarex.Tests
 <script runat=""server"">
 void Page_Load(object sender, EventArgs e)
 {
-    if (Request.QueryString[""fail""] == ""1"") throw new InvalidOperationException(""测试出错"");
+    if (Request.QueryString[""fail""] == ""1"") throw new InvalidOperationException(""测试出错：a<b，$0.50"");
     if (Request.QueryString[""err""] == ""1"") ErrorAlert(""保存 失败""); else Alert(""已保存"", ""list.aspx"");
     ConfirmDelete(lbDelete);
     Confirm(btnSave, ""确定保存？"");
     LanguageControl(ddlState);
 }
 </script>
-<html><head runat=""server""><title>t</title></head><body><form runat=""server"">
+<html><head runat=""server""><title>t</title></head><body><form runat=""server""><asp:ScriptManager runat=""server"" />
 <div id=""info""><%= CurrentUserName %>|<%= CurrentUserId > 0 %>|<%= CurrentUserRolesName %>|<%= IsDevUser %>|<%= IsSuperUser %>|<%= IsCurrentRoleMenuRes(""12"") %>|<%= IsCurrentRoleMenuRes(""13"") %>|<%= IsRoleHaveColumnRes(""add"") %>|<%= IsRoleHaveColumnRes(""edit"") %>|<%= IsCurrentRoleWorkFolw(3) %>|<%= IsCurrentRoleWorkFolw(4) %>|<%= ColumnName %>|<%= BackPageUrl %></div>
 <uc:Box runat=""server"" />
 <asp:LinkButton ID=""lbDelete"" runat=""server"" /><asp:Button ID=""btnSave"" runat=""server"" Text=""保存"" />
@@ -92,7 +92,8 @@ void Page_Load(object sender, EventArgs e)
 </form></body></html>";
 
         const string Box = @"<%@ Control Language=""C#"" Inherits=""Calsarex.ezEIP.Web.SysControlBase"" %>
-<script runat=""server"">void Page_Load(object sender, EventArgs e) { Alert(""控件提示"", ""list.aspx""); }</script>
+<script runat=""server"">void Page_Load(object sender, EventArgs e) { Alert(""控件提示"", ""list.aspx""); SimpleAlert(up, ""It's saved"", false); }</script>
+<asp:UpdatePanel ID=""up"" runat=""server""><ContentTemplate></ContentTemplate></asp:UpdatePanel>
 <span id=""box""><%= CurrentUserName %>|<%= IsCurrentRoleMenuRes(""15"") %>|<%= BackPageUrl %>|<%= CurrentSiteID %></span>";
 
         const string Master = @"<%@ Master Language=""C#"" Inherits=""Calsarex.ezEIP.Web.SysMasterPageBase"" %>
@@ -124,6 +125,7 @@ void Page_Load(object sender, EventArgs e)
             Assert.Contains("TipMessage('已保存', function(){ location.href = 'list.aspx';});", html);
             Assert.Contains("<span id=\"box\">" + user + "|True|list.aspx|" + site + "</span>", html);
             Assert.Contains("location.href = '/admin/list.aspx'", html);
+            Assert.Contains("TipMessage('It\\'s saved', function(){ });", html);
             Assert.Contains("onclick=\"return calsarex.dialog.confirm(&#39;确定保存？&#39;, function(){ __doPostBack(&#39;btnSave&#39;,&#39;&#39;) })", html);
             // 专题栏目按专题权限（工作流也按专题）
             Assert.Contains("|True|False|False|False|新闻中心|", AdminSite.Get(page + "?columnid=" + column + "&subjectid=7", cookie));
@@ -148,7 +150,7 @@ void Page_Load(object sender, EventArgs e)
             Assert.Contains("<option value=\"2\">Please select</option>", html);
 
             html = AdminSite.Get(page + "?fail=1", cookie);
-            Assert.Contains("<h1>测试出错</h1>", html);
+            Assert.Contains("<h1>测试出错：a&lt;b，$0.50</h1>", html);
             Assert.Contains("href=\"/admin/Default.aspx\"", html);
         }
     }

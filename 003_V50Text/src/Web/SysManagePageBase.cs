@@ -848,12 +848,12 @@ namespace Calsarex.ezEIP.Web
                     Regex regSysPath = new Regex(@"{\$SysPath}");
                     Regex regMessage = new Regex(@"{\$Message}");
                     Regex regDescription = new Regex(@"{\$Description}");
-                    string Message = LastException.Message.Replace("\r\n", "<br />");
-                    string Description = LastException.StackTrace.Replace("\r\n", "<br />");
+                    string Message = HttpUtility.HtmlEncode(LastException.Message).Replace("\r\n", "<br />");
+                    string Description = HttpUtility.HtmlEncode(LastException.StackTrace).Replace("\r\n", "<br />");
                     string[] DetailsArray = LastException.StackTrace.Split('\n');
                     errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$SysPath}", SysPath, RegexOptions.IgnoreCase);
-                    errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$Message}", Message, RegexOptions.IgnoreCase);
-                    errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$Description}", Description, RegexOptions.IgnoreCase);
+                    errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$Message}", Message.Replace("$", "$$"), RegexOptions.IgnoreCase);
+                    errorTemplateContent = Regex.Replace(errorTemplateContent, @"{\$Description}", Description.Replace("$", "$$"), RegexOptions.IgnoreCase);
                     Response.Write(errorTemplateContent);
                     Server.ClearError();
                 }

@@ -272,11 +272,11 @@ namespace Calsarex.ezEIP.Web
    
                 if (closeRefreshWindow)
                 {
-                    ScriptManager.RegisterStartupScript(updatePanel, this.GetType(), key, "TipMessage('" + message.Replace("'", @"\'") + "', function(){ frameElement.api.reload();});", true);
+                    ScriptManager.RegisterStartupScript(updatePanel, this.GetType(), key, "TipMessage('" + message + "', function(){ frameElement.api.reload();});", true);
                 }
                 else
                 {
-                    ScriptManager.RegisterStartupScript(updatePanel, this.GetType(), key, "TipMessage('" + message.Replace("'", @"\'") + "', function(){ });", true);
+                    ScriptManager.RegisterStartupScript(updatePanel, this.GetType(), key, "TipMessage('" + message + "', function(){ });", true);
                 }
             }
         }
