@@ -71,7 +71,15 @@ namespace Calsarex.Tests
             string links = string.Join(",", service.GetColumnListLink(news.ColumnId, 2), service.GetColumnShowLink(news.ColumnId),
                 service.GetColumnListLink(news.ColumnId, "page=2&ezeip=1", 0), service.GetFirstChildColumnUrlIdByColumnId(news.ColumnId),
                 service.GetCreateModeByPath(news.Path, site.Path, "cn"), service.GetCreateModeByPath("", site.Path, "cn"));
-            return string.Join("|", added, copied, changed, json.Contains("\"text\":\"新闻<em class='light'>[" + news.ColumnId + "]</em>\""), roles, links);
+
+            // 排序区间内的其他栏目后移；按上级取栏目不含已删除的子栏目
+            Column inland = moved.First(c => c.ColumnName == "国内"), abroad = moved.First(c => c.ColumnName == "国际");
+            service.ModifyColumnSort(abroad.ColumnId, 777001);
+            service.ModifyColumnSort(inland.ColumnId, 777002);
+            string sorted = service.UpdateColumnSort(777001, 777002, inland.ColumnId) + "," + service.SingleOrDefault(abroad.ColumnId).Sort + "," + service.SingleOrDefault(inland.ColumnId).Sort;
+            service.DeleteColumn(moved.First(c => c.ColumnName == "北京").ColumnId);
+            sorted += ";" + string.Join(",", service.GetColumnByParentId(inland.ColumnId, site.SiteId).Select(c => c.ColumnName));
+            return string.Join("|", added, copied, changed, json.Contains("\"text\":\"新闻<em class='light'>[" + news.ColumnId + "]</em>\""), roles, links, sorted);
         }
 
         [Fact]
@@ -87,6 +95,7 @@ namespace Calsarex.Tests
             // 角色筛选：isShowClient 按上级角色（2）的权限；无权限的角色看到空树
             Assert.Equal("5,5,[]", r[4]);
             Assert.Matches("^(/s[0-9a-f]{8}/c65b0C95fb/)list_(\\d+)\\.html,\\1info_\\2\\.html,\\1list_\\2_page_2\\.html,/s[0-9a-f]{8}/c56fdC9645/list_\\d+\\.html,1,1$", r[5]);
+            Assert.Equal("1,777002,777002;国内", r[6]);
         }
 
         public static string Subjects()

@@ -66,10 +66,10 @@ namespace Calsarex.Tests
             int col = ContentColumn.Create(name);
             int modelId = ServiceFactory.ModelService.GetModelByColumnId(col).ModelId;
             int filled = ContentColumn.NewColumn(name + "f", modelId), empty = ContentColumn.NewColumn(name + "e", modelId);
-            int page = ContentColumn.AddItem(col, 1, "Title", "Page", "Content", "<p>x</p>");
+            int first = ContentColumn.AddItem(col, 2, "Title", "First"), page = ContentColumn.AddItem(col, 1, "Title", "Page", "Content", "<p>x</p>");
             int old = ContentColumn.AddItem(filled, 1, "Title", "Old");
 
-            new GridViewService().CopySinglePageInfo(col, new[] { page }, new[] { filled + "|0", empty + "|0" });
+            new GridViewService().CopySinglePageInfo(col, new[] { first, page }, new[] { filled + "|0", empty + "|0" });
             string bak = DbHelper.CurrentDb.ExecuteScalar<object>("SELECT Title FROM {0}_Bak WHERE {0}_PID=@0".FormatWith(ContentColumn.Table(col)), old).ToStr();
             return string.Join(" ", Items(col, "Title"), Items(filled, "Title"), ContentColumn.Value(filled, old, "Content"), bak, Items(empty, "Title"));
         }
@@ -77,7 +77,7 @@ namespace Calsarex.Tests
         [Fact]
         public void CopyingASinglePageBacksUpAndOverwritesTheTargetPageOrAddsOne()
         {
-            Assert.Equal("Page Page <p>x</p> Old Page",
+            Assert.Equal("First,Page Page <p>x</p> Old Page",
                 SiteHost.Run(typeof(ContentListTests), "CopySinglePage", "admin/content.aspx", Name("OpsPage")));
         }
 

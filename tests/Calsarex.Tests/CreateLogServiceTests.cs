@@ -22,7 +22,7 @@ namespace Calsarex.Tests
         {
             SiteInfoServiceTests.Login(1);
             SiteInfo site = ColumnServiceTests.NewSite();
-            string name = SiteInfoServiceTests.NewName("c");
+            string name = SiteInfoServiceTests.NewName("list");
             int columnId = SiteInfoServiceTests.AddColumn(site.SiteId, name);
             string dir = site.Path + "/" + name + "/";
             var logs = ServiceFactory.CreateLogService;
@@ -49,7 +49,10 @@ namespace Calsarex.Tests
                 SiteInfoServiceTests.LogCount("添加附带发布，名称【" + page.Names + "】"));
             string about = Write(page.CreateFileUrl), keep = Write(site.Path + "/contact.html");
             logs.Delete("Attached", page.AttachedId);
-            return string.Join("|", logged, column, siteIndex, pages, File.Exists(about) + "," + File.Exists(keep));
+            // 不带条件：已删除的附带发布不列出
+            attached.Update("SET IsDel=1 WHERE AttachedId=@0", page.AttachedId);
+            string undeleted = attached.GetList("").All(a => a.AttachedId != page.AttachedId) + "," + attached.Page(out total, 1, 1, "", "a.AttachedId DESC").All(a => a.AttachedId != page.AttachedId);
+            return string.Join("|", logged, column, siteIndex, pages, File.Exists(about) + "," + File.Exists(keep), undeleted);
         }
 
         [Fact]
@@ -62,6 +65,7 @@ namespace Calsarex.Tests
             Assert.Equal("False", r[2]);
             Assert.Equal("True,True,1,1,1,1", r[3]);
             Assert.Equal("False,True", r[4]);
+            Assert.Equal("True,True", r[5]);
         }
     }
 }

@@ -44,6 +44,11 @@ namespace Calsarex.Tests
             records.Insert(failed);
             records.ResendFailEamil(failed.RecordId, "again", "hi {LoginName}", out ok, out fail);
             string failedState = ok + "," + fail + "|" + State(failed);
+            // 再次失败：之前发送成功的保留
+            var partly = new SendEmailRecord { Title = "t", Content = "c", Category = 0, SendState = 2, SuccessMemberIds = id1.ToString(), SuccessEmail = "a-" + tag + "@test.local;", FailMemberIds = id2.ToString(), FailEmail = "not-an-address;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
+            records.Insert(partly);
+            records.ResendFailEamil(partly.RecordId, "again", "hi", out ok, out fail);
+            failedState += "#" + ok + "," + fail + "|" + State(partly);
 
             // 邮件表发送的全部重发
             var list = new SendEmailRecord { Title = "t", Content = "c", Category = 2, SendState = 2, SuccessEmail = "c-" + tag + "@test.local;", FailEmail = "d-" + tag + "@test.local;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
@@ -71,7 +76,7 @@ namespace Calsarex.Tests
             Assert.Equal("a" + tag + "，您好！请点击链接完成会员验证：<a href=\"" + url + "\">" + url + "</a>", SiteHost.Get(page + "?id=" + id1, out status));
             Assert.Equal("b" + tag + "，您好！您的密码是：pw-b" + tag, r[0]);
             Assert.Equal("2,0|1|1|" + r[4] + "|a-" + tag + "@test.local;b-" + tag + "@test.local;||", r[1]);
-            Assert.Equal("1,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;", r[2]);
+            Assert.Equal("1,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;#0,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;", r[2]);
             Assert.Equal("2,0|1|2||c-" + tag + "@test.local;d-" + tag + "@test.local;||", r[3]);
 
             var mails = Directory.GetFiles(Environment.GetEnvironmentVariable("CALSAREX_MAIL_DIR"), "*.eml")

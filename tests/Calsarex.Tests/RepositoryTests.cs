@@ -67,6 +67,7 @@ namespace Calsarex.Tests
             Assert.Single(users.Query("WHERE LoginName=@0 OR RealName=@0", p + "2"));
             users.Execute("UPDATE Calsarex_Sec_Users SET Email='a@@b.com' WHERE UserId=@0", ids[1]);
             Assert.Equal("a@b.com", users.ExecuteScalar<string>("SELECT Email FROM Calsarex_Sec_Users WHERE UserId=@0", ids[1]));
+            Assert.Equal(3, users.ExecuteScalar<int>("SELECT LENGTH(@0)", new byte[] { 1, 2, 3 }));
 
             IDictionary<string, object> named = new ExpandoObject();
             named.Add("Œwhere0", p + "3");

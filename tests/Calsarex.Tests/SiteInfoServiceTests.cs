@@ -70,6 +70,7 @@ namespace Calsarex.Tests
             int classId = ServiceFactory.SubjectClassService.Insert(subjectClass).ToInt();
             int subjectId = ServiceFactory.SubjectService.Insert(new Subject { SiteId = siteId, SubjectClassId = classId, SubjectName = "专题一", CreateDate = DateTime.Now, UpdateDate = DateTime.Now }).ToInt();
             ServiceFactory.ColumnService.Insert(new Column { SiteId = siteId, SubId = classId, ParentId = -10, ColumnName = "专题首页", CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
+            ServiceFactory.SubjectClassService.Insert(new SubjectClass { SiteId = siteId, SubjectTypeId = 1, SubjectClassName = "子站类", CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
             int subjectCol = AddColumn(siteId, NewName("sc"), 0, 0, classId);
             ServiceFactory.SubjectColumnService.Save(subjectCol, subjectId, "专题栏目名");
             File.WriteAllText(HttpContext.Current.Server.MapPath("~/" + path + "/template/index.html"), "首页");

@@ -115,16 +115,17 @@ namespace Calsarex.Tests
             IList<Upload> page = uploads.Page(out total, 2, 2, "RealName LIKE '" + p + "%'", "FileId");
             Assert.Equal(3, total);
             Assert.Equal(p + "3.doc", page.Single().RealName);
+            Assert.Single(uploads.Page(out total, 1, 1, "", null));
             Assert.Equal("报告" + p + "1.doc", uploads.GetFileName("uploadfiles\\2026\\" + p + "1.doc"));
             Assert.Equal("none.doc", uploads.GetFileName("/uploadfiles/none.doc"));
-            Assert.Equal(3, uploads.GetPathListByRealName(p).Count);
+            Assert.Equal(new[] { "/uploadfiles/2026/" + p + "1.doc" }, uploads.GetPathListByRealName(p + "1.doc"));
         }
 
         public static string Configs(int webSetting, int systemSetting)
         {
             var service = ServiceFactory.ConfigStrategyService;
             IList<ConfigSetting> settings = service.ReadXml();
-            string result = settings.Count + ":" + service.RemoveParent(settings).Count + ":" + settings.Single(s => s.ConfigId == 3).ConfigDescription;
+            string result = service.ReadXml().Count + ":" + service.RemoveParent(settings).Count + ":" + settings.Single(s => s.ConfigId == 3).ConfigDescription;
             service.ReadXmlToUpdate(webSetting);
             service.ReadXmlToUpdate(systemSetting);
             result += "|" + string.Join(",", service.GetListBySettingId(webSetting).Concat(service.GetListBySettingId(systemSetting)).Select(c => c.ConfigValue));

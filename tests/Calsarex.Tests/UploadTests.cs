@@ -172,7 +172,7 @@ namespace Calsarex.Tests
             var infos = FileSystemHelper.GetDirectoryInfos(root, (FsoMethod)0, "", "", Path.GetFileName(folder), "").Rows.Cast<System.Data.DataRow>().Select(d => d["name"] + "|" + d["type"] + "|" + d["size"]);
             int total;
             var uploads = ServiceFactory.UploadService;
-            string named = uploads.GetFileName("x/" + realName) + "|" + string.Join(",", uploads.GetPathListByRealName("原名")) + "|" + uploads.Page(out total, 1, 10, "RealName='" + realName + "'", "FileId").Single().Name + total;
+            string named = uploads.GetFileName("x/" + realName) + "|" + string.Join(",", uploads.GetPathListByRealName(realName)) + "|" + uploads.Page(out total, 1, 10, "RealName='" + realName + "'", "FileId").Single().Name + total;
             bool renamedFile = FileSystemHelper.RenameFile(saved, folder + "/b.txt");
             bool renamedFolder = FileSystemHelper.RenameFolder(folder, folder + "x");
             service.Delete(folder + "x/b.txt");

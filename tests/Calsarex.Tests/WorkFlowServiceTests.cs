@@ -65,6 +65,8 @@ namespace Calsarex.Tests
             logs.AddLogs(columnId, returned, "终审通过");
             string flowLogs = DbHelper.CurrentDb.ExecuteScalar<int>("SELECT State FROM " + t + " WHERE " + pk + "=@0", returned) + ";"
                 + string.Join(",", logs.GetItemList(columnId, returned).Select(l => l.Describe)) + ";" + logs.DeleteItemLogs(columnId, returned) + ";" + logs.GetItemList(columnId, returned).Count;
+            // 不选流程：角色从全部流程移除
+            string removed = service.SetWorkFlowResource(roleId, "") + "," + activities.GetListByRoleIdToStr(roleId);
 
             // 删除节点与工作流
             activities.DeleteAuditActivity(a2);
@@ -72,7 +74,7 @@ namespace Calsarex.Tests
             service.DeleteWorkFlow(flow.WorkFlowId);
             deleted += "," + activities.GetList(flow.WorkFlowId).Count() + "," + ServiceFactory.ColumnService.SingleOrDefault(columnId).WorkFlow + "," + service.IsUseWorkFlow(columnId)
                 + "," + SiteInfoServiceTests.LogCount("删除工作流【" + flow.WorkFlowName + "】") + "," + SiteInfoServiceTests.LogCount("删除工作流流程节点【复审】") + "," + (service.SingleOrDefault(flow.WorkFlowId) == null);
-            return string.Join("|", chain, reset, rules, flowLogs, deleted);
+            return string.Join("|", chain, reset, rules, flowLogs, deleted, removed);
         }
 
         [Fact]
@@ -84,6 +86,7 @@ namespace Calsarex.Tests
             Assert.Equal("True,False,False,True,True,False,True,False,True,True,True", r[2]);
             Assert.Equal("0;由退审转到待审流程,终审通过;2;0", r[3]);
             Assert.Matches("^0,0,1,0,0,False,1,[1-9]\\d*,True$", r[4]);
+            Assert.Equal("True,", r[5]);
         }
     }
 }

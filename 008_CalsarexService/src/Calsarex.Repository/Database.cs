@@ -328,7 +328,7 @@ namespace Calsarex.Repository
                     return m.Value;
                 }
                 IEnumerable list = value as IEnumerable;
-                if (list != null && !(value is string))
+                if (list != null && !(value is string) && !(value is byte[]))
                 {
                     List<string> names = new List<string>();
                     foreach (object item in list)

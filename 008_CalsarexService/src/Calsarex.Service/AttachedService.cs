@@ -11,7 +11,7 @@ namespace Calsarex.Service
     {
         public IList<Attached> GetList(string where)
         {
-            where = string.IsNullOrEmpty(where) ? "" : " WHERE IsDel=0 AND " + where;
+            where = " WHERE IsDel=0" + (string.IsNullOrEmpty(where) ? "" : " AND " + where);
             IEnumerable<Attached> data =
                 Query<Attached>("SELECT * FROM Calsarex_Cnt_Attached " + where + " ORDER BY Sort DESC, CreateDate DESC");
             return data.ToList();
@@ -19,7 +19,7 @@ namespace Calsarex.Service
 
         public IList<Attached> Page(out int total, int pageIndex, int pageSize, string where, string order)
         {
-            where = " WHERE a.IsDel=0 AND " + where;
+            where = " WHERE a.IsDel=0" + (string.IsNullOrEmpty(where) ? "" : " AND " + where);
             order = string.IsNullOrEmpty(order) ? "" : " ORDER BY " + order;
             Page<Attached> page = Page(pageIndex, pageSize,
                                              "SELECT a.*,c.ColumnName FROM Calsarex_Cnt_Attached a LEFT JOIN Calsarex_Dev_Column c ON a.ColumnId=c.ColumnId and c.IsDel=0" +

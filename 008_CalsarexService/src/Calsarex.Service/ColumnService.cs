@@ -931,7 +931,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public IList<Column> GetColumnByParentId(int parentId, int currentSiteId)
         {
-            var list = Query("WHERE ParentId=@0 OR ColumnId=@0 AND (MarkType='' OR MarkType IS NULL) AND SiteID=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, currentSiteId);
+            var list = Query("WHERE (ParentId=@0 OR ColumnId=@0) AND (MarkType='' OR MarkType IS NULL) AND SiteID=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, currentSiteId);
             return list.ToList(); ;
         }
 
@@ -983,11 +983,11 @@ namespace Calsarex.Service
         /// <param name="columnId"></param>
         public int UpdateColumnSort(Int64 originSort, Int64 targetSort, int columnId)
         {
-            IList<Column> list = (Query("WHERE sort>=@0 AND Sort<=@1 AND ColumnId=@2", originSort, targetSort, columnId)).ToList();
+            IList<Column> list = (Query("WHERE sort>=@0 AND Sort<=@1 AND ColumnId!=@2", originSort, targetSort, columnId)).ToList();
             int count = 0;
             foreach (Column column in list)
             {
-                count += UpdateColumnMove(column.Sort + 1L, columnId);
+                count += UpdateColumnMove(column.Sort + 1L, column.ColumnId);
             }
             return count;
         }
@@ -1849,6 +1849,7 @@ GROUP BY sit.SiteID,sit.SiteName";
                     {
                         string categorySql = string.Format("SELECT top 1 CategoryId FROM {0} WHERE TypeID={1} AND {2}={3} ORDER BY Sort DESC,CreateDate DESC", model.TableName, columnId, model.TableName + "_PId", itemId);
                         if (CurrentDbType.CurDbType == EnumType.DbType.MySql) categorySql = categorySql.Replace("SELECT top 1", "SELECT") + " LIMIT 1";
+                        else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle) categorySql = "SELECT * FROM (" + categorySql.Replace("SELECT top 1", "SELECT") + ") WHERE ROWNUM=1";
                        
                         categoryId = DbHelper.CurrentDb.ExecuteScalar<string>(categorySql);
                     }
@@ -1867,6 +1868,7 @@ GROUP BY sit.SiteID,sit.SiteName";
             string path = "";
             string sql = "SELECT TOP 1 * FROM Calsarex_Dev_Column WHERE ParentId=@0 AND (MarkType='' OR MarkType IS NULL) AND IsDel=0 ORDER BY Sort ASC,CreateDate ASC";
             if (CurrentDbType.CurDbType == EnumType.DbType.MySql) sql = sql.Replace("SELECT TOP 1", "SELECT") + " LIMIT 1";
+            else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle) sql = "SELECT * FROM (" + sql.Replace("SELECT TOP 1", "SELECT") + ") WHERE ROWNUM=1";
 
 
             Column column = this.SingleOrDefault(sql, columnId);

@@ -62,6 +62,7 @@ namespace Calsarex.Service
                     {
                         XDocument mydoc = XDocument.Load(streamReader);
                         var rootNode = mydoc.Root.Elements();
+                        ConfigSettingList = new List<ConfigSetting>();
                         foreach (var node in rootNode)
                         {
                             ConfigSetting cSetting = new ConfigSetting();

@@ -63,7 +63,7 @@ namespace Calsarex.Service
                             !_dir.ToLower().Contains(AppSettingUtil.GetString("SystemPath").Replace("/", "")))
                         {
                             var files = Directory.GetFiles(_dir, "*" + _extension, SearchOption.TopDirectoryOnly).
-                                                      Where(p => p.ToLower().Contains("index") || p.ToLower().Contains("list") || p.ToLower().Contains("info"));
+                                                      Where(p => Path.GetFileName(p).ToLower().Contains("index") || Path.GetFileName(p).ToLower().Contains("list") || Path.GetFileName(p).ToLower().Contains("info"));
                             foreach (string p in files)
                             {
                                 File.Delete(p);

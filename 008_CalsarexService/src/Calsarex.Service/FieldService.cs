@@ -486,6 +486,7 @@ namespace Calsarex.Service
                         //根据字段列名与ModelId匹配获取标题列
                         string strcommand = string.Format("SELECT top 1 {0} FROM {1} WHERE TypeID={2} AND {3}={4} ORDER BY Sort DESC,CreateDate DESC", fieldlist[0].FieldName, model.TableName, columnId, model.TableName + "_PId", itemId);
                         if (CurrentDbType.CurDbType == EnumType.DbType.MySql) strcommand = strcommand.Replace("SELECT top 1", "SELECT") + " LIMIT 1";
+                        else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle) strcommand = "SELECT * FROM (" + strcommand.Replace("SELECT top 1", "SELECT") + ") WHERE ROWNUM=1";
                         strtitle = DbHelper.CurrentDb.ExecuteScalar<string>(strcommand);
                     }
 

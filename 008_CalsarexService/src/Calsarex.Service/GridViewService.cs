@@ -152,6 +152,8 @@ namespace Calsarex.Service
                 string text = "SELECT top 1 Sort FROM ( SELECT top {0} * FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) d Order By Sort".FormatWith(num, model.TableName);
                 if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
                     text = "SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc LIMIT {0}) d Order By Sort LIMIT 1".FormatWith(num, model.TableName);
+                else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
+                    text = "SELECT Sort FROM ( SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) WHERE ROWNUM<={0} Order By Sort) WHERE ROWNUM=1".FormatWith(num, model.TableName);
 
                 targetSortValue = DbHelper.CurrentDb.ExecuteScalar<object>(text, columnId, subjectId).ToLong();
 
@@ -685,7 +687,7 @@ namespace Calsarex.Service
                             {
                                 continue;
                             }
-                            listColumnValue.Add(field.FieldName, dr[field.FieldName]);                              
+                            listColumnValue[field.FieldName] = dr[field.FieldName];                              
                     }
 
 

@@ -148,11 +148,14 @@ namespace Calsarex.Service
 
                     var column = allColumnList.FirstOrDefault(p => !p.IsDel && p.SiteId == sourceSiteId && p.SubId == s.SubjectClassId && p.ParentId == -10);
 
-                    Column cinfo = ModelFactory<Column>.Clone(column);
-                    cinfo.SiteId = newsiteid;
-                    cinfo.SubId = key;
+                    if (column != null)
+                    {
+                        Column cinfo = ModelFactory<Column>.Clone(column);
+                        cinfo.SiteId = newsiteid;
+                        cinfo.SubId = key;
 
-                    ServiceFactory.ColumnService.Insert(cinfo);
+                        ServiceFactory.ColumnService.Insert(cinfo);
+                    }
                     //查询栏目
                     var subjectList = allColumnList.Where(p => !p.IsDel && p.SiteId == sourceSiteId && p.SiteType == s.SubjectClassId && !p.IsCustomSubsite && p.ParentId == 0);
                     foreach (var t in subjectList)

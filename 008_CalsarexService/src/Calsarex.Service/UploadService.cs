@@ -24,7 +24,7 @@ namespace Calsarex.Service
         /// <returns>附件</returns>
         public IList<Upload> Page(out int total, int pageIndex, int pageSize, string where, string order)
         {
-            where = " WHERE IsDel=0 AND " + where;
+            where = " WHERE IsDel=0" + (string.IsNullOrEmpty(where) ? "" : " AND " + where);
             order = string.IsNullOrEmpty(order) ? "" : " ORDER BY " + order;
             var page = this.Page(pageIndex, pageSize, "SELECT * FROM Calsarex_Ext_Upload" + where + order);
             total = page.TotalItems.ToInt();
@@ -63,7 +63,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public List<string> GetPathListByRealName(string realName)
         {
-            var model = ServiceFactory.UploadService.Query<string>("Select Path from Calsarex_Ext_Upload WHERE Name like " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") + " ", realName);
+            var model = ServiceFactory.UploadService.Query<string>("Select Path from Calsarex_Ext_Upload WHERE RealName=@0", realName);
             return model.ToList();
         }
     }

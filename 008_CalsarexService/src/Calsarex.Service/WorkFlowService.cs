@@ -80,7 +80,8 @@ namespace Calsarex.Service
                 }
 
                 //再根据ID，加入角色的id
-                ServiceFactory.AuditActivityService.Update<AuditActivity>(sql);
+                if (ActivityIds != "")
+                    ServiceFactory.AuditActivityService.Update<AuditActivity>(sql);
                 ServiceFactory.AuditActivityService.Update<AuditActivity>("SET ResourceIds=REPLACE(ResourceIds,',,',',')");
 
                 CompleteTransaction();

@@ -157,6 +157,7 @@ namespace Calsarex.Service
         public Form GetHistoryUpdateDateByColumnId(int columnID)
         {
             if (CurrentDbType.CurDbType == EnumType.DbType.MySql) return this.FirstOrDefault("select * from Calsarex_Dev_Form WHERE IsDel=0 AND FieldId in( SELECT FieldId FROM Calsarex_Dev_Field WHERE IsDel=0 AND FieldName='UpdateDate') AND ColumnId=@0  ORDER BY Sort DESC,UpdateDate DESC LIMIT 1", columnID);
+            if (CurrentDbType.CurDbType == EnumType.DbType.Oracle) return this.FirstOrDefault("select * from (select * from Calsarex_Dev_Form WHERE IsDel=0 AND FieldId in( SELECT FieldId FROM Calsarex_Dev_Field WHERE IsDel=0 AND FieldName='UpdateDate') AND ColumnId=@0  ORDER BY Sort DESC,UpdateDate DESC) WHERE ROWNUM=1", columnID);
             return this.FirstOrDefault("select top 1 * from Calsarex_Dev_Form WHERE IsDel=0 AND FieldId in( SELECT FieldId FROM Calsarex_Dev_Field WHERE IsDel=0 AND FieldName='UpdateDate') AND ColumnId=@0  ORDER BY Sort DESC,UpdateDate DESC",columnID);
         }
         /// <summary>

@@ -529,6 +529,9 @@ namespace Calsarex.Service
                 StringBuilder sb_fMemberId = new StringBuilder();
                 StringBuilder sb_sEmail = new StringBuilder();
                 StringBuilder sb_fEmail = new StringBuilder();
+                //保留之前发送成功的会员与邮件
+                if (!modelSendEmailRecord.SuccessMemberIds.IsEmpty()) sb_sMemberId.Append(modelSendEmailRecord.SuccessMemberIds + ",");
+                sb_sEmail.Append(modelSendEmailRecord.SuccessEmail);
 
                 // 再次发送
                 switch (modelSendEmailRecord.Category)
@@ -608,7 +611,7 @@ namespace Calsarex.Service
                 {
                     modelSendEmailRecord.SendState = 1;
                 }
-                else if (SuccessNum == 0)
+                else if (sb_sEmail.Length == 0)
                 {
                     modelSendEmailRecord.SendState = 0;
                 }

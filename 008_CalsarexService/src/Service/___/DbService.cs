@@ -295,7 +295,10 @@ namespace Calsarex.Service
                         break;
                     case "nvarchar":
                     case "varchar":
-                        sql = sql.FormatWith(fieldName.ToUpper() + " VARCHAR2(" + fieldLength.ToString() + ")");
+                        if (fieldLength > 4000)
+                            sql = sql.FormatWith(fieldName.ToUpper() + " CLOB");
+                        else
+                            sql = sql.FormatWith(fieldName.ToUpper() + " VARCHAR2(" + fieldLength.ToString() + ")");
                         break;
                     case "ntext":
                     case "text":
@@ -526,7 +529,7 @@ namespace Calsarex.Service
                     else if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
                         value = "'{0}'".FormatWith(columnValue.ToDateTime().ToString("yyyy-MM-dd HH:mm:ss"));
                     else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
-                        value = "to_date('{0}','YYYY-MM-DD HH24:MI:SS')".FormatWith(columnValue.ToDateTime());
+                        value = "to_date('{0}','YYYY-MM-DD HH24:MI:SS')".FormatWith(columnValue.ToDateTime().ToString("yyyy-MM-dd HH:mm:ss"));
                     break;
                 case FieldType.Text:
                 case FieldType.MultipleText:

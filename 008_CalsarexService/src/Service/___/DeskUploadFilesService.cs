@@ -11,6 +11,8 @@ namespace Calsarex.Service
 {
     public class DeskUploadFilesService
     {
+        private static readonly object SynObject = new object();
+
         /// <summary>
         /// 保存文件，但不写入数据库
         /// </summary>
@@ -30,15 +32,19 @@ namespace Calsarex.Service
             if (fileMaxSize * 1024d < file.ContentLength)//判断文件大小是否超过设定的大小
             { throw new Exception("FileMaxErr"); }
 
-            string saveFileName = "{0}.{1}".FormatWith(DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
+            //取名、保存一次一个，相隔1秒，文件名不重复
+            lock (SynObject)
+            {
+                string saveFileName = "{0}.{1}".FormatWith(DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
 
-            //文件保存路径
-            string savefilename = savePath + '\\' + saveFileName;
+                //文件保存路径
+                string savefilename = savePath + '\\' + saveFileName;
 
-            Thread.Sleep(1000);
-            file.SaveAs(savefilename);
+                Thread.Sleep(1000);
+                file.SaveAs(savefilename);
 
-            return saveFileName;
+                return saveFileName;
+            }
         }
 
         public string UploadImage(HttpPostedFile file, string savePath, int fileMaxSize)
@@ -62,15 +68,19 @@ namespace Calsarex.Service
             if (fileMaxSize * 1024d < file.ContentLength)//判断图片大小是否超过设定的大小
             { throw new Exception("ImgMaxErr"); }
 
-            string saveFileName = "{0}.{1}".FormatWith(DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
+            //取名、保存一次一个，相隔1秒，文件名不重复
+            lock (SynObject)
+            {
+                string saveFileName = "{0}.{1}".FormatWith(DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
 
-            //图片保存路径
-            string savefilename = savePath + '\\' + saveFileName;
+                //图片保存路径
+                string savefilename = savePath + '\\' + saveFileName;
 
-            Thread.Sleep(1000);
-            file.SaveAs(savefilename);
+                Thread.Sleep(1000);
+                file.SaveAs(savefilename);
 
-            return saveFileName;
+                return saveFileName;
+            }
         }
     }
 }
