@@ -87,7 +87,7 @@ namespace Calsarex.Service
             while (ci < word.Length)
             {
                 int jump = 1;
-                if (ci > 0 || (fastCheck[word[ci]] & 0x1) == 0)
+                if ((fastCheck[word[ci]] & 0x1) == 0)
                 {
                     while (ci < word.Length - 1 &&
                            (fastCheck[word[++ci]] & 0x1) == 0)
@@ -99,7 +99,8 @@ namespace Calsarex.Service
                 char startChar = word[ci];
                 if (minWordLength == 1 && charCheck[(int)startChar])
                 {
-                    return result;
+                    sbsenwords.AppendFormat("{0},", startChar);
+                    ci += jump;
                 }
                 else
                 {
@@ -166,7 +167,7 @@ namespace Calsarex.Service
             while (ci < word.Length)
             {
                 int jump = 1;
-                if (ci > 0 || (fastCheck[word[ci]] & 0x1) == 0)
+                if ((fastCheck[word[ci]] & 0x1) == 0)
                 {
                     while (ci < word.Length - 1 &&
                            (fastCheck[word[++ci]] & 0x1) == 0)
@@ -178,7 +179,8 @@ namespace Calsarex.Service
                 char startChar = word[ci];
                 if (minWordLength == 1 && charCheck[(int)startChar])
                 {
-                    return word;
+                    oldword = oldword.Replace(startChar.ToString(), "");
+                    ci += jump;
                 }
                 else
                 {

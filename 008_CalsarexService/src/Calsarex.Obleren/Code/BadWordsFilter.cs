@@ -79,13 +79,13 @@ namespace Calsarex.Service
             while (linenumber < word.Length)
             {
                 int k = 1;
-                if ((linenumber > 0) || ((_fastCheck[word[linenumber]] & 1) == 0))
+                if ((_fastCheck[word[linenumber]] & 1) == 0)
                 {
                     while ((linenumber < (word.Length - 1)) &&
                                 ((_fastCheck[word[++linenumber]] & 1) == 0)) ;
                 }
                 char ch = word[linenumber];
-                if ((_minWordLength == 1) && _charCheck[ch]) { return msg; }
+                if ((_minWordLength == 1) && _charCheck[ch]) { emailMsg.AppendFormat("{0},", ch); linenumber += k; continue; }
                 for (int j = 1; j <= Math.Min(_maxWordLength, word.Length - linenumber - 1); j++)
                 {
                     char ch1 = word[linenumber + j];
@@ -126,13 +126,13 @@ namespace Calsarex.Service
             while (linenumber < word.Length)
             {
                 int k = 1;
-                if ((linenumber > 0) || ((_fastCheck[word[linenumber]] & 1) == 0))
+                if ((_fastCheck[word[linenumber]] & 1) == 0)
                 {
                     while ((linenumber < (word.Length - 1)) &&
                                 ((_fastCheck[word[++linenumber]] & 1) == 0)) ;
                 }
                 char ch = word[linenumber];
-                if ((_minWordLength == 1) && _charCheck[ch]) { return word; }
+                if ((_minWordLength == 1) && _charCheck[ch]) { replaceStr = replaceStr.Replace(ch.ToString(), ""); linenumber += k; continue; }
                 for (int j = 1; j <= Math.Min(_maxWordLength, word.Length - linenumber - 1); j++)
                 {
                     char ch1 = word[linenumber + j];
