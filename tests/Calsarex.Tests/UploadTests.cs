@@ -155,6 +155,31 @@ namespace Calsarex.Tests
             Assert.Equal("1", r[2]);
         }
 
+        public static string[] ClientPathInName()
+        {
+            string config = HttpContext.Current.Server.MapPath("~/admin/Config/UploadConfig.config"), text = File.ReadAllText(config);
+            File.WriteAllText(config, text.Replace("<IsRename>true</IsRename>", "<IsRename>false</IsRename>"));
+            try
+            {
+                string folder = HttpContext.Current.Server.MapPath("~/uploadfiles/") + "kn" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                // 有的浏览器送来客户端的完整路径
+                HttpFileCollection files = Post(@"C:\资料\a.txt", Encoding.UTF8.GetBytes("1"), @"C:\资料\p.png", Png(20, 10));
+                string file = ServiceFactory.UploadFilesService.UploadFile(files[0], folder);
+                string image = ServiceFactory.UploadFilesService.UploadImage(files[1], folder, "");
+                return new[] { file.Replace(folder, ""), image.Replace(folder, "") };
+            }
+            finally
+            {
+                File.WriteAllText(config, text);
+            }
+        }
+
+        [Fact]
+        public void WithoutRenamingTheFileKeepsOnlyTheClientsFileName()
+        {
+            Assert.Equal(new[] { @"\a.txt", @"\p.png" }, (string[])SiteHost.Run(typeof(UploadTests), "ClientPathInName", "upload.aspx"));
+        }
+
         public static string[] FileManager()
         {
             string root = HttpContext.Current.Server.MapPath("~/uploadfiles/");

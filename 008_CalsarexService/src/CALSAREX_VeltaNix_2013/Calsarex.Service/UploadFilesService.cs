@@ -343,7 +343,7 @@ namespace Calsarex.Service
             }
             
             //保存的文件名
-            var saveFileName = file.FileName;
+            var saveFileName = file.FileName.Substring(file.FileName.Replace(@"/", @"\").LastIndexOf('\\') + 1);
 
             System.Threading.Thread.Sleep(500);
 
@@ -585,7 +585,7 @@ namespace Calsarex.Service
                 throw new Exception(Language.LanguageHelper.ToLang("文件{0}-{1}KB已超出最大容量限制").FormatWith(file.FileName, file.ContentLength / 1024));
 
             //保存的文件名
-            var saveFileName = file.FileName;
+            var saveFileName = file.FileName.Substring(file.FileName.Replace(@"/", @"\").LastIndexOf('\\') + 1);
 
             System.Threading.Thread.Sleep(500);
 
