@@ -30,7 +30,8 @@ namespace Calsarex.Tests
             string root = HttpContext.Current.Server.MapPath("~/"), folder = "plug" + tag, table = "Calsarex_Plu_T" + tag;
             int menuId = new Random().Next(100000, 999999);
             string src = Path.Combine(Path.GetTempPath(), folder);
-            Write(src, "Module.config", "<ModuleConfig><ModuleName>测试插件</ModuleName><ModuleFolder>" + folder + "</ModuleFolder><ModuleVersion>1.2</ModuleVersion><IsRoot>1</IsRoot></ModuleConfig>");
+            // 配置的文件夹名带上级目录，仍只取其名，装在 Plugin 下
+            Write(src, "Module.config", "<ModuleConfig><ModuleName>测试插件</ModuleName><ModuleFolder>../" + folder + "</ModuleFolder><ModuleVersion>1.2</ModuleVersion><IsRoot>1</IsRoot></ModuleConfig>");
             Write(src, "menu.config", "");
             Write(src, "modulesql.sql", "CREATE TABLE " + table + " (Id INT); INSERT INTO Calsarex_Sec_Menu (MenuId, MenuName) VALUES (" + menuId + ", 'plug')");
             Write(src, "admin/Plugin/" + folder + "/unmenu.config", menuId + ",");

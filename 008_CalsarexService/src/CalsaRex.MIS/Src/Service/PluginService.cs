@@ -77,7 +77,7 @@ namespace Calsarex.Service
                         Type configType = typeof(ModuleConfig);// 获取 类型 
                         ModuleConfig Config = (ModuleConfig)XmlUtil.DeserializeObject(strSaveFolder + "Module.config", configType);
                         string strModuleName = Config.ModuleName.Cut(512);
-                        string strModuleFolder = Config.ModuleFolder.Cut(128);
+                        string strModuleFolder = Path.GetFileName(Config.ModuleFolder.Cut(128));
                         string strModuleVersion = Config.ModuleVersion.Cut(64);
                         //5、判断该模块是否已上传过
                         Folder = HttpContext.Current.Server.MapPath("~/") + AppSettingUtil.GetString("SystemPath") + "Plugin/" + strModuleFolder + "/";
@@ -230,7 +230,7 @@ namespace Calsarex.Service
                         Type configType = typeof(ModuleConfig);// 获取 类型 
                         ModuleConfig Config = (ModuleConfig)XmlUtil.DeserializeObject(FolderPath + "Module.config", configType);
                         string strModuleName = Config.ModuleName.Cut(512);
-                        string strModuleFolder = Config.ModuleFolder.Cut(128);
+                        string strModuleFolder = Path.GetFileName(Config.ModuleFolder.Cut(128));
                         string strModuleVersion = Config.ModuleVersion.Cut(64);
                         //5、判断该模块是否已上传过
                         strPluginFolder = HttpContext.Current.Server.MapPath("~/") + AppSettingUtil.GetString("SystemPath") + "Plugin/" + strModuleFolder + "/";
