@@ -79,6 +79,7 @@ namespace Calsarex.Tests
         public static string CodeAndPost(string name)
         {
             int col = ContentColumn.Create(name);
+            ContentColumn.AddField(col, "Price", "价格", FieldType.Money, null);
             SubmitForm submit = ModelFactory<SubmitForm>.Insten();
             submit.ColumnId = col;
             submit.IsVerify = true;
@@ -93,23 +94,26 @@ namespace Calsarex.Tests
             seen.Add(code.Contains("<input id=\"" + title + "\" name=\"" + title + "\" type=\"text\""));
             seen.Add(code.Contains("<input type=\"file\" id=\"" + photo + "\" name=\"" + photo + "\"") && code.Contains("exts=\"jpg,jpeg,gif,png,bmp\" maxsize=\"2048\" multiple=\"false\" isimage=\"true\""));
             seen.Add(code.Contains("checkcode.ashx") && code.Contains("calsarex.form.submit('calsarex_" + submit.SubmitId + "','" + col + "','0','" + submit.SubmitId + "')"));
+            seen.Add(ServiceFactory.SubmitFormService.GetDemoCodeByColumnID(col, 0) == "");
 
             List<object> args; string email, sql, msg;
             var none = new Dictionary<string, KeyValuePair<string, byte[]>>();
             seen.Add(Post(col, submit, new Dictionary<string, string> { { title, "" } }, none, out args, out email, out sql, out msg) + msg);
 
+            byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+            // 另一字段（其 ID 以图片字段的 ID 开头）的文件不归图片字段
             var files = new Dictionary<string, KeyValuePair<string, byte[]>> {
-                { photo, new KeyValuePair<string, byte[]>("p.png", Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==")) },
+                { photo, new KeyValuePair<string, byte[]>("p.png", png) }, { photo + "0", new KeyValuePair<string, byte[]>("q.png", png) },
                 { attach, new KeyValuePair<string, byte[]>("a.txt", Encoding.ASCII.GetBytes("hello")) } };
-            bool ok = Post(col, submit, new Dictionary<string, string> { { title, "你是坏蛋<b>" }, { Id(col, "Level"), "2" } }, files, out args, out email, out sql, out msg);
+            bool ok = Post(col, submit, new Dictionary<string, string> { { title, "你是坏蛋<b>" }, { Id(col, "Level"), "2" }, { Id(col, "Price"), "12.5" } }, files, out args, out email, out sql, out msg);
             int item = Convert.ToInt32(DbHelper.CurrentDb.Insert(ContentColumn.Table(col) + "_PID", sql, args.ToArray()));
             seen.Add(ok);
             seen.Add(ContentColumn.Value(col, item, "Title"));
-            seen.Add(ContentColumn.Value(col, item, "State") + "," + (ContentColumn.Value(col, item, "TypeID") == col.ToString()) + "," + ContentColumn.Value(col, item, "Level"));
+            seen.Add(ContentColumn.Value(col, item, "State") + "," + (ContentColumn.Value(col, item, "TypeID") == col.ToString()) + "," + ContentColumn.Value(col, item, "Level") + "," + ContentColumn.Value(col, item, "Price"));
             string upload = HttpContext.Current.Server.MapPath("~/uploadfiles/");
             seen.Add(File.ReadAllText(upload + ContentColumn.Value(col, item, "Attach")));
             seen.Add(File.Exists(upload + ContentColumn.Value(col, item, "Photo")));
-            seen.Add(email.Contains("<td>级别：</td><td align=\"left\">低</td>"));
+            seen.Add(email.Contains("<td>级别：</td><td align=\"left\">低</td>") && email.Contains("<td align=\"left\">你是&lt;b&gt;</td>"));
             return string.Join(" ", seen);
         }
 
@@ -118,7 +122,7 @@ namespace Calsarex.Tests
         {
             // 敏感词在网站启动前存入，由启动（Global.asax）建起过滤表
             DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_Ext_SensitiveWord (SensitiveWordName) VALUES ('坏蛋')");
-            Assert.Equal("True True True True False标题 True 你是&lt;b&gt; 0,True,2 hello True True",
+            Assert.Equal("True True True True True False标题 True 你是&lt;b&gt; 0,True,2,12.50 hello True True",
                 SiteHost.Start().Invoke(null, typeof(SubmitFormTests).FullName, "CodeAndPost", "submit.aspx", new object[] { "OpsForm" + Guid.NewGuid().ToString("N").Substring(0, 6) }));
         }
 

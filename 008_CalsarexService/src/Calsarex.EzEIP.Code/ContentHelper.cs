@@ -86,7 +86,7 @@ namespace Calsarex.Service
             foreach (FormField item in formFields)
             {
                 string fieldValue = null;
-                Regex reg = new Regex("^(" + item.FieldId.ToString() + ")");
+                Regex reg = new Regex("^(" + item.FieldId.ToString() + ")(\\D|$)");
 
                 FieldType fieldType = (FieldType)item.FieldType;
 
@@ -109,10 +109,10 @@ namespace Calsarex.Service
                         sqlvalue.AppendFormat("@{0},", index);
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
-                        parems.Add(fieldValue.ToInt());
+                        parems.Add(fieldType == FieldType.Money ? (object)fieldValue.ToDecimal() : fieldValue.ToInt());
                         if (submitForm.IsSubmitDataMsg)
                         {
-                            emailMsg.Append(GetFieldData(item.FieldAlias, fieldValue));
+                            emailMsg.Append(GetFieldData(item.FieldAlias, WebUtil.Instance.HtmlEncode(fieldValue)));
                         }
                         break;
                     case FieldType.PassWord:
@@ -371,7 +371,7 @@ namespace Calsarex.Service
 
         private static string GetFieldData(string fieldName, object value)
         {
-            string fieldStringValue = "<tr align=\"right\">\n<td>{0}：</td><td align=\"left\">{1}</td>\n</tr>\n".FormatWith(fieldName, HttpContext.Current.Server.HtmlDecode(value.ToStr()));
+            string fieldStringValue = "<tr align=\"right\">\n<td>{0}：</td><td align=\"left\">{1}</td>\n</tr>\n".FormatWith(fieldName, value.ToStr());
             return fieldStringValue;
         }
 

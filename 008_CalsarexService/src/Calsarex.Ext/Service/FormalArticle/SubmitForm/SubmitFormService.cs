@@ -193,7 +193,7 @@ namespace Calsarex.Service
                                 sbContent.Append("       <td>\n");
                                 string configpath = AppSettingUtil.GetString("SystemPath") + "temp/labeltemp/upload.config";
                                 string uploadHtml = FileSystemHelper.ReadFile(HttpContext.Current.Request.PhysicalApplicationPath + configpath);
-                                int maxSize = submitModel.FileMaxSize > 0 ? submitModel.FileMaxSize : field.FieldType == (int)FieldType.Picture ? ConfigHelper.GetUploadConfig().MaxPicSize : ConfigHelper.GetUploadConfig().MaxFileSize;
+                                int maxSize = submitModel != null && submitModel.FileMaxSize > 0 ? submitModel.FileMaxSize : field.FieldType == (int)FieldType.Picture ? ConfigHelper.GetUploadConfig().MaxPicSize : ConfigHelper.GetUploadConfig().MaxFileSize;
                                 uploadHtml = uploadHtml.FormatWith(
                                     item.FormId,
                                     field.FieldId,
@@ -201,8 +201,8 @@ namespace Calsarex.Service
                                     maxSize,
                                     fileSetModel.UploadMode == 2 ? "true" : "false",
                                     field.FieldType == (int)FieldType.Picture ? "true" : "false",
-                                    submitModel.FileTypeErrTip,
-                                    submitModel.OverFileMaxErrTip,
+                                    submitModel == null ? "" : submitModel.FileTypeErrTip,
+                                    submitModel == null ? "" : submitModel.OverFileMaxErrTip,
                                     validatorSpan
                                 );
                                 //替换掉JS代码中大括号
