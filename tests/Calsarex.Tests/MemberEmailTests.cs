@@ -30,6 +30,11 @@ namespace Calsarex.Tests
         {
             int type = new Random().Next(1000, 1000000);
             int id1 = Member("a" + tag, "a-" + tag + "@test.local", type), id2 = Member("b" + tag, "b-" + tag + "@test.local", type);
+            // 没填邮箱的会员：会员栏目有工作流时也不在群发之列
+            Member("c" + tag, "", type);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET WorkFlow=1 WHERE ColumnId=1");
+            string group = string.Join(",", ServiceFactory.MemberService.GetEmailByMembertype(type).Keys);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET WorkFlow=0 WHERE ColumnId=1");
             var records = new SendEmailRecordService();
             int ok, fail;
 
@@ -53,7 +58,7 @@ namespace Calsarex.Tests
 
             return new[]
             {
-                ServiceFactory.MemberService.MemberRetakePassword(id2), laterState, failedState, listState, id1 + "," + id2
+                ServiceFactory.MemberService.MemberRetakePassword(id2), laterState, failedState, listState, id1 + "," + id2, group
             };
         }
 
@@ -73,6 +78,7 @@ namespace Calsarex.Tests
             Assert.Equal("2,0|1|1|" + r[4] + "|a-" + tag + "@test.local;b-" + tag + "@test.local;||", r[1]);
             Assert.Equal("1,1|2|0|" + id1 + "|a-" + tag + "@test.local;|" + id2 + "|not-an-address;", r[2]);
             Assert.Equal("2,0|1|2||c-" + tag + "@test.local;d-" + tag + "@test.local;||", r[3]);
+            Assert.Equal(r[4], r[5]);
 
             var mails = Directory.GetFiles(Environment.GetEnvironmentVariable("CALSAREX_MAIL_DIR"), "*.eml")
                 .Select(File.ReadAllText).Where(m => m.Contains(tag + "@test.local")).ToList();

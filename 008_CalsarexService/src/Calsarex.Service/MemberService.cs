@@ -107,7 +107,7 @@ namespace Calsarex.Service
             }
             if (colMem != null && colMem.WorkFlow > 0)
             {
-                whereStr = " AND State=-1 ";
+                whereStr += " AND State=-1 ";
             }
             IDictionary<int, string> OButtonlist = new Dictionary<int, string>();
 
