@@ -183,14 +183,14 @@ namespace Calsarex.Service
                                 }
                             }
                         }
-                        if (!StrExt.IsEmpty(style)) text = "<a style='{0}'>{1}</a>".FormatWith(style, txt.Cut(txtLength, "..."));
-                        else text = txt.Cut(txtLength, "...");
+                        if (!StrExt.IsEmpty(style)) text = "<a style='{0}'>{1}</a>".FormatWith(HttpUtility.HtmlEncode(style), HttpUtility.HtmlEncode(txt.Cut(txtLength, "...")));
+                        else text = HttpUtility.HtmlEncode(txt.Cut(txtLength, "..."));
                         break;
                     default:
                         if (StrExt.IsEmpty(_stringFormat))
                         {
                             int length = ConfigHelper.GetSystemConfig().ListTextLength;
-                            text = fieldValue.Cut(length, "...");
+                            text = HttpUtility.HtmlEncode(fieldValue.Cut(length, "..."));
                         }
                         else
                         {
