@@ -13,7 +13,7 @@ namespace Calsarex.Tests
     /// </summary>
     public class DynamicFormTests
     {
-        public static string OptionsByBindType(string name)
+        public static string OptionsByBindType(string name, int role)
         {
             int col = ContentColumn.Create(name);
             Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(col);
@@ -59,14 +59,21 @@ namespace Calsarex.Tests
             FormOption content = ServiceFactory.FormOptionService.GetFormOptionByFormID(category.FormId);
             seen.Add(show(dynamic.GetOptionsInSubject(null, category, content, home, 0)));
             seen.Add(dynamic.GetOptionsTextInSubject(null, category, content, 0, home.ToString()));
+            // 按分类权限：登录角色只有“新闻”的权限，其下级“国内”不列出
+            column.IsCategoryPower = true;
+            ServiceFactory.ColumnService.Update(column);
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Sec_Roles SET CategoryJurisdiction=@0 WHERE RoleId=@1",
+                string.Format("category|siteId{0}|{1}|{2}", ServiceFactory.ColumnService.SingleOrDefault<Column>(categoryColumn).SiteId, categoryColumn, news), role);
+            seen.Add(show(dynamic.GetOptionsInSubject(null, category, content, 0, 0)));
             return string.Join(" ", seen);
         }
 
         [Fact]
         public void OptionsAndTheirTextComeFromCustomTextSqlTableOrContentCategory()
         {
-            Assert.Equal("1=高|2=低 低,高 南京 N=新闻|H=└─国内 国内 新闻 > 国内 新闻 > 国内 N=新闻 国内",
-                SiteHost.Run(typeof(DynamicFormTests), "OptionsByBindType", "admin/content.aspx", "OpsOpt" + Guid.NewGuid().ToString("N").Substring(0, 6)));
+            int role = AdminSite.Insert("INSERT INTO Calsarex_Sec_Roles (RoleName) VALUES ('分类')");
+            Assert.Equal("1=高|2=低 低,高 南京 N=新闻|H=└─国内 国内 新闻 > 国内 新闻 > 国内 N=新闻 国内 N=新闻",
+                SiteHost.RunWithCookie(AdminSite.NewUser(role, 0, ""), typeof(DynamicFormTests), "OptionsByBindType", "admin/content.aspx", "OpsOpt" + Guid.NewGuid().ToString("N").Substring(0, 6), role));
         }
     }
 }

@@ -86,7 +86,7 @@ namespace Calsarex.Service
                 item.Text = txt;
                 items.Add(item);
                 var subItems = getChildListItem(text, value, tableName,
-                        dt.Rows[i][value].ToInt(), 1, 9999, 0, false, 0, 0, "├─");
+                        dt.Rows[i][value].ToInt(), 1, 9999, 0, false, 0, 0, "├─", subjectID);
                 items.AddRange(subItems);
                 
             }
@@ -179,7 +179,7 @@ namespace Calsarex.Service
                     item.Text = txt;
                     items.Add(item);
                     var subItems = getChildListItem(text, value, tableName,
-                        dt.Rows[i][value].ToInt(), 1, maxLevel, exceptID, isCategoryPower, cate.ColumnId, cate.SiteId, "├─");
+                        dt.Rows[i][value].ToInt(), 1, maxLevel, exceptID, isCategoryPower, categoryColumn, cate == null ? 0 : cate.SiteId, "├─", subjectID);
                     items.AddRange(subItems);
                 }
             }
@@ -194,7 +194,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         private IEnumerable<ListItem> getChildListItem(string text, string value, string tableName,
             int parentID, int levelNum, int maxLevel, int exceptID, bool isCategoryPower,
-            int columnId, int siteId, string str)
+            int columnId, int siteId, string str, int subjectID)
         {
             List<ListItem> items = new List<ListItem>();
             if (levelNum >= maxLevel) return items;
@@ -206,6 +206,11 @@ namespace Calsarex.Service
                 string val = dt.Rows[i][value].ToStr();
                 string txt = dt.Rows[i][text].ToStr();
                 if (val.ToInt() == exceptID) continue;
+                if (isCategoryPower
+                    && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
+                    columnId,
+                    ((Users)AuthenticateHelper.User).RolesId,
+                    siteId, subjectID)) continue;
                 ListItem item = new ListItem();
                 item.Value = val;
                 if (i == dt.Rows.Count - 1) {
@@ -221,7 +226,7 @@ namespace Calsarex.Service
                 else {
                     newStr = newStr.Replace("├─", "│").Replace("└─", "\u3000") + "\u3000├─";
                 }
-                var subItems = getChildListItem(text, value, tableName, dt.Rows[i][value].ToInt(), levelNum + 1, maxLevel, exceptID, isCategoryPower, columnId, siteId,newStr);
+                var subItems = getChildListItem(text, value, tableName, dt.Rows[i][value].ToInt(), levelNum + 1, maxLevel, exceptID, isCategoryPower, columnId, siteId,newStr, subjectID);
                 items.AddRange(subItems);
             }
             return items;
@@ -361,7 +366,7 @@ namespace Calsarex.Service
                     string val = dt.Rows[i][value].ToStr();
                     string txt = dt.Rows[i][text].ToStr();
                     if (val.ToInt() == exceptID) continue;
-                    if (btColum.IsCategoryPower
+                    if (btColum != null && btColum.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
                         ((Users)AuthenticateHelper.User).RolesId,
@@ -669,7 +674,7 @@ namespace Calsarex.Service
                     string parentId = dt.Rows[i]["parentId"].ToStr();
 
                     if (val.ToInt() == exceptID) continue;
-                    if (btColum.IsCategoryPower
+                    if (btColum != null && btColum.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
                         ((Users)AuthenticateHelper.User).RolesId,
