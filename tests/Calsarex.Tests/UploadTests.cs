@@ -162,8 +162,8 @@ namespace Calsarex.Tests
             try
             {
                 string folder = HttpContext.Current.Server.MapPath("~/uploadfiles/") + "kn" + Guid.NewGuid().ToString("N").Substring(0, 6);
-                // 有的浏览器送来客户端的完整路径
-                HttpFileCollection files = Post(@"C:\资料\a.txt", Encoding.UTF8.GetBytes("1"), @"C:\资料\p.png", Png(20, 10));
+                // 上传文件夹时，浏览器送来文件在其中的路径
+                HttpFileCollection files = Post("资料/a.txt", Encoding.UTF8.GetBytes("1"), "资料/p.png", Png(20, 10));
                 string file = ServiceFactory.UploadFilesService.UploadFile(files[0], folder);
                 string image = ServiceFactory.UploadFilesService.UploadImage(files[1], folder, "");
                 return new[] { file.Replace(folder, ""), image.Replace(folder, "") };
