@@ -126,12 +126,13 @@ namespace Calsarex.Tests
         public static string ExportAndListCells(string name)
         {
             int col = ContentColumn.Create(name);
+            ContentColumn.AddField(col, "Note", "备注", FieldType.MultipleText, null);
             int province = Convert.ToInt32(DbHelper.CurrentDb.Insert("Id", "INSERT INTO Calsarex_Ext_Area (Pid,Name) VALUES (0,'广东')"));
             int city = Convert.ToInt32(DbHelper.CurrentDb.Insert("Id", "INSERT INTO Calsarex_Ext_Area (Pid,Name) VALUES (@0,'深圳')", province));
             DbHelper.CurrentDb.Execute("INSERT INTO Calsarex_Ext_Upload (Name,RealName) VALUES ('合同.pdf',@0)", name + ".pdf");
             int category = ServiceFactory.ColumnService.GetMarkListByColumnId(col).First(p => p.MarkParentId == col).ColumnId;
             int news = ContentColumn.AddItem(category, 1, "CategoryName", "新闻", "ParentId", 0);
-            ContentColumn.AddItem(col, 1, "Title", "a<b", "Level", "2", "City", city.ToString(), "Attach", "2026/" + name + ".pdf", "CategoryID", news,
+            ContentColumn.AddItem(col, 1, "Title", "a<b", "Note", "1<2", "Level", "2", "City", city.ToString(), "Attach", "2026/" + name + ".pdf", "CategoryID", news,
                 "EnableRedirectUrl", true, "Content", "<p>" + new string('x', 40) + "</p>", "CreateDate", new DateTime(2026, 1, 2, 3, 4, 5));
 
             DataTable export = new GridViewService().GetExportTable(col, new Dictionary<string, string> { { "Title", "" }, { "Level", "" }, { "City", "" }, { "EnableRedirectUrl", "" }, { "CategoryID", "" } });
@@ -139,7 +140,7 @@ namespace Calsarex.Tests
 
             var grid = new GridView { AutoGenerateColumns = false };
             var formats = new Dictionary<string, string> { { "Attach", "{0}|{1}" }, { "CreateDate", "yyyy-MM-dd" } };
-            foreach (string field in new[] { "Title", "Level", "CategoryID", "City", "Attach", "EnableRedirectUrl", "Content", "CreateDate" })
+            foreach (string field in new[] { "Title", "Note", "Level", "CategoryID", "City", "Attach", "EnableRedirectUrl", "Content", "CreateDate" })
             {
                 Field f = ServiceFactory.FieldService.GetListByColumnId(col).First(p => p.FieldName == field);
                 Form form = ServiceFactory.FormService.GetFormByColumnIdAndFieldId(col, f.FieldId);
@@ -156,7 +157,7 @@ namespace Calsarex.Tests
         {
             string name = Name("OpsCells");
             Assert.Equal("标题,级别,城市,启用转向链接,类别 a<b,低,广东深圳,√,新闻 "
-                + "a&lt;b,低,新闻,广东深圳,合同.pdf|2026/X.pdf,<img src='/admin/res/images/tick2.gif' />," + new string('x', 30) + "...,2026-01-02",
+                + "a&lt;b,1&lt;2,低,新闻,广东深圳,合同.pdf|2026/X.pdf,<img src='/admin/res/images/tick2.gif' />," + new string('x', 30) + "...,2026-01-02",
                 SiteHost.Run(typeof(ContentListTests), "ExportAndListCells", "admin/content.aspx", name).ToString().Replace(name, "X"));
         }
     }
