@@ -22,6 +22,11 @@ namespace Calsarex.Tests
                 case "cookie":
                     CookieUtil.Instance.AddCookie("n", "k", "v2");
                     return CookieUtil.Instance.GetCookieValue("c", "k") + "|" + HttpContext.Current.Response.Cookies["n"]["k"];
+                case "setcookie":
+                    CookieUtil.Instance.SetCookie("c", "k", "v2");
+                    CookieUtil.Instance.RemoveCookie("d", "k");
+                    HttpCookie c = HttpContext.Current.Response.Cookies["c"], d = HttpContext.Current.Response.Cookies["d"];
+                    return c.Value + "|" + c.HttpOnly + "|" + d.Value;
                 case "cache":
                     CacheUtil.Instance.SetCache("news_1", "a");
                     CacheUtil.Instance.SetCache("other", "c");
@@ -44,6 +49,7 @@ namespace Calsarex.Tests
             Assert.Equal("5|7|/list.aspx?itemid=5&b=x&page=2", Web(null, "list.aspx?itemid=5&b=x&page=1", "query"));
             // 静态页：参数写在文件名中
             Assert.Equal("0|7|/list_page_2.html", Web(null, "list_page_1.html", "query"));
+            Assert.Equal("/news/list_page_2.html", RequestUtil.Instance.AddParm("/news/list.aspx", new Dictionary<string, string> { { "page", "2" } }, true));
         }
 
         [Fact]
@@ -51,6 +57,7 @@ namespace Calsarex.Tests
         {
             Assert.Equal("True", Web(null, "a.aspx?id=1%20and%201=1", "safety"));
             Assert.Equal("True", Web(null, "a.aspx?q=%3Cscript%3E", "safety"));
+            Assert.Equal("True", Web(null, "a.aspx?q=select%20*%20from%20news", "safety"));
             Assert.Equal("False", Web(null, "a.aspx?id=5&q=news", "safety"));
         }
 
@@ -58,6 +65,8 @@ namespace Calsarex.Tests
         public void CookieUtilReadsRequestAndWritesResponseCookies()
         {
             Assert.Equal("v|v2", Web("c=k=v", "a.aspx", "cookie"));
+            // 改或删浏览器送来的多值cookie中的一个键，其它的键留着
+            Assert.Equal("k=v2&j=w|True|j=w", Web("c=k=v&j=w; d=k=v&j=w", "a.aspx", "setcookie"));
         }
 
         [Fact]
@@ -82,6 +91,7 @@ namespace Calsarex.Tests
         {
             string ewebeditor = "<!--ewebeditor:page title=\"\"-->一<!--/ewebeditor:page-->\n<!--ewebeditor:page title=\"\"-->二<!--/ewebeditor:page-->";
             Assert.Equal("一_ueditor_page_break_tag_二", EditorUtil.Instance.changeContent(ewebeditor, 3));
+            Assert.Equal("一_ueditor_page_break_tag_<p>二</p>", EditorUtil.Instance.changeContent("一<hr style=\"page-break-after:always;\" class=\"ke-pagebreak\" /><p>二</p>", 3));
         }
 
         [Fact]
@@ -93,6 +103,14 @@ namespace Calsarex.Tests
             string page = util.GetHttpPageCode(url + "/collect-test.html", Encoding.UTF8);
             Assert.Equal("<a href=\"a1.html\">新闻</a>", util.GetBody(page, "<div id=\"list\">", "</div>", false, false));
             Assert.Equal("$GetFalse", util.GetHttpPageCode("http://127.0.0.1:1/none.html", Encoding.UTF8));
+        }
+
+        [Fact]
+        public void CollectionUtilsCompletesImageAddresses()
+        {
+            var util = new CollectionUtils();
+            Assert.Equal("http://www.a.com/news/a.jpg", util.DefiniteUrl("a.jpg", "http://www.a.com/news/"));
+            Assert.Equal("http://img.a.com/2026/b.png", util.DefiniteUrl("img.a.com/2026/b.png", "http://www.a.com/news/"));
         }
 
         [Fact]

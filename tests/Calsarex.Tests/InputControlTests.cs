@@ -21,6 +21,7 @@ void Page_Load(object sender, EventArgs e)
     sbTitle.IsBold = sbTitle.GetBold();
     sbTitle.ColorValue = sbTitle.GetColorValue();
 }
+void Save(object sender, EventArgs e) { post.Text += ""|"" + IsValid; }
 </script>
 <html><head runat=""server""><title>t</title></head><body><form runat=""server"">
 <div id=""post""><asp:Literal ID=""post"" runat=""server"" /></div>
@@ -30,11 +31,12 @@ void Page_Load(object sender, EventArgs e)
 <framework:DateBox ID=""dbDay"" runat=""server"" Required=""true"" />
 <framework:StyleBox ID=""sbTitle"" runat=""server"" Required=""true"" MinLength=""2"" MaxLength=""10"" UseBolder=""true"" UseColorPicker=""true"" />
 <framework:StyleBox ID=""sbMail"" runat=""server"" Regular=""Email"" />
-<asp:Button ID=""btnSave"" runat=""server"" Text=""保存"" />
+<asp:Button ID=""btnSave"" runat=""server"" Text=""保存"" OnClick=""Save"" />
 </form></body></html>";
 
         /// <summary>
-        /// 浏览器里的校验：在 node 中运行控件注册的 {ID}ClientValidate，jQuery 的 $ 只按表单状态回答勾选的个数，其余调用原样链下去
+        /// 浏览器里的校验：在 node 中运行控件注册的 {ID}ClientValidate，jQuery 的 $ 只按表单状态回答勾选的个数，其余调用原样链下去；
+        /// 末尾两项是出错时 ASP.NET 的 ValidatorUpdateDisplay（同名的替身）对页面上别的校验（rfv）与控件自己的校验（ctxddlType）的显示
         /// </summary>
         const string Browser = @"
 const input = require('fs').readFileSync(0, 'utf8'), s = JSON.parse(input.split('\n', 1)[0]);
@@ -43,10 +45,12 @@ const $ = sel => {
   const o = new Proxy({}, { get: (t, p) => p == 'length' ? (m ? s.checked.filter(n => m[1] ? n.indexOf(m[2]) == 0 : n == m[2]).length : 0) : () => o });
   return o;
 };
-const document = {}, window = $();
+function ValidatorUpdateDisplay(v, valid) { if (v.display != 'None') v.style.display = valid ? 'none' : 'inline'; }
+const document = {}, window = new Proxy({}, { get: (t, p) => p == 'ValidatorUpdateDisplay' ? ValidatorUpdateDisplay : $()[p] });
 const ValidatorGetValue = id => s.values[id] || '', ValidatorTrim = v => v.trim();
 eval(input.slice(input.indexOf('\n')));
-console.log(['ddlType', 'cblTags', 'rblSex', 'dbDay', 'sbTitle', 'sbMail'].map(id => { const a = { IsValid: true }; eval(id + 'ClientValidate')(null, a); return a.IsValid; }).join(' '));";
+const shown = ['rfv', 'ctxddlType'].map(id => { const v = { id, display: 'Dynamic', style: {} }; ValidatorUpdateDisplay(v, false); return v.style.display || '-'; });
+console.log(['ddlType', 'cblTags', 'rblSex', 'dbDay', 'sbTitle', 'sbMail'].map(id => { const a = { IsValid: true }; eval(id + 'ClientValidate')(null, a); return a.IsValid; }).concat(shown).join(' '));";
 
         private static string Validate(string script, string values, params string[] checkedNames)
         {
@@ -99,18 +103,23 @@ console.log(['ddlType', 'cblTags', 'rblSex', 'dbDay', 'sbTitle', 'sbMail'].map(i
             string script = string.Join("\n", Regex.Matches(html, @"//<!\[CDATA\[(.*?)//\]\]>", RegexOptions.Singleline).Cast<Match>()
                 .Select(m => m.Groups[1].Value).Where(s => s.Contains("ClientValidate (source, args)")));
             // 什么都没选、必填为空、邮箱格式错
-            Assert.Equal("false false false false false false", Validate(script, "\"ddlType\":\"0\",\"sbMail\":\"bad\""));
+            Assert.Equal("false false false false false false inline -", Validate(script, "\"ddlType\":\"0\",\"sbMail\":\"bad\""));
             // 勾选太多、标题太短；再一次标题太长
             string good = "\"ddlType\":\"1\",\"dbDay\":\"2026-12-10\",\"sbMail\":\"a@b.cn\",\"sbTitle\":";
-            Assert.Equal("true false true true false true", Validate(script, good + "\"a\"", "cblTags$0", "cblTags$1", "cblTags$2", "rblSex"));
-            Assert.Equal("true true true true false true", Validate(script, good + "\"abcdefghijk\"", "cblTags$0", "rblSex"));
-            Assert.Equal("true true true true true true", Validate(script, good + "\"标题\"", "cblTags$0", "cblTags$2", "rblSex"));
+            Assert.Equal("true false true true false true inline -", Validate(script, good + "\"a\"", "cblTags$0", "cblTags$1", "cblTags$2", "rblSex"));
+            Assert.Equal("true true true true false true inline -", Validate(script, good + "\"abcdefghijk\"", "cblTags$0", "rblSex"));
+            Assert.Equal("true true true true true true inline -", Validate(script, good + "\"标题\"", "cblTags$0", "cblTags$2", "rblSex"));
 
             html = Browse(page, html, new Dictionary<string, string> { { "ddlType", "1" }, { "cblTags$2", "c" }, { "rblSex", "m" }, { "dbDay", "2026-12-10" },
                 { "sbTitle", "标题" }, { "hidBoldersbTitle", "true" }, { "hidColorPickersbTitle", "#ff0000" }, { "sbMail", "a@b.cn" }, { "btnSave", "保存" } });
-            Assert.Contains("<div id=\"post\">True|#ff0000|1|c|m</div>", html);
+            Assert.Contains("<div id=\"post\">True|#ff0000|1|c|m|True</div>", html);
             Assert.Contains("value=\"标题\" name=\"sbTitle\" id=\"sbTitle\"", html);
             Assert.Contains("style=\"font-weight:bold;color:#ff0000;\"", html);
+
+            // 不经客户端脚本直接回发三项勾选：服务端的校验也不通过
+            html = Browse(page, html, new Dictionary<string, string> { { "ddlType", "1" }, { "cblTags$0", "a" }, { "cblTags$1", "b" }, { "cblTags$2", "c" }, { "rblSex", "m" },
+                { "dbDay", "2026-12-10" }, { "sbTitle", "标题" }, { "sbMail", "a@b.cn" }, { "btnSave", "保存" } });
+            Assert.Contains("|1|a|m|False</div>", html);
         }
     }
 }

@@ -19,8 +19,9 @@ namespace Calsarex.Framework
             using (var reader = ExcelReaderFactory.CreateReader(stream))
             {
                 if (!reader.Read()) return dt;
+                //列名重复时只有第一列用它，其余的取默认列名
                 for (int i = 0; i < reader.FieldCount; i++)
-                    dt.Columns.Add(reader.GetValue(i).ToStr().Trim());
+                    dt.Columns.Add(dt.Columns.Contains(reader.GetValue(i).ToStr().Trim()) ? null : reader.GetValue(i).ToStr().Trim());
                 while (reader.Read())
                 {
                     DataRow row = dt.NewRow();

@@ -53,7 +53,7 @@ namespace Calsarex.Framework
         {
             using (Image src = Image.FromFile(Local(srcPath)))
             {
-                double scale = Math.Min((double)width / src.Width, (double)height / src.Height);
+                double scale = Math.Min(1, Math.Min((double)width / src.Width, (double)height / src.Height));
                 int w = Math.Max(1, (int)(src.Width * scale)), h = Math.Max(1, (int)(src.Height * scale));
                 using (var bmp = new Bitmap(w, h))
                 {
@@ -114,7 +114,7 @@ namespace Calsarex.Framework
                 }
                 bmp.Save(Local(tempPath), src.RawFormat);
             }
-            File.Copy(tempPath, destPath, true);
+            File.Copy(Local(tempPath), Local(destPath), true);
             return true;
         }
 

@@ -295,7 +295,7 @@ namespace Calsarex.Framework
             {
                 ext = ".html";
                 format = @"_{0}_{1}";
-                url = url.Replace(ext, "");
+                url = System.IO.Path.ChangeExtension(url, null);
             }
             else
                 url = url.Contains("?") ? url : url + "?";

@@ -126,7 +126,7 @@ namespace Calsarex.Framework
             string strRegex = AppSettingUtil.AppSettings["StrRegex"].ToStr();
             if (strRegex.IsEmpty())
                 strRegex = StrRegex;
-            return Regex.IsMatch(inputData, strRegex);
+            return Regex.IsMatch(inputData, strRegex, RegexOptions.IgnoreCase);
         }
     }
 }

@@ -714,8 +714,8 @@ namespace Calsarex.Framework
             Page.ClientScript.RegisterStartupScript(GetType(), customValidator.ClientValidationFunction, script.ToString(),true);
 
             //查看验证结果（公开的函数，开发人员可以根据这一特性写一些比如自动定位第一个出错的表单项目）
-            string script1 = "function ValidatorUpdateDisplay(val) { } \n\n";
-            Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay", script1, true);
+            string script1 = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
+            Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay" + customValidator.ClientID, script1, true);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Text;
 using System.Web.UI;
 
@@ -150,6 +151,18 @@ namespace Calsarex.Framework
             this.Controls.Add(customValidator);
         }
 
+        protected override void OnLoad(EventArgs e)
+        {
+            //服务端同样校验勾选的个数（客户端脚本未执行时），校验控件在回发事件校验之前加入
+            customValidator.ServerValidate += (s, args) =>
+            {
+                int len = this.Items.Cast<ListItem>().Count(item => item.Selected);
+                args.IsValid = !(MinCount > 0 && len < MinCount) && !(MaxCount != 0 && len > MaxCount);
+            };
+            this.EnsureChildControls();
+            base.OnLoad(e);
+        }
+
         protected override void OnPreRender(EventArgs e)
         {
             //注册JS
@@ -239,8 +252,9 @@ namespace Calsarex.Framework
 
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), customValidator.ClientValidationFunction, sb.ToString(), true);
 
-            string script = "function ValidatorUpdateDisplay(val) { } \n\n";
-            this.Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay", script, true);
+            //ASP.NET 的显示更新只跳过本控件的校验（提示由上面的脚本显示），页面上其他的校验照常显示
+            string script = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
+            this.Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay" + customValidator.ClientID, script, true);
         }
         #endregion
 

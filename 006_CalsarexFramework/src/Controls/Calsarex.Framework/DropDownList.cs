@@ -228,8 +228,9 @@ namespace Calsarex.Framework
 
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), customValidator.ClientValidationFunction, sSrc.ToString(), true);
 
-            string script = "function ValidatorUpdateDisplay(val) { } \n\n";
-            this.Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay", script, true);
+            //ASP.NET 的显示更新只跳过本控件的校验（提示由上面的脚本显示），页面上其他的校验照常显示
+            string script = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
+            this.Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay" + customValidator.ClientID, script, true);
         }
         #endregion
     }

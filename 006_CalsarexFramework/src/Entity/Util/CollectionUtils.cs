@@ -324,7 +324,7 @@ namespace Calsarex.Framework
         /// <returns></returns>
         public string DefiniteUrl(string primitiveUrl, string consultUrl)
         {
-            if (consultUrl.Substring(0, 7) != "http://") consultUrl = "http://" + consultUrl;
+            if (!consultUrl.StartsWith("http://")) consultUrl = "http://" + consultUrl;
             consultUrl = consultUrl.Replace("\\", "/");
             consultUrl = consultUrl.Replace("://", ":\\\\");
             primitiveUrl = primitiveUrl.Replace("\\", "/");
@@ -343,7 +343,7 @@ namespace Calsarex.Framework
             int count = 0;
 
 
-            if (primitiveUrl.Substring(0, 7) == "http://") returnUrl = primitiveUrl.Replace("://", ":\\\\");
+            if (primitiveUrl.StartsWith("http://")) returnUrl = primitiveUrl.Replace("://", ":\\\\");
             else if (primitiveUrl.Substring(0, 1) == "/") returnUrl = consultArray[0] + primitiveUrl;
             else if (primitiveUrl.Substring(0, 2) == "./")
             {
@@ -374,8 +374,8 @@ namespace Calsarex.Framework
                     if (urlArray[0].IndexOf('.') > -1)
                     {
                         if (primitiveUrl.Substring(primitiveUrl.Length - 1) == "/") returnUrl = "http://" + primitiveUrl;
-                        if (urlArray[urlArray.Length - 1].IndexOf('.') > -1) returnUrl = "http:\\" + primitiveUrl;
-                        else returnUrl = "http:\\" + primitiveUrl + "/";
+                        if (urlArray[urlArray.Length - 1].IndexOf('.') > -1) returnUrl = "http:\\\\" + primitiveUrl;
+                        else returnUrl = "http:\\\\" + primitiveUrl + "/";
                     }
                     else
                     {

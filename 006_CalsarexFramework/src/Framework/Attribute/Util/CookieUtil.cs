@@ -165,8 +165,10 @@ namespace Calsarex.Framework
             if (cookieName == null)
                 return;
             HttpResponse response = HttpContext.Current.Response;
-            var cookie = response.Cookies[cookieName];
+            //本次响应还没写这个cookie时从浏览器送来的改起，保留其它的键；与 AddCookie 写出的一样为 HttpOnly
+            var cookie = Array.IndexOf(response.Cookies.AllKeys, cookieName) >= 0 ? response.Cookies[cookieName] : HttpContext.Current.Request.Cookies[cookieName] ?? response.Cookies[cookieName];
 
+            cookie.HttpOnly = true;
             if (HttpContext.Current.Request.Url.Scheme.ToStr().ToLower() == "https")
                 cookie.Secure = true;
 
@@ -194,11 +196,14 @@ namespace Calsarex.Framework
         public void RemoveCookie(string cookieName, string key)
         {
             HttpResponse response = HttpContext.Current.Response;
-            var cookie = response.Cookies[cookieName];
+            var cookie = Array.IndexOf(response.Cookies.AllKeys, cookieName) >= 0 ? response.Cookies[cookieName] : HttpContext.Current.Request.Cookies[cookieName] ?? response.Cookies[cookieName];
             if (cookie != null)
             {
                 if (!string.IsNullOrEmpty(key) && cookie.HasKeys)
+                {
                     cookie.Values.Remove(key);
+                    SetCookie(cookieName, null, null, null);
+                }
                 else
                 {
                     HttpCookie c = response.Cookies[cookieName];

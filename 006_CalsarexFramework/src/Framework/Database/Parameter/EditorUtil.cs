@@ -26,12 +26,12 @@ namespace Calsarex.Framework
         /// <returns></returns>
         public string GetContentPagePattern(int type)
         {
-            string pattern = @"(<!--/ewebeditor:page-->\s*<!--ewebeditor:page title=""""-->)|(_ueditor_page_break_tag_)|(<hr .*[""']ke-pagebreak[""'].*/?>)";
+            string pattern = @"(<!--/ewebeditor:page-->\s*<!--ewebeditor:page title=""""-->)|(_ueditor_page_break_tag_)|(<hr [^>]*[""']ke-pagebreak[""'][^>]*/?>)";
             switch (type)
             {
                 case 1: pattern = @"<!--/ewebeditor:page-->\s*<!--ewebeditor:page title=""""-->";
                     break;
-                case 2: pattern = @"<hr .*[""']ke-pagebreak[""'].*/?>";
+                case 2: pattern = @"<hr [^>]*[""']ke-pagebreak[""'][^>]*/?>";
                     break;
                 case 3: pattern = @"_ueditor_page_break_tag_";
                     break;

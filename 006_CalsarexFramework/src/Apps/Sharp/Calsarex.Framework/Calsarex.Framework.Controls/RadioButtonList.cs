@@ -221,8 +221,9 @@ namespace Calsarex.Framework
             Page.ClientScript.RegisterStartupScript(GetType(), customValidator.ClientValidationFunction, script.ToString(),
                                                     true);
 
-            string globalScript = "function ValidatorUpdateDisplay(val) { } \n\n";
-            Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay", globalScript, true);
+            //ASP.NET 的显示更新只跳过本控件的校验（提示由上面的脚本显示），页面上其他的校验照常显示
+            string globalScript = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
+            Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay" + customValidator.ClientID, globalScript, true);
         }
 
     }
