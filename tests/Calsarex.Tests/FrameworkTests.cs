@@ -111,6 +111,7 @@ namespace Calsarex.Tests
             var util = new CollectionUtils();
             Assert.Equal("http://www.a.com/news/a.jpg", util.DefiniteUrl("a.jpg", "http://www.a.com/news/"));
             Assert.Equal("http://img.a.com/2026/b.png", util.DefiniteUrl("img.a.com/2026/b.png", "http://www.a.com/news/"));
+            Assert.Equal("<img src=\"http://www.a.com/news/photo(1).jpg\">", util.ReplaceSaveRemoteFile("<img src=\"photo(1).jpg\">", "", "http://www.a.com/news/", "2")[0]);
         }
 
         [Fact]

@@ -283,7 +283,7 @@ namespace Calsarex.Framework
             string paths = string.Empty;
             for (int i = 0; i < urlArray.Length; i++)
             {
-                regex = new Regex(urlArray[i]);
+                regex = new Regex(Regex.Escape(urlArray[i]));
                 string picUrl = DefiniteUrl(urlArray[i], webUrl);
 
                 if (isSave == "1") { 
