@@ -60,6 +60,18 @@ namespace Calsarex.Tests
             return body;
         }
 
+        /// <summary>原样发出请求行（不转义其中的字符），返回响应（含头）</summary>
+        private static string GetRaw(string path)
+        {
+            var url = new Uri(SiteHost.Url);
+            using (var tcp = new System.Net.Sockets.TcpClient(url.Host, url.Port))
+            {
+                byte[] request = System.Text.Encoding.UTF8.GetBytes("GET /" + path + " HTTP/1.0\r\nHost: " + url.Authority + "\r\n\r\n");
+                tcp.GetStream().Write(request, 0, request.Length);
+                return new StreamReader(tcp.GetStream(), System.Text.Encoding.UTF8).ReadToEnd();
+            }
+        }
+
         public static string Publish()
         {
             int id = MakeColumn("news", "第一条|第二条|第三条", 0);
@@ -122,7 +134,10 @@ namespace Calsarex.Tests
                 + "<wtl:list id=\"p\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"p\" pagesize=\"2\" footer=\"3\"></wtl:pager>\n"
                 + "<wtl:list id=\"q\" columnid=\"#id#\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"q\" pagesize=\"3\" footer=\"3\"><Content>({$PageIndex}/{$PageTotal}/{$RecordsTotal})<Numeric>\n<a href=\"{$PageUrl}\" class=\"{$PageNumClass}\">{$PageNum}</a>\n</Numeric></Content></wtl:pager>\n"
                 + "<wtl:list id=\"r\" columnid=\"#id#\" needpage=\"true\"></wtl:list><wtl:pager id=\"pr\" targetid=\"r\" pagesize=\"4\" language=\"英语\" isstatic=\"true\"></wtl:pager>\n"
-                + "<wtl:pagerepeater sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort\" allowpaging=\"true\" pagesize=\"4\">{$Title},</wtl:pagerepeater>",
+                + "<wtl:pagerepeater sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort\" allowpaging=\"true\" pagesize=\"4\">{$Title},</wtl:pagerepeater>\n"
+                + "<wtl:list columnid=\"#id#\" topwhere=\"Sort>3\" topcount=\"0\" topkeyname=\"Calsarex_U_lst_PID\"><top>[{$Title}]</top>{$Title};</wtl:list>|<wtl:list columnid=\"#id#\" count=\"1\">{$Url,{$TypeID},a=1}</wtl:list>\n"
+                + "<wtl:list id=\"s\" columnid=\"#id#\" needpage=\"true\"></wtl:list><wtl:pager targetid=\"s\" pagesize=\"1\" footer=\"2\"><Content>[<Numeric>{$PageNum}</Numeric>]</Content></wtl:pager>\n"
+                + "<wtl:list id=\"c\" sql=\"SELECT Title FROM Calsarex_U_lst ORDER BY Sort LIMIT 9 OFFSET 1\" needpage=\"true\">{$Title};</wtl:list><wtl:pager targetid=\"c\" pagesize=\"2\"><Content>({$RecordsTotal})</Content></wtl:pager>",
                 "<wtl:list id=\"e\" columnid=\"#id#\" needpage=\"true\">{$Title}</wtl:list>", "");
             string page = Get("lst/index_" + id + ".aspx?page=2");
             Assert.Contains("[丙]1乙;2丁;3戊;\n", page);
@@ -132,6 +147,10 @@ namespace Calsarex.Tests
             Assert.Contains("\n戊,<div class='Pages'>", page);
             Assert.Contains("<span class='p_cur'>Current page<b>2</b>, </span><span class='p_count'>Total Pages<b>2</b>", page);
             Assert.Contains("<a href='/lst/index_" + id + "_page_1.html' class='a_prev'>Prev</a>", page);
+            // 置顶数为 0 取全部置顶信息；url 的参数；偶数页码数；自定义分页 SQL 的总数
+            Assert.Contains("\n[戊][丁]丙;乙;甲;|/lst/index_" + id + ".aspx?a=1\n", page);
+            Assert.Contains("\n丁;戊;(4)", page);
+            Assert.Contains("\n[34]<script", Get("lst/index_" + id + ".aspx?page=3"));
             Assert.Contains("置标出错:未找到TargetID为'e'的Pager", Get("lst/list_" + id + ".aspx"));
         }
 
@@ -158,7 +177,8 @@ namespace Calsarex.Tests
                 + "<wtl:fileinfor field=\"Content\" downloadsfield=\"Sort\">{$Name}|{$RealName}|{$Size}|{$Count}|{$DownloadUrl}</wtl:fileinfor>\n"
                 + "<wtl:many splitstr=\"红,绿,蓝\" count=\"2\">{$ItemIndexFromOne}{$value};</wtl:many>\n"
                 + "<wtl:content type=\"prepage\"></wtl:content>/<wtl:content type=\"prepage\" enablecategory=\"true\"></wtl:content>\n"
-                + "<wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#id#\">是本栏目</wtl:iflabel><wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#parent#\">是父栏目</wtl:iflabel>");
+                + "<wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#id#\">是本栏目</wtl:iflabel><wtl:iflabel testtype=\"columnid\" testoperate=\"equals\" testvalue=\"#parent#\">是父栏目</wtl:iflabel>"
+                + "<wtl:iflabel testtype=\"columnid\" testoperate=\"lessthan\" testvalue=\"#id#\">小于本栏目</wtl:iflabel>\n$Calsarex.ResolveUrl(\"~/r.htm\")");
             return id;
         }
 
@@ -171,12 +191,18 @@ namespace Calsarex.Tests
             Assert.Contains("\n/uploadfiles/banner.jpg\n说明书|a.txt|2K|2|/download.aspx?Guid=", page);
             Assert.Contains("\n1红;2绿;\n三/\n是本栏目", page);
             Assert.DoesNotContain("是父栏目", page);
+            Assert.DoesNotContain("小于本栏目", page);
+            Assert.Contains("\n/r.htm", page);
+            // 自动链接里的地址（请求中原样的引号）按属性编码写出
+            Assert.Contains("<a href=\"/onec/info_" + id + ".aspx?itemid=3&amp;size=5&quot;x3&quot;\">三</a>", GetRaw("onec/info_" + id + ".aspx?itemid=2&size=5\"x3\""));
             string guid = page.Substring(page.IndexOf("?Guid=") + 6, 32);
             Assert.Equal(1, DbHelper.CurrentDb.ExecuteScalar<int>("SELECT COUNT(*) FROM Calsarex_Ext_Download WHERE Guid=@0 AND ColumnId=@1 AND ItemId=2 AND Path='files/a.txt'", guid, id));
 
             Assert.Contains("\n二/三\n", Get("onec/info_" + id + ".aspx?itemid=1"));
             page = Get("onec/info_" + id + ".aspx");
             Assert.Contains("[三|内容三]\n|\n", page);
+            Assert.Contains("\n||0B|0|javascript:void(0)\n", page = Get("onec/info_" + id + ".aspx?itemid=99"));
+            Assert.Contains("\n/\n是本栏目", page);
 
             // 下载链接：送出文件（以其名称），下次浏览时下载数（这里是 Sort）多一；未知的 Guid 为 404
             var web = new WebClient { Encoding = System.Text.Encoding.UTF8 };
@@ -207,17 +233,23 @@ namespace Calsarex.Tests
             DbHelper.CurrentDb.Insert(subjectClass);
             var subject = new Subject { SubjectClassId = subjectClass.SubjectClassId, SiteId = 1, SubjectName = "专题" };
             DbHelper.CurrentDb.Insert(subject);
-            int sub = MakeColumn("subj", "", 0), subc = MakeColumn("subjc", "", sub);
+            int sub = MakeColumn("subj", "", 0), subc = MakeColumn("subjc", "", sub), subcc = MakeColumn("subjcc", "", subc);
             DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET SiteType=@0 WHERE ColumnId IN (@1, @2)", subjectClass.SubjectClassId, sub, subc);
-            DbHelper.CurrentDb.Insert(new SubjectColumn { ColumnId = subc, SubjectId = subject.SubjectId, ColumnName = "专题里的名字" });
+            DbHelper.CurrentDb.Insert(new SubjectColumn { ColumnId = subc, SubjectId = subject.SubjectId, ColumnName = "专题里的名字", ImageUrl = "zt.jpg" });
+            // 静态栏目的分类
+            int navs = MakeColumn("navs", "", nav), navsMark = ServiceFactory.ColumnService.GetCategoryByMarkParentId(navs).ColumnId;
+            DbHelper.CurrentDb.Execute("UPDATE Calsarex_Dev_Column SET CreateMode=1 WHERE ColumnId=@0", navs);
+            object navsCategory = DbHelper.CurrentDb.Insert("Calsarex_U_navs_Category_PID",
+                "INSERT INTO Calsarex_U_navs_Category (TypeID, CategoryName, ParentId, IsDel, Sort, CreateDate) VALUES (@0, '静态类', 0, 0, 1, @1)", navsMark, DateTime.Now);
 
             PublishColumn(nava, "<wtl:menu columnid=\"#id#\" menutype=\"1\">{$ColumnName};</wtl:menu>|<wtl:menu columnid=\"#id#\" menutype=\"2\">{$ColumnName};</wtl:menu>|"
                 + "<wtl:menu columnid=\"#id#\" menutype=\"3\">{$ColumnName}={$PageUrl};</wtl:menu>|<wtl:menu columnid=\"#id#\" menutype=\"3\" onlyone=\"true\">{$ColumnName};</wtl:menu>|"
                 + "<wtl:category columnid=\"#id#\" isparentcolumnid=\"true\">{$CategoryName}:<wtl:list columnid=\"#id#\" where=\"CategoryID={0}\" where1=\"{$Calsarex_U_nava_Category_PID}\">{$Title}({$CategoryName,parent}),</wtl:list>;</wtl:category>|"
                 + "<wtl:menu columnid=\"" + sub + "\" subjectid=\"" + subject.SubjectId + "\" menutype=\"1\">{$ColumnName};</wtl:menu>\n"
                 + "<wtl:category columnid=\"#id#\" isparentcolumnid=\"true\">{$CategoryName}={$CategoryPageUrl};</wtl:category>\n"
-                + "<wtl:list columnid=\"#id#\" categoryid=\"{@cid}\">{$Title};</wtl:list>", "", "");
-            return nava + "," + fruit + "," + veg;
+                + "<wtl:list columnid=\"#id#\" categoryid=\"{@cid}\">{$Title};</wtl:list>\n"
+                + "<wtl:category columnid=\"" + navs + "\" isparentcolumnid=\"true\">{$CategoryPageUrl,a=1};</wtl:category>|<wtl:banner columnid=\"" + subcc + "\" subjectid=\"" + subject.SubjectId + "\"></wtl:banner>", "", "");
+            return nava + "," + fruit + "," + veg + "," + navs + "," + navsCategory;
         }
 
         [Fact]
@@ -229,6 +261,7 @@ namespace Calsarex.Tests
             Assert.Contains(";|栏目nav;|蔬菜类:白菜(蔬菜类),;水果:;|专题里的名字;\n", page);
             Assert.Contains("蔬菜类=/nava/index_" + nava + ".aspx?cid=" + ids[2] + ";水果=/nava/index_" + nava + ".aspx?cid=" + ids[1] + ";", page);
             Assert.Contains("\n红苹果;", page);
+            Assert.Contains("\n/navs/index_" + ids[3] + "_cid_" + ids[4] + "_a_1.html;|/uploadfiles/zt.jpg", page);
             Assert.Contains("\n白菜;红苹果;无类;", Get("nava/index_" + nava + ".aspx"));
         }
     
@@ -246,16 +279,18 @@ namespace Calsarex.Tests
             string image = HttpContext.Current.Server.MapPath("~/uploadfiles/files/p.jpg");
             Directory.CreateDirectory(Path.GetDirectoryName(image));
             File.WriteAllBytes(image, new byte[] { 1 });
+            File.WriteAllBytes(HttpContext.Current.Server.MapPath("~/uploadfiles/files/p.rm"), new byte[] { 1 });
             PublishColumn(id, "", "",
                 "<wtl:seo></wtl:seo><wtl:seo justshownear=\"true\" ishideauthor=\"true\"></wtl:seo>\n"
                 + "<wtl:system type=\"copyright\"></wtl:system>|<wtl:system type=\"record\"></wtl:system>|<wtl:system type=\"sitename\"></wtl:system>|<wtl:system type=\"metakey\"></wtl:system>|<wtl:system type=\"uploadfilespath\"></wtl:system>|<wtl:system></wtl:system>\n"
                 + "<wtl:resource isloadjquery=\"false\"></wtl:resource><wtl:removecolor></wtl:removecolor><wtl:service></wtl:service><wtl:statis></wtl:statis>\n"
-                + "<wtl:vote columnid=\"7\" submittext=\"投\"></wtl:vote><wtl:survey columnid=\"8\"></wtl:survey>\n"
+                + "<wtl:vote columnid=\"7\" submittext=\"投\" successurl=\"/ok.aspx?a=1&b=2\"></wtl:vote><wtl:survey columnid=\"8\" successurl=\"/ok.aspx?a=1&b=2\"></wtl:survey>\n"
                 + "<wtl:webform formid=\"留言\"></wtl:webform>|<wtl:webform formid=\"999\"></wtl:webform>|<wtl:webform></wtl:webform>\n"
                 + "<wtl:play filename=\"files/p.jpg\" width=\"640\" height=\"360\"></wtl:play>|<wtl:play filename=\"files/no.wmv\"></wtl:play>|<wtl:play filename=\"files/p.jpg\" width=\"0\"></wtl:play>\n"
+                + "<wtl:play filename=\"files/no.mp4\"></wtl:play>|<wtl:play filename=\"files/p.rm\"></wtl:play>\n"
                 + "<wtl:previewfield field=\"Title\"></wtl:previewfield><% Calsarex.Framework.CacheUtil.Instance.SetCache(Calsarex.Label.Dynamic.PreviewField.CacheName, new System.Collections.Generic.Dictionary<string, object> { { \"Title\", \"预览的标题\" }, { \"Date\", \"2026-01-02 08:00\" } }); %>"
                 + "<wtl:previewfield field=\"Title\" length=\"2\"></wtl:previewfield>|<wtl:previewfield field=\"Date\" format=\"yyyy年M月d日\"></wtl:previewfield>\n"
-                + "<wtl:relation>{$Title}={$PageUrl};</wtl:relation>");
+                + "<wtl:relation>{$ItemIndex}{$Title}={$PageUrl};</wtl:relation>|<wtl:relation count=\"1\">{$Title};</wtl:relation>");
             return id;
         }
 
@@ -272,12 +307,17 @@ namespace Calsarex.Tests
             Assert.Contains("<i>客服</i>\n<div class=\"vote\"></div>", page);
             Assert.Contains("var url=\"/label/vote/preview.aspx?columnid=7&submittext=%e6%8a%95&", page);
             Assert.Contains("var url=\"/label/survey/preview.aspx?columnid=8&submittext=%e6%8f%90%e4%ba%a4&", page);
+            Assert.Equal(2, page.Split(new[] { "&successurl=%2fok.aspx%3fa%3d1%26b%3d2&time=" }, StringSplitOptions.None).Length - 1);
             Assert.Contains("<form id=\"msg\"></form>||''标签解析异常!<br />''标签未找到可识别的FormID。", page);
             Assert.Contains("<img src='/uploadfiles/files/p.jpg' Width='640' Height='360'", page);
             Assert.Contains("<param NAME='url' VALUE='/res/images/nofile.wmv'>", page);
             Assert.Contains("</object>\r\n|''标签解析异常!<br />属性Width的值必须赋值，同时大于0！", page);
             Assert.Contains("CALSAREX_LABEL_PREVIEFIELD数据为空预览|2026年1月2日", page);
-            Assert.Contains("乙=/wid/info_" + id + ".aspx?itemId=2;外链=http://example.com/;", page);
+            Assert.Contains("so.addVariable(\"videoDefault\",\"/res/images/nofile.jpg\");", page);
+            Assert.Contains("so.addVariable(\"holdImage\",\"/res/images/nofile.jpg\");", page);
+            Assert.Contains("<embed SRC='/uploadfiles/files/p.rm' type=", page);
+            Assert.Contains("0乙=/wid/info_" + id + ".aspx?itemId=2;1外链=http://example.com/;|乙;", page);
+            Assert.DoesNotContain("|乙;外链;", page);
         }
     
         public static string StaticSite()
@@ -294,7 +334,8 @@ namespace Calsarex.Tests
             WriteTemplate("stat.html", "<wtl:system type=\"sitename\"></wtl:system>");
             var attached = new Attached { Names = "静态", TemplateUrl = "stat.html", CreateFileUrl = "stat.html", CreateMode = 1, SiteId = 1 };
             DbHelper.CurrentDb.Insert(attached);
-            return string.Join(",", id, dynamic, site.SiteId, site.Path, site.SiteName, attached.AttachedId);
+            return string.Join(",", id, dynamic, site.SiteId, site.Path, site.SiteName, attached.AttachedId,
+                               Calsarex.Label.Static.StaticLabelHelper.Instance.GetHtmlPath("/sta/list_" + id + ".aspx#top"));
         }
 
         private static int Logs(string type, string id)
@@ -316,6 +357,7 @@ namespace Calsarex.Tests
                 Assert.Equal(1, Logs("Site", ids[2]));
             }
             Assert.True(File.Exists(Path.Combine(SiteHost.Folder, list)));
+            Assert.Equal("/sta/list_" + id + ".html#top", ids[6]);
             HttpStatusCode status;
             SiteHost.Get("dyn/list_" + ids[1] + ".html", out status);
             Assert.Equal(HttpStatusCode.NotFound, status);
@@ -326,6 +368,17 @@ namespace Calsarex.Tests
             // 静态的附带发布页在发布时（一个由 Web 主机提供的请求中）取其 .aspx 写成 .html
             Get(AdminSite.Page("publish-attached.aspx", "<%@ Page Language=\"C#\" %><% Calsarex.Label.LabelHelper.Instance.BuildAttach(1, 1, int.Parse(Request.QueryString[\"id\"])); %>") + "?id=" + ids[5]);
             Assert.Equal("默认站点", File.ReadAllText(Path.Combine(SiteHost.Folder, "stat.html")));
+        }
+
+        public static string AttributeOfALabelWithoutAttributes()
+        {
+            return "[" + LabelHelper.Instance.GetLabelAttributeValue("runat", "<wtl:column>") + "]";
+        }
+
+        [Fact]
+        public void AttributeOfALabelWithoutAttributesIsEmpty()
+        {
+            Assert.Equal("[]", SiteHost.Run(typeof(LabelTests), "AttributeOfALabelWithoutAttributes", "admin/publish.aspx"));
         }
     }
 }

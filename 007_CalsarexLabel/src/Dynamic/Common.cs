@@ -325,7 +325,7 @@ namespace Calsarex.Label
         /// </summary>
         public string[] GetLabelAttribute(string str)
         {
-            string[] a = new string[20];
+            string[] a = new string[0];
             Regex r = new Regex(@"<[ ]*wtl:([a-zA-Z0-9]{1,})[ ]{1,}[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             MatchCollection matchs = r.Matches(str);
             if (matchs.Count > 0)

@@ -511,7 +511,7 @@ namespace Calsarex.Label.Dynamic
             foreach (Match item in matchCollection)
             {
                 string functionName = item.Groups["functionName"].Value;
-                input = input.Replace(functionName, functionName.Replace("$calsarex.", ""));
+                input = input.Replace(functionName, System.Text.RegularExpressions.Regex.Replace(functionName, @"^\$\s*calsarex\s*\.\s*", "", RegexOptions.IgnoreCase));
                 if (Regex.IsMatch(input))
                 {
                     input = Parse(input);
@@ -1140,6 +1140,7 @@ namespace Calsarex.Label.Dynamic
                                     }
                                     else if ((back[1].StartsWith("{$")) && (back[2].IndexOf("=") > 0))
                                     {
+                                        parm2 = "1";
                                         string moreParm = back[2];
                                         if (!moreParm.IsEmpty())
                                         {
@@ -1187,6 +1188,7 @@ namespace Calsarex.Label.Dynamic
                                     }
                                     else if ((back[1].StartsWith("{@")) && (back[2].IndexOf("=") > 0))
                                     {
+                                        parm2 = "1";
                                         string moreParm = back[2];
                                         if (!moreParm.IsEmpty())
                                         {

@@ -120,7 +120,7 @@ namespace Calsarex.Label.Dynamic
                     }
                     else
                         sql = string.Format("SELECT @field FROM {0} WHERE TypeID={1} ORDER BY Sort DESC", tableName, ColumnId);
-                    imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field));
+                    imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
 
                     if (!DownloadsField.IsEmpty())
                     {
@@ -133,7 +133,7 @@ namespace Calsarex.Label.Dynamic
                     if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
                     {
                         sql = "SELECT @field FROM " + tableName + " WHERE 1=1 " + where + " ORDER BY sort DESC,createdate DESC LIMIT 1";
-                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field));
+                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
                         if (!DownloadsField.IsEmpty())
                         {
                             DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
@@ -142,7 +142,7 @@ namespace Calsarex.Label.Dynamic
                     else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                     {
                         sql = "SELECT @field FROM (SELECT @field FROM " + tableName + " WHERE 1=1 " + where + " ORDER BY sort DESC,createdate DESC) WHERE ROWNUM=1";
-                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field));
+                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
                         if (!DownloadsField.IsEmpty())
                         {
                             DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
@@ -153,7 +153,7 @@ namespace Calsarex.Label.Dynamic
 
                         sql = "SELECT top 1 @field FROM " + tableName + " WHERE 1=1 " + where + " ORDER BY sort DESC,createdate DESC";
 
-                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field));
+                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
                         if (!DownloadsField.IsEmpty())
                         {
                             DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));

@@ -91,16 +91,15 @@ namespace Calsarex.Label.Dynamic
                     if (subjectColumn != null)
                     {
                         strimgpath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
-                        while (Column.ParentId != 0 && strimgpath.IsEmpty())
+                    }
+                    while (Column.ParentId != 0 && strimgpath.IsEmpty())
+                    {
+                        Column = ServiceFactory.ColumnService.SingleOrDefault(Column.ParentId);
+                        subjectColumn = ServiceFactory.SubjectColumnService.GetColumn(Column.ColumnId, SubjectId.ToInt());
+                        if (subjectColumn != null)
                         {
-                            Column = ServiceFactory.ColumnService.SingleOrDefault(Column.ParentId);
-                            subjectColumn = ServiceFactory.SubjectColumnService.GetColumn(Column.ColumnId, SubjectId.ToInt());
-                            if (subjectColumn != null)
-                            {
-                                strimgpath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
-                            }
+                            strimgpath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
                         }
-
                     }
                 }
                 else

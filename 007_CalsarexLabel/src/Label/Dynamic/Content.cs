@@ -81,7 +81,7 @@ namespace Calsarex.Label.Dynamic
 
             if (EnableCategory)
             {
-                int targetTypeID = dt.Select(TableName + "_PID=" + this.ItemID)[0]["categoryid"].ToInt(0);
+                int targetTypeID = dt.Select(TableName + "_PID=" + this.ItemID).Select(r => r["categoryid"]).FirstOrDefault().ToInt(0);
                 dt.DefaultView.RowFilter = "categoryid=" + targetTypeID;
                 dt = dt.DefaultView.ToTable();
             }
@@ -160,7 +160,7 @@ namespace Calsarex.Label.Dynamic
                         {
                             targetUrl = this.ChangeToStaticUrl(targetUrl);
                         }
-                        content = "<a href=\"{0}\">{1}</a>".FormatWith(targetUrl, content);
+                        content = "<a href=\"{0}\">{1}</a>".FormatWith(HttpUtility.HtmlAttributeEncode(targetUrl), content);
                     }
                 }
                 else

@@ -205,7 +205,7 @@ namespace Calsarex.Label.Dynamic
                         strConvert.Append("<param name='CENTER' value='0'>\r\n");
                         strConvert.Append("<param name='MAINTAINASPECT' value='0'>\r\n");
                         strConvert.Append("<param name='BACKGROUNDCOLOR' value='#000000'>\r\n");
-                        strConvert.AppendFormat("<embed SRC type='audio/x-pn-realaudio-plugin' CONSOLE='Clip1' CONTROLS='ImageWindow' WIDTH='{0}' HEIGHT='{1}' AUTOSTART='{2}'>\r\n", Width, Height, IsAutoPlay ? "true" : "false");
+                        strConvert.AppendFormat("<embed SRC='{3}' type='audio/x-pn-realaudio-plugin' CONSOLE='Clip1' CONTROLS='ImageWindow' WIDTH='{0}' HEIGHT='{1}' AUTOSTART='{2}'>\r\n", Width, Height, IsAutoPlay ? "true" : "false", FileName);
                         strConvert.Append("</OBJECT>\r\n");
                     }
                     break;
@@ -294,8 +294,8 @@ namespace Calsarex.Label.Dynamic
                                 ErrorFile = "nofile.jpg";
                             }
                         }
-                        ErrorFile = String.Format(" onerror='this.src=\"{0}res/images/{1}\"'", Calsarex.Framework.WebUtil.Instance.AppPath(), ErrorFile);
                         SetDefaultFile();
+                        ErrorFile = String.Format("{0}res/images/{1}", Calsarex.Framework.WebUtil.Instance.AppPath(), ErrorFile);
                     }
                     Mp4Player(strConvert);
                     break;

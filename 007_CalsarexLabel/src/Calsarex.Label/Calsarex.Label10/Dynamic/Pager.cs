@@ -268,7 +268,7 @@ namespace Calsarex.Label.Dynamic {
                         iBegin = iPageIndex - (Math.Floor(Footer / 2d).ToStr()).ToInt();
                         iEnd = iPageIndex + (Math.Floor(Footer / 2d).ToStr()).ToInt();
                     } else {
-                        iBegin = iPageIndex - Footer / 2 - 1;
+                        iBegin = iPageIndex - Footer / 2 + 1;
                         iEnd = iPageIndex + Footer / 2;
                     }
                     if(iBegin < 1) {

@@ -681,7 +681,7 @@ namespace Calsarex.Label.Dynamic
                         if (CurrentDbType.CurDbType == DbType.MySql)
                         {
                             strSql = "  ({0})    \nLIMIT  {1} OFFSET  {2}".FormatWith(GetAllRecordSql, pager.PageSize, pager.PageSize * (pager.PageIndex - 1));
-                            count = DbHelper.CurrentDb.ExecuteScalar<long>(" SELECT Count(*) FROM ({0}) ".FormatWith(GetAllRecordSql, pager.PageSize * (pager.PageIndex - 1), pager.PageSize * (pager.PageIndex)));
+                            count = DbHelper.CurrentDb.ExecuteScalar<long>(" SELECT Count(*) FROM ({0}) peta_paged ".FormatWith(GetAllRecordSql, pager.PageSize * (pager.PageIndex - 1), pager.PageSize * (pager.PageIndex)));
                         }
                         else if (CurrentDbType.CurDbType == DbType.SqlServer || CurrentDbType.CurDbType == DbType.Oracle)
                         {
@@ -758,25 +758,16 @@ namespace Calsarex.Label.Dynamic
                 //处理 NewSql
                 if (CurrentDbType.CurDbType == DbType.SqlServer)
                 {
-                    if (TopCount > 0)
-                    {
-                        sql = "SELECT TOP " + TopCount + " " + Fields + @" FROM ({0}) FF WHERE 1=1 {1} ORDER BY {2}";
-                    }
+                    sql = "SELECT " + (TopCount > 0 ? "TOP " + TopCount + " " : "") + Fields + @" FROM ({0}) FF WHERE 1=1 {1} ORDER BY {2}";
                 }
                 else if (CurrentDbType.CurDbType == DbType.MySql)
                 {
-                    if (TopCount > 0)
-                    {
-                        sql = @"SELECT " + Fields + @"  FROM ({0}) FF WHERE 1=1 {1} ORDER BY {2}  LIMIT 0," + TopCount + " ";
-                    }
+                    sql = @"SELECT " + Fields + @"  FROM ({0}) FF WHERE 1=1 {1} ORDER BY {2} " + (TopCount > 0 ? " LIMIT 0," + TopCount : "") + " ";
 
                 }
                 else if (CurrentDbType.CurDbType == DbType.Oracle)
                 {
-                    if (TopCount > 0)
-                    {
-                        sql = @"SELECT " + Fields + @" FROM({0}) FF  WHERE 1=1 AND  ROWNUM<=" + TopCount + @" {1} ORDER BY {2}  ";
-                    }
+                    sql = @"SELECT * FROM (SELECT " + Fields + @" FROM({0}) FF  WHERE 1=1 {1} ORDER BY {2}) " + (TopCount > 0 ? " WHERE ROWNUM<=" + TopCount : "") + "  ";
                 }
 
                 if (!TopWhere.Trim().StartsWith("AND ") && TopWhere.Trim() != "")

@@ -111,7 +111,7 @@ namespace Calsarex.Label.Dynamic
                                                              ? ("请选择答案") : UnSelectAllTips));
             queryStr.AppendFormat("&iprepeattips={0}",
                                    HttpContext.Current.Server.UrlEncode(IpRepeatTips.IsEmpty() ? ("同一IP不能重复提交") : IpRepeatTips));
-            queryStr.AppendFormat("&successurl={0}", SuccessUrl);
+            queryStr.AppendFormat("&successurl={0}", HttpContext.Current.Server.UrlEncode(SuccessUrl));
             var sb = new StringBuilder();
 
             sb.Append("<div class=\"vote\"></div>\n");
@@ -475,11 +475,11 @@ namespace Calsarex.Label.Dynamic
                 case "lessthan":
                     if (TestType.IsInt() && TestValue.IsInt())
                     {
-                        flag = !GreatThan(TestType.ToInt(), TestValue.ToInt());
+                        flag = GreatThan(TestValue.ToInt(), TestType.ToInt());
                     }
                     else if (TestType.IsDataTime() && TestValue.IsDataTime())
                     {
-                        flag = !GreatThan(TestType.ToDateTime(), TestValue.ToDateTime());
+                        flag = GreatThan(TestValue.ToDateTime(), TestType.ToDateTime());
                     }
                     else
                     {

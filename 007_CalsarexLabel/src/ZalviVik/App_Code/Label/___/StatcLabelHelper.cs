@@ -246,7 +246,8 @@ namespace Calsarex.Label.Static
             }
             else
             {
-                aspxCalsarexFilePath = path.Contains("#") ? path.Substring(0, path.IndexOf("#", StringComparison.Ordinal) + 1) : path;
+                aspxCalsarexFilePath = path.Contains("#") ? path.Substring(0, path.IndexOf("#", StringComparison.Ordinal)) : path;
+                if (path.Contains("#")) aspxCalsarexUrlHashtag = path.Substring(path.IndexOf("#", StringComparison.Ordinal) + 1);
             }
             //如果内容中的url不是.aspx结尾或者出现.html结尾的路径就不变换地址
             if (!aspxCalsarexFilePath.ToLower().EndsWith(".aspx")) return path;

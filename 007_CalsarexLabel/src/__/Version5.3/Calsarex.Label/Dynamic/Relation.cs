@@ -60,7 +60,7 @@ namespace Calsarex.Label.Dynamic
             var dataTable = GetItemplateQueryData();
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
-                var datacontainer = new DataContainer(dataTable.Rows[i], subjectid, dataTable.Rows.Count);
+                var datacontainer = new DataContainer(dataTable.Rows[i], i, dataTable.Rows.Count);
                 ItemTemplate.InstantiateIn(datacontainer);
                 result.Add(datacontainer);
             }
@@ -94,6 +94,8 @@ namespace Calsarex.Label.Dynamic
             foreach (var rel in relations)
             {
 
+                if (Count > 0 && dt.Rows.Count >= Count)
+                    break;
                 if (rel.AttachColumnId == 0 && rel.LinkTitle.IsNotEmpty())
                 {
                     dt.Rows.Add(rel.LinkTitle, rel.LinkUrl);

@@ -153,7 +153,7 @@ namespace Calsarex.Label.Dynamic
             this.Order = order.ToStr();
             this.Sql = sql;
             if (otherColumnId.IsSafeSqlaParms()) otherColumnId = "";
-            if (order.IsSafeSqlaParms()) order = "";
+            if (order.IsSafeSqlaParms()) Order = "";
             //参数格式化
             if (sql.IsEmpty() && where.IsNotEmpty())
                 Where = FormatSqlParam(where, ref  Param, c); //格式化WHERE
@@ -264,10 +264,10 @@ namespace Calsarex.Label.Dynamic
                             //求取总数
                             sumCount =
                                 DbHelper.CurrentDb.ExecuteScalar<long>(
-                                    " SELECT Count(*) FROM ({0}) ".FormatWith(
+                                    " SELECT Count(*) FROM ({0}) peta_paged ".FormatWith(
                                         GetAllRecordSql, 
                                         pager.PageSize * (pager.PageIndex - 1), pager.PageSize * pager.PageIndex), 
-                                    new object[0]);
+                                    param);
                         }
                         else if (CurrentDbType.CurDbType == EnumType.DbType.SQL || CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                         {
@@ -281,7 +281,7 @@ namespace Calsarex.Label.Dynamic
                             sumCount = DbHelper.CurrentDb.ExecuteScalar<long>(
                                     " SELECT Count(1) FROM ({0}) peta_paged ".FormatWith(
                                         GetAllRecordSql), 
-                                    new object[0]);
+                                    param);
                         }
                         dt = DbHelper.CurrentDb.Query(sql,param).Tables[0];
                         pager.RecordsTotal = (int)sumCount;

@@ -154,7 +154,7 @@ namespace Calsarex.Label.Dynamic
             param.AppendFormat("&failedtips={0}", HttpContext.Current.Server.UrlEncode(FailedTips.IsEmpty() ? "提交失败" : FailedTips));
             param.AppendFormat("&unselectalltips={0}", HttpContext.Current.Server.UrlEncode(UnSelectAllTips.IsEmpty() ? "所有问题必须选择答案" : UnSelectAllTips));
             param.AppendFormat("&iprepeattips={0}", HttpContext.Current.Server.UrlEncode(IpRepeatTips.IsEmpty() ? "同一IP不能重复提交" : IpRepeatTips));
-            param.AppendFormat("&successurl={0}", SuccessUrl);
+            param.AppendFormat("&successurl={0}", HttpContext.Current.Server.UrlEncode(SuccessUrl));
             StringBuilder surveyHtmlBuilder = new StringBuilder();
             surveyHtmlBuilder.Append("<div class=\"survey\"></div>\n");
             surveyHtmlBuilder.Append("<script>\n");

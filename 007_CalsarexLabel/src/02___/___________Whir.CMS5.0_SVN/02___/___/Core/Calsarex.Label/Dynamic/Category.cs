@@ -246,7 +246,7 @@ namespace Calsarex.Label.Dynamic
                                 }
                             }
                             str = str.Replace(".html", "");
-                            str = "{0}_cid_{1}.html".FormatWith(str, DataRow[columnIdField].ToStr());
+                            str = "{0}_cid_{1}{2}.html".FormatWith(str, DataRow[columnIdField].ToStr(), temp);
                         }
                         else
                         {
