@@ -31,6 +31,8 @@ namespace Calsarex.Tests
             Assert.True(words.IsWord("赌"));
             Assert.False(words.IsWord("正常"));
             Assert.Equal("Casino", words.GetList("SensitiveWordName='casino'").Single().SensitiveWordName);
+            words.Insert(new SensitiveWord { SensitiveWordName = "已删", IsDel = true, CreateDate = DateTime.Now, UpdateDate = DateTime.Now });
+            Assert.DoesNotContain(words.GetList(""), w => w.IsDel);
 
             BadWordsFilter.InitBadWords();
             Assert.Equal("赌博,casino", BadWordsFilter.HasBadWord(text).Message);

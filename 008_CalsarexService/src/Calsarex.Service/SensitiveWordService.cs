@@ -29,7 +29,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public IList<SensitiveWord> GetList(string where)
         {
-            where = String.IsNullOrEmpty(where) ? "" : " WHERE IsDel=0 AND " + where;
+            where = " WHERE IsDel=0" + (String.IsNullOrEmpty(where) ? "" : " AND " + where);
             var tmp = this.Query<SensitiveWord>(where + " ORDER BY Sort DESC, CreateDate DESC");
             return tmp.ToList();
         }
