@@ -465,7 +465,7 @@ namespace Calsarex.ezEIP.Web
         /// <returns></returns>
         public bool IsCurrentRoleMenuRes(string externalEntityId)
         {
-            return Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveMenuRes(externalEntityId, ((Calsarex.Security.Domain.Users)AuthenticateHelper.User).RolesId);
+            return Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveMenuRes(externalEntityId, AuthenticateHelper.User.RolesId);
         }
 
 
