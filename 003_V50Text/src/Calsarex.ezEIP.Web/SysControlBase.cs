@@ -117,7 +117,7 @@ namespace Calsarex.ezEIP.Web
         {
             get
             {
-                return AppName + @SiteInfoHelper.siteInfo.Path + "/";
+                return AppName + SiteInfoHelper.siteInfo.Path + "/";
             }
         }
 
