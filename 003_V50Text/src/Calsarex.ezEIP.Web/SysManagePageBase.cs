@@ -483,26 +483,26 @@ namespace Calsarex.ezEIP.Web
         /// <summary>
         /// 获取判断图片
         /// </summary>
-        /// <param name="bol">判断值</param>
-        public string GetTrueOrFalseImg(object bol, string alt)
+        /// <param name="value">判断值</param>
+        public string GetTrueOrFalseImg(object value, string alt)
         {
-            string TrueImg = "";
-            if (ObjExt.ToBoolean(bol))
+            string imageHtml = "";
+            if (ObjExt.ToBoolean(value))
             {
                 string yesTemplate = "<span alt='{0}' title='{0}' class='fontawesome-ok text-success'></span>";
-                TrueImg = yesTemplate.FormatWith(alt);
+                imageHtml = yesTemplate.FormatWith(alt);
             }
             else
             {
                 string noTemplate = "<span alt='{0}' title='{0}' class='fontawesome-remove text-danger'></span>";
-                TrueImg = noTemplate.FormatWith(alt);
+                imageHtml = noTemplate.FormatWith(alt);
             }
-            return TrueImg;
+            return imageHtml;
         }
 
-        public string GetTrueOrFalseImg(object bol)
+        public string GetTrueOrFalseImg(object value)
         {
-            return GetTrueOrFalseImg(bol, "");
+            return GetTrueOrFalseImg(value, "");
         }
         /// <summary>
         /// 语言包转换
