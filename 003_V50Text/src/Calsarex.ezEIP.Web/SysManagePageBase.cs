@@ -143,7 +143,7 @@ namespace Calsarex.ezEIP.Web
         private string BuildUrl(string url, string key, int value)
         {
             Regex regKey = new Regex(string.Format("{0}=[^&]*", key), RegexOptions.IgnoreCase);
-            Regex regStr = new Regex("[&]{2,}", RegexOptions.IgnoreCase);
+            Regex regRepeatedAmpersands = new Regex("[&]{2,}", RegexOptions.IgnoreCase);
 
             url = regKey.Replace(url, "");
             if (url.IndexOf("?") == -1)
@@ -151,7 +151,7 @@ namespace Calsarex.ezEIP.Web
             else
                 url += string.Format("&{0}={1}", key, value);
 
-            url = regStr.Replace(url, "&");
+            url = regRepeatedAmpersands.Replace(url, "&");
             url = url.Replace("?&", "?");
 
             return url;
