@@ -32,7 +32,7 @@ namespace Calsarex.Controls
             //如果为空说明用户没有登录
             if (loginUserVar != null)
             {
-                RoleId = ((Calsarex.Security.Domain.Users)loginUserVar).RolesId;
+                RoleId = loginUserVar.RolesId;
             }
 
             //菜单控制还集成按钮控制

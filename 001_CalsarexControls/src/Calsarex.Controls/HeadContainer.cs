@@ -96,9 +96,9 @@ namespace Calsarex.Controls
             writer.WriteLine("<link href=\"{0}\" rel=\"stylesheet\" type=\"text/css\" />", WebUtil.Instance.AppPath() + Framework.AppSettingUtil.AppSettings["SystemPath"] + "res/script/TipMessage/TipMessage.css");
             /*************整体风格***********/
             string Skin = "blue";
-            if (AuthenticateHelper.User != null && Framework.ObjExt.ToStr(((Users)AuthenticateHelper.User).SystemSkin) != "")
+            if (AuthenticateHelper.User != null && Framework.ObjExt.ToStr(AuthenticateHelper.User.SystemSkin) != "")
             {
-                Skin = Framework.ObjExt.ToStr(((Users)AuthenticateHelper.User).SystemSkin);
+                Skin = Framework.ObjExt.ToStr(AuthenticateHelper.User.SystemSkin);
             }
             writer.WriteLine("<link href=\"{0}\"  class='skincss' rel=\"stylesheet\" type=\"text/css\" />", WebUtil.Instance.AppPath() + Framework.AppSettingUtil.AppSettings["SystemPath"] + "res/css/" + Skin + ".css");
         writer.WriteLine("<link href=\"{0}\" rel=\"stylesheet\" type=\"text/css\" />", WebUtil.Instance.AppPath() + Framework.AppSettingUtil.AppSettings["SystemPath"] + "res/css/page_blue.css");
