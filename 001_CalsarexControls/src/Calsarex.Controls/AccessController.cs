@@ -28,11 +28,11 @@ namespace Calsarex.Controls
         {
             base.CreateChildControls();
 
-            Calsarex.Security.LoginUser loginUserVar = AuthenticateHelper.User;
+            Calsarex.Security.LoginUser loginUser = AuthenticateHelper.User;
             //如果为空说明用户没有登录
-            if (loginUserVar != null)
+            if (loginUser != null)
             {
-                RoleId = loginUserVar.RolesId;
+                RoleId = loginUser.RolesId;
             }
 
             //菜单控制还集成按钮控制
