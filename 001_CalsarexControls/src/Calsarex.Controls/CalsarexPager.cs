@@ -118,13 +118,13 @@ namespace Calsarex.Controls
 
             //设置每页显示数量
             int pageSize = 10;//默认显示10条
-            SystemConfig method = ConfigHelper.GetSystemConfig( );
-            if (method != null && !StrExt.IsEmpty(method.PageSetting))
+            SystemConfig systemConfig = ConfigHelper.GetSystemConfig( );
+            if (systemConfig != null && !StrExt.IsEmpty(systemConfig.PageSetting))
             {
-                string[] arg = method.PageSetting.Trim().Split('|');
-                if (arg.Length > 0)
+                string[] pageSizes = systemConfig.PageSetting.Trim().Split('|');
+                if (pageSizes.Length > 0)
                 {
-                    pageSize = ObjExt.ToInt(arg[0], pageSize);
+                    pageSize = ObjExt.ToInt(pageSizes[0], pageSize);
                 }
             }
             base.PageSize = RequestUtil.Instance.GetQueryInt("PageSize", pageSize);
@@ -161,13 +161,13 @@ namespace Calsarex.Controls
 
             //设置每页显示数量
             int pageSize = 10;//默认显示10条
-            SystemConfig method = ConfigHelper.GetSystemConfig();
-            if (method != null && !StrExt.IsEmpty(method.PageSetting))
+            SystemConfig systemConfig = ConfigHelper.GetSystemConfig();
+            if (systemConfig != null && !StrExt.IsEmpty(systemConfig.PageSetting))
             {
-                string[] arg = method.PageSetting.Trim().Split('|');
-                if (arg.Length > 0)
+                string[] pageSizes = systemConfig.PageSetting.Trim().Split('|');
+                if (pageSizes.Length > 0)
                 {
-                    pageSize = ObjExt.ToInt(arg[0], pageSize);
+                    pageSize = ObjExt.ToInt(pageSizes[0], pageSize);
                 }
             }
 
