@@ -28,8 +28,8 @@ namespace Calsarex.Controls.UI.Controls
                 {
                     if (Form.DefaultValue.StartsWith("@") && val == Form.DefaultValue) // 如含有@符号且输入值为空时动态请求
                     {
-                        var trimStr = Form.DefaultValue.TrimStart('@');
-                        val = RequestUtil.Instance.GetQueryString(trimStr);
+                        var queryName = Form.DefaultValue.TrimStart('@');
+                        val = RequestUtil.Instance.GetQueryString(queryName);
                     }
                 }
                 val = GetFormFieldValue(val);
