@@ -18,7 +18,7 @@ namespace Calsarex.Controls.UI.Controls
         {
             if (Form != null)
             {
-                string line = Environment.NewLine;
+                string newLine = Environment.NewLine;
                 var format = "yyyy-MM-dd HH:mm:ss";
 
                 Calsarex.Domain.FormDate formDate = ServiceFactory.FormDateService.GetFormDateByFormID(Form.FormId);
@@ -66,26 +66,26 @@ namespace Calsarex.Controls.UI.Controls
                 {
                     toolTipStr = @"data-toggle=""tooltip"" data-placement=""top"" title=""{0}"" ".FormatWith(Form.TipText.ToLang());
                 }
-                htmlStr.AppendFormat(@"<div class=""input-group date form_datetime col-md-5"" id=""div{0}"">" + line, Form.FormId);
+                htmlStr.AppendFormat(@"<div class=""input-group date form_datetime col-md-5"" id=""div{0}"">" + newLine, Form.FormId);
                 htmlStr.Append(@"<input id='time_{0}' type='text' readonly=""readonly"" class='{1}' name='{0}' value='{2}' {3} ".FormatWith(Field.FieldName, ClassName, HttpUtility.HtmlAttributeEncode(val), toolTipStr));
                 if (!Form.IsAllowNull)
                 {
                     htmlStr.Append(" required='true' ");
                 }
-                htmlStr.Append(@"/><span class=""input-group-addon""><span class=""glyphicon glyphicon-remove""></span></span><span class=""input-group-addon""><span class=""glyphicon glyphicon-time""></span></span></div>" + line);
-                htmlStr.Append(@"<script type=""text/javascript"">" + line);
-                htmlStr.Append(@"$(function(){" + line);
+                htmlStr.Append(@"/><span class=""input-group-addon""><span class=""glyphicon glyphicon-remove""></span></span><span class=""input-group-addon""><span class=""glyphicon glyphicon-time""></span></span></div>" + newLine);
+                htmlStr.Append(@"<script type=""text/javascript"">" + newLine);
+                htmlStr.Append(@"$(function(){" + newLine);
                 var scriptStr = new StringBuilder("\n");
-                scriptStr.Append("$('#div" + Form.FormId + "').datetimepicker({" + line);//定义样式
+                scriptStr.Append("$('#div" + Form.FormId + "').datetimepicker({" + newLine);//定义样式
                 scriptStr.Append(@"language:  '" + languageStr + @"',");
-                scriptStr.Append(@"format:  '" + GetTimePickerFormat(format) + @"'," + line);
-                scriptStr.Append(@"todayBtn:  1," + line);
-                scriptStr.Append(@"startView:  2," + line);
-                scriptStr.AppendFormat(@"minView:  {0}," + line, GetTimePickerFormat(format) == "yyyy-mm-dd" ? "2" : "0");
-                scriptStr.Append("maxView:  4," + line);
-                scriptStr.Append("autoclose:  1," + line);
-                scriptStr.Append("todayHighlight:  1," + line);
-                scriptStr.Append("forceParse:  true});" + "})" + @" </script>" + line);
+                scriptStr.Append(@"format:  '" + GetTimePickerFormat(format) + @"'," + newLine);
+                scriptStr.Append(@"todayBtn:  1," + newLine);
+                scriptStr.Append(@"startView:  2," + newLine);
+                scriptStr.AppendFormat(@"minView:  {0}," + newLine, GetTimePickerFormat(format) == "yyyy-mm-dd" ? "2" : "0");
+                scriptStr.Append("maxView:  4," + newLine);
+                scriptStr.Append("autoclose:  1," + newLine);
+                scriptStr.Append("todayHighlight:  1," + newLine);
+                scriptStr.Append("forceParse:  true});" + "})" + @" </script>" + newLine);
                 return htmlStr.ToString() + scriptStr;
 
             }
