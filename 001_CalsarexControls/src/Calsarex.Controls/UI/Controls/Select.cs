@@ -100,7 +100,7 @@ namespace Calsarex.Controls.UI.Controls
                 // 3.多选按钮
                 else if (formOption.SelectedType == 3)
                 {
-                    var checkbox = val.ToLower().Split(',');
+                    var checkedValues = val.ToLower().Split(',');
                     html += @"<ul class=""list"">";
                     for (int i = 0; i < options.Count; i++)
                     {
@@ -115,7 +115,7 @@ namespace Calsarex.Controls.UI.Controls
                         }
 
                         // 2. 如果存在选中项, 则设置该项选中
-                        if (checkbox.Contains(options[i].Value.ToStr().ToLower()))
+                        if (checkedValues.Contains(options[i].Value.ToStr().ToLower()))
                         {
                             defaultSelected = @" checked=""checked"" ";
                         }
