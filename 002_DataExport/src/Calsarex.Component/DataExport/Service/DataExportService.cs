@@ -71,9 +71,9 @@ namespace Calsarex.Component.DataExport.Service
                 {
                     #region 含非法字符  
                     StringBuilder sb = new StringBuilder();
-                    foreach (var str in ForbidSqlKeyword)
+                    foreach (var keyword in ForbidSqlKeyword)
                     {
-                        sb.Append(str);
+                        sb.Append(keyword);
                     }
                     Log("导出数据脚本不符合规定,脚本：" + sql + "，含有数据库非数据库查询关键字,如：" + sb.ToString());
                     #endregion
@@ -118,12 +118,12 @@ namespace Calsarex.Component.DataExport.Service
         {
             bool isForbid = false;
             sql = sql.ToLower().Replace("\r", " ").Replace("\n", " ");//处理\r\n情况
-            string[] strs = Regex.Split(sql, @"\W+");//关键词前后可为任意非单词字符（空格、制表符、分号、括号等）
-            foreach (var str in strs)
+            string[] words = Regex.Split(sql, @"\W+");//关键词前后可为任意非单词字符（空格、制表符、分号、括号等）
+            foreach (var word in words)
             {
                 foreach (var key in ForbidSqlKeyword)
                 {
-                    if (string.Compare(key.Trim(), str.Trim(), StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(key.Trim(), word.Trim(), StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         isForbid = true;
                         break;
