@@ -163,8 +163,7 @@ namespace Calsarex.Component.DataExport.Service
                 tb.Append("<tr class='gridtitle' align='center' style='height:25px;'>");
                 foreach (DataColumn dc in dt.Columns)
                 {
-                    string cName = dc.ColumnName;
-                    tb.Append(string.Format("<th scope='col'>{0}</th>", HttpUtility.HtmlEncode(cName)));
+                    tb.Append(string.Format("<th scope='col'>{0}</th>", HttpUtility.HtmlEncode(dc.ColumnName)));
                 }
                 tb.Append("</tr>");
                 //行
@@ -173,8 +172,7 @@ namespace Calsarex.Component.DataExport.Service
                     tb.Append(string.Format("<tr class='tdbg' align='center'>"));
                     foreach (DataColumn dc in dt.Columns)
                     {
-                        string value = dr[dc.ColumnName].ToString();
-                        tb.Append(string.Format("<td>{0}</td>", HttpUtility.HtmlEncode(value)));
+                        tb.Append(string.Format("<td>{0}</td>", HttpUtility.HtmlEncode(dr[dc.ColumnName].ToString())));
                     }
                     tb.Append("</tr>");
                 }
