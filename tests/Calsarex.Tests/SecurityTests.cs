@@ -147,7 +147,7 @@ namespace Calsarex.Tests
             {
                 Users admin = NewUser(2);
                 Assert.True(users.IsUserExists(admin.LoginName) && !users.IsUserExists("x" + admin.LoginName));
-                Assert.False(users.IsUserPwdTure(admin.LoginName, StrExt.GetSHA1Str("bad")));
+                Assert.False(users.IsUserPwdTrue(admin.LoginName, StrExt.GetSHA1Str("bad")));
                 Assert.Equal(admin.UserId, users.GetUserByLoginName(admin.LoginName).UserId);
                 DateTime before = DateTime.Now.AddSeconds(-1);
                 Assert.Equal("1|127.0.0.1", Run("UpdateLoginInfo", admin.UserId));
@@ -155,10 +155,10 @@ namespace Calsarex.Tests
                 // 唯一启用的系统管理员不能停用、不能删除
                 Assert.Equal(-1, users.SetUserState(admin.UserId, 1));
                 Assert.Equal(-1, users.DeleteUser(admin.UserId));
-                Assert.True(users.IsUserPwdTure(admin.LoginName, StrExt.GetSHA1Str("pwd")));
+                Assert.True(users.IsUserPwdTrue(admin.LoginName, StrExt.GetSHA1Str("pwd")));
                 Users second = NewUser(2);
                 Assert.Equal(1, users.SetUserState(admin.UserId, 1));
-                Assert.False(users.IsUserPwdTure(admin.LoginName, StrExt.GetSHA1Str("pwd")));
+                Assert.False(users.IsUserPwdTrue(admin.LoginName, StrExt.GetSHA1Str("pwd")));
                 Assert.Equal(1, users.SetUserState(admin.UserId, 0));
                 Assert.True(users.DeleteUser(1) == 0 && users.SingleOrDefault(1) != null);
                 Assert.True(users.DeleteUser(second.UserId) == 1 && users.SingleOrDefault(second.UserId) == null);

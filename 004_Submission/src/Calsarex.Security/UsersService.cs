@@ -101,7 +101,7 @@ namespace Calsarex.Security
         /// <param name="loginName"></param>
         /// <param name="password"></param>
         /// <returns></returns>
-        public bool IsUserPwdTure(string loginName,string password)
+        public bool IsUserPwdTrue(string loginName,string password)
         {
             return ExecuteScalar<int>("SELECT COUNT(*)   FROM Calsarex_Sec_Users WHERE LoginName=@0 AND Password=@1 AND State=0", loginName,password) > 0;
         }

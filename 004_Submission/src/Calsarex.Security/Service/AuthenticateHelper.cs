@@ -59,7 +59,7 @@ namespace Calsarex.Security.Service
                     userCookie.HttpOnly = true;//设置Cookie不可被客户端脚本访问，防止XSS攻击
                     string LoginName = TripleDESUtil.Decrypt(userCookie[UserNameCookieKey]);
                     string PassWord = TripleDESUtil.Decrypt(userCookie[UserPwdCookieKey]);
-                    bool bol = ServiceFactory.UsersService.IsUserPwdTure(LoginName, PassWord);
+                    bool bol = ServiceFactory.UsersService.IsUserPwdTrue(LoginName, PassWord);
                     if (bol)
                     {
                         SystemConfig sysModel = ConfigHelper.GetSystemConfig();
@@ -73,7 +73,7 @@ namespace Calsarex.Security.Service
                         }
                         context.Response.Cookies.Add(userCookie);
                     }
-                    return ServiceFactory.UsersService.IsUserPwdTure(LoginName, PassWord);
+                    return ServiceFactory.UsersService.IsUserPwdTrue(LoginName, PassWord);
                 }
                  
             }
