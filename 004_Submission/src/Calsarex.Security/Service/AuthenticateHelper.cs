@@ -57,10 +57,10 @@ namespace Calsarex.Security.Service
                 else
                 {
                     userCookie.HttpOnly = true;//设置Cookie不可被客户端脚本访问，防止XSS攻击
-                    string LoginName = TripleDESUtil.Decrypt(userCookie[UserNameCookieKey]);
-                    string PassWord = TripleDESUtil.Decrypt(userCookie[UserPwdCookieKey]);
-                    bool bol = ServiceFactory.UsersService.IsUserPwdTrue(LoginName, PassWord);
-                    if (bol)
+                    string loginName = TripleDESUtil.Decrypt(userCookie[UserNameCookieKey]);
+                    string password = TripleDESUtil.Decrypt(userCookie[UserPwdCookieKey]);
+                    bool isValid = ServiceFactory.UsersService.IsUserPwdTrue(loginName, password);
+                    if (isValid)
                     {
                         SystemConfig sysModel = ConfigHelper.GetSystemConfig();
                         if (sysModel.TimeOut >= 10)
@@ -73,7 +73,7 @@ namespace Calsarex.Security.Service
                         }
                         context.Response.Cookies.Add(userCookie);
                     }
-                    return ServiceFactory.UsersService.IsUserPwdTrue(LoginName, PassWord);
+                    return ServiceFactory.UsersService.IsUserPwdTrue(loginName, password);
                 }
                  
             }
