@@ -24,8 +24,8 @@ namespace Calsarex.Security
             var user = SingleOrDefault(userID);
             if (state == 1 && user.RolesId == 2)
             {
-                var users = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID);
-                if (users == null)
+                var otherAdministrator = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID);
+                if (otherAdministrator == null)
                 {
                     rCount = -1;
                 }
@@ -55,17 +55,17 @@ namespace Calsarex.Security
                 if (model != null)
                 {
                     
-                    bool rDelete = true;
+                    bool canDelete = true;
                     if (model.RolesId == 2)
                     {
-                        var users = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID); 
-                        if (users == null)
+                        var otherAdministrator = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID); 
+                        if (otherAdministrator == null)
                         {
-                            rDelete = false;
+                            canDelete = false;
 
                         }
                     }
-                    if (rDelete)
+                    if (canDelete)
                     {
                         Calsarex.Service.ServiceFactory.OperateLogService.Save("删除管理员【"+model.LoginName+"】");
                         rcount = Delete(model);//删除用户
