@@ -145,14 +145,14 @@ namespace Calsarex.Security
         /// <returns>角色IDKey,角色ValueValue列表</returns>
         public IDictionary<int, string> GetRoleTreeList(int parentId)
         {
-            IDictionary<int, string> categoryListTree = new Dictionary<int, string>();
+            IDictionary<int, string> roleListTree = new Dictionary<int, string>();
             string[] depthChar = new string[20];
-            GetTreeItems(categoryListTree, parentId, depthChar);
+            GetTreeItems(roleListTree, parentId, depthChar);
 
-            return categoryListTree;
+            return roleListTree;
         }
 
-        private void GetTreeItems(IDictionary<int, string> categoryListTree, int parentId, string[] depthChar)
+        private void GetTreeItems(IDictionary<int, string> roleListTree, int parentId, string[] depthChar)
         {
             IList<Roles> roleList = GetListByParentId(parentId);//用户组列表
 
@@ -177,7 +177,7 @@ namespace Calsarex.Security
                 }
                 roleNameBuilder.Append(roles.RoleName);
 
-                categoryListTree.Add(roles.RoleId, roleNameBuilder.ToString());
+                roleListTree.Add(roles.RoleId, roleNameBuilder.ToString());
 
                 //设置符号
                 if (i == roleList.Count - 1)
@@ -191,7 +191,7 @@ namespace Calsarex.Security
 
                 if (GetChildrenCountById(roles.RoleId) > 0)
                 {
-                    GetTreeItems(categoryListTree, roles.RoleId, depthChar);
+                    GetTreeItems(roleListTree, roles.RoleId, depthChar);
                 }
             }
         }
