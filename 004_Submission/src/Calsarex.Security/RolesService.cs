@@ -287,21 +287,21 @@ namespace Calsarex.Security
                         Menu sm = secondMenu[scount];
                         if (roleId == 1 || (parentRolesMenuJurisdictionList.Contains(sm.MenuId.ToStr())) || parentId == 1)
                         {
-                            string level1Str1 = "&nbsp;&nbsp;&nbsp;&nbsp;├─ ";
-                            string level1Str2 = "│";
+                            string level1Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;├─ ";
+                            string level1Line = "│";
                             if (scount == secondMenu.Count - 1)
                             {
-                                level1Str1 = "&nbsp;&nbsp;&nbsp;&nbsp;└─ ";
-                                level1Str2 = "　";
+                                level1Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;└─ ";
+                                level1Line = "　";
                             }
                             string checkBoxStr1 = string.Format(@"<input type='checkbox' value='{0}'  ExternalEntityId='{1}'  {2} level='1' name='menucheckbox'  onclick='javascript:checknode(this);'> ", sm.MenuId, sm.ExternalEntityId, menuJurisdictionList.Contains(sm.MenuId.ToStr()) ? "checked='checked'" : "");
                             if (isNeedCheckBox)
                             {
-                                sm.MenuName = level1Str1 + checkBoxStr1 + sm.MenuName;
+                                sm.MenuName = level1Prefix + checkBoxStr1 + sm.MenuName;
                             }
                             else
                             {
-                                sm.MenuName = level1Str1 + sm.MenuName;
+                                sm.MenuName = level1Prefix + sm.MenuName;
                             }
                             menuList.Add(sm);
 
@@ -312,22 +312,22 @@ namespace Calsarex.Security
                                 Menu tm = threeMenu[tcount];
                                 if (roleId == 1 || (parentRolesMenuJurisdictionList.Contains(tm.MenuId.ToStr())) || parentId == 1)
                                 {
-                                    string level2Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
-                                    string level2Str1 = "│";
+                                    string level2Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
+                                    string level2Line = "│";
                                     if (tcount == threeMenu.Count - 1)
                                     {
-                                        level2Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;└─ ";
-                                        level2Str1 = "　";
+                                        level2Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;└─ ";
+                                        level2Line = "　";
 
                                     }
                                     string checkBoxStr2 = string.Format(@"<input type='checkbox' value='{0}'  ExternalEntityId='{1}'  {2}  name='menucheckbox' level='2'  onclick='javascript:checknode(this);'> ", tm.MenuId, tm.ExternalEntityId, menuJurisdictionList.Contains(tm.MenuId.ToStr()) ? "checked='checked'" : "");
                                     if (isNeedCheckBox)
                                     {
-                                        tm.MenuName = level2Str + checkBoxStr2 + tm.MenuName;
+                                        tm.MenuName = level2Prefix + checkBoxStr2 + tm.MenuName;
                                     }
                                     else
                                     {
-                                        tm.MenuName = level2Str + tm.MenuName;
+                                        tm.MenuName = level2Prefix + tm.MenuName;
                                     }
 
                                     menuList.Add(tm);
@@ -339,19 +339,19 @@ namespace Calsarex.Security
                                         Menu fm = fourMenu[fcount];
                                         if (roleId == 1 || (parentRolesMenuJurisdictionList.Contains(fm.MenuId.ToStr())) || parentId == 1)
                                         {
-                                            string level3Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Str1 + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
+                                            string level3Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Line + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
                                             if (fcount == fourMenu.Count - 1)
                                             {
-                                                level3Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Str1 + " &nbsp;&nbsp;&nbsp;&nbsp;└─  ";
+                                                level3Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Line + " &nbsp;&nbsp;&nbsp;&nbsp;└─  ";
                                             }
                                             string checkBoxStr3 = string.Format(@"<input type='checkbox' value='{0}'  ExternalEntityId='{1}'  {2} level='3'  name='menucheckbox'  onclick='javascript:checknode(this);'> ", fm.MenuId, fm.ExternalEntityId, menuJurisdictionList.Contains(fm.MenuId.ToStr()) ? "checked='checked'" : "");
                                             if (isNeedCheckBox)
                                             {
-                                                fm.MenuName = level3Str + checkBoxStr3 + fm.MenuName;
+                                                fm.MenuName = level3Prefix + checkBoxStr3 + fm.MenuName;
                                             }
                                             else
                                             {
-                                                fm.MenuName = level3Str + fm.MenuName;
+                                                fm.MenuName = level3Prefix + fm.MenuName;
                                             }
                                             menuList.Add(fm);
                                         }
