@@ -213,8 +213,7 @@ namespace Calsarex.Security
         /// <returns></returns>
         public IList<Roles> GetListByParentId(int pId)
         {
-            IEnumerable<Roles> roles = Query<Roles>("WHERE ParentId=@0", pId);
-            return roles.ToList();
+            return Query<Roles>("WHERE ParentId=@0", pId).ToList();
         }
 
         /// <summary>

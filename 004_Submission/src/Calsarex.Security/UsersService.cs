@@ -140,8 +140,7 @@ namespace Calsarex.Security
         /// <returns></returns>
         public IList<Users> GetUserByRoleID(int roleid)
         {
-            string sql = "WHERE rolesid=@0 AND isdel=0";
-            return Query(sql, roleid).ToList();
+            return Query("WHERE rolesid=@0 AND isdel=0", roleid).ToList();
         }
         /// <summary>
         /// 根据角色ID获取用户登录名字符串
