@@ -774,7 +774,7 @@ namespace Calsarex.Security
             Update(roles);
             Roles r = ServiceFactory.RolesService.SingleOrDefault<Roles>(roleId);
 
-            int parentId = r == null ? 0 : r.ParentId.ToInt();
+            int parentId = r == null ? 0 : r.ParentId;
             if (parentId == 0)
                 return 1;
             else
@@ -933,7 +933,7 @@ namespace Calsarex.Security
             }
 
             if (functionIds == "") return "";
-            string[] moduleFunctionIds = functionIds.ToStr().Split(',');
+            string[] moduleFunctionIds = functionIds.Split(',');
             foreach (string moduleFunctionId in moduleFunctionIds)
             {
 
