@@ -25,7 +25,7 @@ namespace Calsarex.Security.Service
         /// <summary>
         /// 登录用户缓存管理器
         /// </summary>
-        public static CacheManager CacheManager = CacheFactory.GetCacheManager("Calsarex_ezEIP4_LoginUserCacheManager");
+        public static CacheManager CacheManager = CacheFactory.GetCacheManager(CacheManagerLoginUser);
 
         /// <summary>
         /// 保存用户浏览器缓存的key
