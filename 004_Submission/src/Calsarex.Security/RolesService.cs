@@ -145,14 +145,14 @@ namespace Calsarex.Security
         /// <returns>角色IDKey,角色ValueValue列表</returns>
         public IDictionary<int, string> GetRoleTreeList(int parentId)
         {
-            IDictionary<int, string> categoryListTree = new Dictionary<int, string>();
+            IDictionary<int, string> roleListTree = new Dictionary<int, string>();
             string[] depthChar = new string[20];
-            GetTreeItems(categoryListTree, parentId, depthChar);
+            GetTreeItems(roleListTree, parentId, depthChar);
 
-            return categoryListTree;
+            return roleListTree;
         }
 
-        private void GetTreeItems(IDictionary<int, string> categoryListTree, int parentId, string[] depthChar)
+        private void GetTreeItems(IDictionary<int, string> roleListTree, int parentId, string[] depthChar)
         {
             IList<Roles> roleList = GetListByParentId(parentId);//用户组列表
 
@@ -177,7 +177,7 @@ namespace Calsarex.Security
                 }
                 roleNameBuilder.Append(roles.RoleName);
 
-                categoryListTree.Add(roles.RoleId, roleNameBuilder.ToString());
+                roleListTree.Add(roles.RoleId, roleNameBuilder.ToString());
 
                 //设置符号
                 if (i == roleList.Count - 1)
@@ -191,7 +191,7 @@ namespace Calsarex.Security
 
                 if (GetChildrenCountById(roles.RoleId) > 0)
                 {
-                    GetTreeItems(categoryListTree, roles.RoleId, depthChar);
+                    GetTreeItems(roleListTree, roles.RoleId, depthChar);
                 }
             }
         }
@@ -213,8 +213,7 @@ namespace Calsarex.Security
         /// <returns></returns>
         public IList<Roles> GetListByParentId(int pId)
         {
-            IEnumerable<Roles> roles = Query<Roles>("WHERE ParentId=@0", pId);
-            return roles.ToList();
+            return Query<Roles>("WHERE ParentId=@0", pId).ToList();
         }
 
         /// <summary>
@@ -287,21 +286,21 @@ namespace Calsarex.Security
                         Menu sm = secondMenu[scount];
                         if (roleId == 1 || (parentRolesMenuJurisdictionList.Contains(sm.MenuId.ToStr())) || parentId == 1)
                         {
-                            string level1Str1 = "&nbsp;&nbsp;&nbsp;&nbsp;├─ ";
-                            string level1Str2 = "│";
+                            string level1Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;├─ ";
+                            string level1Line = "│";
                             if (scount == secondMenu.Count - 1)
                             {
-                                level1Str1 = "&nbsp;&nbsp;&nbsp;&nbsp;└─ ";
-                                level1Str2 = "　";
+                                level1Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;└─ ";
+                                level1Line = "　";
                             }
                             string checkBoxStr1 = string.Format(@"<input type='checkbox' value='{0}'  ExternalEntityId='{1}'  {2} level='1' name='menucheckbox'  onclick='javascript:checknode(this);'> ", sm.MenuId, sm.ExternalEntityId, menuJurisdictionList.Contains(sm.MenuId.ToStr()) ? "checked='checked'" : "");
                             if (isNeedCheckBox)
                             {
-                                sm.MenuName = level1Str1 + checkBoxStr1 + sm.MenuName;
+                                sm.MenuName = level1Prefix + checkBoxStr1 + sm.MenuName;
                             }
                             else
                             {
-                                sm.MenuName = level1Str1 + sm.MenuName;
+                                sm.MenuName = level1Prefix + sm.MenuName;
                             }
                             menuList.Add(sm);
 
@@ -312,22 +311,22 @@ namespace Calsarex.Security
                                 Menu tm = threeMenu[tcount];
                                 if (roleId == 1 || (parentRolesMenuJurisdictionList.Contains(tm.MenuId.ToStr())) || parentId == 1)
                                 {
-                                    string level2Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
-                                    string level2Str1 = "│";
+                                    string level2Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
+                                    string level2Line = "│";
                                     if (tcount == threeMenu.Count - 1)
                                     {
-                                        level2Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;└─ ";
-                                        level2Str1 = "　";
+                                        level2Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;└─ ";
+                                        level2Line = "　";
 
                                     }
                                     string checkBoxStr2 = string.Format(@"<input type='checkbox' value='{0}'  ExternalEntityId='{1}'  {2}  name='menucheckbox' level='2'  onclick='javascript:checknode(this);'> ", tm.MenuId, tm.ExternalEntityId, menuJurisdictionList.Contains(tm.MenuId.ToStr()) ? "checked='checked'" : "");
                                     if (isNeedCheckBox)
                                     {
-                                        tm.MenuName = level2Str + checkBoxStr2 + tm.MenuName;
+                                        tm.MenuName = level2Prefix + checkBoxStr2 + tm.MenuName;
                                     }
                                     else
                                     {
-                                        tm.MenuName = level2Str + tm.MenuName;
+                                        tm.MenuName = level2Prefix + tm.MenuName;
                                     }
 
                                     menuList.Add(tm);
@@ -339,19 +338,19 @@ namespace Calsarex.Security
                                         Menu fm = fourMenu[fcount];
                                         if (roleId == 1 || (parentRolesMenuJurisdictionList.Contains(fm.MenuId.ToStr())) || parentId == 1)
                                         {
-                                            string level3Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Str1 + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
+                                            string level3Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Line + " &nbsp;&nbsp;&nbsp;&nbsp;├─ ";
                                             if (fcount == fourMenu.Count - 1)
                                             {
-                                                level3Str = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Str2 + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Str1 + " &nbsp;&nbsp;&nbsp;&nbsp;└─  ";
+                                                level3Prefix = "&nbsp;&nbsp;&nbsp;&nbsp;" + level1Line + " &nbsp;&nbsp;&nbsp;&nbsp;" + level2Line + " &nbsp;&nbsp;&nbsp;&nbsp;└─  ";
                                             }
                                             string checkBoxStr3 = string.Format(@"<input type='checkbox' value='{0}'  ExternalEntityId='{1}'  {2} level='3'  name='menucheckbox'  onclick='javascript:checknode(this);'> ", fm.MenuId, fm.ExternalEntityId, menuJurisdictionList.Contains(fm.MenuId.ToStr()) ? "checked='checked'" : "");
                                             if (isNeedCheckBox)
                                             {
-                                                fm.MenuName = level3Str + checkBoxStr3 + fm.MenuName;
+                                                fm.MenuName = level3Prefix + checkBoxStr3 + fm.MenuName;
                                             }
                                             else
                                             {
-                                                fm.MenuName = level3Str + fm.MenuName;
+                                                fm.MenuName = level3Prefix + fm.MenuName;
                                             }
                                             menuList.Add(fm);
                                         }
@@ -775,7 +774,7 @@ namespace Calsarex.Security
             Update(roles);
             Roles r = ServiceFactory.RolesService.SingleOrDefault<Roles>(roleId);
 
-            int parentId = r == null ? 0 : r.ParentId.ToInt();
+            int parentId = r == null ? 0 : r.ParentId;
             if (parentId == 0)
                 return 1;
             else
@@ -934,7 +933,7 @@ namespace Calsarex.Security
             }
 
             if (functionIds == "") return "";
-            string[] moduleFunctionIds = functionIds.ToStr().Split(',');
+            string[] moduleFunctionIds = functionIds.Split(',');
             foreach (string moduleFunctionId in moduleFunctionIds)
             {
 

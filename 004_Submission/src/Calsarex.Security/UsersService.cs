@@ -24,8 +24,8 @@ namespace Calsarex.Security
             var user = SingleOrDefault(userID);
             if (state == 1 && user.RolesId == 2)
             {
-                var users = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID);
-                if (users == null)
+                var otherAdministrator = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID);
+                if (otherAdministrator == null)
                 {
                     rCount = -1;
                 }
@@ -55,17 +55,17 @@ namespace Calsarex.Security
                 if (model != null)
                 {
                     
-                    bool rDelete = true;
+                    bool canDelete = true;
                     if (model.RolesId == 2)
                     {
-                        var users = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID); 
-                        if (users == null)
+                        var otherAdministrator = FirstOrDefault("WHERE UserId!=@0 AND State=0 AND RolesId=2", userID); 
+                        if (otherAdministrator == null)
                         {
-                            rDelete = false;
+                            canDelete = false;
 
                         }
                     }
-                    if (rDelete)
+                    if (canDelete)
                     {
                         Calsarex.Service.ServiceFactory.OperateLogService.Save("删除管理员【"+model.LoginName+"】");
                         rcount = Delete(model);//删除用户
@@ -101,7 +101,7 @@ namespace Calsarex.Security
         /// <param name="loginName"></param>
         /// <param name="password"></param>
         /// <returns></returns>
-        public bool IsUserPwdTure(string loginName,string password)
+        public bool IsUserPwdTrue(string loginName,string password)
         {
             return ExecuteScalar<int>("SELECT COUNT(*)   FROM Calsarex_Sec_Users WHERE LoginName=@0 AND Password=@1 AND State=0", loginName,password) > 0;
         }
@@ -140,8 +140,7 @@ namespace Calsarex.Security
         /// <returns></returns>
         public IList<Users> GetUserByRoleID(int roleid)
         {
-            string sql = "WHERE rolesid=@0 AND isdel=0";
-            return Query(sql, roleid).ToList();
+            return Query("WHERE rolesid=@0 AND isdel=0", roleid).ToList();
         }
         /// <summary>
         /// 根据角色ID获取用户登录名字符串

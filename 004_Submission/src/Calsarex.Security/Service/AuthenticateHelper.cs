@@ -25,7 +25,7 @@ namespace Calsarex.Security.Service
         /// <summary>
         /// 登录用户缓存管理器
         /// </summary>
-        public static CacheManager CacheManager = CacheFactory.GetCacheManager("Calsarex_ezEIP4_LoginUserCacheManager");
+        public static CacheManager CacheManager = CacheFactory.GetCacheManager(CacheManagerLoginUser);
 
         /// <summary>
         /// 保存用户浏览器缓存的key
@@ -57,10 +57,10 @@ namespace Calsarex.Security.Service
                 else
                 {
                     userCookie.HttpOnly = true;//设置Cookie不可被客户端脚本访问，防止XSS攻击
-                    string LoginName = TripleDESUtil.Decrypt(userCookie[UserNameCookieKey]);
-                    string PassWord = TripleDESUtil.Decrypt(userCookie[UserPwdCookieKey]);
-                    bool bol = ServiceFactory.UsersService.IsUserPwdTure(LoginName, PassWord);
-                    if (bol)
+                    string loginName = TripleDESUtil.Decrypt(userCookie[UserNameCookieKey]);
+                    string password = TripleDESUtil.Decrypt(userCookie[UserPwdCookieKey]);
+                    bool isValid = ServiceFactory.UsersService.IsUserPwdTrue(loginName, password);
+                    if (isValid)
                     {
                         SystemConfig sysModel = ConfigHelper.GetSystemConfig();
                         if (sysModel.TimeOut >= 10)
@@ -73,7 +73,7 @@ namespace Calsarex.Security.Service
                         }
                         context.Response.Cookies.Add(userCookie);
                     }
-                    return ServiceFactory.UsersService.IsUserPwdTure(LoginName, PassWord);
+                    return ServiceFactory.UsersService.IsUserPwdTrue(loginName, password);
                 }
                  
             }
