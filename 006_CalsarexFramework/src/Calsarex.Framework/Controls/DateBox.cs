@@ -186,35 +186,35 @@ namespace Calsarex.Framework
             this.Attributes.Add("readonly", "readonly");
             string dataFmt = "yyyy-MM-dd";
 
-	        string maxView = "0";
-			string startView = "4";
-			string minView = "3";
+	        string minView = "0";
+			string maxView = "4";
+			string startView = "3";
             switch (DateFmt)
             {
                 case FormatEnum.yyyy:
 	                dataFmt = "yyyy";
+		            startView = "4";
 		            minView = "4";
-		            maxView = "4";
                     break;
                 case FormatEnum.yyyyMM:
 					dataFmt = "yyyy-mm";
-					minView = "3";
-		            maxView = "3";
+					startView = "3";
+		            minView = "3";
                     break;
                 case FormatEnum.yyyyMMdd:
 					dataFmt = "yyyy-mm-dd";
+					startView = "2";
 					minView = "2";
-					maxView = "2";
                     break;
                 case FormatEnum.yyyyMMddHHmm:
 					dataFmt = "yyyy-mm-dd hh:ii";
-					minView = "2";
-					maxView = "0";
+					startView = "2";
+					minView = "0";
                     break;
                 case FormatEnum.yyyyMMddHHmmss:
 					dataFmt = "yyyy-mm-dd hh:ii:ss";
-					minView = "2";
-					maxView = "0";
+					startView = "2";
+					minView = "0";
                     break;
             }
 
@@ -243,7 +243,7 @@ namespace Calsarex.Framework
             customValidator.ControlToValidate = this.ID;
             customValidator.RenderControl(output);
 
-            RegisterScript(maxView, startView, minView, dataFmt, lang);
+            RegisterScript(minView, maxView, startView, dataFmt, lang);
         }
 
 
