@@ -184,7 +184,7 @@ namespace Calsarex.Framework
             output.Write("<div class=\"input-group date form_datetime col-md-5\" id=\"div" + this.ClientID + "\">");
 
             this.Attributes.Add("readonly", "readonly");
-            string dataFmt = "yyyy-MM-dd";
+            string dateFormat = "yyyy-MM-dd";
 
 	        string minView = "0";
 			string maxView = "4";
@@ -192,27 +192,27 @@ namespace Calsarex.Framework
             switch (DateFmt)
             {
                 case FormatEnum.yyyy:
-	                dataFmt = "yyyy";
+	                dateFormat = "yyyy";
 		            startView = "4";
 		            minView = "4";
                     break;
                 case FormatEnum.yyyyMM:
-					dataFmt = "yyyy-mm";
+					dateFormat = "yyyy-mm";
 					startView = "3";
 		            minView = "3";
                     break;
                 case FormatEnum.yyyyMMdd:
-					dataFmt = "yyyy-mm-dd";
+					dateFormat = "yyyy-mm-dd";
 					startView = "2";
 					minView = "2";
                     break;
                 case FormatEnum.yyyyMMddHHmm:
-					dataFmt = "yyyy-mm-dd hh:ii";
+					dateFormat = "yyyy-mm-dd hh:ii";
 					startView = "2";
 					minView = "0";
                     break;
                 case FormatEnum.yyyyMMddHHmmss:
-					dataFmt = "yyyy-mm-dd hh:ii:ss";
+					dateFormat = "yyyy-mm-dd hh:ii:ss";
 					startView = "2";
 					minView = "0";
                     break;
@@ -243,18 +243,18 @@ namespace Calsarex.Framework
             customValidator.ControlToValidate = this.ID;
             customValidator.RenderControl(output);
 
-            RegisterScript(minView, maxView, startView, dataFmt, lang);
+            RegisterScript(minView, maxView, startView, dateFormat, lang);
         }
 
 
         #region 注册相关JS
-        private void RegisterScript(string minView,string maxView,string startView,string dataFmt,string lang)
+        private void RegisterScript(string minView,string maxView,string startView,string dateFormat,string lang)
         {
             StringBuilder sb = new StringBuilder("\n");
 
             //日期JS
 	        sb.Append("$('#div" + this.ClientID + "').datetimepicker({");
-			sb.Append("format:  '" + dataFmt +"',");
+			sb.Append("format:  '" + dateFormat +"',");
 			sb.Append("todayBtn:  1,");
 	        sb.Append("startView: " + startView + ",");
 			sb.Append("minView: " + minView + ",");
