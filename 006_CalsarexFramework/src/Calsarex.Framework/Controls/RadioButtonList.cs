@@ -145,10 +145,10 @@ namespace Calsarex.Framework
             if (this.Page.Header != null)
             {
                 string url = this.Page.ClientScript.GetWebResourceUrl(this.GetType(), "Calsarex.Framework.Controls.Res.Style.Tip.css");
-                var jsLink = new HtmlLink { Href = url };
-                jsLink.Attributes.Add("rel", "stylesheet");
-                jsLink.Attributes.Add("type", "text/css");
-                this.Page.Header.Controls.Add(jsLink);
+                var link = new HtmlLink { Href = url };
+                link.Attributes.Add("rel", "stylesheet");
+                link.Attributes.Add("type", "text/css");
+                this.Page.Header.Controls.Add(link);
             }
 
             base.OnPreRender(e);
@@ -168,8 +168,8 @@ namespace Calsarex.Framework
 
         void RegisterScript()
         {
-            string cltID = ClientID;
-            string cltCtlID = StrExt.IsEmpty(TipCtl) ? customValidator.ClientID : TipCtl;
+            string controlId = ClientID;
+            string tipCtlId = StrExt.IsEmpty(TipCtl) ? customValidator.ClientID : TipCtl;
 
             var script = new
                 StringBuilder
@@ -177,25 +177,25 @@ namespace Calsarex.Framework
                     "\n"
                     );
             //客户端验证方法,客户端自动验证从这里开始
-            script.AppendFormat("function {0}ClientValidate (source, args) {{ \n", cltID);
+            script.AppendFormat("function {0}ClientValidate (source, args) {{ \n", controlId);
             if (Required)
             {
                 //单选
                 script.AppendFormat("   if ($(\":radio:checked[name='{0}']\").length <= 0) {{ \n", (UniqueID));
                 script.AppendFormat("       $('#{0}').removeClass().addClass('{2}').html('{1}').show(); \n",
-                                    cltCtlID, LanguageHelper.ToLang(RequiredErrorMessage), ErrorCss);
+                                    tipCtlId, LanguageHelper.ToLang(RequiredErrorMessage), ErrorCss);
                 script.AppendFormat("       args.IsValid = false; \n");
                 script.AppendFormat("       return; \n");
                 script.AppendFormat("   }} \n\n");
 
                 if (StrExt.IsEmpty(CorrectCss))
                 {
-                    script.AppendFormat("       $('#{0}').removeClass().hide(); \n", cltCtlID);
+                    script.AppendFormat("       $('#{0}').removeClass().hide(); \n", tipCtlId);
                 }
                 else
                 {
                     script.AppendFormat("       $('#{0}').removeClass().addClass('{2}').html('{1}').show(); \n",
-                                       cltCtlID, LanguageHelper.ToLang(CorrectMessage), CorrectCss);
+                                       tipCtlId, LanguageHelper.ToLang(CorrectMessage), CorrectCss);
                 }
 
             }
@@ -206,13 +206,13 @@ namespace Calsarex.Framework
             if (!StrExt.IsEmpty(TipMessage))
             {
                 script.AppendFormat("   $('#{0}').attr('style','').removeClass().addClass('{2}').html('{1}').show(); \n",
-                                    cltCtlID, LanguageHelper.ToLang(TipMessage), TipCss);
+                                    tipCtlId, LanguageHelper.ToLang(TipMessage), TipCss);
             }
 
             if (Required)
             {
                 script.AppendFormat("   $(\":radio[name='{0}']\").click( function () {{ \n",UniqueID);
-                script.AppendFormat("       {0}ClientValidate('', true) \n", cltID);
+                script.AppendFormat("       {0}ClientValidate('', true) \n", controlId);
                 script.AppendFormat("   }}) \n");
             }
             script.AppendFormat("}}); \n\n");
