@@ -190,43 +190,43 @@ namespace Calsarex.Framework
             string controlId = this.ClientID;
             string tipCtlId = StrExt.IsEmpty(TipCtl) ? customValidator.ClientID : TipCtl;
 
-            StringBuilder sSrc = new StringBuilder("\n");
+            StringBuilder sb = new StringBuilder("\n");
 
             //注册客户端的验证方法
-            sSrc.AppendFormat("function {0}ClientValidate (source, args) {{ \n", controlId);
+            sb.AppendFormat("function {0}ClientValidate (source, args) {{ \n", controlId);
             if (Required)
             {
-                sSrc.AppendFormat("   if (ValidatorTrim(ValidatorGetValue('{0}')) == '{1}') {{ \n", controlId, InitialValue);
-                sSrc.AppendFormat("       $('#{0}').removeClass().addClass('{2}').html('{1}').show(); \n", tipCtlId, RequiredErrorMessage.ToLang(), ErrorCss);
+                sb.AppendFormat("   if (ValidatorTrim(ValidatorGetValue('{0}')) == '{1}') {{ \n", controlId, InitialValue);
+                sb.AppendFormat("       $('#{0}').removeClass().addClass('{2}').html('{1}').show(); \n", tipCtlId, RequiredErrorMessage.ToLang(), ErrorCss);
                 if (!StrExt.IsEmpty(OnErrorCss))
                 {
-                    sSrc.AppendFormat("       $('#{0}').removeClass().addClass('{1}'); \n", controlId, OnErrorCss);
+                    sb.AppendFormat("       $('#{0}').removeClass().addClass('{1}'); \n", controlId, OnErrorCss);
                 }
-                sSrc.AppendFormat("       args.IsValid = false; \n");
-                sSrc.AppendFormat("       return; \n");
-                sSrc.AppendFormat("   }} \n");
+                sb.AppendFormat("       args.IsValid = false; \n");
+                sb.AppendFormat("       return; \n");
+                sb.AppendFormat("   }} \n");
 
                 if (StrExt.IsEmpty(CorrectCss))
                 {
-                    sSrc.AppendFormat("   $('#{0}').removeClass().hide(); \n", tipCtlId);
+                    sb.AppendFormat("   $('#{0}').removeClass().hide(); \n", tipCtlId);
                 }
                 else
                 {
-                    sSrc.AppendFormat("   $('#{0}').removeClass().addClass('{2}').html('{1}').show(); \n", tipCtlId, CorrectMessage.ToLang(), CorrectCss);
+                    sb.AppendFormat("   $('#{0}').removeClass().addClass('{2}').html('{1}').show(); \n", tipCtlId, CorrectMessage.ToLang(), CorrectCss);
                 }
             }
 
-            sSrc.AppendFormat("   args.IsValid = true; \n");
-            sSrc.AppendFormat("}} \n\n");
+            sb.AppendFormat("   args.IsValid = true; \n");
+            sb.AppendFormat("}} \n\n");
 
             if (!StrExt.IsEmpty(TipMessage))
             {
-                sSrc.AppendFormat("$(document).ready(function() {{ \n ");
-                sSrc.AppendFormat("   $('#{0}').attr('style','').removeClass().addClass('{2}').html('{1}').show(); \n", tipCtlId, TipMessage.ToLang(), TipCss);
-                sSrc.AppendFormat("}}); \n\n");
+                sb.AppendFormat("$(document).ready(function() {{ \n ");
+                sb.AppendFormat("   $('#{0}').attr('style','').removeClass().addClass('{2}').html('{1}').show(); \n", tipCtlId, TipMessage.ToLang(), TipCss);
+                sb.AppendFormat("}}); \n\n");
             }
 
-            this.Page.ClientScript.RegisterStartupScript(this.GetType(), customValidator.ClientValidationFunction, sSrc.ToString(), true);
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), customValidator.ClientValidationFunction, sb.ToString(), true);
 
             //ASP.NET 的显示更新只跳过本控件的校验（提示由上面的脚本显示），页面上其他的校验照常显示
             string script = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
