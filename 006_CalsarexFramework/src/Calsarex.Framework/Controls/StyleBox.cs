@@ -457,11 +457,11 @@ namespace Calsarex.Framework
             Page.ClientScript.RegisterClientScriptResource(GetType(), "Calsarex.Framework.Controls.Res.Scripts.jquery-1.4.1.min.js");
             if (this.Page.Header != null)
             {
-                string cssStr = this.Page.ClientScript.GetWebResourceUrl(GetType(), "Calsarex.Framework.Controls.Res.Style.Tip.css");
-                var _Link = new HtmlLink() { Href = cssStr };
-                _Link.Attributes.Add("rel", "stylesheet");
-                _Link.Attributes.Add("type", "text/css");
-                Page.Header.Controls.Add(_Link);
+                string css = this.Page.ClientScript.GetWebResourceUrl(GetType(), "Calsarex.Framework.Controls.Res.Style.Tip.css");
+                var link = new HtmlLink() { Href = css };
+                link.Attributes.Add("rel", "stylesheet");
+                link.Attributes.Add("type", "text/css");
+                Page.Header.Controls.Add(link);
             }
             base.OnPreRender(e);
         }
@@ -476,12 +476,12 @@ namespace Calsarex.Framework
             }
 
 
-            string fun = string.Format("{0}ClientValidate({1}, {{ Value: this.value, IsValid:true }});",
+            string validateStyleBox = string.Format("{0}ClientValidate({1}, {{ Value: this.value, IsValid:true }});",
                 ClientID, customValidator.ClientID);
 
 
             //为了在提交表单时也触发验证
-            Attributes.Add("onblur", fun);
+            Attributes.Add("onblur", validateStyleBox);
 
             if (MaxLength > 0)
             {
@@ -609,12 +609,12 @@ namespace Calsarex.Framework
             #endregion
             if (!CompareTo.IsEmpty())
             {
-                string compagteErrorMessage = ErrorMessage.IsEmpty() ? "输入内容不一致" : ErrorMessage.ToLang();
-                compagteErrorMessage = compagteErrorMessage.Replace("'", "\\'");
+                string compareErrorMessage = ErrorMessage.IsEmpty() ? "输入内容不一致" : ErrorMessage.ToLang();
+                compareErrorMessage = compareErrorMessage.Replace("'", "\\'");
                 script.AppendFormat("   var val = ValidatorTrim(ValidatorGetValue('{0}')); \n", txtId);
                 script.AppendFormat("   var tagVal = ValidatorTrim(ValidatorGetValue('{0}')); \n", CompareTo);
                 script.AppendFormat("   if (tagVal != val) {{ \n");
-                script.AppendFormat("       {0}ShowError('{1}','{2}'); \n", ClientID, compagteErrorMessage.ToLang(), ErrorCss);
+                script.AppendFormat("       {0}ShowError('{1}','{2}'); \n", ClientID, compareErrorMessage.ToLang(), ErrorCss);
                 script.AppendFormat("       args.IsValid = false; \n");
                 script.AppendFormat("       return args.IsValid; \n");
                 script.AppendFormat("   }} \n\n");
@@ -714,8 +714,8 @@ namespace Calsarex.Framework
             Page.ClientScript.RegisterStartupScript(GetType(), customValidator.ClientValidationFunction, script.ToString(),true);
 
             //查看验证结果（公开的函数，开发人员可以根据这一特性写一些比如自动定位第一个出错的表单项目）
-            string script1 = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
-            Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay" + customValidator.ClientID, script1, true);
+            string updateDisplayScript = string.Format("var {0}UpdateDisplay = window.ValidatorUpdateDisplay; ValidatorUpdateDisplay = function (val) {{ if (val.id != '{0}') {0}UpdateDisplay.apply(this, arguments); }}; \n\n", customValidator.ClientID);
+            Page.ClientScript.RegisterStartupScript(typeof(string), "ValidatorUpdateDisplay" + customValidator.ClientID, updateDisplayScript, true);
         }
 
         /// <summary>
