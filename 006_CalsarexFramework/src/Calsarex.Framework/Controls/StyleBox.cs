@@ -783,8 +783,7 @@ namespace Calsarex.Framework
             string controlID = UniqueID;
             var lastIndex = controlID.LastIndexOf("$");
             controlID = controlID.Insert(lastIndex + 1, "hidColorPicker");
-            string value = RequestUtil.Instance.GetFormString(controlID);
-            return value;
+            return RequestUtil.Instance.GetFormString(controlID);
 
         }
 
@@ -797,8 +796,7 @@ namespace Calsarex.Framework
             string controlID = UniqueID;
             var lastIndex = controlID.LastIndexOf("$");
             controlID = controlID.Insert(lastIndex + 1, "hidBolder");
-            string value = RequestUtil.Instance.GetFormString(controlID);
-            return value.ToBoolean();
+            return RequestUtil.Instance.GetFormString(controlID).ToBoolean();
         }
     }
 }
