@@ -28,8 +28,7 @@ namespace Calsarex.Framework
         ///<param name="key"></param>
         public object GetCache(string key)
         {
-            var objCache = HttpContext.Current.Cache[key];
-            return objCache;
+            return HttpContext.Current.Cache[key];
         }
 
         ///<summary>

@@ -501,8 +501,7 @@ namespace Calsarex.Framework
         /// <returns></returns>
         public string HtmlScript(string html)
         {
-            html = Regex.Replace(html, @"<[^>]*>", "");
-            return html;
+            return Regex.Replace(html, @"<[^>]*>", "");
         }
 
         /// <summary>

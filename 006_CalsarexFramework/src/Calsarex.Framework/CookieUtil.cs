@@ -106,8 +106,7 @@ namespace Calsarex.Framework
         /// <param name="cookieName"></param>
         public HttpCookie GetCookie(string cookieName)
         {
-            HttpRequest request = HttpContext.Current.Request;
-            return request.Cookies[cookieName];
+            return HttpContext.Current.Request.Cookies[cookieName];
         }
 
 
@@ -119,8 +118,7 @@ namespace Calsarex.Framework
         /// <param name="key"></param>
         public string GetCookieValue(string cookieName, string key)
         {
-            HttpRequest request = HttpContext.Current.Request;
-            return GetCookieValue(request.Cookies[cookieName], key);
+            return GetCookieValue(HttpContext.Current.Request.Cookies[cookieName], key);
         }
 
         /// <summary>

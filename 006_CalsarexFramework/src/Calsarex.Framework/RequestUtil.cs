@@ -184,8 +184,7 @@ namespace Calsarex.Framework
             {
                 {parmName, parmValue}
             };
-            string url = AddParm(dict, isStatic);
-            return url;
+            return AddParm(dict, isStatic);
         }
 
         /// <summary>
