@@ -32,7 +32,7 @@ namespace Calsarex.Framework
             DataRow dr;
 
             //泛型T的成员属性
-            PropertyInfo[] ProTypes = typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            PropertyInfo[] properties = typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
             foreach (T t in list)
             {
@@ -44,9 +44,9 @@ namespace Calsarex.Framework
 
                 dr = dt.NewRow();
 
-                for (int i = 0, len = ProTypes.Length; i < len; i++)
+                for (int i = 0, len = properties.Length; i < len; i++)
                 {
-                    PropertyInfo pi = ProTypes[i];
+                    PropertyInfo pi = properties[i];
 
                     string name = pi.Name;
 
@@ -90,7 +90,7 @@ namespace Calsarex.Framework
             DataRow dr;
 
             //泛型T的成员属性
-            PropertyInfo[] ProTypes = typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public);
+            PropertyInfo[] properties = typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public);
 
             foreach (T t in list)
             {
@@ -102,9 +102,9 @@ namespace Calsarex.Framework
 
                 dr = dt.NewRow();
 
-                for (int i = 0, len = ProTypes.Length; i < len; i++)
+                for (int i = 0, len = properties.Length; i < len; i++)
                 {
-                    PropertyInfo pi = ProTypes[i];
+                    PropertyInfo pi = properties[i];
 
                     string name = pi.Name;
 
@@ -198,8 +198,8 @@ namespace Calsarex.Framework
                 return null;
             }
             var regex = new Regex("(" + strStart + ").+?(" + strEnd + ")", RegexOptions.IgnoreCase);
-            var match = regex.Matches(pageStr);
-            foreach (var mc in match)
+            var matches = regex.Matches(pageStr);
+            foreach (var mc in matches)
             {
                 if (!tmpArray.Contains(mc.ToStr().ToLower())) tmpArray.Add(mc.ToStr().ToLower());
             }
@@ -231,10 +231,10 @@ namespace Calsarex.Framework
         {
             ArrayList tmpArray = new ArrayList();
             var regex = new Regex("<img.+?[^\\>]>", RegexOptions.IgnoreCase);
-            var match = regex.Matches(pageStr);
+            var matches = regex.Matches(pageStr);
             string tmpStr = string.Empty;
             string thumbPicture = string.Empty;
-            foreach (var mc in match)
+            foreach (var mc in matches)
             {
                 if (tmpStr != string.Empty)
                 {
@@ -247,8 +247,8 @@ namespace Calsarex.Framework
             regex = new Regex("src\\s*=\\s*.+?\\.(gif|jpg|bmp|jpeg|psd|png|svg|dxf|wmf|tiff)", RegexOptions.IgnoreCase);
             for (int i = 0; i < urlArray.Length; i++)
             {
-                match = regex.Matches(urlArray[i]);
-                foreach (var mc in match)
+                matches = regex.Matches(urlArray[i]);
+                foreach (var mc in matches)
                 {
                     if (tmpStr != string.Empty)
                     {
@@ -427,11 +427,11 @@ namespace Calsarex.Framework
         {
             try
             {
-                WebRequest myre = WebRequest.Create(remoteFileUrl);
-                myre.Timeout = 20000;
-                Stream objStream = myre.GetResponse().GetResponseStream();
-                System.Drawing.Image tempimg = System.Drawing.Image.FromStream(objStream);
-                tempimg.Save(fileName);
+                WebRequest request = WebRequest.Create(remoteFileUrl);
+                request.Timeout = 20000;
+                Stream stream = request.GetResponse().GetResponseStream();
+                System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
+                image.Save(fileName);
                 return true;
             }
             catch (Exception)
@@ -524,9 +524,9 @@ namespace Calsarex.Framework
         {
             string regstr = "";
             var reg = new Regex(regex, RegexOptions.IgnoreCase);
-            var match = reg.Matches(html);
+            var matches = reg.Matches(html);
             int i = 0;
-            foreach (Match m in match)
+            foreach (Match m in matches)
             {
                 if (num != -1)
                 {
