@@ -233,7 +233,6 @@ namespace Calsarex.Framework
             var regex = new Regex("<img.+?[^\\>]>", RegexOptions.IgnoreCase);
             var matches = regex.Matches(pageStr);
             string tmpStr = string.Empty;
-            string thumbPicture = string.Empty;
             foreach (var mc in matches)
             {
                 if (tmpStr != string.Empty)
