@@ -240,13 +240,13 @@ namespace Calsarex.Framework
                 foreach (var p in dict)
                 {
                     var reg = new Regex(p.Key + @"_\w[^_|^.]*", RegexOptions.IgnoreCase);
-                    MatchCollection matchs = reg.Matches(rawUrl);
-                    if (matchs.Count > 0)
-                        foreach (Match match in matchs)
+                    MatchCollection matches = reg.Matches(rawUrl);
+                    if (matches.Count > 0)
+                        foreach (Match match in matches)
                         {
                             rawUrl = rawUrl.Replace(match.Value, p.Key + @"_" + p.Value);
                         }
-                    else url += @format.FormatWith(p.Key, p.Value);
+                    else url += format.FormatWith(p.Key, p.Value);
                 }
                 ext = ".html";
                 url = "{0}{1}{2}".FormatWith(rawUrl, url, ext);
@@ -269,7 +269,7 @@ namespace Calsarex.Framework
                 }
                 foreach (var p in dict)
                 {
-                    url += @format.FormatWith(p.Key, p.Value);
+                    url += format.FormatWith(p.Key, p.Value);
                 }
                 url = url.TrimEnd('&');
                 //移除"?"
@@ -300,7 +300,7 @@ namespace Calsarex.Framework
                 url = url.Contains("?") ? url : url + "?";
             foreach (var p in dict)
             {
-                url += @format.FormatWith(p.Key, p.Value);
+                url += format.FormatWith(p.Key, p.Value);
             }
             return ((ext.StartsWith(".html") | isStatic) ? url + ext : url.Replace("?&", "?"));
         }
