@@ -43,15 +43,15 @@ namespace Calsarex.Framework
             string strRegex = AppSettingUtil.AppSettings["StrRegex"].ToStr();
             if (strRegex.IsEmpty())
                 strRegex = StrRegex;
-            var ipt = HttpContext.Current.Server.UrlDecode(HttpContext.Current.Request.Url.ToStr());
+            var url = HttpContext.Current.Server.UrlDecode(HttpContext.Current.Request.Url.ToStr());
             var regex = new Regex(strRegex, RegexOptions.IgnoreCase | RegexOptions.Compiled);
-            if (!regex.IsMatch(ipt))
-                return ipt;
+            if (!regex.IsMatch(url))
+                return url;
             /*安全URL*/
-            var matche = regex.Matches(ipt);
+            var matches = regex.Matches(url);
             /*找出匹配*/
             return
-                matche.Cast<Match>().Aggregate(ipt, (current, m) => current.Replace(m.Value, ""));
+                matches.Cast<Match>().Aggregate(url, (current, m) => current.Replace(m.Value, ""));
         }
 
         /// <summary>
