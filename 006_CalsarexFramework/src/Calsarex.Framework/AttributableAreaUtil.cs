@@ -40,9 +40,9 @@ namespace Calsarex.Framework
             string url = @"http://ip.taobao.com/service/getIpInfo.php?ip={0}";
             url = url.FormatWith(IP);
 
-            System.Net.WebClient WC = new System.Net.WebClient();
-            WC.Encoding = System.Text.Encoding.UTF8;
-            string jsonStr = WC.DownloadString(url);
+            System.Net.WebClient webClient = new System.Net.WebClient();
+            webClient.Encoding = System.Text.Encoding.UTF8;
+            string jsonStr = webClient.DownloadString(url);
             string strResult = "";
 
             if (!jsonStr.IsEmpty())

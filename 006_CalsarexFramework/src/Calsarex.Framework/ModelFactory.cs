@@ -14,11 +14,11 @@ namespace Calsarex.Framework
         public static T Insten()
         {
             T t = new T();
-            var b = t as DomainBase;
-            if (b != null)
+            var domainBase = t as DomainBase;
+            if (domainBase != null)
             {
-                b.CreateDate = DateTime.Now;
-                b.UpdateDate = DateTime.Now;
+                domainBase.CreateDate = DateTime.Now;
+                domainBase.UpdateDate = DateTime.Now;
             }
             return t;
         }
