@@ -215,7 +215,7 @@ namespace Calsarex.Label
         /// <summary>
         /// 匹配自定义() 
         /// </summary>
-        public static string[] GetMatchFormatInnerForGlobalLable(string match)
+        public static string[] GetMatchFormatInnerForGlobalLabel(string match)
         {
             match = match.Replace(" ", "");
             if (match.StartsWith("{$"))
@@ -364,10 +364,10 @@ namespace Calsarex.Label
         /// <summary>
         /// 获取标签属性值
         /// </summary>
-        public string GetLabelAttributeValue(string attributeName, string lableStr)
+        public string GetLabelAttributeValue(string attributeName, string labelStr)
         {
             string s = "";
-            string[] attributeEntityList = GetLabelAttribute(lableStr);
+            string[] attributeEntityList = GetLabelAttribute(labelStr);
             foreach (string attributeEntity in attributeEntityList)
             {
                 int index = attributeEntity.IndexOf("=");

@@ -52,7 +52,7 @@ namespace Calsarex.Label.Dynamic
             string templateUrl;
             string outputUrl;
             string showUrl;
-            string buiderMsg;
+            string builderMsg;
             #region 首页
 
             if (isDefault && !column.DefaultTemp.IsEmpty())
@@ -84,9 +84,9 @@ namespace Calsarex.Label.Dynamic
                     outputUrl += "index_{0}.aspx".FormatWith(column.ColumnId);
                     outputUrl = HttpContext.Current.Server.MapPath(outputUrl);
                     Build(templateUrl, outputUrl, siteInfo, column);
-                    buiderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
+                    builderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
                                                            Language.LanguageHelper.ToLang("首页, 发布, 完成"));
-                    WritePublishStatus(count, index, buiderMsg, showUrl);
+                    WritePublishStatus(count, index, builderMsg, showUrl);
                 }
                 else
                 {
@@ -138,9 +138,9 @@ namespace Calsarex.Label.Dynamic
 
                     outputUrl = HttpContext.Current.Server.MapPath(outputUrl);
                     Build(templateUrl, outputUrl, siteInfo, column);
-                    buiderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
+                    builderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
                                                            Language.LanguageHelper.ToLang("列表页, 发布, 完成"));
-                    WritePublishStatus(count, index, buiderMsg, showUrl);
+                    WritePublishStatus(count, index, builderMsg, showUrl);
                 }
                 else
                 {
@@ -190,9 +190,9 @@ namespace Calsarex.Label.Dynamic
                     outputUrl += "info_{0}.aspx".FormatWith(column.ColumnId);
                     outputUrl = HttpContext.Current.Server.MapPath(outputUrl);
                     Build(templateUrl, outputUrl, siteInfo, column);
-                    buiderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
+                    builderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
                                                            Language.LanguageHelper.ToLang("内容页, 发布, 完成"));
-                    WritePublishStatus(count, index, buiderMsg, showUrl);
+                    WritePublishStatus(count, index, builderMsg, showUrl);
                 }
                 else
                 {
@@ -244,7 +244,7 @@ namespace Calsarex.Label.Dynamic
             string inputUrl = AppName;
             string outputUrl = AppName;
             string showUrl = AppName;
-            string buiderMsg;
+            string builderMsg;
             inputUrl += siteInfo.Path + "/template/" + siteInfo.DefaultTemp;
             inputUrl = HttpContext.Current.Server.MapPath(inputUrl);
             if (!FileSystemHelper.IsFieldExist(inputUrl))
@@ -275,9 +275,9 @@ namespace Calsarex.Label.Dynamic
 
                 outputUrl = HttpContext.Current.Server.MapPath(outputUrl);
                 Build(inputUrl, outputUrl, siteInfo);
-                buiderMsg = "{0}[{1}] -{2}".FormatWith(siteInfo.SiteName, siteInfo.SiteId,
+                builderMsg = "{0}[{1}] -{2}".FormatWith(siteInfo.SiteName, siteInfo.SiteId,
                                                        Language.LanguageHelper.ToLang("站点首页, 发布, 完成"));
-                WritePublishStatus(count, index, buiderMsg, showUrl);
+                WritePublishStatus(count, index, builderMsg, showUrl);
             }
         }
 
@@ -322,9 +322,9 @@ namespace Calsarex.Label.Dynamic
                     string linkUrl = outputUrl;
                     outputUrl = HttpContext.Current.Server.MapPath(outputUrl);
                     Build(templateUrl, outputUrl, siteInfo, column);
-                    string buiderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
+                    string builderMsg = "{0}[{1}] -{2}".FormatWith(column.ColumnName, column.ColumnId,
                                                                   Language.LanguageHelper.ToLang("预览页, 发布, 完成"));
-                    WritePublishStatus(1, 0, buiderMsg, showUrl);
+                    WritePublishStatus(1, 0, builderMsg, showUrl);
                     return linkUrl;
                 }
                 WritePublishStatus(1, 0, "{0}[{1}] -{2}{3}".FormatWith(column.ColumnName, column.ColumnId,
@@ -366,11 +366,11 @@ namespace Calsarex.Label.Dynamic
 
                 outputUrl = HttpContext.Current.Server.MapPath(outputUrl);
                 Build(templateUrl, outputUrl, siteInfo, null, attached);
-                string buiderMsg = "{0}[{1} -{2}] -{3}".FormatWith(attached.Names,
+                string builderMsg = "{0}[{1} -{2}] -{3}".FormatWith(attached.Names,
                                                                    Language.LanguageHelper.ToLang("附带发布"),
                                                                    attached.AttachedId,
                                                                    Language.LanguageHelper.ToLang("附带发布, 完成"));
-                WritePublishStatus(count, index, buiderMsg, showUrl);
+                WritePublishStatus(count, index, builderMsg, showUrl);
             }
             else
             {
@@ -465,16 +465,16 @@ namespace Calsarex.Label.Dynamic
 
             #region 将wrl解析成html
 
-            Dictionary<string, string> newLableDict = new Dictionary<string, string>();
-            foreach (Match lableItem in Regex.Matches(template))
+            Dictionary<string, string> newLabelDict = new Dictionary<string, string>();
+            foreach (Match labelItem in Regex.Matches(template))
             {
-                string temp = Parse(lableItem.Value);
-                if (!newLableDict.Keys.Contains(lableItem.Value))
+                string temp = Parse(labelItem.Value);
+                if (!newLabelDict.Keys.Contains(labelItem.Value))
                 {
-                    newLableDict.Add(lableItem.Value, "<%# " + temp + "%>");
+                    newLabelDict.Add(labelItem.Value, "<%# " + temp + "%>");
                 }
             }
-            foreach (var dictItem in newLableDict)
+            foreach (var dictItem in newLabelDict)
             {
                 template = template.Replace(dictItem.Key, dictItem.Value);
             }
@@ -588,10 +588,10 @@ namespace Calsarex.Label.Dynamic
                     stringBuild = stringBuild.Replace("{$copyright}", description);
                     if (fileTable.Rows[i]["name"].ToStr()=="bottom.html")
                     {
-                        List<string> lable=GetAllLable(stringBuild.ToStr()).ToList();
-                        if(!lable.Contains("wtl:service"))
+                        List<string> labels=GetAllLabel(stringBuild.ToStr()).ToList();
+                        if(!labels.Contains("wtl:service"))
                         stringBuild.Append("<wtl:Service></wtl:Service>");
-                        if (!lable.Contains("wtl:statis"))
+                        if (!labels.Contains("wtl:statis"))
                             stringBuild.Append("<wtl:Statis></wtl:Statis>");
                     }
                     string code = GetWtlLabel(stringBuild.ToStr());
@@ -599,9 +599,9 @@ namespace Calsarex.Label.Dynamic
                     code = code.Replace("{$PageColumn}", sor);
                     FileSystemHelper.WriteFile(outputPath + fileTable.Rows[i]["name"].ToStr().Replace(".html", ".ascx"),code);
                 }
-                string buiderMsg = "{0} -{1}".FormatWith(LanguageHelper.ToLang("公共文件"),
+                string builderMsg = "{0} -{1}".FormatWith(LanguageHelper.ToLang("公共文件"),
                                                          LanguageHelper.ToLang("发布, 完成"));
-                WritePublishStatus(count, index, buiderMsg);
+                WritePublishStatus(count, index, builderMsg);
             }
         }
 
@@ -629,20 +629,20 @@ namespace Calsarex.Label.Dynamic
         public string GetWtlAllLabel(string templateText)
         {
             //替换全局不带的<Wtl:Member MemberId    ></Wtl:Member>之类的全局变量
-            templateText = GetGlobalLable(templateText);
+            templateText = GetGlobalLabel(templateText);
 
             //转换sql与and
             templateText = ChangeSqlAndWhere(templateText);
-            int lableIndex = 0;
+            int labelIndex = 0;
             //获取所有的标签名
-            List<string> labelNames = GetAllLable(templateText).ToList();
-            foreach (string lable in labelNames)
+            List<string> labelNames = GetAllLabel(templateText).ToList();
+            foreach (string labelName in labelNames)
             {
-                var labelRegex = new Regex(string.Format(pattern, Regex.Escape(lable)), RegexOptions.IgnoreCase);
+                var labelRegex = new Regex(string.Format(pattern, Regex.Escape(labelName)), RegexOptions.IgnoreCase);
                 MatchCollection matchs = labelRegex.Matches(templateText);
                 if (matchs.Count > 0)
                 {
-                    templateText = InsertPro(templateText, ref lableIndex, matchs);
+                    templateText = InsertPro(templateText, ref labelIndex, matchs);
                 }
             }
             //转换回sql与and
@@ -650,16 +650,16 @@ namespace Calsarex.Label.Dynamic
             return templateText;
         }
 
-        private string InsertPro(string templateText, ref int lableIndex, MatchCollection matchs)
+        private string InsertPro(string templateText, ref int labelIndex, MatchCollection matchs)
         {
             foreach (Match match in matchs)
             {
                 int valueStartLocation = match.Value.IndexOf(":", StringComparison.Ordinal) + 1;
                 int valueNameLength = match.Value.IndexOf(" ", StringComparison.Ordinal) - 5;
-                string lableName = match.Value.ToLower().Substring(valueStartLocation, valueNameLength);
+                string labelName = match.Value.ToLower().Substring(valueStartLocation, valueNameLength);
                 string convertValue = "";
                 string evalStr = @"Container.DataRow[""{0}""]";
-                switch (lableName)
+                switch (labelName)
                 {
                     //List标签
                     case "many":
@@ -671,22 +671,22 @@ namespace Calsarex.Label.Dynamic
                     case "fileinfor":
                     case "iflabel":
                         convertValue = GetTemplateLabel(evalStr, match.Value,
-                                                        "calsarex_" + lableIndex);
+                                                        "calsarex_" + labelIndex);
                         templateText = templateText.Replace(match.Value, convertValue);
                         break;
                     case "pagerepeater":
                         evalStr = "Eval(\"{0}\")";
                         convertValue = GetTemplateLabel(evalStr, match.Value,
-                                                        "calsarex_" + lableIndex);
+                                                        "calsarex_" + labelIndex);
                         templateText = templateText.Replace(match.Value, convertValue);
                         break;
                     default:
                         convertValue = GetNormalLabel(match.Value,
-                                                      "calsarex_" + lableIndex);
+                                                      "calsarex_" + labelIndex);
                         templateText = templateText.Replace(match.Value, convertValue);
                         break;
                 }
-                lableIndex += 1;
+                labelIndex += 1;
             }
             return templateText;
         }
@@ -892,7 +892,7 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         /// <param name="templateLabelText"> 模板内容 </param>
         /// <returns> 标签名数组 </returns>
-        public string[] GetAllLable(string templateLabelText)
+        public string[] GetAllLabel(string templateLabelText)
         {
             Dictionary<int, string> labels = new Dictionary<int, string>();
             MatchCollection matches = RegWtlStart.Matches(templateLabelText);
@@ -1044,12 +1044,12 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         /// <param name="temp"> 模板标签文本 </param>
         /// <returns> 转换后的文本 </returns>
-        private string GetGlobalLable(string temp)
+        private string GetGlobalLabel(string temp)
         {
             string[] match = GetMatchTag(temp);
             foreach (string s in match)
             {
-                string[] back = GetMatchFormatInnerForGlobalLable(s);
+                string[] back = GetMatchFormatInnerForGlobalLabel(s);
                 if (back.Length <= 0) continue;
                 switch (back[0].ToLower())
                 {
@@ -1331,7 +1331,7 @@ namespace Calsarex.Label.Dynamic
                 }
             }
             //更改url格式处理
-            temp = GetUrlGlobalLable(temp);
+            temp = GetUrlGlobalLabel(temp);
             return temp;
         }
 
@@ -1340,7 +1340,7 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         /// <param name="temp">模板内容</param>
         /// <returns>返回一个更改格式后的文本</returns>
-        private string GetUrlGlobalLable(string temp)
+        private string GetUrlGlobalLabel(string temp)
         {
             Dictionary<string, string> newDictionary = new Dictionary<string, string>();
             string[] matchs = GetMatchUrlTag(temp);

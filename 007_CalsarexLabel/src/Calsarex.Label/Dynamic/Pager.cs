@@ -297,8 +297,8 @@ namespace Calsarex.Label.Dynamic {
                         }
                         string temp = originTemplate;
                         foreach(string r in matchResult) {
-                            string sLableValue = r.Substring(2, r.Length - 3).Trim();
-                            string[] sParams = sLableValue.Split(',');
+                            string sLabelValue = r.Substring(2, r.Length - 3).Trim();
+                            string[] sParams = sLabelValue.Split(',');
                             switch(sParams[0].ToLower()) {
                                 case "pageurl":
                                     temp = temp.Replace(r, HttpUtility.HtmlEncode(string.Format(sLinkUrl, i)));
