@@ -466,7 +466,7 @@ namespace Calsarex.Label.Dynamic
             #region 将wrl解析成html
 
             Dictionary<string, string> newLabelDict = new Dictionary<string, string>();
-            foreach (Match labelItem in Regex.Matches(template))
+            foreach (Match labelItem in RegCalsarexFunction.Matches(template))
             {
                 string temp = Parse(labelItem.Value);
                 if (!newLabelDict.Keys.Contains(labelItem.Value))
@@ -507,12 +507,12 @@ namespace Calsarex.Label.Dynamic
 
 
             input = regex.Replace(input, "$1");
-            MatchCollection matchCollection = Regex.Matches(input);
+            MatchCollection matchCollection = RegCalsarexFunction.Matches(input);
             foreach (Match item in matchCollection)
             {
                 string functionName = item.Groups["functionName"].Value;
-                input = input.Replace(functionName, System.Text.RegularExpressions.Regex.Replace(functionName, @"^\$\s*calsarex\s*\.\s*", "", RegexOptions.IgnoreCase));
-                if (Regex.IsMatch(input))
+                input = input.Replace(functionName, Regex.Replace(functionName, @"^\$\s*calsarex\s*\.\s*", "", RegexOptions.IgnoreCase));
+                if (RegCalsarexFunction.IsMatch(input))
                 {
                     input = Parse(input);
                 }
@@ -930,7 +930,7 @@ namespace Calsarex.Label.Dynamic
                 else
                 {
                     int usedIndex = -1;
-                    if (System.Text.RegularExpressions.Regex.IsMatch(parts[1], "^\\-?\\d+$"))
+                    if (Regex.IsMatch(parts[1], "^\\-?\\d+$"))
                     {
                         int length = parts[1].ToInt();
                         if (length > 0)
@@ -1408,6 +1408,6 @@ namespace Calsarex.Label.Dynamic
             return temp;
         }
 
-        public Regex Regex = new Regex(@"(?i)(?<functionName>\$\s*calsarex\s*\.\s*([\w]*?))\s*\(((?<Open>\()|(?<-Open>\))|[^()])*(?(Open)(?!))\)");
+        public Regex RegCalsarexFunction = new Regex(@"(?i)(?<functionName>\$\s*calsarex\s*\.\s*([\w]*?))\s*\(((?<Open>\()|(?<-Open>\))|[^()])*(?(Open)(?!))\)");
     }
 }
