@@ -468,10 +468,10 @@ namespace Calsarex.Label.Dynamic
             Dictionary<string, string> newLabelDict = new Dictionary<string, string>();
             foreach (Match labelItem in RegCalsarexFunction.Matches(template))
             {
-                string temp = Parse(labelItem.Value);
+                string parsedLabel = Parse(labelItem.Value);
                 if (!newLabelDict.Keys.Contains(labelItem.Value))
                 {
-                    newLabelDict.Add(labelItem.Value, "<%# " + temp + "%>");
+                    newLabelDict.Add(labelItem.Value, "<%# " + parsedLabel + "%>");
                 }
             }
             foreach (var dictItem in newLabelDict)
@@ -488,14 +488,14 @@ namespace Calsarex.Label.Dynamic
                 string extensionPath = attached.CreateFileUrl.Substring(attached.CreateFileUrl.LastIndexOf('.'));
                 if (extensionPath.ToLower() != ".aspx")
                 {
-                    string temppath = WebUtil.Instance.AppPath();
-                    string sourcespath = outputPath.Replace(HttpContext.Current.Server.MapPath(temppath), "").Replace("\\", "/");
-                    string output = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"] + temppath + sourcespath;
+                    string appPath = WebUtil.Instance.AppPath();
+                    string relativePath = outputPath.Replace(HttpContext.Current.Server.MapPath(appPath), "").Replace("\\", "/");
+                    string output = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"] + appPath + relativePath;
                     string regkey = AppSettingUtil.GetString("RegKey").ToStr() == "" ? "ezeip" : AppSettingUtil.GetString("RegKey").ToStr();
                     output = output + "?ezeip=" + regkey;
                     //下面是获取的内容
-                    string execabc = new CollectionUtils().GetHttpPageCode(output, Encoding.UTF8);
-                    FileSystemHelper.WriteFile(outputPath.Substring(0,outputPath.LastIndexOf("."))+ extensionPath, execabc);
+                    string pageCode = new CollectionUtils().GetHttpPageCode(output, Encoding.UTF8);
+                    FileSystemHelper.WriteFile(outputPath.Substring(0,outputPath.LastIndexOf("."))+ extensionPath, pageCode);
                 }
             }
         }
@@ -553,30 +553,30 @@ namespace Calsarex.Label.Dynamic
                     //没有设置模板本地值
                     stringBuild.Append(labelFunction);
                     stringBuild.Append(FileSystemHelper.ReadFile(inFile, Encoding.UTF8));
-                    List<string> variableName = new List<string>();
-                    string[] patternMatc = GetIncludeParm(stringBuild.ToStr());
-                    foreach (string match in patternMatc)
+                    List<string> variableNames = new List<string>();
+                    string[] parameterMatches = GetIncludeParm(stringBuild.ToStr());
+                    foreach (string match in parameterMatches)
                     {
-                        string ccode = match.Trim().TrimStart('{').TrimEnd('}').Trim().ToLower();
-                        if (!variableName.Contains(ccode))
+                        string variable = match.Trim().TrimStart('{').TrimEnd('}').Trim().ToLower();
+                        if (!variableNames.Contains(variable))
                         {
 
-                            variableName.Add(ccode);
+                            variableNames.Add(variable);
 
-                            if (ccode != "|" && ccode.ToInt(-1) == -1 && ccode != "0")
+                            if (variable != "|" && variable.ToInt(-1) == -1 && variable != "0")
                             {
-                                stringBuild = stringBuild.Replace(match, "<%#{0}%>".FormatWith(ccode));
+                                stringBuild = stringBuild.Replace(match, "<%#{0}%>".FormatWith(variable));
                             }
                         }
                     }
-                    if (variableName.Count > 0)
+                    if (variableNames.Count > 0)
                     {
-                        string modelStr = " ";
-                        foreach (var i1 in variableName)
+                        string properties = " ";
+                        foreach (var name in variableNames)
                         {
-                            modelStr += " public string " + i1 + "{get;set;} \r\n";
+                            properties += " public string " + name + "{get;set;} \r\n";
                         }
-                        stringBuild = stringBuild.Replace("{$variable}", modelStr);
+                        stringBuild = stringBuild.Replace("{$variable}", properties);
                     }
                     else
                     {
@@ -595,8 +595,8 @@ namespace Calsarex.Label.Dynamic
                             stringBuild.Append("<wtl:Statis></wtl:Statis>");
                     }
                     string code = GetWtlLabel(stringBuild.ToStr());
-                    string sor = "Calsarex.Label.LabelHelper.Instance.SerColumnAndSiteInfoToChildControl(this, PageSiteInfo, PageColumn); \n\n";
-                    code = code.Replace("{$PageColumn}", sor);
+                    string setChildControlsCall = "Calsarex.Label.LabelHelper.Instance.SerColumnAndSiteInfoToChildControl(this, PageSiteInfo, PageColumn); \n\n";
+                    code = code.Replace("{$PageColumn}", setChildControlsCall);
                     FileSystemHelper.WriteFile(outputPath + fileTable.Rows[i]["name"].ToStr().Replace(".html", ".ascx"),code);
                 }
                 string builderMsg = "{0} -{1}".FormatWith(LanguageHelper.ToLang("公共文件"),
@@ -642,7 +642,7 @@ namespace Calsarex.Label.Dynamic
                 MatchCollection matchs = labelRegex.Matches(templateText);
                 if (matchs.Count > 0)
                 {
-                    templateText = InsertPro(templateText, ref labelIndex, matchs);
+                    templateText = ConvertLabels(templateText, ref labelIndex, matchs);
                 }
             }
             //转换回sql与and
@@ -650,7 +650,7 @@ namespace Calsarex.Label.Dynamic
             return templateText;
         }
 
-        private string InsertPro(string templateText, ref int labelIndex, MatchCollection matchs)
+        private string ConvertLabels(string templateText, ref int labelIndex, MatchCollection matchs)
         {
             foreach (Match match in matchs)
             {
@@ -658,7 +658,7 @@ namespace Calsarex.Label.Dynamic
                 int valueNameLength = match.Value.IndexOf(" ", StringComparison.Ordinal) - 5;
                 string labelName = match.Value.ToLower().Substring(valueStartLocation, valueNameLength);
                 string convertValue = "";
-                string evalStr = @"Container.DataRow[""{0}""]";
+                string binder = @"Container.DataRow[""{0}""]";
                 switch (labelName)
                 {
                     //List标签
@@ -670,13 +670,13 @@ namespace Calsarex.Label.Dynamic
                     case "relation":
                     case "fileinfor":
                     case "iflabel":
-                        convertValue = GetTemplateLabel(evalStr, match.Value,
+                        convertValue = GetTemplateLabel(binder, match.Value,
                                                         "calsarex_" + labelIndex);
                         templateText = templateText.Replace(match.Value, convertValue);
                         break;
                     case "pagerepeater":
-                        evalStr = "Eval(\"{0}\")";
-                        convertValue = GetTemplateLabel(evalStr, match.Value,
+                        binder = "Eval(\"{0}\")";
+                        convertValue = GetTemplateLabel(binder, match.Value,
                                                         "calsarex_" + labelIndex);
                         templateText = templateText.Replace(match.Value, convertValue);
                         break;
@@ -698,12 +698,12 @@ namespace Calsarex.Label.Dynamic
         /// <returns> 格式化后的标签 </returns>
         public string FormatQuote(string templateLabelText)
         {
-            string[] si = GetMatchProperty(templateLabelText);
-            foreach (string siValue in si)
+            string[] propertyValues = GetMatchProperty(templateLabelText);
+            foreach (string propertyValue in propertyValues)
             {
-                string siNewValue = siValue.TrimStart('=').Trim(' ').Trim('"');
-                siNewValue = "='" + siNewValue + "'";
-                templateLabelText = templateLabelText.Replace(siValue, siNewValue);
+                string quotedValue = propertyValue.TrimStart('=').Trim(' ').Trim('"');
+                quotedValue = "='" + quotedValue + "'";
+                templateLabelText = templateLabelText.Replace(propertyValue, quotedValue);
             }
             return templateLabelText;
         }
@@ -1042,106 +1042,106 @@ namespace Calsarex.Label.Dynamic
         ///     [全局变量生成
         ///     <Wtl:Member MemberId    ></Wtl:Member>]
         /// </summary>
-        /// <param name="temp"> 模板标签文本 </param>
+        /// <param name="templateText"> 模板标签文本 </param>
         /// <returns> 转换后的文本 </returns>
-        private string GetGlobalLabel(string temp)
+        private string GetGlobalLabel(string templateText)
         {
-            string[] match = GetMatchTag(temp);
-            foreach (string s in match)
+            string[] tags = GetMatchTag(templateText);
+            foreach (string tag in tags)
             {
-                string[] back = GetMatchFormatInnerForGlobalLabel(s);
-                if (back.Length <= 0) continue;
-                switch (back[0].ToLower())
+                string[] parts = GetMatchFormatInnerForGlobalLabel(tag);
+                if (parts.Length <= 0) continue;
+                switch (parts[0].ToLower())
                 {
                     case "syspath":
-                        temp = temp.Replace(s, "<%=Calsarex.ezEIP.Web.SysManagePageBase.Insten.AppName %>");
+                        templateText = templateText.Replace(tag, "<%=Calsarex.ezEIP.Web.SysManagePageBase.Insten.AppName %>");
                         break;
                     case "sitepath":
-                        temp = temp.Replace(s, "<%=Calsarex.Service.ServiceFactory.SiteInfoService.GetSitePath(PageSiteInfo)%>");
+                        templateText = templateText.Replace(tag, "<%=Calsarex.Service.ServiceFactory.SiteInfoService.GetSitePath(PageSiteInfo)%>");
                         break;
                     case "uploadpath":
-                        temp = temp.Replace(s, "<%=Calsarex.ezEIP.Web.SysManagePageBase.Insten.UploadFilePath %>");
+                        templateText = templateText.Replace(tag, "<%=Calsarex.ezEIP.Web.SysManagePageBase.Insten.UploadFilePath %>");
                         break;
                     case "url":
                         string replaceurl = "<%=Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink({0},\"{1}\",{2})%>";
-                        string parm1 = "";
-                        string parm2 = "0";
-                        if (back.Length > 1)
+                        string columnIdParm = "";
+                        string urlTypeParm = "0";
+                        if (parts.Length > 1)
                         {
-                            switch (back.Length)
+                            switch (parts.Length)
                             {
                                 case 2:
-                                    if (new Regex(@"^\d+$").IsMatch(back[1]))
+                                    if (new Regex(@"^\d+$").IsMatch(parts[1]))
                                     {
-                                        parm1 = back[1];
-                                        replaceurl = "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink({0},true,{1})%>".FormatWith(parm1, parm2);
+                                        columnIdParm = parts[1];
+                                        replaceurl = "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink({0},true,{1})%>".FormatWith(columnIdParm, urlTypeParm);
                                     }
-                                    else if (back[1].StartsWith("{$"))
+                                    else if (parts[1].StartsWith("{$"))
                                     {
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{$"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{$"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
 
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(Container.DataRow[\"{0}\"].ToInt(),true,{1})%>"
                                             .FormatWith(
-                                                parm1, parm2);
+                                                columnIdParm, urlTypeParm);
                                     }
                                         /*当前页取接值*/
-                                    else if (back[1].StartsWith("{@"))
+                                    else if (parts[1].StartsWith("{@"))
                                     {
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{@"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{@"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
-                                        if (string.Equals(parm1, "ColumnId", StringComparison.OrdinalIgnoreCase))
+                                        if (string.Equals(columnIdParm, "ColumnId", StringComparison.OrdinalIgnoreCase))
                                         {
                                             replaceurl = "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(PageColumn.ColumnId.ToInt(),true,{0})%>"
                                                     .FormatWith(
-                                                        parm2);
+                                                        urlTypeParm);
                                         }
                                         else
                                         {
                                             replaceurl =
                                                "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(RequestUtil.Instance.GetQueryString(\"{0}\").ToInt(),true,{1})%>"
                                                    .FormatWith(
-                                                       parm1, parm2);
+                                                       columnIdParm, urlTypeParm);
                                         }
                                     }
                                     break;
                                 case 3:
-                                    parm2 = back[2];
-                                    if ((back[1].StartsWith("{$")) && new Regex(@"^\d+$").IsMatch(back[2]))
+                                    urlTypeParm = parts[2];
+                                    if ((parts[1].StartsWith("{$")) && new Regex(@"^\d+$").IsMatch(parts[2]))
                                     {
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{$"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{$"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(Container.DataRow[\"{0}\"].ToInt(),true,{1})%>"
                                             .FormatWith(
-                                                parm1, parm2);
+                                                columnIdParm, urlTypeParm);
                                     }
-                                    else if ((back[1].StartsWith("{$")) && (back[2].IndexOf("=") > 0))
+                                    else if ((parts[1].StartsWith("{$")) && (parts[2].IndexOf("=") > 0))
                                     {
-                                        parm2 = "1";
-                                        string moreParm = back[2];
+                                        urlTypeParm = "1";
+                                        string moreParm = parts[2];
                                         if (!moreParm.IsEmpty())
                                         {
                                             moreParm = "?" + moreParm;
@@ -1149,47 +1149,47 @@ namespace Calsarex.Label.Dynamic
                                                                   RegexOptions.Compiled | RegexOptions.CultureInvariant);
                                             if (reg.IsMatch(moreParm))
                                             {
-                                                string str1 = reg.Match(moreParm).Groups["name"].Value;
+                                                string fieldName = reg.Match(moreParm).Groups["name"].Value;
                                                 moreParm = reg.Replace(moreParm,
                                                                        "Container.DataRow[\"{0}\"]".FormatWith(
-                                                                           str1.Replace("\"", "")));
+                                                                           fieldName.Replace("\"", "")));
                                             }
                                         }
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{$"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{$"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
                                         replaceurl =
                                                 "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(Container.DataRow[\"{0}\"].ToInt(),true,{1})%>"
                                                     .FormatWith(
-                                                        parm1, parm2) + moreParm;
+                                                        columnIdParm, urlTypeParm) + moreParm;
                                     }
                                         /*当前页取接值*/
-                                    else if ((back[1].StartsWith("{@")) && new Regex(@"^\d+$").IsMatch(back[2]))
+                                    else if ((parts[1].StartsWith("{@")) && new Regex(@"^\d+$").IsMatch(parts[2]))
                                     {
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{@"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{@"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(RequestUtil.Instance.GetQueryString(\"{0}\").ToInt(),true,{1})%>"
                                             .FormatWith(
-                                                parm1, parm2);
+                                                columnIdParm, urlTypeParm);
                                     }
-                                    else if ((back[1].StartsWith("{@")) && (back[2].IndexOf("=") > 0))
+                                    else if ((parts[1].StartsWith("{@")) && (parts[2].IndexOf("=") > 0))
                                     {
-                                        parm2 = "1";
-                                        string moreParm = back[2];
+                                        urlTypeParm = "1";
+                                        string moreParm = parts[2];
                                         if (!moreParm.IsEmpty())
                                         {
                                             moreParm = "?" + moreParm;
@@ -1197,42 +1197,42 @@ namespace Calsarex.Label.Dynamic
                                                                   RegexOptions.Compiled | RegexOptions.CultureInvariant);
                                             if (reg.IsMatch(moreParm))
                                             {
-                                                string str1 = reg.Match(moreParm).Groups["name"].Value;
+                                                string fieldName = reg.Match(moreParm).Groups["name"].Value;
                                                 moreParm = reg.Replace(moreParm,
                                                                        "Container.DataRow[\"{0}\"]".FormatWith(
-                                                                           str1.Replace("\"", "")));
+                                                                           fieldName.Replace("\"", "")));
                                             }
                                         }
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{@"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{@"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(RequestUtil.Instance.GetQueryString(\"{0}\").ToInt(),true,{1})%>"
                                             .FormatWith(
-                                                parm1, parm2) + moreParm;
+                                                columnIdParm, urlTypeParm) + moreParm;
                                     }
-                                    else if (new Regex(@"^\d+$").IsMatch(back[1]) && new Regex(@"^\d+$").IsMatch(back[2]))
+                                    else if (new Regex(@"^\d+$").IsMatch(parts[1]) && new Regex(@"^\d+$").IsMatch(parts[2]))
                                     {
-                                        parm1 = back[1];
-                                        parm2 = back[2];
+                                        columnIdParm = parts[1];
+                                        urlTypeParm = parts[2];
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink({0},true,{1})%>"
                                             .FormatWith(
-                                                parm1, parm2);
+                                                columnIdParm, urlTypeParm);
                                     }
-                                    else if (new Regex(@"^\d+$").IsMatch(back[1]) && (back[2].IndexOf("=") > 0))
+                                    else if (new Regex(@"^\d+$").IsMatch(parts[1]) && (parts[2].IndexOf("=") > 0))
                                     {
-                                        parm2 = "1";
+                                        urlTypeParm = "1";
                                         replaceurl =
                                            "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink({0},true,{1})%>"
                                                .FormatWith(
-                                                   back[1], parm2) + "?" + back[2];
+                                                   parts[1], urlTypeParm) + "?" + parts[2];
                                     }
                                     else
                                     {
@@ -1240,7 +1240,7 @@ namespace Calsarex.Label.Dynamic
                                     }
                                     break;
                                 case 4:
-                                    string moreParm1 = back[2];
+                                    string moreParm1 = parts[2];
                                     if (!moreParm1.IsEmpty())
                                     {
                                         moreParm1 = "?" + moreParm1;
@@ -1249,52 +1249,52 @@ namespace Calsarex.Label.Dynamic
                                                            RegexOptions.Compiled | RegexOptions.CultureInvariant);
                                     if (reg1.IsMatch(moreParm1))
                                     {
-                                        string str1 = reg1.Match(moreParm1).Groups["name"].Value;
+                                        string fieldName = reg1.Match(moreParm1).Groups["name"].Value;
                                         moreParm1 = reg1.Replace(moreParm1,
                                                                   "Container.DataRow[\"{0}\"]".FormatWith(
-                                                                      str1.Replace("\"", "")));
+                                                                      fieldName.Replace("\"", "")));
                                     }
 
-                                    parm2 = back[3];
-                                    if ((new Regex(@"^\d+$").IsMatch(back[1])) && (back[2].IndexOf("=") > 0))
+                                    urlTypeParm = parts[3];
+                                    if ((new Regex(@"^\d+$").IsMatch(parts[1])) && (parts[2].IndexOf("=") > 0))
                                     {
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink({0},true,{1})%>"
                                             .FormatWith(
-                                                back[1], parm2) + moreParm1;
+                                                parts[1], urlTypeParm) + moreParm1;
                                     }
-                                    else if ((back[1].StartsWith("{$")) && (back[2].IndexOf("=") > 0))
+                                    else if ((parts[1].StartsWith("{$")) && (parts[2].IndexOf("=") > 0))
                                     {
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{$"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{$"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
                                         replaceurl =
                                                 "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(Container.DataRow[\"{0}\"].ToInt(),true,{1})%>"
                                                     .FormatWith(
-                                                        parm1, parm2) + moreParm1;
+                                                        columnIdParm, urlTypeParm) + moreParm1;
                                     }
                                     /*当前页取接值*/
-                                    else if ((back[1].StartsWith("{@")) && (back[2].IndexOf("=") > 0))
+                                    else if ((parts[1].StartsWith("{@")) && (parts[2].IndexOf("=") > 0))
                                     {
-                                        parm1 = back[1].Replace(" ", "");
-                                        if (parm1.StartsWith("{@"))
+                                        columnIdParm = parts[1].Replace(" ", "");
+                                        if (columnIdParm.StartsWith("{@"))
                                         {
-                                            parm1 = parm1.Substring(2);
+                                            columnIdParm = columnIdParm.Substring(2);
                                         }
-                                        if (parm1.EndsWith("}") && (parm1.Length > 1))
+                                        if (columnIdParm.EndsWith("}") && (columnIdParm.Length > 1))
                                         {
-                                            parm1 = parm1.Substring(0, parm1.Length - 1);
+                                            columnIdParm = columnIdParm.Substring(0, columnIdParm.Length - 1);
                                         }
                                         replaceurl =
                                             "<%#Calsarex.Service.ServiceFactory.ColumnService.GetColumnListLink(RequestUtil.Instance.GetQueryString(\"{0}\").ToInt(),true,{1})%>"
                                             .FormatWith(
-                                                parm1, parm2) + moreParm1;
+                                                columnIdParm, urlTypeParm) + moreParm1;
                                     }
                                     else
                                     {
@@ -1307,23 +1307,23 @@ namespace Calsarex.Label.Dynamic
                         {
                             replaceurl = "";
                         }
-                        temp = temp.Replace(s, replaceurl);
+                        templateText = templateText.Replace(tag, replaceurl);
                         break;
                     case "indexurl":
-                        string myStr = "";
-                        foreach (string par in back)
+                        string labelValue = "";
+                        foreach (string par in parts)
                         {
-                            myStr += par + ",";
+                            labelValue += par + ",";
                         }
-                        myStr = myStr.TrimEnd(',');
+                        labelValue = labelValue.TrimEnd(',');
                         replaceurl =
                             "<%=Calsarex.Service.ServiceFactory.SiteInfoService.GetSiteUrlLinkAspx(\"{0}\",PageSiteInfo)%>"
-                            .FormatWith(myStr);
-                        temp = temp.Replace(s, replaceurl);
+                            .FormatWith(labelValue);
+                        templateText = templateText.Replace(tag, replaceurl);
                         break;
                     case "nopic":
-                        temp =
-                            temp.Replace(s,
+                        templateText =
+                            templateText.Replace(tag,
                                          "onerror='this.src=\"<%=Calsarex.ezEIP.Web.SysManagePageBase.Insten.AppName %>res/images/nopic.jpg\"'");
                         break;
                     default:
@@ -1331,67 +1331,67 @@ namespace Calsarex.Label.Dynamic
                 }
             }
             //更改url格式处理
-            temp = GetUrlGlobalLabel(temp);
-            return temp;
+            templateText = GetUrlGlobalLabel(templateText);
+            return templateText;
         }
 
         /// <summary>
         /// 更改带url的格式处理
         /// </summary>
-        /// <param name="temp">模板内容</param>
+        /// <param name="templateText">模板内容</param>
         /// <returns>返回一个更改格式后的文本</returns>
-        private string GetUrlGlobalLabel(string temp)
+        private string GetUrlGlobalLabel(string templateText)
         {
             Dictionary<string, string> newDictionary = new Dictionary<string, string>();
-            string[] matchs = GetMatchUrlTag(temp);
+            string[] matchs = GetMatchUrlTag(templateText);
             foreach (string match in matchs)
             {
-                string[] back = GetMatchFormatInner(match);
-                if (back.Length <= 0) continue;
-                string modeName = "";
-                if ((back.Length > 1) && back[1].Trim().ToLower() == "false")
+                string[] parts = GetMatchFormatInner(match);
+                if (parts.Length <= 0) continue;
+                string bindExpression = "";
+                if ((parts.Length > 1) && parts[1].Trim().ToLower() == "false")
                 {
-                    modeName = "<%#{0}%>".FormatWith(back[0].ToLower());
-                    if (back.Length > 2)
+                    bindExpression = "<%#{0}%>".FormatWith(parts[0].ToLower());
+                    if (parts.Length > 2)
                     {
-                        if (back[1].Trim().ToLower() == "false")
+                        if (parts[1].Trim().ToLower() == "false")
                         {
-                            modeName =
+                            bindExpression =
                                 "<%#Calsarex.Label.LabelHelper.Instance.ReplaceEmpty({0},\"{1}\")%>"
-                                    .FormatWith(back[0].ToLower(), back[2].ToLower());
+                                    .FormatWith(parts[0].ToLower(), parts[2].ToLower());
                         }
                     }
                 }
                 else
                 {
-                    if (back[0].ToLower() == "columnid")
+                    if (parts[0].ToLower() == "columnid")
                     {
-                        modeName =
+                        bindExpression =
                             "<%#PageColumn.ColumnId.ToInt()%>"
-                                .FormatWith(back[0].ToLower());
+                                .FormatWith(parts[0].ToLower());
                     }
                     else
                     {
-                        if (back.Length > 2)
+                        if (parts.Length > 2)
                         {
-                            modeName =
+                            bindExpression =
                                 "<%#RequestHelper.ReplaceDangerWord(Calsarex.Label.LabelHelper.Instance.ReplaceEmpty({0},\"{1}\"),\"\")%>"
-                            .FormatWith(back[0].ToLower(), back[2].ToLower());
+                            .FormatWith(parts[0].ToLower(), parts[2].ToLower());
                         }
                         else
                         {
-                            modeName =
+                            bindExpression =
                                 "<%#RequestHelper.ReplaceDangerWord({0},\"\")%>"
-                            .FormatWith(back[0].ToLower());
+                            .FormatWith(parts[0].ToLower());
                         }
 
                     }
                 }
-                if (!newDictionary.ContainsKey(back[0].ToLower()))
+                if (!newDictionary.ContainsKey(parts[0].ToLower()))
                 {
-                    newDictionary.Add(back[0].ToLower(), modeName);
+                    newDictionary.Add(parts[0].ToLower(), bindExpression);
                 }
-                temp = temp.Replace(match, modeName);
+                templateText = templateText.Replace(match, bindExpression);
             }
             string define = "";
             string value = "";
@@ -1403,9 +1403,9 @@ namespace Calsarex.Label.Dynamic
             if (newDictionary.Count > 0)
             {
                 define = "public string " + define.Trim(',');
-                temp = temp.Replace("/*url变量*/", define + ";").Replace("/*url变量赋值*/", value);
+                templateText = templateText.Replace("/*url变量*/", define + ";").Replace("/*url变量赋值*/", value);
             }
-            return temp;
+            return templateText;
         }
 
         public Regex RegCalsarexFunction = new Regex(@"(?i)(?<functionName>\$\s*calsarex\s*\.\s*([\w]*?))\s*\(((?<Open>\()|(?<-Open>\))|[^()])*(?(Open)(?!))\)");
