@@ -47,7 +47,6 @@ namespace Calsarex.Label.Dynamic
                                 bool isContent, bool isAttach)
         {
             string columnPath = FileUtil.Instance.GetSafeFileName(column.Path);
-            string columnName = column.ColumnName;
             string sitePath = siteInfo.Path;
             string templateUrl;
             string outputUrl;
@@ -290,7 +289,6 @@ namespace Calsarex.Label.Dynamic
         public string BuildPreview(SiteInfo siteInfo, Column column)
         {
             string columnPath = FileUtil.Instance.GetSafeFileName(column.Path);
-            string columnName = column.ColumnName;
             string sitePath = siteInfo.Path;
             if (!column.PreviewTemp.IsEmpty())
             {
