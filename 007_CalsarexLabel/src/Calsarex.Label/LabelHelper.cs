@@ -107,22 +107,22 @@ namespace Calsarex.Label
         /// <summary>
         /// 解析Parameters参数中的属性
         /// </summary>
-        public void SerColumnAndSiteInfoToChildControl(Control c, SiteInfo pageSiteInfo, Column pageColumn)
+        public void SerColumnAndSiteInfoToChildControl(Control control, SiteInfo pageSiteInfo, Column pageColumn)
         {
-            IEnumerable<Control> lstControl = c.FindAllControls();
+            IEnumerable<Control> lstControl = control.FindAllControls();
             
-            foreach (Control childC in lstControl)
+            foreach (Control childControl in lstControl)
             {
-                Type t = childC.GetType();
-                var prop = t.GetProperty("PageSiteInfo");
+                Type type = childControl.GetType();
+                var prop = type.GetProperty("PageSiteInfo");
                 if (prop != null)
                 {
-                    prop.SetValue(childC, pageSiteInfo, null);
+                    prop.SetValue(childControl, pageSiteInfo, null);
                 }
-                prop = t.GetProperty("PageColumn");
+                prop = type.GetProperty("PageColumn");
                 if (prop != null)
                 {
-                    prop.SetValue(childC, pageColumn, null);
+                    prop.SetValue(childControl, pageColumn, null);
                 }
             }
         }
@@ -275,9 +275,9 @@ namespace Calsarex.Label
         public string GetWtlInner(string str)
         {
             str = ChangeSqlAndWhere(str);
-            int s = str.Replace("%>", "＠＠").IndexOf(">") + 1;
-            int l = str.LastIndexOf("</");
-            str = str.Substring(s, l - s);
+            int start = str.Replace("%>", "＠＠").IndexOf(">") + 1;
+            int end = str.LastIndexOf("</");
+            str = str.Substring(start, end - start);
 
             return str;
         }
@@ -325,7 +325,7 @@ namespace Calsarex.Label
         /// </summary>
         public string[] GetLabelAttribute(string str)
         {
-            string[] a = new string[0];
+            string[] attributes = new string[0];
             Regex r = new Regex(@"<[ ]*wtl:([a-zA-Z0-9]{1,})[ ]{1,}[^>]*>", RegexOptions.IgnoreCase | RegexOptions.Compiled);
             MatchCollection matchs = r.Matches(str);
             if (matchs.Count > 0)
@@ -334,13 +334,13 @@ namespace Calsarex.Label
                 r = new Regex("[a-zA-Z]+[ ]*=[ ]*(\"|').*?\\1", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 matchs = r.Matches(str);
                 int i = matchs.Count;
-                a = new string[i];
+                attributes = new string[i];
                 for (int j = 0; j < i; j++)
                 {
-                    a[j] = matchs[j].Value;
+                    attributes[j] = matchs[j].Value;
                 }
             }
-            return a;
+            return attributes;
         }
         /// <summary>
         /// 获取重复的ItemplateTag
@@ -366,7 +366,7 @@ namespace Calsarex.Label
         /// </summary>
         public string GetLabelAttributeValue(string attributeName, string labelStr)
         {
-            string s = "";
+            string value = "";
             string[] attributeEntityList = GetLabelAttribute(labelStr);
             foreach (string attributeEntity in attributeEntityList)
             {
@@ -376,11 +376,11 @@ namespace Calsarex.Label
 
                 if (key == attributeName.ToLower())
                 {
-                    s = val;
+                    value = val;
                     break;
                 }
             }
-            return s;
+            return value;
         }
         /// <summary>
         /// 替换空,如果为空则替换
