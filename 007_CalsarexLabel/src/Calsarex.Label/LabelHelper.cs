@@ -226,8 +226,7 @@ namespace Calsarex.Label
             {
                 match = match.Substring(0, match.Length - 1);
             }
-            string[] arrInner = match.Split(',');
-            return arrInner;
+            return match.Split(',');
         }
 
         /// <summary>

@@ -383,8 +383,7 @@ namespace Calsarex.Label.Dynamic
         {
             List<DataContainer> topList = new List<DataContainer>();
             List<string> topIds = new List<string>();
-            object objTop = GetTopQueryData();
-            DataTable topTable = objTop as DataTable;
+            DataTable topTable = GetTopQueryData() as DataTable;
             if (topTable != null)
             {
                 for (int i = 0; i < topTable.Rows.Count; i++)
@@ -400,8 +399,7 @@ namespace Calsarex.Label.Dynamic
             int total = 0;
             int currentIndex = 0;
             int pageSize = 0;
-            object data = GetItemplateQueryData(out total, out currentIndex, out pageSize, topIds);
-            DataTable theTable = data as DataTable;
+            DataTable theTable = GetItemplateQueryData(out total, out currentIndex, out pageSize, topIds) as DataTable;
             if (theTable != null)
             {
                 for (int i = 0; i < theTable.Rows.Count; i++)
@@ -530,8 +528,7 @@ namespace Calsarex.Label.Dynamic
                     string condition = "";
                     foreach (string value in categoryIDList)
                     {
-                        string temp = value;
-                        condition += "'{0}',".FormatWith(temp);
+                        condition += "'{0}',".FormatWith(value);
                     }
                     Where += " AND CategoryID IN ({0}) ".FormatWith(condition.Trim(','));
                 }
@@ -549,9 +546,8 @@ namespace Calsarex.Label.Dynamic
                 if (TopKeyName.Trim() != "" && topIds != null && topIds.Count > 0)
                 {
                     string condition = "";
-                    foreach (string s in topIds)
+                    foreach (string id in topIds)
                     {
-                        string id = s;
                         condition += "{0},".FormatWith(id);
                     }
                     Where += " AND {0} NOT IN ({1}) ".FormatWith(TopKeyName, condition.Trim(','));
@@ -585,9 +581,8 @@ namespace Calsarex.Label.Dynamic
                     if (TopKeyName.Trim() != "" && topIds != null && topIds.Count > 0)
                     {
                         string condition = "";
-                        foreach (string s in topIds)
+                        foreach (string id in topIds)
                         {
-                            string id = s;
                             condition += "{0},".FormatWith(id);
                         }
                         if (CurrentDbType.CurDbType == DbType.Oracle)
@@ -688,14 +683,13 @@ namespace Calsarex.Label.Dynamic
                             strSql = " SELECT {3} FROM ({0}) peta_paged WHERE peta_rn>{1} AND peta_rn<={2} ".FormatWith(GetAllRecordSql, pager.PageSize * (pager.PageIndex - 1), pager.PageSize * (pager.PageIndex), Fields);
                             count = DbHelper.CurrentDb.ExecuteScalar<long>(" SELECT Count({0}) FROM ({1}) peta_paged ".FormatWith(Fields, GetAllRecordSql));
                         }
-                        DataTable tempTable = DbHelper.CurrentDb.Query(strSql).Tables[0];
+                        theTable = DbHelper.CurrentDb.Query(strSql).Tables[0];
                         pager.RecordsTotal = count.ToInt();
                         pager.TopRecordsTotal = 0;
 
                         total = count.ToInt();
                         currentIndex = pager.PageIndex;
                         pageSize = pager.PageSize;
-                        theTable = tempTable;
                     }
                     else
                     {

@@ -212,9 +212,7 @@ namespace Calsarex.Label.Dynamic {
                     return;
                 }
 
-                string writerValue = ReplaceContent();
-
-                output.Write(writerValue);
+                output.Write(ReplaceContent());
             } catch(Exception ex) {
                 var sResult = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(HttpUtility.HtmlEncode(ID), HttpUtility.HtmlEncode(ex.Message), HttpUtility.HtmlEncode(ex.StackTrace));
                 output.Write(sResult);

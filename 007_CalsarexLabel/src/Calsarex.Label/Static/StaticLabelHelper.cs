@@ -66,10 +66,9 @@ namespace Calsarex.Label.Static
                 //获得目标页面内容，并作验证，为空说明没有获得文档内容
                 var pageCode = new CollectionUtils().GetHttpPageCode(httpPath, Encoding.UTF8);
                 if (pageCode == "$UrlIsFalse" || pageCode == "$GetFalse") { return false; }
-                string content = pageCode;
                 //将指定内容写入文件
                 var outfilePath = HttpContext.Current.Server.MapPath(path);
-                FileSystemHelper.WriteFile(outfilePath, content);
+                FileSystemHelper.WriteFile(outfilePath, pageCode);
                 //如果生成成功，添加生成日志
                 if (FileSystemHelper.IsFieldExist(outfilePath))
                 {
@@ -213,8 +212,7 @@ namespace Calsarex.Label.Static
                     aspxFileName += "&{0}={1}".FormatWith(paramName, paramValue);
                 }
             }
-            var aspxPath = fileDir + aspxFileName;
-            return aspxPath;
+            return fileDir + aspxFileName;
         }
 
         /// <summary>
