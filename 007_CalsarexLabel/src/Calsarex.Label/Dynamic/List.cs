@@ -329,22 +329,22 @@ namespace Calsarex.Label.Dynamic
             Where = where.ToStr();
             if (sql.ToStr().Trim() == "" && Where.ToStr() != "")
             {
-                DynamicLabelBase d = new DynamicLabelBase();
-                List<string> p = d.GetIserControlArgDynamicPropertyValue(c, "where");
-                if (p.Count > 0)
+                DynamicLabelBase labelBase = new DynamicLabelBase();
+                List<string> arguments = labelBase.GetIserControlArgDynamicPropertyValue(c, "where");
+                if (arguments.Count > 0)
                 {
-                    Where = string.Format(Where, p.ToArray());
+                    Where = string.Format(Where, arguments.ToArray());
                 }
             }
             Order = order.ToStr();
             Sql = sql;
             if (sql.ToStr() != "")
             {
-                DynamicLabelBase d = new DynamicLabelBase();
-                List<string> p = d.GetIserControlArgDynamicPropertyValue(c);
-                if (p.Count > 0)
+                DynamicLabelBase labelBase = new DynamicLabelBase();
+                List<string> arguments = labelBase.GetIserControlArgDynamicPropertyValue(c);
+                if (arguments.Count > 0)
                 {
-                    Sql = string.Format(Sql, p.ToArray());
+                    Sql = string.Format(Sql, arguments.ToArray());
                 }
                 if (needPage && (sql.ToLower().Contains("row_number() over") || sql.ToLower().Contains("offset")))
                 {
@@ -359,10 +359,10 @@ namespace Calsarex.Label.Dynamic
             TopWhere = topWhere;
             if (TopWhere.ToStr() != "")
             {
-                List<string> p = GetIserControlArgDynamicPropertyValue(c, "topwhere");
-                if (p.Count > 0)
+                List<string> arguments = GetIserControlArgDynamicPropertyValue(c, "topwhere");
+                if (arguments.Count > 0)
                 {
-                    TopWhere = string.Format(TopWhere, p.ToArray());
+                    TopWhere = string.Format(TopWhere, arguments.ToArray());
                 }
             }
             TopCount = topCount;
@@ -694,14 +694,14 @@ namespace Calsarex.Label.Dynamic
                     else
                     {
                         //取其他SQL分页方式
-                        var pd = DbHelper.CurrentDb.Query(pager.PageIndex, pager.PageSize, GetAllRecordSql);
-                        pager.RecordsTotal = pd.TotalItems.ToInt();
+                        var pagedData = DbHelper.CurrentDb.Query(pager.PageIndex, pager.PageSize, GetAllRecordSql);
+                        pager.RecordsTotal = pagedData.TotalItems.ToInt();
                         pager.TopRecordsTotal = topIds.Count();
 
-                        total = pd.TotalItems.ToInt() + topIds.ToInt();
+                        total = pagedData.TotalItems.ToInt() + topIds.ToInt();
                         currentIndex = pager.PageIndex;
                         pageSize = pager.PageSize;
-                        theTable = pd.Items.Tables[0];
+                        theTable = pagedData.Items.Tables[0];
                     }
 
                 }
@@ -715,11 +715,11 @@ namespace Calsarex.Label.Dynamic
                     theTable = DbHelper.CurrentDb.Query(GetAllRecordSql).Tables[0];
                     if (theTable.Rows.Count > Count && Count != 0)
                     {
-                        DataTable cCopy = theTable.Copy();
+                        DataTable copy = theTable.Copy();
                         theTable.Clear();
                         for (int i = 0; i < Count; i++)
                         {
-                            theTable.ImportRow(cCopy.Rows[i]);
+                            theTable.ImportRow(copy.Rows[i]);
                         }
                     }
                     total = theTable.Rows.Count;
@@ -781,8 +781,8 @@ namespace Calsarex.Label.Dynamic
 
         public class DataContainer : DynamicDataContainer
         {
-            public DataContainer(DataRow row, int itemIdex, int itemCount)
-                : base(row, itemIdex, itemCount)
+            public DataContainer(DataRow row, int itemIndex, int itemCount)
+                : base(row, itemIndex, itemCount)
             { }
 
             /// <summary>

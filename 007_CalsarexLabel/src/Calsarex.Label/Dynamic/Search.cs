@@ -292,14 +292,14 @@ namespace Calsarex.Label.Dynamic
                     }else
                     {
                              
-                        var getData = DbHelper.CurrentDb.Query(pager.PageIndex, pager.PageSize,
+                        var pagedData = DbHelper.CurrentDb.Query(pager.PageIndex, pager.PageSize,
                                                                    GetAllRecordSql, param);
 
-                        pager.RecordsTotal = getData.TotalItems.ToInt();
-                        total = getData.TotalItems.ToInt();
+                        pager.RecordsTotal = pagedData.TotalItems.ToInt();
+                        total = pagedData.TotalItems.ToInt();
                         currentIndex = pager.PageIndex;
                         pageSize = pager.PageSize;
-                        dt = getData.Items.Tables[0];
+                        dt = pagedData.Items.Tables[0];
                     }
                 }
 
@@ -314,11 +314,11 @@ namespace Calsarex.Label.Dynamic
                     dataTable = DbHelper.CurrentDb.Query(GetAllRecordSql,param).Tables[0];
                     if (dataTable.Rows.Count > Count && Count != 0)
                     {
-                        var dataTable2 = dataTable.Copy();
+                        var copy = dataTable.Copy();
                         dataTable.Clear();
                         for (int i = 0; i < Count; i++)
                         {
-                            dataTable.ImportRow(dataTable2.Rows[i]);
+                            dataTable.ImportRow(copy.Rows[i]);
                         }
                     }
 
@@ -481,8 +481,8 @@ namespace Calsarex.Label.Dynamic
         {
             #region 构造函数
 
-            public DataContainer(DataRow row, int itemIdex, int itemCount)
-                : base(row, itemIdex, itemCount)
+            public DataContainer(DataRow row, int itemIndex, int itemCount)
+                : base(row, itemIndex, itemCount)
             {
 
             }
@@ -537,12 +537,12 @@ namespace Calsarex.Label.Dynamic
                         if (pageUrl.Contains(".html"))
                         {
                             string urlParamUrlPath = "";
-                            string[] nvc = urlParam.Split('&');
-                            foreach (var s in nvc)
+                            string[] urlParams = urlParam.Split('&');
+                            foreach (var param in urlParams)
                             {
-                                if (s.Contains("="))
+                                if (param.Contains("="))
                                 {
-                                    urlParamUrlPath += "_{0}_{1}".FormatWith(s.Split('=')[0], s.Split('=')[1]);
+                                    urlParamUrlPath += "_{0}_{1}".FormatWith(param.Split('=')[0], param.Split('=')[1]);
                                 }
                             }
                             pageUrl = pageUrl.Replace(".html", "");
