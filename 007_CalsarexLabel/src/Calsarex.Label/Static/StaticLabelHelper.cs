@@ -34,15 +34,15 @@ namespace Calsarex.Label.Static
                 //获得Aspx路径 createType:Site/Column/Attached。createID:站点ID/栏目ID/附件ID。canCreateHtml:栏目和站点是否是静态生成模式
                 string aspxPath = GetAspxPath(path, out createType, out createID, out canCreateHtml);
                 if (!canCreateHtml) { return false; }
-                var owhirUrl = RequestUtil.Instance.GetHttpUrl();
-                owhirUrl = owhirUrl.TrimEnd('/');
+                var siteUrl = RequestUtil.Instance.GetHttpUrl();
+                siteUrl = siteUrl.TrimEnd('/');
 
                 try
                 {
                     //web.config中为了云加速而设置的站点根域名,如果有则替换root路径(正式环境，如果采用生成文件物理路径上传，则不需要设置)
                     string staticWebUrl = ConfigurationManager.AppSettings["SataticWebUrl"];
                     staticWebUrl = staticWebUrl.TrimEnd('/');
-                    owhirUrl = staticWebUrl.IsEmpty() ? owhirUrl : staticWebUrl;
+                    siteUrl = staticWebUrl.IsEmpty() ? siteUrl : staticWebUrl;
 
                 }
                 catch { }
@@ -53,7 +53,7 @@ namespace Calsarex.Label.Static
                     aspxPath = aspxPath.ToLower().Replace(appName, "/");
                 }
                 //获得目标URL
-                string httpPath = owhirUrl + aspxPath;
+                string httpPath = siteUrl + aspxPath;
                 string regKey = Framework.ObjExt.ToStr(AppSettingUtil.GetString("RegKey")) == "" ? "ezeip" : Framework.ObjExt.ToStr(AppSettingUtil.GetString("RegKey"));
                 if (httpPath.Contains("?"))
                 {
@@ -75,9 +75,9 @@ namespace Calsarex.Label.Static
                     //将物理路径改为根路径便于目录移动
                     if (!string.IsNullOrWhiteSpace(createType) && createID != 0)
                     {
-                        string tempStr = path.TrimStart('/');
-                        if (appName != "/") tempStr = tempStr.Substring(tempStr.IndexOf("/") + 1);
-                        ServiceFactory.CreateLogService.Insert(createType, createID, tempStr);
+                        string relativePath = path.TrimStart('/');
+                        if (appName != "/") relativePath = relativePath.Substring(relativePath.IndexOf("/") + 1);
+                        ServiceFactory.CreateLogService.Insert(createType, createID, relativePath);
                     }
                     return true;
                 }
@@ -94,11 +94,11 @@ namespace Calsarex.Label.Static
             string regReplacedCode = sourceCode;
             //先匹配含有aspx的所有url
             var regex = new Regex(@"(?<='|"")[^'^""]+aspx[^'^""]*(?='|"")", RegexOptions.IgnoreCase);
-            var mcResult = regex.Matches(sourceCode);
-            var replaceList = new string[mcResult.Count];
-            for (var i = 0; i < mcResult.Count; i++)
+            var matches = regex.Matches(sourceCode);
+            var replaceList = new string[matches.Count];
+            for (var i = 0; i < matches.Count; i++)
             {
-                replaceList[i] = mcResult[i].Value;
+                replaceList[i] = matches[i].Value;
             }
             //按字符数降序排列，按照字符数最多的url优先替换
             replaceList = replaceList.OrderByDescending(p => p.Length).ToArray();
@@ -131,13 +131,13 @@ namespace Calsarex.Label.Static
             canCreateHtml = false;
             var fileDir = path.Substring(0, path.LastIndexOf("/", StringComparison.Ordinal) + 1);
             var filename = path.Substring(path.LastIndexOf("/", StringComparison.Ordinal) + 1);
-            var shortCalsarexFilename = filename.Substring(0, filename.LastIndexOf(".", StringComparison.Ordinal));
-            string[] arrTemp = shortCalsarexFilename.Split('_');
+            var shortFilename = filename.Substring(0, filename.LastIndexOf(".", StringComparison.Ordinal));
+            string[] nameParts = shortFilename.Split('_');
             string aspxFileName;
-            if (arrTemp.Length % 2 == 1)
+            if (nameParts.Length % 2 == 1)
             {
-                aspxFileName = "{0}.aspx".FormatWith(arrTemp[0]);
-                if (arrTemp[0].ToLower() == "index")
+                aspxFileName = "{0}.aspx".FormatWith(nameParts[0]);
+                if (nameParts[0].ToLower() == "index")
                 {
                     createType = "Site";
                     SiteInfo site = ServiceFactory.SiteInfoService.GetDefaultSite();
@@ -152,7 +152,7 @@ namespace Calsarex.Label.Static
                     var filePath = fileDir.TrimStart('/');
                     var appName = Calsarex.Framework.RequestUtil.Instance.GetAppName().ToLower();
                     if (appName != "/") filePath = filePath.Substring(filePath.IndexOf("/") + 1);
-                    var attachedpath = filePath + arrTemp[0] + ".html";
+                    var attachedpath = filePath + nameParts[0] + ".html";
                     Attached attached = ServiceFactory.AttachedService.GetAttachedByPath(attachedpath);
                     if (attached != null)
                     {
@@ -164,9 +164,9 @@ namespace Calsarex.Label.Static
             }
             else
             {
-                aspxFileName = "{0}_{1}.aspx".FormatWith(arrTemp[0], arrTemp[1]);
-                string fileName = arrTemp[0];
-                string firstParam = arrTemp[1];
+                aspxFileName = "{0}_{1}.aspx".FormatWith(nameParts[0], nameParts[1]);
+                string fileName = nameParts[0];
+                string firstParam = nameParts[1];
                 if (fileName.ToLower() == "index")
                 {
                     if (!Regex.IsMatch(firstParam, @"^\-?\d+$"))
@@ -201,14 +201,14 @@ namespace Calsarex.Label.Static
                     }
                 }
             }
-            var paramStartIndex = arrTemp.Length % 2 == 1 ? 1 : 2;
-            if (arrTemp.Length > paramStartIndex) aspxFileName += "?";
-            for (var i = paramStartIndex; i < arrTemp.Length; i = i + 2)
+            var paramStartIndex = nameParts.Length % 2 == 1 ? 1 : 2;
+            if (nameParts.Length > paramStartIndex) aspxFileName += "?";
+            for (var i = paramStartIndex; i < nameParts.Length; i = i + 2)
             {
-                if (arrTemp.Length >= i + 1)
+                if (nameParts.Length >= i + 1)
                 {
-                    var paramName = arrTemp[i];
-                    var paramValue = arrTemp[i + 1];
+                    var paramName = nameParts[i];
+                    var paramValue = nameParts[i + 1];
                     aspxFileName += "&{0}={1}".FormatWith(paramName, paramValue);
                 }
             }
@@ -222,43 +222,43 @@ namespace Calsarex.Label.Static
         /// </param>
         public string GetHtmlPath(string path)
         {
-            string aspxCalsarexFilePath;
+            string aspxFilePath;
             string queryStr = "";
-            string aspxCalsarexUrlHashtag = "";
+            string urlHashtag = "";
             if (path.Contains("?"))
             {
                 if (path.Contains("#"))
                 {
-                    int indexOf = path.IndexOf("?", StringComparison.Ordinal);
-                    int hashIndexOf = path.IndexOf("#", StringComparison.Ordinal);
-                    aspxCalsarexFilePath = path.Substring(0, indexOf);
-                    queryStr = path.Substring(indexOf + 1, hashIndexOf - indexOf - 1);
-                    aspxCalsarexUrlHashtag = path.Substring(hashIndexOf + 1);
+                    int queryIndex = path.IndexOf("?", StringComparison.Ordinal);
+                    int hashIndex = path.IndexOf("#", StringComparison.Ordinal);
+                    aspxFilePath = path.Substring(0, queryIndex);
+                    queryStr = path.Substring(queryIndex + 1, hashIndex - queryIndex - 1);
+                    urlHashtag = path.Substring(hashIndex + 1);
                 }
                 else
                 {
-                    int indexOf = path.IndexOf("?", StringComparison.Ordinal);
-                    aspxCalsarexFilePath = path.Substring(0, indexOf);
-                    queryStr = path.Substring(indexOf + 1);
+                    int queryIndex = path.IndexOf("?", StringComparison.Ordinal);
+                    aspxFilePath = path.Substring(0, queryIndex);
+                    queryStr = path.Substring(queryIndex + 1);
                 }
             }
             else
             {
-                aspxCalsarexFilePath = path.Contains("#") ? path.Substring(0, path.IndexOf("#", StringComparison.Ordinal)) : path;
-                if (path.Contains("#")) aspxCalsarexUrlHashtag = path.Substring(path.IndexOf("#", StringComparison.Ordinal) + 1);
+                aspxFilePath = path.Contains("#") ? path.Substring(0, path.IndexOf("#", StringComparison.Ordinal)) : path;
+                if (path.Contains("#")) urlHashtag = path.Substring(path.IndexOf("#", StringComparison.Ordinal) + 1);
             }
             //如果内容中的url不是.aspx结尾或者出现.html结尾的路径就不变换地址
-            if (!aspxCalsarexFilePath.ToLower().EndsWith(".aspx")) return path;
-            var filePath = aspxCalsarexFilePath.Substring(0, aspxCalsarexFilePath.LastIndexOf("/", StringComparison.Ordinal) + 1);
-            var fileName = aspxCalsarexFilePath.Substring(aspxCalsarexFilePath.LastIndexOf("/", StringComparison.Ordinal) + 1);
+            if (!aspxFilePath.ToLower().EndsWith(".aspx")) return path;
+            var filePath = aspxFilePath.Substring(0, aspxFilePath.LastIndexOf("/", StringComparison.Ordinal) + 1);
+            var fileName = aspxFilePath.Substring(aspxFilePath.LastIndexOf("/", StringComparison.Ordinal) + 1);
             var shortFileName = fileName.Substring(0, fileName.LastIndexOf(".", StringComparison.Ordinal));
             //获得文件名称与参数
             string aspxName = "";
             if (shortFileName.Contains("_"))
             {
-                string tempName = shortFileName.Split('_')[0];
+                string pageName = shortFileName.Split('_')[0];
                 string firstParam = shortFileName.Split('_')[1];
-                if (tempName.ToLower() == "index")
+                if (pageName.ToLower() == "index")
                 {
                     if (!Regex.IsMatch(firstParam, @"^\-?\d+$"))
                     {
@@ -277,7 +277,7 @@ namespace Calsarex.Label.Static
                         }
                     }
                 }
-                else if (tempName.ToLower() == "list")
+                else if (pageName.ToLower() == "list")
                 {
                     Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(firstParam.ToInt());
                     if (column != null)
@@ -285,7 +285,7 @@ namespace Calsarex.Label.Static
                         aspxName += "{0}{1}_{2}".FormatWith(filePath, "list", column.ColumnId);
                     }
                 }
-                else if (tempName.ToLower() == "info")
+                else if (pageName.ToLower() == "info")
                 {
                     Column column = ServiceFactory.ColumnService.SingleOrDefault<Column>(firstParam.ToInt());
                     if (column != null)
@@ -311,13 +311,13 @@ namespace Calsarex.Label.Static
                 else
                 {
                     //附件格式
-                    var filePath2 = aspxCalsarexFilePath.TrimStart('/');
+                    var attachedPath = aspxFilePath.TrimStart('/');
                     var appName = Calsarex.Framework.WebUtil.Instance.AppPath();
 
                     if (appName != "/")
-                        filePath2 = filePath2.Substring(filePath2.IndexOf("/") + 1);
-                    filePath2 = filePath2.Substring(0, filePath2.LastIndexOf(".", StringComparison.Ordinal)) + ".html";
-                    Attached attached = ServiceFactory.AttachedService.GetAttachedByPath(filePath2);
+                        attachedPath = attachedPath.Substring(attachedPath.IndexOf("/") + 1);
+                    attachedPath = attachedPath.Substring(0, attachedPath.LastIndexOf(".", StringComparison.Ordinal)) + ".html";
+                    Attached attached = ServiceFactory.AttachedService.GetAttachedByPath(attachedPath);
                     if (attached != null && attached.CreateMode == 1) { aspxName = aspxName + filePath + shortFileName; }
                 }
             }
@@ -341,9 +341,9 @@ namespace Calsarex.Label.Static
                     }
                 }
                 aspxName = aspxName + ".html";
-                if (!aspxCalsarexUrlHashtag.IsEmpty())
+                if (!urlHashtag.IsEmpty())
                 {
-                    aspxName = aspxName + "#" + aspxCalsarexUrlHashtag;
+                    aspxName = aspxName + "#" + urlHashtag;
                 }
                 return aspxName;
             }
