@@ -329,22 +329,22 @@ namespace Calsarex.Label.Dynamic
             Where = where.ToStr();
             if (sql.ToStr().Trim() == "" && Where.ToStr() != "")
             {
-                DynamicLabelBase d = new DynamicLabelBase();
-                List<string> p = d.GetIserControlArgDynamicPropertyValue(c, "where");
-                if (p.Count > 0)
+                DynamicLabelBase labelBase = new DynamicLabelBase();
+                List<string> arguments = labelBase.GetIserControlArgDynamicPropertyValue(c, "where");
+                if (arguments.Count > 0)
                 {
-                    Where = string.Format(Where, p.ToArray());
+                    Where = string.Format(Where, arguments.ToArray());
                 }
             }
             Order = order.ToStr();
             Sql = sql;
             if (sql.ToStr() != "")
             {
-                DynamicLabelBase d = new DynamicLabelBase();
-                List<string> p = d.GetIserControlArgDynamicPropertyValue(c);
-                if (p.Count > 0)
+                DynamicLabelBase labelBase = new DynamicLabelBase();
+                List<string> arguments = labelBase.GetIserControlArgDynamicPropertyValue(c);
+                if (arguments.Count > 0)
                 {
-                    Sql = string.Format(Sql, p.ToArray());
+                    Sql = string.Format(Sql, arguments.ToArray());
                 }
                 if (needPage && (sql.ToLower().Contains("row_number() over") || sql.ToLower().Contains("offset")))
                 {
@@ -359,10 +359,10 @@ namespace Calsarex.Label.Dynamic
             TopWhere = topWhere;
             if (TopWhere.ToStr() != "")
             {
-                List<string> p = GetIserControlArgDynamicPropertyValue(c, "topwhere");
-                if (p.Count > 0)
+                List<string> arguments = GetIserControlArgDynamicPropertyValue(c, "topwhere");
+                if (arguments.Count > 0)
                 {
-                    TopWhere = string.Format(TopWhere, p.ToArray());
+                    TopWhere = string.Format(TopWhere, arguments.ToArray());
                 }
             }
             TopCount = topCount;
@@ -383,8 +383,7 @@ namespace Calsarex.Label.Dynamic
         {
             List<DataContainer> topList = new List<DataContainer>();
             List<string> topIds = new List<string>();
-            object objTop = GetTopQueryData();
-            DataTable topTable = objTop as DataTable;
+            DataTable topTable = GetTopQueryData() as DataTable;
             if (topTable != null)
             {
                 for (int i = 0; i < topTable.Rows.Count; i++)
@@ -400,8 +399,7 @@ namespace Calsarex.Label.Dynamic
             int total = 0;
             int currentIndex = 0;
             int pageSize = 0;
-            object data = GetItemplateQueryData(out total, out currentIndex, out pageSize, topIds);
-            DataTable theTable = data as DataTable;
+            DataTable theTable = GetItemplateQueryData(out total, out currentIndex, out pageSize, topIds) as DataTable;
             if (theTable != null)
             {
                 for (int i = 0; i < theTable.Rows.Count; i++)
@@ -530,8 +528,7 @@ namespace Calsarex.Label.Dynamic
                     string condition = "";
                     foreach (string value in categoryIDList)
                     {
-                        string temp = value;
-                        condition += "'{0}',".FormatWith(temp);
+                        condition += "'{0}',".FormatWith(value);
                     }
                     Where += " AND CategoryID IN ({0}) ".FormatWith(condition.Trim(','));
                 }
@@ -549,9 +546,8 @@ namespace Calsarex.Label.Dynamic
                 if (TopKeyName.Trim() != "" && topIds != null && topIds.Count > 0)
                 {
                     string condition = "";
-                    foreach (string s in topIds)
+                    foreach (string id in topIds)
                     {
-                        string id = s;
                         condition += "{0},".FormatWith(id);
                     }
                     Where += " AND {0} NOT IN ({1}) ".FormatWith(TopKeyName, condition.Trim(','));
@@ -585,9 +581,8 @@ namespace Calsarex.Label.Dynamic
                     if (TopKeyName.Trim() != "" && topIds != null && topIds.Count > 0)
                     {
                         string condition = "";
-                        foreach (string s in topIds)
+                        foreach (string id in topIds)
                         {
-                            string id = s;
                             condition += "{0},".FormatWith(id);
                         }
                         if (CurrentDbType.CurDbType == DbType.Oracle)
@@ -688,26 +683,25 @@ namespace Calsarex.Label.Dynamic
                             strSql = " SELECT {3} FROM ({0}) peta_paged WHERE peta_rn>{1} AND peta_rn<={2} ".FormatWith(GetAllRecordSql, pager.PageSize * (pager.PageIndex - 1), pager.PageSize * (pager.PageIndex), Fields);
                             count = DbHelper.CurrentDb.ExecuteScalar<long>(" SELECT Count({0}) FROM ({1}) peta_paged ".FormatWith(Fields, GetAllRecordSql));
                         }
-                        DataTable tempTable = DbHelper.CurrentDb.Query(strSql).Tables[0];
+                        theTable = DbHelper.CurrentDb.Query(strSql).Tables[0];
                         pager.RecordsTotal = count.ToInt();
                         pager.TopRecordsTotal = 0;
 
                         total = count.ToInt();
                         currentIndex = pager.PageIndex;
                         pageSize = pager.PageSize;
-                        theTable = tempTable;
                     }
                     else
                     {
                         //取其他SQL分页方式
-                        var pd = DbHelper.CurrentDb.Query(pager.PageIndex, pager.PageSize, GetAllRecordSql);
-                        pager.RecordsTotal = pd.TotalItems.ToInt();
+                        var pagedData = DbHelper.CurrentDb.Query(pager.PageIndex, pager.PageSize, GetAllRecordSql);
+                        pager.RecordsTotal = pagedData.TotalItems.ToInt();
                         pager.TopRecordsTotal = topIds.Count();
 
-                        total = pd.TotalItems.ToInt() + topIds.ToInt();
+                        total = pagedData.TotalItems.ToInt() + topIds.ToInt();
                         currentIndex = pager.PageIndex;
                         pageSize = pager.PageSize;
-                        theTable = pd.Items.Tables[0];
+                        theTable = pagedData.Items.Tables[0];
                     }
 
                 }
@@ -721,11 +715,11 @@ namespace Calsarex.Label.Dynamic
                     theTable = DbHelper.CurrentDb.Query(GetAllRecordSql).Tables[0];
                     if (theTable.Rows.Count > Count && Count != 0)
                     {
-                        DataTable cCopy = theTable.Copy();
+                        DataTable copy = theTable.Copy();
                         theTable.Clear();
                         for (int i = 0; i < Count; i++)
                         {
-                            theTable.ImportRow(cCopy.Rows[i]);
+                            theTable.ImportRow(copy.Rows[i]);
                         }
                     }
                     total = theTable.Rows.Count;
@@ -787,8 +781,8 @@ namespace Calsarex.Label.Dynamic
 
         public class DataContainer : DynamicDataContainer
         {
-            public DataContainer(DataRow row, int itemIdex, int itemCount)
-                : base(row, itemIdex, itemCount)
+            public DataContainer(DataRow row, int itemIndex, int itemCount)
+                : base(row, itemIndex, itemCount)
             { }
 
             /// <summary>

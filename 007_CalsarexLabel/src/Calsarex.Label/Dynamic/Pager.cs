@@ -212,9 +212,7 @@ namespace Calsarex.Label.Dynamic {
                     return;
                 }
 
-                string writerValue = ReplaceContent();
-
-                output.Write(writerValue);
+                output.Write(ReplaceContent());
             } catch(Exception ex) {
                 var sResult = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(HttpUtility.HtmlEncode(ID), HttpUtility.HtmlEncode(ex.Message), HttpUtility.HtmlEncode(ex.StackTrace));
                 output.Write(sResult);
@@ -297,8 +295,8 @@ namespace Calsarex.Label.Dynamic {
                         }
                         string temp = originTemplate;
                         foreach(string r in matchResult) {
-                            string sLableValue = r.Substring(2, r.Length - 3).Trim();
-                            string[] sParams = sLableValue.Split(',');
+                            string sLabelValue = r.Substring(2, r.Length - 3).Trim();
+                            string[] sParams = sLabelValue.Split(',');
                             switch(sParams[0].ToLower()) {
                                 case "pageurl":
                                     temp = temp.Replace(r, HttpUtility.HtmlEncode(string.Format(sLinkUrl, i)));
