@@ -15,13 +15,13 @@ namespace Calsarex.Service
         private byte[] Buffer = new byte[_bufferLength];
         private int contentLen = 0;
         private string _ftpserverip = "";
-        private string _ftpvideoid = "";
-        private string _ftpvideopwd = "";
+        private string _ftpUserName = "";
+        private string _ftpPassword = "";
         private string _SaveFilePath = "";
         private bool _IsFullSaveFilePath = false;
         private string _fileName;
         FtpWebRequest uploadRequest = null;
-        FtpWebResponse uploadRespose = null;
+        FtpWebResponse uploadResponse = null;
         Stream _localfile = null;
         Stream _uploadstream = null;
         /// <summary>
@@ -33,8 +33,8 @@ namespace Calsarex.Service
             _fileName = fileName;
             UploadConfig config = ConfigHelper.GetUploadConfig();
             _ftpserverip = config.FtpAddress.Trim('/', '\\');
-            _ftpvideoid = config.FtpUserName.Trim();
-            _ftpvideopwd = config.FtpPassword.Trim();
+            _ftpUserName = config.FtpUserName.Trim();
+            _ftpPassword = config.FtpPassword.Trim();
         }
         /// <summary>
         /// 初始化参数
@@ -47,8 +47,8 @@ namespace Calsarex.Service
             _localfile = fs;
             UploadConfig config = ConfigHelper.GetUploadConfig();
             _ftpserverip = config.FtpAddress.Trim('/', '\\');
-            _ftpvideoid = config.FtpUserName.Trim();
-            _ftpvideopwd = config.FtpPassword.Trim();
+            _ftpUserName = config.FtpUserName.Trim();
+            _ftpPassword = config.FtpPassword.Trim();
 
         }
 
@@ -62,8 +62,8 @@ namespace Calsarex.Service
             _IsFullSaveFilePath = isFullSaveFilePath;
             UploadConfig config = ConfigHelper.GetUploadConfig();
             _ftpserverip = config.FtpAddress.Trim();
-            _ftpvideoid = config.FtpUserName.Trim();
-            _ftpvideopwd = config.FtpPassword.Trim();
+            _ftpUserName = config.FtpUserName.Trim();
+            _ftpPassword = config.FtpPassword.Trim();
 
         }
 
@@ -92,7 +92,7 @@ namespace Calsarex.Service
 
             }
             uploadRequest = (FtpWebRequest)WebRequest.Create(new Uri(string.Format("ftp://{0}/{1}{2}", _ftpserverip, _SaveFilePath, _fileName)));
-            uploadRequest.Credentials = new NetworkCredential(_ftpvideoid, _ftpvideopwd);
+            uploadRequest.Credentials = new NetworkCredential(_ftpUserName, _ftpPassword);
             uploadRequest.KeepAlive = false;
             uploadRequest.ReadWriteTimeout = 300000000;
             uploadRequest.Method = "STOR";
@@ -117,7 +117,7 @@ namespace Calsarex.Service
                 _uploadstream.Close();
 
                 //获取FTP服务器的相应
-                uploadRespose = (FtpWebResponse)uploadRequest.GetResponse();
+                uploadResponse = (FtpWebResponse)uploadRequest.GetResponse();
 
             }
             catch (UriFormatException e)
@@ -138,8 +138,8 @@ namespace Calsarex.Service
                  * 
                  * 释放资源
                  */
-                if (uploadRespose != null)
-                    uploadRespose.Close();//关闭响应
+                if (uploadResponse != null)
+                    uploadResponse.Close();//关闭响应
                 if (_localfile != null)
                     _localfile.Close();
                 if (_uploadstream != null)
@@ -174,7 +174,7 @@ namespace Calsarex.Service
                     return true;
                 }
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri(uriPath));
-                request.Credentials = new NetworkCredential(_ftpvideoid, _ftpvideopwd);
+                request.Credentials = new NetworkCredential(_ftpUserName, _ftpPassword);
                 request.Method = "MKD";
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 response.Close();
@@ -196,14 +196,14 @@ namespace Calsarex.Service
         public bool CheckDirectoryExist(string ftpPath, string dirName)
         {
 
-            bool flag = false;
+            bool exists = false;
             try
             {
                 string uriPath = string.Format("ftp://{0}/{1}/{2}", _ftpserverip, ftpPath.Trim('/'), dirName);
                 //请求
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri(ftpPath));
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
-                request.Credentials = new NetworkCredential(_ftpvideoid, _ftpvideopwd);
+                request.Credentials = new NetworkCredential(_ftpUserName, _ftpPassword);
 
                 FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
@@ -220,18 +220,18 @@ namespace Calsarex.Service
                     line = reader.ReadLine();
                 }
 
-                string[] strs = builder.ToString().Split('|');
+                string[] lines = builder.ToString().Split('|');
 
 
-                for (int i = 0; i < strs.Length; i++)
+                for (int i = 0; i < lines.Length; i++)
                 {
-                    if (strs[i].Contains("<DIR>"))
+                    if (lines[i].Contains("<DIR>"))
                     {
-                        int pos = strs[i].IndexOf("<DIR>");
-                        string rev = strs[i].Substring(pos + 5).Trim();
-                        if (rev.ToLower() == dirName.ToLower())
+                        int pos = lines[i].IndexOf("<DIR>");
+                        string listedName = lines[i].Substring(pos + 5).Trim();
+                        if (listedName.ToLower() == dirName.ToLower())
                         {
-                            flag = true;
+                            exists = true;
                             break;
                         }
                     }
@@ -246,7 +246,7 @@ namespace Calsarex.Service
             {
 
             }
-            return flag;
+            return exists;
         }
 
 
