@@ -133,7 +133,7 @@ namespace Calsarex.Service
         /// <param name="columnId">栏目ID</param>
         /// <param name="sortPrimaryValues">id,id</param>
         /// <returns>操作数</returns>
-        public int SortInfo(int columnId,int subjectId, string sortPrimaryValues, long num, long total)
+        public int SortInfo(int columnId,int subjectId, string sortPrimaryValues, long position, long total)
         {
             int row = 0;
 
@@ -147,13 +147,13 @@ namespace Calsarex.Service
 
             double targetSortValue = 0;
 
-            if (num <= total)
+            if (position <= total)
             {
-                string text = "SELECT top 1 Sort FROM ( SELECT top {0} * FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) d Order By Sort".FormatWith(num, model.TableName);
+                string text = "SELECT top 1 Sort FROM ( SELECT top {0} * FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) d Order By Sort".FormatWith(position, model.TableName);
                 if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
-                    text = "SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc LIMIT {0}) d Order By Sort LIMIT 1".FormatWith(num, model.TableName);
+                    text = "SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc LIMIT {0}) d Order By Sort LIMIT 1".FormatWith(position, model.TableName);
                 else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
-                    text = "SELECT Sort FROM ( SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) WHERE ROWNUM<={0} Order By Sort) WHERE ROWNUM=1".FormatWith(num, model.TableName);
+                    text = "SELECT Sort FROM ( SELECT Sort FROM ( SELECT Sort FROM {1} WHERE TypeId=@0 and SubjectId=@1 AND Isdel=0 Order By Sort desc) WHERE ROWNUM<={0} Order By Sort) WHERE ROWNUM=1".FormatWith(position, model.TableName);
 
                 targetSortValue = DbHelper.CurrentDb.ExecuteScalar<object>(text, columnId, subjectId).ToLong();
 
@@ -175,9 +175,9 @@ namespace Calsarex.Service
                     }
                 }
 
-                string sql2 = "update {0} set Sort=Sort+{2}  WHERE TypeId=@0 and SubjectId=@1 and {0}_pid not in({1}) and sort>=@2 AND Isdel=0 ".FormatWith(model.TableName, string.Join(",", ids.ToArray()), ids.Count() + 1);
+                string shiftSql = "update {0} set Sort=Sort+{2}  WHERE TypeId=@0 and SubjectId=@1 and {0}_pid not in({1}) and sort>=@2 AND Isdel=0 ".FormatWith(model.TableName, string.Join(",", ids.ToArray()), ids.Count() + 1);
 
-                DbHelper.CurrentDb.ExecuteScalar<object>(sql2, columnId, subjectId, targetSortValue).ToInt();
+                DbHelper.CurrentDb.ExecuteScalar<object>(shiftSql, columnId, subjectId, targetSortValue).ToInt();
             }
             return row;
         }
@@ -530,9 +530,9 @@ namespace Calsarex.Service
         /// <param name="queryColumns"></param>
         /// <param name="queryTableName"></param>
         /// <param name="where"></param>
-        /// <param name="str"></param>
+        /// <param name="prefix"></param>
         /// <returns></returns>
-        private List<DataRow> GetCategoryRow(string queryColumns, string queryTableName, int columnId, int parentId, string where, string str)
+        private List<DataRow> GetCategoryRow(string queryColumns, string queryTableName, int columnId, int parentId, string where, string prefix)
         {
             List<DataRow> list = new List<DataRow>();
 
@@ -543,21 +543,21 @@ namespace Calsarex.Service
             {
                 if (i == dtResult.Rows.Count - 1)
                 {
-                    str = str.Replace("├─", "└─");
+                    prefix = prefix.Replace("├─", "└─");
                 }
                 DataRow dr = dtResult.Rows[i];
                 list.Add(dr);
-                string strChar = str;
-                if (str == "")
+                string childPrefix = prefix;
+                if (prefix == "")
                 {
-                    strChar = "\u3000├─";
+                    childPrefix = "\u3000├─";
                 }
                 else
                 {
-                    strChar = strChar.Replace("├─", "│").Replace("└─", "\u3000") + "\u3000├─";
+                    childPrefix = childPrefix.Replace("├─", "│").Replace("└─", "\u3000") + "\u3000├─";
                 }
 
-                var temp = GetCategoryRow(queryColumns, queryTableName, columnId, dr[queryTableName + "_PID"].ToInt(), where, strChar).ToList();
+                var temp = GetCategoryRow(queryColumns, queryTableName, columnId, dr[queryTableName + "_PID"].ToInt(), where, childPrefix).ToList();
                 list.AddRange(temp);
             }
             return list;
@@ -578,34 +578,34 @@ namespace Calsarex.Service
                 return false;
             }
 
-            string strYsColumns = "";
+            string strColumnNames = "";
             foreach (Field field in listField)
             {
                 if (field.FieldName.ToLower() == "categoryid")
                 {
                     continue;
                 }
-                strYsColumns += ServiceFactory.DbService.GetColumnName(field.FieldName) + ",";
+                strColumnNames += ServiceFactory.DbService.GetColumnName(field.FieldName) + ",";
             }
 
-            strYsColumns = strYsColumns.TrimEnd(',');
+            strColumnNames = strColumnNames.TrimEnd(',');
 
             foreach (int primaryValue in primaryValues)
             {
-                string sql = "SELECT {0} FROM {1} WHERE {1}_PID={2}".FormatWith(strYsColumns, model.TableName, primaryValue);
+                string sql = "SELECT {0} FROM {1} WHERE {1}_PID={2}".FormatWith(strColumnNames, model.TableName, primaryValue);
                 DataTable dtResult = DbHelper.CurrentDb.Query(sql).Tables[0];
                 if (!(dtResult.Rows.Count > 0)) {
                                 continue;
                 }
                 
                     DataRow dr = dtResult.Rows[0];
-                    string strNvColumns = "";
+                    string strColumnValues = "";
                     foreach (Field field in listField)
                     {
                         if (field.FieldName.ToLower() == "sort")
                         {
                             System.Threading.Thread.Sleep(11);
-                            strNvColumns += DateTime.Now.ToString("yyMMddHHmmssff", DateTimeFormatInfo.InvariantInfo) + ",";
+                            strColumnValues += DateTime.Now.ToString("yyMMddHHmmssff", DateTimeFormatInfo.InvariantInfo) + ",";
                             continue;
                         }
                         if (field.FieldName.ToLower() == "categoryid")
@@ -613,9 +613,9 @@ namespace Calsarex.Service
                             continue;
                         }
                         string fieldValue = ServiceFactory.DbService.GetColumnValue(dr[field.FieldName].ToStr(), (FieldType)field.FieldType);
-                        strNvColumns += fieldValue + ",";
+                        strColumnValues += fieldValue + ",";
                     }
-                    strNvColumns = strNvColumns.TrimEnd(',');
+                    strColumnValues = strColumnValues.TrimEnd(',');
 
                     foreach (string toColumnID in toColumnIDs)
                     {
@@ -624,9 +624,9 @@ namespace Calsarex.Service
 
                         if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                         {
-                            string sqlInsert = "INSERT INTO {0} ({0}_PID,{1},{2},{3}) VALUES (seq_ezEIP.NEXTVAL,{4},{5},{6})".FormatWith(model.TableName, strYsColumns,
+                            string sqlInsert = "INSERT INTO {0} ({0}_PID,{1},{2},{3}) VALUES (seq_ezEIP.NEXTVAL,{4},{5},{6})".FormatWith(model.TableName, strColumnNames,
                                                 ServiceFactory.DbService.GetColumnName("TypeID"), ServiceFactory.DbService.GetColumnName("SubjectID"),
-                                                strNvColumns,
+                                                strColumnValues,
                                                 ServiceFactory.DbService.GetColumnValue(toTypeID.ToStr(), FieldType.Text),
                                                 ServiceFactory.DbService.GetColumnValue(toSubjectID.ToStr(), FieldType.Text) 
                                                 );
@@ -634,9 +634,9 @@ namespace Calsarex.Service
                         }
                         else
                         {
-                            string sqlInsert = "INSERT INTO {0} ({1},{2},{3}) VALUES ({4},{5},{6})".FormatWith(model.TableName, strYsColumns,
+                            string sqlInsert = "INSERT INTO {0} ({1},{2},{3}) VALUES ({4},{5},{6})".FormatWith(model.TableName, strColumnNames,
                                                 ServiceFactory.DbService.GetColumnName("TypeID"), ServiceFactory.DbService.GetColumnName("SubjectID"),
-                                                strNvColumns,
+                                                strColumnValues,
                                                 ServiceFactory.DbService.GetColumnValue(toTypeID.ToStr(), FieldType.Text),
                                                 ServiceFactory.DbService.GetColumnValue(toSubjectID.ToStr(), FieldType.Text)
                                                 );
@@ -696,15 +696,15 @@ namespace Calsarex.Service
                         int toTypeID = toColumn.Split('|')[0].ToInt();
                         int toSubjectID = toColumn.Split('|').Length > 1 ? toColumn.Split('|')[1].ToInt() : 0;
                         string sqlResult = "SELECT * FROM {1} WHERE TypeId={2} And SubjectId={0}".FormatWith(toSubjectID, model.TableName, toTypeID);
-                        DataTable dtKsResult = DbHelper.CurrentDb.Query(sqlResult).Tables[0];
+                        DataTable dtTargetResult = DbHelper.CurrentDb.Query(sqlResult).Tables[0];
 
-                        if (dtKsResult.Rows.Count > 0)
+                        if (dtTargetResult.Rows.Count > 0)
                         {
-                            int singPageId = dtKsResult.Rows[0][model.TableName + "_PID"].ToInt();
+                            int singlePageId = dtTargetResult.Rows[0][model.TableName + "_PID"].ToInt();
                             //先备份一下数据
-                            ServiceFactory.HistoryBakHelper.BakInfo(columnId, singPageId);
+                            ServiceFactory.HistoryBakHelper.BakInfo(columnId, singlePageId);
 
-                            string sqlUpdate = ServiceFactory.DynamicFormService.GetUpdateSql(columnId, singPageId, listColumnValue);
+                            string sqlUpdate = ServiceFactory.DynamicFormService.GetUpdateSql(columnId, singlePageId, listColumnValue);
                             object[] args = listColumnValue.Select(p => p.Value).ToArray();
 
                             DbHelper.CurrentDb.Execute(sqlUpdate, args);
