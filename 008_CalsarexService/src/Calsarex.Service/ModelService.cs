@@ -160,10 +160,10 @@ namespace Calsarex.Service
             try
             {
                 int pid = ObjExt.ToInt(model.ModuleMark);
-                Module parMethod = ServiceFactory.ModuleService.SingleOrDefault<Module>(pid);
+                Module parentModule = ServiceFactory.ModuleService.SingleOrDefault<Module>(pid);
                 IList<Module> moduleList = ServiceFactory.ModuleService.GetListByParentID(pid);
-                model.ModuleMark = parMethod.ModuleMark;
-                model.IsSubsite = parMethod.IsSubsite;
+                model.ModuleMark = parentModule.ModuleMark;
+                model.IsSubsite = parentModule.IsSubsite;
                 Save(model);
                 foreach (var module in moduleList)
                 {
@@ -519,10 +519,10 @@ namespace Calsarex.Service
         public bool CreateColumnEntity(int columnId)
         {
             //查询栏目和数据表
-            string strSql = "SELECT col.ColumnName,model.TableName FROM CALSAREX_DEV_COLUMN col "
+            string strColumnSql = "SELECT col.ColumnName,model.TableName FROM CALSAREX_DEV_COLUMN col "
             + "INNER JOIN CALSAREX_DEV_MODEL model ON model.ModelId=col.ModelId "
             + "WHERE col.ColumnId=@0 and col.IsDel=0";
-            DataTable dtColumn = DbHelper.CurrentDb.Query(strSql, columnId).Tables[0];
+            DataTable dtColumn = DbHelper.CurrentDb.Query(strColumnSql, columnId).Tables[0];
             if (dtColumn.Rows.Count == 0)
             {
                 return false;
@@ -530,10 +530,10 @@ namespace Calsarex.Service
             string tableName = ObjExt.ToStr(dtColumn.Rows[0]["TableName"]);
             string columnName = ObjExt.ToStr(dtColumn.Rows[0]["ColumnName"]);
             //查询栏目的自定义字段
-            string strSql2 = "SELECT frm.FieldAlias,fie.FieldName,fie.TypeName FROM CALSAREX_DEV_FORM frm "
+            string strFieldSql = "SELECT frm.FieldAlias,fie.FieldName,fie.TypeName FROM CALSAREX_DEV_FORM frm "
             + "INNER JOIN CALSAREX_DEV_FIELD fie ON frm.FieldId=fie.FieldId "
             + "WHERE frm.ColumnId=@0 ORDER BY frm.Sort Desc,frm.Createdate Desc";//columnId
-            DataTable dtFormFields = DbHelper.CurrentDb.Query(strSql2, columnId).Tables[0];
+            DataTable dtFormFields = DbHelper.CurrentDb.Query(strFieldSql, columnId).Tables[0];
             if (dtFormFields.Rows.Count == 0)
             {
                 return false;
