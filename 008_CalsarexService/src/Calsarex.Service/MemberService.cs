@@ -31,29 +31,29 @@ namespace Calsarex.Service
                       INNER JOIN Calsarex_Dev_Field field ON form.FieldId=field.FieldId WHERE ColumnId=1").Tables[0];
                 foreach (Match item in mc)
                 {
-                    string str = item.Value.Substring(1, item.Value.Length - 2);
-                    if (str.ToLower() == "click")
+                    string fieldName = item.Value.Substring(1, item.Value.Length - 2);
+                    if (fieldName.ToLower() == "click")
                     {
                         string url = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
                         url += WebUtil.Instance.AppPath() + "member/Success.aspx?userid={0}&loginname={1}".FormatWith(ds.Tables[0].Rows[0]["Calsarex_Mem_Member_PID"], ds.Tables[0].Rows[0]["LoginName"]);
                         content = content.Replace(item.Value, "<a href=\"{0}\">{0}</a>".FormatWith(url));
                     }
                     //判断是否有这个字段               
-                    bool b = false;
+                    bool hasColumn = false;
                     foreach (DataColumn dc in ds.Tables[0].Columns)
                     {
-                        if (dc.ColumnName.ToLower() == str.ToLower())
+                        if (dc.ColumnName.ToLower() == fieldName.ToLower())
                         {
-                            b = true;
+                            hasColumn = true;
                             break;
                         }
                     }
-                    if (b)
+                    if (hasColumn)
                     {
                         //特殊处理
-                        if (str.ToLower() == "password")
+                        if (fieldName.ToLower() == "password")
                         {
-                            content = content.Replace(item.Value, TripleDESUtil.Decrypt(dr[str].ToStr()));
+                            content = content.Replace(item.Value, TripleDESUtil.Decrypt(dr[fieldName].ToStr()));
                         }
                         else
                         {
@@ -65,20 +65,20 @@ namespace Calsarex.Service
                                     switch ((FieldType)dtForm.Rows[i]["FieldType"].ToInt())
                                     {
                                         case FieldType.Area:
-                                            valueStr = ServiceFactory.AreaService.GetParentsName(dr[str].ToInt());
+                                            valueStr = ServiceFactory.AreaService.GetParentsName(dr[fieldName].ToInt());
                                             break;
                                         case FieldType.ListBox: valueStr = ServiceFactory.DynamicFormService.GetOptionText(
-                                            dtForm.Rows[i]["FormId"].ToInt(), dr[str].ToStr(), 0);
+                                            dtForm.Rows[i]["FormId"].ToInt(), dr[fieldName].ToStr(), 0);
                                             break;
                                         default:
                                             if (item.Value.ToLower() == "{brithdate}")
                                             {
-                                                DateTime dt = dr[str].ToDateTime();
+                                                DateTime dt = dr[fieldName].ToDateTime();
                                                 valueStr = dt > "1900-01-01".ToDateTime() ? dt.ToString("yyyy-MM-dd") : "";
                                             }
                                             else
                                             {
-                                                valueStr = dr[str].ToStr();
+                                                valueStr = dr[fieldName].ToStr();
                                             }
                                             break;
                                     }
@@ -109,7 +109,7 @@ namespace Calsarex.Service
             {
                 whereStr += " AND State=-1 ";
             }
-            IDictionary<int, string> OButtonlist = new Dictionary<int, string>();
+            IDictionary<int, string> memberEmails = new Dictionary<int, string>();
 
             string sql = "";
             if (memberType == 0)
@@ -125,10 +125,10 @@ namespace Calsarex.Service
             {
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
-                    OButtonlist.Add(dr[0].ToInt(), dr[1].ToStr());
+                    memberEmails.Add(dr[0].ToInt(), dr[1].ToStr());
                 }
             }
-            return OButtonlist;
+            return memberEmails;
         }
 
         public string MemberRegisterContent()
