@@ -19,11 +19,11 @@ namespace Calsarex.Service
         /// <summary>
         /// 根据模块标识获取模块信息
         /// </summary>
-        /// <param name="muduleMark">模块标识。Article</param>
+        /// <param name="moduleMark">模块标识。Article</param>
         /// <returns>模块（信息模块）</returns>
-        public Module Get(string muduleMark)
+        public Module Get(string moduleMark)
         {
-            IEnumerable<Module> module = Query<Module>("WHERE ModuleMark=@0", muduleMark);
+            IEnumerable<Module> module = Query<Module>("WHERE ModuleMark=@0", moduleMark);
             return module.FirstOrDefault();
         }
 
