@@ -67,10 +67,10 @@ namespace Calsarex.Service
 
         }
 
-        public string PutInBatch(string ids, int modelId)
+        public string PutInBatch(string ids, int configId)
         {
-            string sql = GetPutInSql(modelId);
-            NewsConfig nc = ServiceFactory.NewsConfigService.SingleOrDefault<NewsConfig>(modelId);
+            string sql = GetPutInSql(configId);
+            NewsConfig nc = ServiceFactory.NewsConfigService.SingleOrDefault<NewsConfig>(configId);
             if (nc == null || sql == "")
             {
                 return "操作失败".ToLang();
@@ -144,11 +144,11 @@ namespace Calsarex.Service
             return "操作成功".ToLang();
         }
 
-        private string GetPutInSql(int modelId)
+        private string GetPutInSql(int configId)
         {
             //EIP文章表
             string sql = "SELECT c.tablename,a.titlemappingfield,a.contentmappingfield,a.issuedatemappingfield FROM calsarex_oa_newsconfig a inner join calsarex_dev_column m on a.eipcolumnid = m.columnid and m.IsDel=0 inner join calsarex_dev_model c on m.modelid = c.modelid where a.ConfigId=@0 Order By c.tablename Desc";
-            DataSet set = DbHelper.CurrentDb.Query(sql, modelId);
+            DataSet set = DbHelper.CurrentDb.Query(sql, configId);
             DataTable dt = set.Tables[0];
             if (dt.Rows.Count > 0)
             {
