@@ -339,14 +339,14 @@ namespace Calsarex.Service
             List<string> fileList = this.GetFileName(folderPath);
 
             string rootPath = HttpContext.Current.Server.MapPath("~/");
-            string getRootFile = "";
+            string rootFile = "";
             foreach (string s in fileList)
             {
                 folderPath = folderPath.Replace("\\", "/");
-                getRootFile = s.Replace(folderPath, rootPath);
-                if (File.Exists(getRootFile))
+                rootFile = s.Replace(folderPath, rootPath);
+                if (File.Exists(rootFile))
                 {
-                    returnValue += getRootFile.Replace(rootPath, "") + "</br>";
+                    returnValue += rootFile.Replace(rootPath, "") + "</br>";
                 }
             }
             return returnValue;
@@ -364,15 +364,15 @@ namespace Calsarex.Service
             FileInfo[] fi = df.GetFiles();
             DirectoryInfo[] subdf = df.GetDirectories();
 
-            foreach (FileInfo temp in fi)
+            foreach (FileInfo file in fi)
             {
 
-                fileList.Add(temp.FullName.Replace("\\", "/"));
+                fileList.Add(file.FullName.Replace("\\", "/"));
             }
 
-            foreach (DirectoryInfo temp in subdf)
+            foreach (DirectoryInfo subFolder in subdf)
             {
-                fileList.AddRange(GetFileName(temp.FullName));
+                fileList.AddRange(GetFileName(subFolder.FullName));
             }
             return fileList;
         }
@@ -391,28 +391,28 @@ namespace Calsarex.Service
             List<string> fileList = this.GetFileName(folderPath);
 
             string rootPath = HttpContext.Current.Server.MapPath("~/");
-            string getRootFile = "";
+            string rootFile = "";
             foreach (string s in fileList)
             {
                 folderPath = folderPath.Replace("\\", "/");
-                getRootFile = s.Replace(folderPath, rootPath);
-                if (File.Exists(getRootFile))
+                rootFile = s.Replace(folderPath, rootPath);
+                if (File.Exists(rootFile))
                 {
-                    returnValue += "1|" + getRootFile.Replace(rootPath, "") + "\r\n";
+                    returnValue += "1|" + rootFile.Replace(rootPath, "") + "\r\n";
                 }
                 else
                 {
-                    returnValue += "0|" + getRootFile.Replace(rootPath, "") + "\r\n";
+                    returnValue += "0|" + rootFile.Replace(rootPath, "") + "\r\n";
                 }
             }
             FileSystemHelper.WriteFile(savePath + "uninstall.config", returnValue);
         }
 
-        private void MoveFile(string oldFolder, string newFoleder, string fileName)
+        private void MoveFile(string oldFolder, string newFolder, string fileName)
         {
             if (File.Exists(oldFolder + fileName))
             {
-                File.Copy(oldFolder + fileName, newFoleder + fileName, true);
+                File.Copy(oldFolder + fileName, newFolder + fileName, true);
                 File.Delete(oldFolder + fileName);
             }
         }
