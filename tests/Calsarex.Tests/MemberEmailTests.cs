@@ -41,24 +41,24 @@ namespace Calsarex.Tests
             // 延迟群发：发给会员组的全部会员
             var later = new SendEmailRecord { Title = "later", Content = "{LoginName}/{Email}/{Password}", Category = 1, MemberGroupId = type, SendState = 3, CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
             records.Insert(later);
-            records.ResendEamil(later.RecordId, out ok, out fail);
+            records.ResendEmail(later.RecordId, out ok, out fail);
             string laterState = ok + "," + fail + "|" + State(later);
 
             // 重发失败的：一个地址无效
             var failed = new SendEmailRecord { Title = "t", Content = "c", Category = 0, SendState = 0, FailMemberIds = id1 + "," + id2, FailEmail = "a-" + tag + "@test.local;not-an-address;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
             records.Insert(failed);
-            records.ResendFailEamil(failed.RecordId, "again", "hi {LoginName}", out ok, out fail);
+            records.ResendFailEmail(failed.RecordId, "again", "hi {LoginName}", out ok, out fail);
             string failedState = ok + "," + fail + "|" + State(failed);
             // 再次失败：之前发送成功的保留
             var partly = new SendEmailRecord { Title = "t", Content = "c", Category = 0, SendState = 2, SuccessMemberIds = id1.ToString(), SuccessEmail = "a-" + tag + "@test.local;", FailMemberIds = id2.ToString(), FailEmail = "not-an-address;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
             records.Insert(partly);
-            records.ResendFailEamil(partly.RecordId, "again", "hi", out ok, out fail);
+            records.ResendFailEmail(partly.RecordId, "again", "hi", out ok, out fail);
             failedState += "#" + ok + "," + fail + "|" + State(partly);
 
             // 邮件表发送的全部重发
             var list = new SendEmailRecord { Title = "t", Content = "c", Category = 2, SendState = 2, SuccessEmail = "c-" + tag + "@test.local;", FailEmail = "d-" + tag + "@test.local;", CreateDate = DateTime.Now, UpdateDate = DateTime.Now };
             records.Insert(list);
-            records.ResendAllEamil(list.RecordId, "all", "plain", out ok, out fail);
+            records.ResendAllEmail(list.RecordId, "all", "plain", out ok, out fail);
             string listState = ok + "," + fail + "|" + State(list);
 
             return new[]

@@ -31,7 +31,7 @@ namespace Calsarex.Service
             }
         }
 
-        public void ResendEamil(int recordId, out int SuccessNum, out int FailNum)
+        public void ResendEmail(int recordId, out int SuccessNum, out int FailNum)
         {
             SuccessNum = FailNum = 0;
             SendEmailRecord modelSendEmailRecord = SingleOrDefault<SendEmailRecord>(recordId);
@@ -338,7 +338,7 @@ namespace Calsarex.Service
         /// <param name="recordId"></param>
         /// <param name="SuccessNum"></param>
         /// <param name="FailNum"></param>
-        public void ResendAllEamil(int recordId, string title, string content, out int SuccessNum, out int FailNum)
+        public void ResendAllEmail(int recordId, string title, string content, out int SuccessNum, out int FailNum)
         {
             SuccessNum = FailNum = 0;
             SendEmailRecord modelSendEmailRecord = SingleOrDefault<SendEmailRecord>(recordId);
@@ -511,7 +511,7 @@ namespace Calsarex.Service
         /// <param name="recordId"></param>
         /// <param name="SuccessNum"></param>
         /// <param name="FailNum"></param>
-        public void ResendFailEamil(int recordId, string title, string content, out int SuccessNum, out int FailNum)
+        public void ResendFailEmail(int recordId, string title, string content, out int SuccessNum, out int FailNum)
         {
             SuccessNum = FailNum = 0;
             SendEmailRecord modelSendEmailRecord = SingleOrDefault<SendEmailRecord>(recordId);
