@@ -67,9 +67,9 @@ namespace Calsarex.Service
                                 {
                                     //解析邮件内容
                                     string content = ServiceFactory.MemberService.ParseEmailContent(modelSendEmailRecord.Content, smemberIdArray[i].ToInt());
-                                    bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                    bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
 
-                                    if (tag)
+                                    if (sent)
                                     {
                                         SuccessNum++;
                                         sb_sMemberId.Append(smemberIdArray[i] + ",");
@@ -95,9 +95,9 @@ namespace Calsarex.Service
                                 {
                                     //解析邮件内容
                                     string content = ServiceFactory.MemberService.ParseEmailContent(modelSendEmailRecord.Content, smemberIdArray[i].ToInt());
-                                    bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                    bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
 
-                                    if (tag)
+                                    if (sent)
                                     {
                                         SuccessNum++;
                                         sb_sMemberId.Append(smemberIdArray[i] + ",");
@@ -124,8 +124,8 @@ namespace Calsarex.Service
                                 {
                                     if (semailArray[i] != "")
                                     {
-                                        bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, modelSendEmailRecord.Content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
-                                        if (tag)
+                                        bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, modelSendEmailRecord.Content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                        if (sent)
                                         {
                                             SuccessNum++;
                                             sb_sEmail.Append(semailArray[i] + ";");
@@ -148,8 +148,8 @@ namespace Calsarex.Service
                                 {
                                     if (semailArray[i] != "")
                                     {
-                                        bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, modelSendEmailRecord.Content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
-                                        if (tag)
+                                        bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, modelSendEmailRecord.Content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                        if (sent)
                                         {
                                             SuccessNum++;
                                             sb_sEmail.Append(semailArray[i] + ";");
@@ -237,9 +237,9 @@ namespace Calsarex.Service
                                 continue;
                             //解析邮件内容
                             string content = ServiceFactory.MemberService.ParseEmailContent(modelSendEmailRecord.Content, failmemberIdArray[i].ToInt());
-                            bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, failemailArray[i], email.SMTP, email.Port.ToInt());
+                            bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, failemailArray[i], email.SMTP, email.Port.ToInt());
 
-                            if (tag)
+                            if (sent)
                             {
                                 SuccessNum++;
                                 sb_sMemberId.Append(failmemberIdArray[i] + ",");
@@ -262,9 +262,9 @@ namespace Calsarex.Service
                         if (!string.IsNullOrEmpty(kvp.Value))
                         {
                             string content = ServiceFactory.MemberService.ParseEmailContent(modelSendEmailRecord.Content, kvp.Key);
-                            bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, kvp.Value, email.SMTP, email.Port.ToInt());
+                            bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, content, email.Email, email.Email, email.Password, kvp.Value, email.SMTP, email.Port.ToInt());
 
-                            if (tag)
+                            if (sent)
                             {
                                 SuccessNum++;
                                 sb_sMemberId.Append(kvp.Key + ",");
@@ -287,8 +287,8 @@ namespace Calsarex.Service
                         {
                             if (toemailArray[i] != "")
                             {
-                                bool tag = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, modelSendEmailRecord.Content, email.Email, email.Email, email.Password, toemailArray[i], email.SMTP, email.Port.ToInt());
-                                if (tag)
+                                bool sent = SendEmailHelper.SendEmail(modelSendEmailRecord.Title, modelSendEmailRecord.Content, email.Email, email.Email, email.Password, toemailArray[i], email.SMTP, email.Port.ToInt());
+                                if (sent)
                                 {
                                     SuccessNum++;
                                     sb_sEmail.Append(toemailArray[i] + ";");
@@ -374,9 +374,9 @@ namespace Calsarex.Service
                                 {
                                     //解析邮件内容
                                     string contentResend = ServiceFactory.MemberService.ParseEmailContent(content, smemberIdArray[i].ToInt());
-                                    bool tag = SendEmailHelper.SendEmail(title, contentResend, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                    bool sent = SendEmailHelper.SendEmail(title, contentResend, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
 
-                                    if (tag)
+                                    if (sent)
                                     {
                                         SuccessNum++;
                                         sb_sMemberId.Append(smemberIdArray[i] + ",");
@@ -402,9 +402,9 @@ namespace Calsarex.Service
                                 {
                                     //解析邮件内容
                                     string contentResend = ServiceFactory.MemberService.ParseEmailContent(content, smemberIdArray[i].ToInt());
-                                    bool tag = SendEmailHelper.SendEmail(title, contentResend, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                    bool sent = SendEmailHelper.SendEmail(title, contentResend, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
 
-                                    if (tag)
+                                    if (sent)
                                     {
                                         SuccessNum++;
                                         sb_sMemberId.Append(smemberIdArray[i] + ",");
@@ -431,8 +431,8 @@ namespace Calsarex.Service
                                 {
                                     if (semailArray[i] != "")
                                     {
-                                        bool tag = SendEmailHelper.SendEmail(title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
-                                        if (tag)
+                                        bool sent = SendEmailHelper.SendEmail(title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                        if (sent)
                                         {
                                             SuccessNum++;
                                             sb_sEmail.Append(semailArray[i] + ";");
@@ -455,8 +455,8 @@ namespace Calsarex.Service
                                 {
                                     if (semailArray[i] != "")
                                     {
-                                        bool tag = SendEmailHelper.SendEmail(title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
-                                        if (tag)
+                                        bool sent = SendEmailHelper.SendEmail(title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                        if (sent)
                                         {
                                             SuccessNum++;
                                             sb_sEmail.Append(semailArray[i] + ";");
@@ -549,9 +549,9 @@ namespace Calsarex.Service
                                 {
                                     //解析邮件内容
                                     string contentResend = ServiceFactory.MemberService.ParseEmailContent(content, smemberIdArray[i].ToInt());
-                                    bool tag = SendEmailHelper.SendEmail(title, contentResend, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                    bool sent = SendEmailHelper.SendEmail(title, contentResend, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
 
-                                    if (tag)
+                                    if (sent)
                                     {
                                         SuccessNum++;
                                         sb_sMemberId.Append(smemberIdArray[i] + ",");
@@ -578,8 +578,8 @@ namespace Calsarex.Service
                                 {
                                     if (semailArray[i] != "")
                                     {
-                                        bool tag = SendEmailHelper.SendEmail(title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
-                                        if (tag)
+                                        bool sent = SendEmailHelper.SendEmail(title, content, email.Email, email.Email, email.Password, semailArray[i], email.SMTP, email.Port.ToInt());
+                                        if (sent)
                                         {
                                             SuccessNum++;
                                             sb_sEmail.Append(semailArray[i] + ";");
