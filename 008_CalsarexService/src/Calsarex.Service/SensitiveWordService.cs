@@ -15,10 +15,10 @@ namespace Calsarex.Service
 
         private static IList<string> hash = new List<string>();
         private static IList<string> ReplaceWord = new List<string>();
-        private static byte[] fastCheck = new byte[65535];
-        private static byte[] fastLength = new byte[65535];
-        private static BitArray charCheck = new BitArray(65535);
-        private static BitArray endCheck = new BitArray(65535);
+        private static byte[] fastCheck = new byte[char.MaxValue];
+        private static byte[] fastLength = new byte[char.MaxValue];
+        private static BitArray charCheck = new BitArray(char.MaxValue);
+        private static BitArray endCheck = new BitArray(char.MaxValue);
         private static int maxWordLength = 0;
         private static int minWordLength = Int32.MaxValue;
 
