@@ -59,18 +59,18 @@ namespace Calsarex.Service
                 minWordLength = Math.Min(minWordLength, x.Length);
                 // The first 7 letters are special-cased
                 for (int i = 0; i < 7 && i < x.Length; i++)
-                    fastCheck[(int)x[i]] |= (byte)(1 << i);
+                    fastCheck[x[i]] |= (byte)(1 << i);
                 // Everything else goes together
                 for (int i = 7; i < x.Length; i++)
-                    fastCheck[(int)x[i]] |= 0x80;
+                    fastCheck[x[i]] |= 0x80;
                 // Mark the first and last letters
                 if (x.Length == 1)
-                    charCheck[(int)x[0]] = true;
+                    charCheck[x[0]] = true;
                 else
                 {
 
-                    fastLength[(int)x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
-                    endCheck[(int)x[x.Length - 1]] = true;
+                    fastLength[x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
+                    endCheck[x[x.Length - 1]] = true;
                     hash.Add(x.ToLower());
                     ReplaceWord.Add(sw[secount]);
                 }
@@ -97,7 +97,7 @@ namespace Calsarex.Service
                 }
 
                 char startChar = word[ci];
-                if (minWordLength == 1 && charCheck[(int)startChar])
+                if (minWordLength == 1 && charCheck[startChar])
                 {
                     sbsenwords.AppendFormat("{0},", startChar);
                     ci += jump;
@@ -177,7 +177,7 @@ namespace Calsarex.Service
                 }
 
                 char startChar = word[ci];
-                if (minWordLength == 1 && charCheck[(int)startChar])
+                if (minWordLength == 1 && charCheck[startChar])
                 {
                     oldword = oldword.Replace(startChar.ToString(), "");
                     ci += jump;
@@ -222,7 +222,7 @@ namespace Calsarex.Service
                         string maybeBad = word.Substring(ci, Di + 1);
                         for (int i = 0; i < hash.Count; i++)
                         {
-                            if (hash[i].ToString().ToLower() == maybeBad.ToString().ToLower())
+                            if (hash[i].ToLower() == maybeBad.ToLower())
                             {
                                 oldword = oldword.Replace(word.Substring(ci, Di + 1), ReplaceWord[i]);
                             }
