@@ -40,20 +40,20 @@ namespace Calsarex.Service
 
             IList<SensitiveWord> list = ServiceFactory.SensitiveWordService.GetList().ToList();
 
-            IList<string> hashSetw = new List<string>();
-            IList<string> hashstw = new List<string>();
+            IList<string> wordList = new List<string>();
+            IList<string> replaceWordList = new List<string>();
 
             foreach (SensitiveWord model in list)
             {
-                if (!hashSetw.Contains(model.SensitiveWordName.ToLower()))
-                    hashSetw.Add(model.SensitiveWordName.ToLower());
+                if (!wordList.Contains(model.SensitiveWordName.ToLower()))
+                    wordList.Add(model.SensitiveWordName.ToLower());
             }
-            string[] w = new string[hashSetw.Count];
-            string[] sw = new string[hashSetw.Count];
-            hashSetw.CopyTo(w, 0);
-            hashstw.CopyTo(sw, 0);
-            int secount = 0;
-            foreach (string x in w)
+            string[] words = new string[wordList.Count];
+            string[] replaceWords = new string[wordList.Count];
+            wordList.CopyTo(words, 0);
+            replaceWordList.CopyTo(replaceWords, 0);
+            int wordIndex = 0;
+            foreach (string x in words)
             {
                 maxWordLength = Math.Max(maxWordLength, x.Length);
                 minWordLength = Math.Min(minWordLength, x.Length);
@@ -72,9 +72,9 @@ namespace Calsarex.Service
                     fastLength[x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
                     endCheck[x[x.Length - 1]] = true;
                     hash.Add(x.ToLower());
-                    ReplaceWord.Add(sw[secount]);
+                    ReplaceWord.Add(replaceWords[wordIndex]);
                 }
-                secount++;
+                wordIndex++;
             }
         }
 
@@ -105,30 +105,30 @@ namespace Calsarex.Service
                 else
                 {
                     // Loop through all the possible substrings, shortest to longest.
-                    for (int Di = 1; Di <= Math.Min(maxWordLength, word.Length - ci - 1); Di++)
+                    for (int j = 1; j <= Math.Min(maxWordLength, word.Length - ci - 1); j++)
                     {
-                        char curChar = word[ci + Di];
+                        char curChar = word[ci + j];
                         if ((fastCheck[curChar] & 0x1) == 0)
                         {
                             // We can jump as many letters as the shortest match is long
                             jump++;
                         }
                         // Was this a potential match?
-                        if ((fastCheck[curChar] & (1 << Math.Min(Di, 7))) == 0)
+                        if ((fastCheck[curChar] & (1 << Math.Min(j, 7))) == 0)
                         {
 
                             break;
                         }
 
                         // Does the length fall within the correct range?
-                        if (Di + 1 < minWordLength)
+                        if (j + 1 < minWordLength)
                         {
 
                             continue;
                         }
 
                         // Is there a word of the right length?
-                        if ((fastLength[startChar] & (1 << Math.Min(Di - 1, 7))) == 0)
+                        if ((fastLength[startChar] & (1 << Math.Min(j - 1, 7))) == 0)
                         {
                             continue;
                         }
@@ -139,7 +139,7 @@ namespace Calsarex.Service
                             continue;
                         }
 
-                        string maybeBad = word.Substring(ci, Di + 1);
+                        string maybeBad = word.Substring(ci, j + 1);
                         if (hash.Contains(maybeBad.ToLower()))
                         {
                             sbsenwords.AppendFormat("{0},", maybeBad);
@@ -185,30 +185,30 @@ namespace Calsarex.Service
                 else
                 {
                     // Loop through all the possible substrings, shortest to longest.
-                    for (int Di = 1; Di <= Math.Min(maxWordLength, word.Length - ci - 1); Di++)
+                    for (int j = 1; j <= Math.Min(maxWordLength, word.Length - ci - 1); j++)
                     {
-                        char curChar = word[ci + Di];
+                        char curChar = word[ci + j];
                         if ((fastCheck[curChar] & 0x1) == 0)
                         {
                             // We can jump as many letters as the shortest match is long
                             jump++;
                         }
                         // Was this a potential match?
-                        if ((fastCheck[curChar] & (1 << Math.Min(Di, 7))) == 0)
+                        if ((fastCheck[curChar] & (1 << Math.Min(j, 7))) == 0)
                         {
 
                             break;
                         }
 
                         // Does the length fall within the correct range?
-                        if (Di + 1 < minWordLength)
+                        if (j + 1 < minWordLength)
                         {
 
                             continue;
                         }
 
                         // Is there a word of the right length?
-                        if ((fastLength[startChar] & (1 << Math.Min(Di - 1, 7))) == 0)
+                        if ((fastLength[startChar] & (1 << Math.Min(j - 1, 7))) == 0)
                         {
                             continue;
                         }
@@ -219,12 +219,12 @@ namespace Calsarex.Service
                             continue;
                         }
 
-                        string maybeBad = word.Substring(ci, Di + 1);
+                        string maybeBad = word.Substring(ci, j + 1);
                         for (int i = 0; i < hash.Count; i++)
                         {
                             if (hash[i].ToLower() == maybeBad.ToLower())
                             {
-                                oldword = oldword.Replace(word.Substring(ci, Di + 1), ReplaceWord[i]);
+                                oldword = oldword.Replace(word.Substring(ci, j + 1), ReplaceWord[i]);
                             }
                         }
                        
