@@ -43,7 +43,7 @@ namespace Calsarex.Service
                         Field field = fieldList.FirstOrDefault(p => p.IsWorkFlowTitle);
                         if (field == null)
                         {
-                            field = fieldList.FirstOrDefault(p => p.FieldType == 1);
+                            field = fieldList.FirstOrDefault(p => p.FieldType == (int)FieldType.Text);
                             if (field != null)
                             {
                                 TitleField = field.FieldName;
@@ -53,12 +53,12 @@ namespace Calsarex.Service
                         {
                             TitleField = field.FieldName;
                         }
-                        field = fieldList.FirstOrDefault(p => p.FieldType == 10);
+                        field = fieldList.FirstOrDefault(p => p.FieldType == (int)FieldType.Picture);
                         if (field != null)
                         {
                             ImageUrlField = field.FieldName;
                         }
-                        field = fieldList.FirstOrDefault(p => p.FieldType == 3 || p.FieldType == 2);
+                        field = fieldList.FirstOrDefault(p => p.FieldType == (int)FieldType.MultipleHtmlText || p.FieldType == (int)FieldType.MultipleText);
                         if (field != null)
                         {
                             DescriptionField = field.FieldName;
