@@ -108,12 +108,12 @@ namespace Calsarex.Service
                 //保存站点
                 int newsiteid = Save(newSiteInfo).ToInt();
 
-                string sourceTempale = HttpContext.Current.Server.MapPath("~/" + sourceSiteInfo.Path + "/template/");
-                string newTempale = HttpContext.Current.Server.MapPath("~/" + newSiteInfo.Path + "/template/");
+                string sourceTemplate = HttpContext.Current.Server.MapPath("~/" + sourceSiteInfo.Path + "/template/");
+                string newTemplate = HttpContext.Current.Server.MapPath("~/" + newSiteInfo.Path + "/template/");
                 //复制整个站点文件夹
-                if (FileSystemHelper.IsFolderExist(sourceTempale))
+                if (FileSystemHelper.IsFolderExist(sourceTemplate))
                 {
-                    FileSystemHelper.CopyFolder(sourceTempale, newTempale);
+                    FileSystemHelper.CopyFolder(sourceTemplate, newTemplate);
                 }
 
 
@@ -289,12 +289,12 @@ namespace Calsarex.Service
         /// <returns></returns>
         public string GetSiteUrlLinkAspx(string labelValue, SiteInfo defaultSiteinfo)
         {
-            string[] ic = labelValue.Split(',');
+            string[] labelParts = labelValue.Split(',');
             string ext = "aspx";
             string purl = "#";
             string sitepath = "";
             bool isDefault = false;
-            if (ic.Length == 1)
+            if (labelParts.Length == 1)
             {
                 //说明当前站点配置，使用默认的站点即可
                 if (defaultSiteinfo != null && defaultSiteinfo.IsDefault == false && defaultSiteinfo.CreateMode != 0)
@@ -312,14 +312,14 @@ namespace Calsarex.Service
                 }
             }
 
-            if (ic.Length > 1)
+            if (labelParts.Length > 1)
             {
                 //说明！=1
                 //判断是不是Int
-                if (ic[1].IsInt())
+                if (labelParts[1].IsInt())
                 {
                     //根据站点ID获取
-                    var siteinfo = ServiceFactory.SiteInfoService.SingleOrDefault(ic[1].ToInt());
+                    var siteinfo = ServiceFactory.SiteInfoService.SingleOrDefault(labelParts[1].ToInt());
                     //如果站点存在
                     if (siteinfo != null && siteinfo.CreateMode != 0)
                     {
@@ -334,7 +334,7 @@ namespace Calsarex.Service
                 else
                 {
                     //根据站点
-                    var siteinfo = ServiceFactory.SiteInfoService.GetSiteBySitePath(ic[1]);
+                    var siteinfo = ServiceFactory.SiteInfoService.GetSiteBySitePath(labelParts[1]);
                     if (siteinfo != null && siteinfo.CreateMode != 0)
                     {
                         sitepath = siteinfo.Path;
@@ -366,12 +366,12 @@ namespace Calsarex.Service
                 }
             }
 
-            if (ic.Length > 2 && ic[2].Trim() != "")
+            if (labelParts.Length > 2 && labelParts[2].Trim() != "")
             {
                 if (ext == "html")
                 {
                     purl = purl.Replace(".html", "");
-                    string[] kv = ic[2].ToStr().Split('&');
+                    string[] kv = labelParts[2].ToStr().Split('&');
                     foreach (string k in kv)
                     {
                         if (k.Contains("="))
@@ -386,7 +386,7 @@ namespace Calsarex.Service
                 }
                 else
                 {
-                    purl = purl + "?" + ic[2];
+                    purl = purl + "?" + labelParts[2];
                 }
             }
             return purl;
