@@ -116,7 +116,7 @@ namespace Calsarex.Tests
             var service = ServiceFactory.ColumnService;
             string lists = string.Join(",", ServiceFactory.SubjectClassService.GetSubjectClassList(site.SiteId).Single().Sort, ServiceFactory.SubjectClassService.GetSubsiteClassList(site.SiteId).Count,
                 ServiceFactory.SubjectService.GetListBySubjectClassId(classId).Single().Sort, ServiceFactory.SubjectService.GetListSubsiteBySiteId(site.SiteId).Count,
-                ServiceFactory.SubjectService.GetSubjectClassId(subjectId), names.Query("WHERE ColumnId=@0", columnId).Single().Sort, names.GetColumnName(columnId, subjectId, true),
+                ServiceFactory.SubjectService.GetSubjectTypeId(subjectId), names.Query("WHERE ColumnId=@0", columnId).Single().Sort, names.GetColumnName(columnId, subjectId, true),
                 service.GetSubjectColumnList(0, classId, subjectId).Single().ColumnName, service.GetSubjectIndexColumn(classId).ColumnName,
                 service.GetSubjectColumns(site.SiteId).Count, service.GetListCount(2, site.SiteId));
             string shows = string.Join(",", service.GetSubjectList(2, 2, site.SiteId, false).Select(m => m.ResultType + ":" + m.Name));

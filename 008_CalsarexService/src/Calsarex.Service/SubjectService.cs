@@ -26,7 +26,7 @@ namespace Calsarex.Service
             return true;
         }
 
-        public int GetSubjectClassId(int subjectId)
+        public int GetSubjectTypeId(int subjectId)
         {
             string strSql = @"select top 1 c.SubjectTypeId from dbo.Calsarex_Cnt_SubjectClass c,Calsarex_Cnt_Subject sub
                                             where sub.SubjectClassId = c.SubjectClassId and sub.SubjectId = @0";
