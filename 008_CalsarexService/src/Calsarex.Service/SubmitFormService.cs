@@ -27,12 +27,12 @@ namespace Calsarex.Service
         /// <summary>
         /// 获取父栏目Id下所有二级栏目
         /// </summary>
-        /// <param name="mPid"></param>
+        /// <param name="markParentId"></param>
         /// <returns></returns>
-        public IList<Column> GetColumnsByMarkParentID(int mPid)
+        public IList<Column> GetColumnsByMarkParentID(int markParentId)
         {
             string sql = "SELECT * FROM CALSAREX_DEV_COLUMN WHERE (MarkParentID=@0 OR ColumnId=@0) and IsDel=0";
-            return Query<Column>(sql, new object[] { mPid }).ToList();
+            return Query<Column>(sql, new object[] { markParentId }).ToList();
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace Calsarex.Service
                     if (IsRejectField(field.FieldName))
                         continue;
 
-                    int cssLen = item.MaxLength > 0 ? item.MaxLength : 1024;//默认1024
+                    int maxLength = item.MaxLength > 0 ? item.MaxLength : 1024;//默认1024
 
                     validatorSpan = GetValidatorSpan(item, field);
                     sbContent.AppendFormat("   <tr {0}>\n", field.IsHidden ? "style='display:none'" : "");
@@ -90,7 +90,7 @@ namespace Calsarex.Service
                                  validatorSpan,
                                  item.IsOnly ? "only=\"true\"" : "",
                                  item.IsOnly ? "formid=\"{0}\"".FormatWith(item.FormId) : "",
-                                 cssLen
+                                 maxLength
                                  );
                             sbContent.Append("       </td>\n");
                             break;
@@ -122,7 +122,7 @@ namespace Calsarex.Service
                                 item.DefaultValue,
                                 style,
                                 validatorSpan,
-                                cssLen
+                                maxLength
                                 );
                             sbContent.Append("       </td>\n");
                             break;
@@ -136,7 +136,7 @@ namespace Calsarex.Service
                                  style,
                                  item.DefaultValue,
                                  validatorSpan,
-                                 cssLen
+                                 maxLength
                                  );
                             sbContent.Append("       </td>\n");
                             break;
