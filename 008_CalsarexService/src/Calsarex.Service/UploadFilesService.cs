@@ -46,12 +46,12 @@ namespace Calsarex.Service
             dt.Columns.Add(dcCreateDate);
             dt.Columns.Add(dcUpdateDate);
 
-            IList<DirectoryInfo> ListInfo = GetChildDirectoryInfo(path);//读取子目录
-            IList<FileInfo> FileInfo = GetChildFileInfo(path);//读取文件
+            IList<DirectoryInfo> directories = GetChildDirectoryInfo(path);//读取子目录
+            IList<FileInfo> files = GetChildFileInfo(path);//读取文件
             #region 添加文件夹信息
-            if (ListInfo.Count > 0)//目录排前面
+            if (directories.Count > 0)//目录排前面
             {
-                foreach (DirectoryInfo item in ListInfo)
+                foreach (DirectoryInfo item in directories)
                 {
                     string name = item.Name;
                     string realName = item.Name;
@@ -68,9 +68,9 @@ namespace Calsarex.Service
             #endregion
 
             #region 添加文件信息
-            if (FileInfo.Count > 0)
+            if (files.Count > 0)
             {
-                foreach (FileInfo item in FileInfo)
+                foreach (FileInfo item in files)
                 {
                     Upload upload = ServiceFactory.UploadService.Query<Upload>("WHERE realname=@0", item.Name).FirstOrDefault();
 
@@ -125,7 +125,7 @@ namespace Calsarex.Service
 
             IList<FileInfo> ListFiles = new List<FileInfo>();
             //读取当前目录和所有子目录下的文件
-            repeaterDirector(out ListFiles, path, searchKeyWord);
+            SearchFiles(out ListFiles, path, searchKeyWord);
 
             var uploads = ServiceFactory.UploadService.Query<Upload>(CurrentDbType.CurDbType == EnumType.DbType.MySql ? "WHERE name like CONCAT('%',@0,'%')" : "WHERE name like '%'+@0+'%'", searchKeyWord);
 
@@ -185,23 +185,23 @@ namespace Calsarex.Service
         /// <summary>
         /// 根据目录，查找目录和子目录的文件，进行递归操作
         /// </summary>
-        /// <param name="Director"></param>
+        /// <param name="directoryPath"></param>
         /// <returns></returns>
-        private void repeaterDirector(out IList<FileInfo> fileList, string CurrentTemplatePath, string SearchKeyWord)
+        private void SearchFiles(out IList<FileInfo> fileList, string directoryPath, string searchKeyWord)
         {
             //查询目录和当前目录包含关键字文件
-            IList<DirectoryInfo> ListInfo = ServiceFactory.UploadFilesService.GetChildDirectoryInfo(CurrentTemplatePath);//读取子目录
+            IList<DirectoryInfo> directories = ServiceFactory.UploadFilesService.GetChildDirectoryInfo(directoryPath);//读取子目录
 
             //需要返回的文件集合先初始化从父目录获取
-            fileList = ServiceFactory.UploadFilesService.GetChildFileInfo(CurrentTemplatePath).Where(p => p.Name.Contains(SearchKeyWord)).ToList();
+            fileList = ServiceFactory.UploadFilesService.GetChildFileInfo(directoryPath).Where(p => p.Name.Contains(searchKeyWord)).ToList();
 
-            if (ListInfo.Count > 0)
+            if (directories.Count > 0)
             {
-                foreach (var d in ListInfo)
+                foreach (var d in directories)
                 {
-                    IList<FileInfo> k=new List<FileInfo>();
-                    repeaterDirector(out k, d.FullName, SearchKeyWord);
-                    fileList = fileList.ToList().Union(k.ToList()).ToList();
+                    IList<FileInfo> subFiles=new List<FileInfo>();
+                    SearchFiles(out subFiles, d.FullName, searchKeyWord);
+                    fileList = fileList.ToList().Union(subFiles.ToList()).ToList();
                 }
             }
         }
@@ -214,23 +214,23 @@ namespace Calsarex.Service
         public DataTable GetFolderAndFileTree(string path)
         {
             //先查出第一级分类
-            DataTable reporterTable = GetFolderAndFile("", path);
-            DataTable RerotDataTable = reporterTable.Clone();//汇合临时变量
+            DataTable rootTable = GetFolderAndFile("", path);
+            DataTable resultTable = rootTable.Clone();//汇合临时变量
 
-            RerotDataTable.Clear();
+            resultTable.Clear();
             int level = 0;
-            foreach (DataRow dr in reporterTable.Rows)
+            foreach (DataRow dr in rootTable.Rows)
             {
                 dr["RealName"] = @"┝ " + dr["RealName"];
 
                 if (((string)dr["Type"]) == "File")
                 {
-                    RerotDataTable.Rows.Add(dr.ItemArray);
-                    RerotDataTable = GetFolderAndFileNode(((string)dr["FullName"]), level + 1, RerotDataTable);
+                    resultTable.Rows.Add(dr.ItemArray);
+                    resultTable = GetFolderAndFileNode(((string)dr["FullName"]), level + 1, resultTable);
                 }
             }
 
-            return RerotDataTable;
+            return resultTable;
         }
 
         /// <summary>
@@ -1030,10 +1030,10 @@ namespace Calsarex.Service
                 string markImgPath = HttpContext.Current.Server.MapPath(markImagePath + p.WaterMarkPic);
 
                 if (!FileSystemHelper.IsFieldExist(markImgPath)) return saveFileName;
-                bool flag = Calsarex.Framework.ImageUtil.Instance.MakeImageWatermark(filePath, waterPath, markImgPath, savePath + @"\temp_" + saveFileName, point, p.WaterMarkTransparent.ToInt(200), p.Proportion);
+                bool marked = Calsarex.Framework.ImageUtil.Instance.MakeImageWatermark(filePath, waterPath, markImgPath, savePath + @"\temp_" + saveFileName, point, p.WaterMarkTransparent.ToInt(200), p.Proportion);
 
                 //覆盖源文件，删除w_文件
-                if (flag)
+                if (marked)
                     System.IO.File.Copy(waterPath, filePath, true);
                 System.IO.File.Delete(waterPath);
                 System.IO.File.Delete(savePath + @"\temp_" + saveFileName);
