@@ -131,7 +131,7 @@ namespace Calsarex.Service
                         if (CurrentItemState == -1)///审核前编辑
                         {
                             ///草稿是否通过审核编辑
-                            if (workFlow.PassEditType == 0 && IsPassUserRoldFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId))
+                            if (workFlow.PassEditType == 0 && IsPassUserRoleFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId))
                             {
                                 isCanEdit = true;
                             }
@@ -143,7 +143,7 @@ namespace Calsarex.Service
                             {
                                 isCanEdit = true;
                             }
-                            if (workFlow.PassEditType == 3 && (isCurUserArticle || IsPassUserRoldFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId)))
+                            if (workFlow.PassEditType == 3 && (isCurUserArticle || IsPassUserRoleFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId)))
                             {
                                 isCanEdit = true;
                             }
@@ -179,7 +179,7 @@ namespace Calsarex.Service
                         {
                             //1、找到文章所在的流程
                             //审核前编辑以第一级别的角色为准
-                            bool isPassRoleFunc = IsPassUserRoldFunc(columnId, subjectId, currentRoleId, models[0].ActivityId);
+                            bool isPassRoleFunc = IsPassUserRoleFunc(columnId, subjectId, currentRoleId, models[0].ActivityId);
                             if (isPassRoleFunc)
                             {
                                 //如果所有审核角色都能编辑，就和审核通过编辑判断一样
@@ -227,7 +227,7 @@ namespace Calsarex.Service
                         else
                         {
                             //判断当前登录角色是否在当前文章的流程里
-                            bool isPassRoleFunc = IsPassUserRoldFunc(columnId, subjectId, currentRoleId, CurrentItemState);
+                            bool isPassRoleFunc = IsPassUserRoleFunc(columnId, subjectId, currentRoleId, CurrentItemState);
                             //判断是否具有编辑权限
                             if (workFlow.EditType == 0 && isPassRoleFunc)
                             {
@@ -264,7 +264,7 @@ namespace Calsarex.Service
         /// <param name="roleid">角色编号</param>
         /// <param name="activityId">审核级别</param>
         /// <returns>bool</returns>
-        public bool IsPassUserRoldFunc(int columnId, int subjectId, int roleid, int activityId)
+        public bool IsPassUserRoleFunc(int columnId, int subjectId, int roleid, int activityId)
         {
             if (roleid == 1 || roleid == 2)
             {
@@ -337,7 +337,7 @@ namespace Calsarex.Service
                         if (CurrentItemState == -1)///审核前编辑
                         {
                             ///草稿是否通过审核编辑
-                            if (workFlow.PassDelType == 0 && IsPassUserRoldFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId))
+                            if (workFlow.PassDelType == 0 && IsPassUserRoleFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId))
                             {
                                 isCanDelete = true;
                             }
@@ -349,7 +349,7 @@ namespace Calsarex.Service
                             {
                                 isCanDelete = true;
                             }
-                            if (workFlow.PassDelType == 3 && (isCurUserArticle || IsPassUserRoldFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId)))
+                            if (workFlow.PassDelType == 3 && (isCurUserArticle || IsPassUserRoleFunc(columnId, subjectId, currentRoleId, models[models.Count - 1].ActivityId)))
                             {
                                 isCanDelete = true;
                             }
@@ -378,7 +378,7 @@ namespace Calsarex.Service
                         {
                             //1、找到文章所在的流程
                             //审核前编辑以第一级别的角色为准
-                            bool isPassRoleFunc = IsPassUserRoldFunc(columnId, subjectId, currentRoleId, models[0].ActivityId);
+                            bool isPassRoleFunc = IsPassUserRoleFunc(columnId, subjectId, currentRoleId, models[0].ActivityId);
                             if (isPassRoleFunc)
                             {
                                 //如果所有审核角色都能编辑，就和审核通过编辑判断一样
@@ -410,7 +410,7 @@ namespace Calsarex.Service
                         else
                         {
                             //判断当前登录角色是否在当前文章的流程里
-                            bool isPassRoleFunc = IsPassUserRoldFunc(columnId, subjectId, currentRoleId, CurrentItemState);
+                            bool isPassRoleFunc = IsPassUserRoleFunc(columnId, subjectId, currentRoleId, CurrentItemState);
                             //判断是否具有编辑权限
                             if (workFlow.DelType == 0 && isPassRoleFunc)
                             {
@@ -541,13 +541,13 @@ namespace Calsarex.Service
         /// <summary>
         /// 获取所属工作流程级名称
         /// </summary>
-        /// <param name="workFolwId">工作流程ID</param>
+        /// <param name="workFlowId">工作流程ID</param>
         /// <param name="activityId">所属流程级ID</param>
         /// <returns>所属流程级名称，找不到时返回第一级名称</returns>
-        public string GetAuditActivityName(int workFolwId, int activityId)
+        public string GetAuditActivityName(int workFlowId, int activityId)
         {
             string result = "";
-            var all = ServiceFactory.AuditActivityService.GetListBySort(workFolwId);
+            var all = ServiceFactory.AuditActivityService.GetListBySort(workFlowId);
 
             if (all.Count > 0)
             {
