@@ -166,7 +166,7 @@ namespace Calsarex.Service
 
                 foreach (int pv in ids)
                 {
-                    string sql = "UPDATE {0} SET Sort={1} WHERE {0}_PID={2}".FormatWith(model.TableName, (targetSortValue + i), pv.ToInt());
+                    string sql = "UPDATE {0} SET Sort={1} WHERE {0}_PID={2}".FormatWith(model.TableName, (targetSortValue + i), pv);
 
                     if (DbHelper.CurrentDb.Execute(sql) > 0)
                     {

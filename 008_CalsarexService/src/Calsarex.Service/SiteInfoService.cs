@@ -106,7 +106,7 @@ namespace Calsarex.Service
 
                 
                 //保存站点
-                int newsiteid = Save(newSiteInfo).ToInt();
+                int newsiteid = Save(newSiteInfo);
 
                 string sourceTemplate = HttpContext.Current.Server.MapPath("~/" + sourceSiteInfo.Path + "/template/");
                 string newTemplate = HttpContext.Current.Server.MapPath("~/" + newSiteInfo.Path + "/template/");
