@@ -557,8 +557,7 @@ namespace Calsarex.Service
                     childPrefix = childPrefix.Replace("├─", "│").Replace("└─", "\u3000") + "\u3000├─";
                 }
 
-                var temp = GetCategoryRow(queryColumns, queryTableName, columnId, dr[queryTableName + "_PID"].ToInt(), where, childPrefix).ToList();
-                list.AddRange(temp);
+                list.AddRange(GetCategoryRow(queryColumns, queryTableName, columnId, dr[queryTableName + "_PID"].ToInt(), where, childPrefix).ToList());
             }
             return list;
         }

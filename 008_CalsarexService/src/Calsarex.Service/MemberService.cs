@@ -25,7 +25,6 @@ namespace Calsarex.Service
                 {
                     return null;
                 }
-                DataColumn col = new DataColumn();
                 DataRow dr = ds.Tables[0].Rows[0];
                 DataTable dtForm = DbHelper.CurrentDb.Query(@"select form.FormId,field.FieldName,field.FieldType FROM Calsarex_Dev_Form form
                       INNER JOIN Calsarex_Dev_Field field ON form.FieldId=field.FieldId WHERE ColumnId=1").Tables[0];
@@ -135,19 +134,13 @@ namespace Calsarex.Service
         {
             
             MemberConfig memberConfig = ConfigHelper.GetMemberConfig();
-            string content = memberConfig.Register;
-
-            return content;
+            return memberConfig.Register;
         }
 
         public string MemberAuthentication(int userId)
         {
             MemberConfig memberConfig = ConfigHelper.GetMemberConfig();
-            string content = memberConfig.Authentication;
-
-            content = ParseEmailContent(content, userId);
-
-            return content;
+            return ParseEmailContent(memberConfig.Authentication, userId);
         }
 
         public string MemberRetakePassword(int userId)
@@ -159,11 +152,7 @@ namespace Calsarex.Service
             {
                 memberConfig.RetakePassword = memberConfig.RetakePassword.Replace(item.Value, "");
             }
-            string content = memberConfig.RetakePassword;
-
-            content = ParseEmailContent(content, userId);
-
-            return content;
+            return ParseEmailContent(memberConfig.RetakePassword, userId);
         }
     }
 }

@@ -16,8 +16,7 @@ namespace Calsarex.Service
     {
         public IList<Model> GetListByParentId(int parentId)
         {
-            IEnumerable<Model> modelList = Query<Model>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentId);
-            return modelList.ToList();
+            return Query<Model>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentId).ToList();
         }
 
         public IList<Model> GetListByModelIds(int[] modelIds)
@@ -26,8 +25,7 @@ namespace Calsarex.Service
             {
                 return new List<Model>();
             }
-            IEnumerable<Model> modelList = Query<Model>("WHERE ModelId IN (@0) AND IsDel=0 ORDER BY Sort ASC", modelIds);
-            return modelList.ToList();
+            return Query<Model>("WHERE ModelId IN (@0) AND IsDel=0 ORDER BY Sort ASC", modelIds).ToList();
 
         }
 
@@ -39,8 +37,7 @@ namespace Calsarex.Service
         /// <returns>模型列表</returns>
         public IList<Model> GetListByParentId(int parentId, bool isSubsite)
         {
-            IEnumerable<Model> modelList = Query<Model>("WHERE ParentId=@0 AND IsSubsite=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, isSubsite);
-            return modelList.ToList();
+            return Query<Model>("WHERE ParentId=@0 AND IsSubsite=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, isSubsite).ToList();
         }
 
         /// <summary>
@@ -142,8 +139,7 @@ namespace Calsarex.Service
         {
             Form form = ServiceFactory.FormService.SingleOrDefault<Form>(formId);
             if (form == null) { return null; }
-            Model model = ServiceFactory.ModelService.SingleOrDefault<Model>(form.ModelId);
-            return model;
+            return ServiceFactory.ModelService.SingleOrDefault<Model>(form.ModelId);
         }
 
         /// <summary>

@@ -12,8 +12,7 @@ namespace Calsarex.Service
         /// </summary>
         public IList<Module> GetListByParentID(int parentID)
         {
-            IEnumerable<Module> moduleList = Query<Module>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentID);
-            return moduleList.ToList();
+            return Query<Module>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentID).ToList();
         }
 
         /// <summary>
@@ -23,8 +22,7 @@ namespace Calsarex.Service
         /// <returns>模块（信息模块）</returns>
         public Module Get(string moduleMark)
         {
-            IEnumerable<Module> module = Query<Module>("WHERE ModuleMark=@0", moduleMark);
-            return module.FirstOrDefault();
+            return Query<Module>("WHERE ModuleMark=@0", moduleMark).FirstOrDefault();
         }
 
         /// <summary>

@@ -12,8 +12,7 @@ namespace Calsarex.Service
         public IList<NewsConfig> GetThisList()
         {
             string sql = "Select a.*,b.ColumnName EipCulumnName from Calsarex_Oa_NewsConfig a inner join calsarex_Dev_Column b on a.EipColumnID=b.ColumnId and b.IsDel=0";
-            var result = Query<NewsConfig>(sql).ToList();
-            return result;
+            return Query<NewsConfig>(sql).ToList();
         }
         public NewsConfig GetSingleByChannelId(int channelId)
         {

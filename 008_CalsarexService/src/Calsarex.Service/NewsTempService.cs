@@ -29,8 +29,7 @@ namespace Calsarex.Service
                 args.Add(id.Trim().Trim('\''));
             }
             string sql = " where NewsID in (" + string.Join(",", holders) + ") AND ConfigID=@0 AND  ChannelID=@1";
-            var result = Query<NewsTemp>(sql, args.ToArray()).ToList();
-            return result;
+            return Query<NewsTemp>(sql, args.ToArray()).ToList();
         }
 
 

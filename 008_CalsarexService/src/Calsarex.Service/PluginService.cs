@@ -446,7 +446,7 @@ namespace Calsarex.Service
                         try
                         {
                             string strSql = FileSystemHelper.ReadFile(strSerialPath).ToStr();
-                            int strSqlReturn = ServiceFactory.PluginService.Execute(strSql); //执行原生态建表脚本等    
+                            ServiceFactory.PluginService.Execute(strSql); //执行原生态建表脚本等    
                         }
                         catch (Exception ex)
                         {
@@ -581,7 +581,7 @@ namespace Calsarex.Service
                         try
                         {
                             string strSql = FileSystemHelper.ReadFile(unmodulesqlPath).ToStr();
-                            int strSqlReturn = ServiceFactory.PluginService.Execute(strSql); //执行原生态insert、update       
+                            ServiceFactory.PluginService.Execute(strSql); //执行原生态insert、update       
                         }
                         catch (Exception ex)
                         {

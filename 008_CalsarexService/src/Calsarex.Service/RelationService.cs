@@ -11,18 +11,14 @@ namespace Calsarex.Service
     {
         public IList<Relation> GetList(int mainPrimaryId, int mainColumnId)
         {
-            IEnumerable<Relation> data =
-                Query<Relation>("WHERE MainPrimaryID=@0 AND MainColumnID=@1 ORDER BY RelationID ASC", mainPrimaryId,
-                                mainColumnId);
-            return data.ToList();
+            return Query<Relation>("WHERE MainPrimaryID=@0 AND MainColumnID=@1 ORDER BY RelationID ASC", mainPrimaryId,
+                                   mainColumnId).ToList();
         }
 
         public IList<Relation> GetList(int mainPrimaryId, int mainColumnId, int count)
         {
             Sql sql = Sql.Builder.Where("MainPrimaryId=@0 AND MainColumnId=@1", mainPrimaryId, mainColumnId).OrderBy("RelationId ASC");
-            IEnumerable<Relation> data =
-                Query<Relation>(sql.SQL, sql.Arguments).Take(count);
-            return data.ToList();
+            return Query<Relation>(sql.SQL, sql.Arguments).Take(count).ToList();
         }
 
         public string GetRelationTitle(int mainPrimaryId, int mainColumnId)

@@ -30,8 +30,7 @@ namespace Calsarex.Service
         public IList<SensitiveWord> GetList(string where)
         {
             where = " WHERE IsDel=0" + (String.IsNullOrEmpty(where) ? "" : " AND " + where);
-            var tmp = this.Query<SensitiveWord>(where + " ORDER BY Sort DESC, CreateDate DESC");
-            return tmp.ToList();
+            return this.Query<SensitiveWord>(where + " ORDER BY Sort DESC, CreateDate DESC").ToList();
         }
 
         public void InitBadWords()

@@ -16,8 +16,7 @@ namespace Calsarex.Service
     {
         public bool IsExsitPath(SiteInfo siteInfo)
         {
-            var site = Query("WHERE Path=@0 AND SiteID!=@1",siteInfo.Path,siteInfo.SiteId);
-            return site.Any();            
+            return Query("WHERE Path=@0 AND SiteID!=@1",siteInfo.Path,siteInfo.SiteId).Any();            
         }
 
         public bool IsExsitPath(string path)
@@ -53,8 +52,7 @@ namespace Calsarex.Service
                     Update("SET IsDefault=0 ,IsRootPath=0 ");
                 }
                 siteInfo.IsRootPath = siteInfo.IsDefault;
-                object key = Insert(siteInfo);
-                return key.ToInt();
+                return Insert(siteInfo).ToInt();
             }
             else
             {
@@ -190,8 +188,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public SiteInfo GetDefaultSite()
         {
-            SiteInfo siteInfo = FirstOrDefault("WHERE IsDefault=@0",1);
-            return siteInfo;
+            return FirstOrDefault("WHERE IsDefault=@0",1);
         }
 
 
@@ -209,8 +206,7 @@ namespace Calsarex.Service
             }
             else
             {
-                SiteInfo model = FirstOrDefault("WHERE Path=@0",sitePath);
-                return model;
+                return FirstOrDefault("WHERE Path=@0",sitePath);
             }
         }
 

@@ -11,10 +11,8 @@ namespace Calsarex.Service
     {
         public IList<SubjectClass> GetSubsiteClassList(int siteId)
         {
-            IEnumerable<SubjectClass> data =
-                Query<SubjectClass>(
-                    "WHERE IsDel=0 AND SubjectTypeID=1 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId);
-            return data.ToList();
+            return Query<SubjectClass>(
+                    "WHERE IsDel=0 AND SubjectTypeID=1 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId).ToList();
         }
 
         public SubjectClass GetVirturlSubjectClass(int siteId)
@@ -29,10 +27,8 @@ namespace Calsarex.Service
 
         public IList<SubjectClass> GetSubjectClassList(int siteId)
         {
-            IEnumerable<SubjectClass> data =
-                Query<SubjectClass>(
-                    "WHERE IsDel=0 AND SubjectTypeID=2 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId);
-            return data.ToList();
+            return Query<SubjectClass>(
+                    "WHERE IsDel=0 AND SubjectTypeID=2 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId).ToList();
         }
 
         public bool ModifySort(int subjectClassId, long sort)

@@ -15,14 +15,12 @@ namespace Calsarex.Service
             model.ColumnId = columnID;
             model.SubjectId = subjectID;
             model.ColumnName = columnName;
-            int newID = Insert(model).ToInt();
-            return newID;
+            return Insert(model).ToInt();
         }
 
         public string GetColumnName(int columnID, int subjectID)
         {
-            IEnumerable<SubjectColumn> data = Query<SubjectColumn>("WHERE ColumnId=@0 AND SubjectID=@1", columnID, subjectID);
-            SubjectColumn model = data.FirstOrDefault();
+            SubjectColumn model = Query<SubjectColumn>("WHERE ColumnId=@0 AND SubjectID=@1", columnID, subjectID).FirstOrDefault();
             if (model != null)
                 return model.ColumnName;
             else
@@ -31,8 +29,7 @@ namespace Calsarex.Service
 
         public string GetColumnName(int columnID, int subjectID, bool isShowColumnNameStage)
         {
-            IEnumerable<SubjectColumn> data = Query<SubjectColumn>("WHERE ColumnId=@0 AND SubjectID=@1", columnID, subjectID);
-            SubjectColumn model = data.FirstOrDefault();
+            SubjectColumn model = Query<SubjectColumn>("WHERE ColumnId=@0 AND SubjectID=@1", columnID, subjectID).FirstOrDefault();
             if (model != null)
                 if (isShowColumnNameStage && !model.ColumnNameStage.IsEmpty())
                 {
@@ -46,8 +43,7 @@ namespace Calsarex.Service
 
         public SubjectColumn GetColumn(int columnID, int subjectID)
         {
-            IEnumerable<SubjectColumn> data = Query<SubjectColumn>("WHERE ColumnId=@0 AND SubjectID=@1", columnID, subjectID);
-            SubjectColumn model = data.FirstOrDefault();
+            SubjectColumn model = Query<SubjectColumn>("WHERE ColumnId=@0 AND SubjectID=@1", columnID, subjectID).FirstOrDefault();
             if (model != null)
                 return model;
             else

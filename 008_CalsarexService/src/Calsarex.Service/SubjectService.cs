@@ -10,14 +10,12 @@ namespace Calsarex.Service
     {
         public IList<Subject> GetListBySubjectClassId(int subjectClassID)
         {
-            IEnumerable<Subject> data = Query<Subject>("WHERE IsDel=0 AND SubjectClassID=@0 ORDER BY Sort DESC, CreateDate DESC", subjectClassID);
-            return data.ToList();
+            return Query<Subject>("WHERE IsDel=0 AND SubjectClassID=@0 ORDER BY Sort DESC, CreateDate DESC", subjectClassID).ToList();
         }
 
         public IList<Subject> GetListSubsiteBySiteId(int siteId)
         {
-            IEnumerable<Subject> data = Query<Subject>("WHERE IsDel=0 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId);
-            return data.ToList();
+            return Query<Subject>("WHERE IsDel=0 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId).ToList();
         }
 
         public bool ModifySort(int subjectId, long sort)

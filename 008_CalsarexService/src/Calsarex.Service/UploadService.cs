@@ -63,8 +63,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public List<string> GetPathListByRealName(string realName)
         {
-            var model = ServiceFactory.UploadService.Query<string>("Select Path from Calsarex_Ext_Upload WHERE RealName=@0", realName);
-            return model.ToList();
+            return ServiceFactory.UploadService.Query<string>("Select Path from Calsarex_Ext_Upload WHERE RealName=@0", realName).ToList();
         }
     }
 }
