@@ -16,8 +16,7 @@ namespace Calsarex.Service
     {
         public IList<Model> GetListByParentId(int parentId)
         {
-            IEnumerable<Model> modelList = Query<Model>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentId);
-            return modelList.ToList();
+            return Query<Model>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentId).ToList();
         }
 
         public IList<Model> GetListByModelIds(int[] modelIds)
@@ -26,8 +25,7 @@ namespace Calsarex.Service
             {
                 return new List<Model>();
             }
-            IEnumerable<Model> modelList = Query<Model>("WHERE ModelId IN (@0) AND IsDel=0 ORDER BY Sort ASC", modelIds);
-            return modelList.ToList();
+            return Query<Model>("WHERE ModelId IN (@0) AND IsDel=0 ORDER BY Sort ASC", modelIds).ToList();
 
         }
 
@@ -39,8 +37,7 @@ namespace Calsarex.Service
         /// <returns>模型列表</returns>
         public IList<Model> GetListByParentId(int parentId, bool isSubsite)
         {
-            IEnumerable<Model> modelList = Query<Model>("WHERE ParentId=@0 AND IsSubsite=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, isSubsite);
-            return modelList.ToList();
+            return Query<Model>("WHERE ParentId=@0 AND IsSubsite=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, isSubsite).ToList();
         }
 
         /// <summary>
@@ -142,8 +139,7 @@ namespace Calsarex.Service
         {
             Form form = ServiceFactory.FormService.SingleOrDefault<Form>(formId);
             if (form == null) { return null; }
-            Model model = ServiceFactory.ModelService.SingleOrDefault<Model>(form.ModelId);
-            return model;
+            return ServiceFactory.ModelService.SingleOrDefault<Model>(form.ModelId);
         }
 
         /// <summary>
@@ -160,10 +156,10 @@ namespace Calsarex.Service
             try
             {
                 int pid = ObjExt.ToInt(model.ModuleMark);
-                Module parMethod = ServiceFactory.ModuleService.SingleOrDefault<Module>(pid);
+                Module parentModule = ServiceFactory.ModuleService.SingleOrDefault<Module>(pid);
                 IList<Module> moduleList = ServiceFactory.ModuleService.GetListByParentID(pid);
-                model.ModuleMark = parMethod.ModuleMark;
-                model.IsSubsite = parMethod.IsSubsite;
+                model.ModuleMark = parentModule.ModuleMark;
+                model.IsSubsite = parentModule.IsSubsite;
                 Save(model);
                 foreach (var module in moduleList)
                 {
@@ -519,10 +515,10 @@ namespace Calsarex.Service
         public bool CreateColumnEntity(int columnId)
         {
             //查询栏目和数据表
-            string strSql = "SELECT col.ColumnName,model.TableName FROM CALSAREX_DEV_COLUMN col "
+            string strColumnSql = "SELECT col.ColumnName,model.TableName FROM CALSAREX_DEV_COLUMN col "
             + "INNER JOIN CALSAREX_DEV_MODEL model ON model.ModelId=col.ModelId "
             + "WHERE col.ColumnId=@0 and col.IsDel=0";
-            DataTable dtColumn = DbHelper.CurrentDb.Query(strSql, columnId).Tables[0];
+            DataTable dtColumn = DbHelper.CurrentDb.Query(strColumnSql, columnId).Tables[0];
             if (dtColumn.Rows.Count == 0)
             {
                 return false;
@@ -530,10 +526,10 @@ namespace Calsarex.Service
             string tableName = ObjExt.ToStr(dtColumn.Rows[0]["TableName"]);
             string columnName = ObjExt.ToStr(dtColumn.Rows[0]["ColumnName"]);
             //查询栏目的自定义字段
-            string strSql2 = "SELECT frm.FieldAlias,fie.FieldName,fie.TypeName FROM CALSAREX_DEV_FORM frm "
+            string strFieldSql = "SELECT frm.FieldAlias,fie.FieldName,fie.TypeName FROM CALSAREX_DEV_FORM frm "
             + "INNER JOIN CALSAREX_DEV_FIELD fie ON frm.FieldId=fie.FieldId "
             + "WHERE frm.ColumnId=@0 ORDER BY frm.Sort Desc,frm.Createdate Desc";//columnId
-            DataTable dtFormFields = DbHelper.CurrentDb.Query(strSql2, columnId).Tables[0];
+            DataTable dtFormFields = DbHelper.CurrentDb.Query(strFieldSql, columnId).Tables[0];
             if (dtFormFields.Rows.Count == 0)
             {
                 return false;

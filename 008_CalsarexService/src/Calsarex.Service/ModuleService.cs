@@ -12,19 +12,17 @@ namespace Calsarex.Service
         /// </summary>
         public IList<Module> GetListByParentID(int parentID)
         {
-            IEnumerable<Module> moduleList = Query<Module>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentID);
-            return moduleList.ToList();
+            return Query<Module>("WHERE ParentId=@0 AND IsDel=0 ORDER BY Sort ASC", parentID).ToList();
         }
 
         /// <summary>
         /// 根据模块标识获取模块信息
         /// </summary>
-        /// <param name="muduleMark">模块标识。Article</param>
+        /// <param name="moduleMark">模块标识。Article</param>
         /// <returns>模块（信息模块）</returns>
-        public Module Get(string muduleMark)
+        public Module Get(string moduleMark)
         {
-            IEnumerable<Module> module = Query<Module>("WHERE ModuleMark=@0", muduleMark);
-            return module.FirstOrDefault();
+            return Query<Module>("WHERE ModuleMark=@0", moduleMark).FirstOrDefault();
         }
 
         /// <summary>

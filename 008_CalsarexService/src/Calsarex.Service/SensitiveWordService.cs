@@ -15,10 +15,10 @@ namespace Calsarex.Service
 
         private static IList<string> hash = new List<string>();
         private static IList<string> ReplaceWord = new List<string>();
-        private static byte[] fastCheck = new byte[65535];
-        private static byte[] fastLength = new byte[65535];
-        private static BitArray charCheck = new BitArray(65535);
-        private static BitArray endCheck = new BitArray(65535);
+        private static byte[] fastCheck = new byte[char.MaxValue];
+        private static byte[] fastLength = new byte[char.MaxValue];
+        private static BitArray charCheck = new BitArray(char.MaxValue);
+        private static BitArray endCheck = new BitArray(char.MaxValue);
         private static int maxWordLength = 0;
         private static int minWordLength = Int32.MaxValue;
 
@@ -30,8 +30,7 @@ namespace Calsarex.Service
         public IList<SensitiveWord> GetList(string where)
         {
             where = " WHERE IsDel=0" + (String.IsNullOrEmpty(where) ? "" : " AND " + where);
-            var tmp = this.Query<SensitiveWord>(where + " ORDER BY Sort DESC, CreateDate DESC");
-            return tmp.ToList();
+            return this.Query<SensitiveWord>(where + " ORDER BY Sort DESC, CreateDate DESC").ToList();
         }
 
         public void InitBadWords()
@@ -40,41 +39,41 @@ namespace Calsarex.Service
 
             IList<SensitiveWord> list = ServiceFactory.SensitiveWordService.GetList().ToList();
 
-            IList<string> hashSetw = new List<string>();
-            IList<string> hashstw = new List<string>();
+            IList<string> wordList = new List<string>();
+            IList<string> replaceWordList = new List<string>();
 
             foreach (SensitiveWord model in list)
             {
-                if (!hashSetw.Contains(model.SensitiveWordName.ToLower()))
-                    hashSetw.Add(model.SensitiveWordName.ToLower());
+                if (!wordList.Contains(model.SensitiveWordName.ToLower()))
+                    wordList.Add(model.SensitiveWordName.ToLower());
             }
-            string[] w = new string[hashSetw.Count];
-            string[] sw = new string[hashSetw.Count];
-            hashSetw.CopyTo(w, 0);
-            hashstw.CopyTo(sw, 0);
-            int secount = 0;
-            foreach (string x in w)
+            string[] words = new string[wordList.Count];
+            string[] replaceWords = new string[wordList.Count];
+            wordList.CopyTo(words, 0);
+            replaceWordList.CopyTo(replaceWords, 0);
+            int wordIndex = 0;
+            foreach (string x in words)
             {
                 maxWordLength = Math.Max(maxWordLength, x.Length);
                 minWordLength = Math.Min(minWordLength, x.Length);
                 // The first 7 letters are special-cased
                 for (int i = 0; i < 7 && i < x.Length; i++)
-                    fastCheck[(int)x[i]] |= (byte)(1 << i);
+                    fastCheck[x[i]] |= (byte)(1 << i);
                 // Everything else goes together
                 for (int i = 7; i < x.Length; i++)
-                    fastCheck[(int)x[i]] |= 0x80;
+                    fastCheck[x[i]] |= 0x80;
                 // Mark the first and last letters
                 if (x.Length == 1)
-                    charCheck[(int)x[0]] = true;
+                    charCheck[x[0]] = true;
                 else
                 {
 
-                    fastLength[(int)x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
-                    endCheck[(int)x[x.Length - 1]] = true;
+                    fastLength[x[0]] |= (byte)(1 << Math.Min(7, x.Length - 2));
+                    endCheck[x[x.Length - 1]] = true;
                     hash.Add(x.ToLower());
-                    ReplaceWord.Add(sw[secount]);
+                    ReplaceWord.Add(replaceWords[wordIndex]);
                 }
-                secount++;
+                wordIndex++;
             }
         }
 
@@ -97,7 +96,7 @@ namespace Calsarex.Service
                 }
 
                 char startChar = word[ci];
-                if (minWordLength == 1 && charCheck[(int)startChar])
+                if (minWordLength == 1 && charCheck[startChar])
                 {
                     sbsenwords.AppendFormat("{0},", startChar);
                     ci += jump;
@@ -105,30 +104,30 @@ namespace Calsarex.Service
                 else
                 {
                     // Loop through all the possible substrings, shortest to longest.
-                    for (int Di = 1; Di <= Math.Min(maxWordLength, word.Length - ci - 1); Di++)
+                    for (int j = 1; j <= Math.Min(maxWordLength, word.Length - ci - 1); j++)
                     {
-                        char curChar = word[ci + Di];
+                        char curChar = word[ci + j];
                         if ((fastCheck[curChar] & 0x1) == 0)
                         {
                             // We can jump as many letters as the shortest match is long
                             jump++;
                         }
                         // Was this a potential match?
-                        if ((fastCheck[curChar] & (1 << Math.Min(Di, 7))) == 0)
+                        if ((fastCheck[curChar] & (1 << Math.Min(j, 7))) == 0)
                         {
 
                             break;
                         }
 
                         // Does the length fall within the correct range?
-                        if (Di + 1 < minWordLength)
+                        if (j + 1 < minWordLength)
                         {
 
                             continue;
                         }
 
                         // Is there a word of the right length?
-                        if ((fastLength[startChar] & (1 << Math.Min(Di - 1, 7))) == 0)
+                        if ((fastLength[startChar] & (1 << Math.Min(j - 1, 7))) == 0)
                         {
                             continue;
                         }
@@ -139,7 +138,7 @@ namespace Calsarex.Service
                             continue;
                         }
 
-                        string maybeBad = word.Substring(ci, Di + 1);
+                        string maybeBad = word.Substring(ci, j + 1);
                         if (hash.Contains(maybeBad.ToLower()))
                         {
                             sbsenwords.AppendFormat("{0},", maybeBad);
@@ -177,7 +176,7 @@ namespace Calsarex.Service
                 }
 
                 char startChar = word[ci];
-                if (minWordLength == 1 && charCheck[(int)startChar])
+                if (minWordLength == 1 && charCheck[startChar])
                 {
                     oldword = oldword.Replace(startChar.ToString(), "");
                     ci += jump;
@@ -185,30 +184,30 @@ namespace Calsarex.Service
                 else
                 {
                     // Loop through all the possible substrings, shortest to longest.
-                    for (int Di = 1; Di <= Math.Min(maxWordLength, word.Length - ci - 1); Di++)
+                    for (int j = 1; j <= Math.Min(maxWordLength, word.Length - ci - 1); j++)
                     {
-                        char curChar = word[ci + Di];
+                        char curChar = word[ci + j];
                         if ((fastCheck[curChar] & 0x1) == 0)
                         {
                             // We can jump as many letters as the shortest match is long
                             jump++;
                         }
                         // Was this a potential match?
-                        if ((fastCheck[curChar] & (1 << Math.Min(Di, 7))) == 0)
+                        if ((fastCheck[curChar] & (1 << Math.Min(j, 7))) == 0)
                         {
 
                             break;
                         }
 
                         // Does the length fall within the correct range?
-                        if (Di + 1 < minWordLength)
+                        if (j + 1 < minWordLength)
                         {
 
                             continue;
                         }
 
                         // Is there a word of the right length?
-                        if ((fastLength[startChar] & (1 << Math.Min(Di - 1, 7))) == 0)
+                        if ((fastLength[startChar] & (1 << Math.Min(j - 1, 7))) == 0)
                         {
                             continue;
                         }
@@ -219,12 +218,12 @@ namespace Calsarex.Service
                             continue;
                         }
 
-                        string maybeBad = word.Substring(ci, Di + 1);
+                        string maybeBad = word.Substring(ci, j + 1);
                         for (int i = 0; i < hash.Count; i++)
                         {
-                            if (hash[i].ToString().ToLower() == maybeBad.ToString().ToLower())
+                            if (hash[i].ToLower() == maybeBad.ToLower())
                             {
-                                oldword = oldword.Replace(word.Substring(ci, Di + 1), ReplaceWord[i]);
+                                oldword = oldword.Replace(word.Substring(ci, j + 1), ReplaceWord[i]);
                             }
                         }
                        

@@ -10,14 +10,12 @@ namespace Calsarex.Service
     {
         public IList<Subject> GetListBySubjectClassId(int subjectClassID)
         {
-            IEnumerable<Subject> data = Query<Subject>("WHERE IsDel=0 AND SubjectClassID=@0 ORDER BY Sort DESC, CreateDate DESC", subjectClassID);
-            return data.ToList();
+            return Query<Subject>("WHERE IsDel=0 AND SubjectClassID=@0 ORDER BY Sort DESC, CreateDate DESC", subjectClassID).ToList();
         }
 
         public IList<Subject> GetListSubsiteBySiteId(int siteId)
         {
-            IEnumerable<Subject> data = Query<Subject>("WHERE IsDel=0 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId);
-            return data.ToList();
+            return Query<Subject>("WHERE IsDel=0 AND SiteID=@0 ORDER BY Sort DESC, CreateDate DESC", siteId).ToList();
         }
 
         public bool ModifySort(int subjectId, long sort)
@@ -26,7 +24,7 @@ namespace Calsarex.Service
             return true;
         }
 
-        public int GetSubjectClassId(int subjectId)
+        public int GetSubjectTypeId(int subjectId)
         {
             string strSql = @"select top 1 c.SubjectTypeId from dbo.Calsarex_Cnt_SubjectClass c,Calsarex_Cnt_Subject sub
                                             where sub.SubjectClassId = c.SubjectClassId and sub.SubjectId = @0";
