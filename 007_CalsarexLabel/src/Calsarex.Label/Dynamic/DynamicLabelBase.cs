@@ -58,8 +58,7 @@ namespace Calsarex.Label.Dynamic
         /// <returns></returns>
         public Pager FindPagerByList(Page page, string listID)
         {
-            ControlCollection cCollection = page.Controls;
-            foreach (Control c in cCollection)
+            foreach (Control c in page.Controls)
             {
                 Pager pager = c as Pager;
 
@@ -245,19 +244,19 @@ namespace Calsarex.Label.Dynamic
             return plist;
         }
 
-        public string RemoveCondition(string Str)
+        public string RemoveCondition(string sql)
         {
-            if (!Str.IsEmpty())
+            if (!sql.IsEmpty())
             {
-                MatchCollection mc = LabelHelper.Instance.RegCondition.Matches(Str);
+                MatchCollection mc = LabelHelper.Instance.RegCondition.Matches(sql);
                 foreach (Match m in mc)
                 {
-                    Str = Str.Replace(m.Value, " 1=1 ");
+                    sql = sql.Replace(m.Value, " 1=1 ");
                 }
             }
-            return Str;
+            return sql;
         }
       
-        public Func<int, Column, int> GetCurrentPageColumnId = (x, y) => { return x > 0 || y == null ? x : y.ColumnId; };
+        public Func<int, Column, int> GetCurrentPageColumnId = (columnId, pageColumn) => { return columnId > 0 || pageColumn == null ? columnId : pageColumn.ColumnId; };
     }
 }
