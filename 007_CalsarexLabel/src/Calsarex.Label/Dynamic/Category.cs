@@ -201,8 +201,8 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         public class DataContainer : DynamicDataContainer
         {
-            public DataContainer(DataRow datarow, int itemIdex, int itemCount)
-                : base(datarow, itemIdex, itemCount)
+            public DataContainer(DataRow datarow, int itemIndex, int itemCount)
+                : base(datarow, itemIndex, itemCount)
             {
             }
 

@@ -39,11 +39,11 @@ namespace Calsarex.Label.Dynamic
         /// 动态数据源标签的构造函数
         /// </summary>
         /// <param name="row"></param>
-        /// <param name="itemIdex"></param>
+        /// <param name="itemIndex"></param>
         /// <param name="itemCount"></param>
-        public DynamicDataContainer(DataRow row, int itemIdex, int itemCount)
+        public DynamicDataContainer(DataRow row, int itemIndex, int itemCount)
         {
-            m_index = itemIdex;
+            m_index = itemIndex;
             m_itemcount = itemCount;
             m_row = row;
         }

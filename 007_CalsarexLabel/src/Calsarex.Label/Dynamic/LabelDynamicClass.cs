@@ -263,8 +263,8 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         public class DataContainer : DynamicDataContainer
         {
-            public DataContainer(DataRow row, int itemIdex, int itemCount)
-                : base(row, itemIdex, itemCount)
+            public DataContainer(DataRow row, int itemIndex, int itemCount)
+                : base(row, itemIndex, itemCount)
             {
             }
         }

@@ -238,10 +238,10 @@ namespace Calsarex.Label.Dynamic
             /// 数据列表集构造
             /// </summary>
             /// <param name="row"></param>
-            /// <param name="itemIdex"></param>
+            /// <param name="itemIndex"></param>
             /// <param name="itemCount"></param>
-            public DataContainer(System.Data.DataRow row, int itemIdex, int itemCount)
-                : base(row, itemIdex, itemCount)
+            public DataContainer(System.Data.DataRow row, int itemIndex, int itemCount)
+                : base(row, itemIndex, itemCount)
             { }
 
             /// <summary>
