@@ -26,8 +26,8 @@ namespace Calsarex.Label.Dynamic
             Where = where.ToStr();
             if (sql.ToStr().Trim() == "" && Where.ToStr() != "")
             {
-                DynamicLabelBase d1 = new DynamicLabelBase();
-                List<string> plist = d1.GetIserControlArgDynamicPropertyValue(c, "where");
+                DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
+                List<string> plist = dynamicLabelBase.GetIserControlArgDynamicPropertyValue(c, "where");
                 if (plist.Count > 0)
                 {
                     Where = string.Format(Where, plist.ToArray());
@@ -53,12 +53,12 @@ namespace Calsarex.Label.Dynamic
         }
 
 
-        private string _Fileds;
+        private string _Fields;
         public string Fields
         {
-            get { return _Fileds; }
+            get { return _Fields; }
 
-            set { _Fileds = value; }
+            set { _Fields = value; }
         }
 
         private int _ParentID;
@@ -139,8 +139,8 @@ namespace Calsarex.Label.Dynamic
             //判断是sql查询方式查数据还是用栏目ID的方式
             if (!Sql.IsEmpty())
             {
-                DynamicLabelBase d1 = new DynamicLabelBase();
-                List<string> plist = d1.GetIserControlArgDynamicPropertyValue(this.CurrentUserControl);
+                DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
+                List<string> plist = dynamicLabelBase.GetIserControlArgDynamicPropertyValue(this.CurrentUserControl);
                 if (plist.Count > 0)
                 {
                     Sql = string.Format(Sql, plist.ToArray());
@@ -151,7 +151,7 @@ namespace Calsarex.Label.Dynamic
             else if (ColumnID != 0)
             {
                 string modelTableName = "";
-                int currenctColumnId = 0;
+                int currentColumnId = 0;
                 if (IsParentColumnId)
                 {
                     #region 查询模型表名如果是父栏目，则需要找出自己父栏目的模型表名
@@ -160,7 +160,7 @@ namespace Calsarex.Label.Dynamic
                     Calsarex.Domain.Column rootColumn = ServiceFactory.ColumnService.GetCategoryByMarkParentId(ColumnID);
                     if (rootColumn != null)
                     {
-                        currenctColumnId = rootColumn.ColumnId;
+                        currentColumnId = rootColumn.ColumnId;
                     }
                     #endregion
 
@@ -169,7 +169,7 @@ namespace Calsarex.Label.Dynamic
                 {
                     string query = @"SELECT TableName FROM calsarex_dev_column wdc INNER JOIN calsarex_dev_model wdm ON wdc.modelid=wdm.modelid WHERE columnid=" + ColumnID;
                     modelTableName = DbHelper.CurrentDb.ExecuteScalar<string>(query);
-                    currenctColumnId = ColumnID;
+                    currentColumnId = ColumnID;
                 }
                 string condition = Where.IsEmpty() ? "AND IsDel=0" : "AND " + Where;
                 if (!condition.Contains(" parentid"))
@@ -177,7 +177,7 @@ namespace Calsarex.Label.Dynamic
                     condition = " AND ParentId={0} {1}".FormatWith(ParentID, condition);
                 }
            
-                string sqlQuery = @"SELECT {4} FROM {0} WHERE Typeid={1} {2} ORDER BY {3}".FormatWith(modelTableName, currenctColumnId, condition, (Order.IsEmpty() ? "sort DESC,createdate DESC" : Order), Fields);
+                string sqlQuery = @"SELECT {4} FROM {0} WHERE Typeid={1} {2} ORDER BY {3}".FormatWith(modelTableName, currentColumnId, condition, (Order.IsEmpty() ? "sort DESC,createdate DESC" : Order), Fields);
                 sqlQuery = RemoveCondition(sqlQuery);
                 dataTable = (DbHelper.CurrentDb.Query(sqlQuery)).Tables[0];
             }
@@ -223,18 +223,18 @@ namespace Calsarex.Label.Dynamic
                         break;
                     }
                 }
-                string str = "#";
+                string url = "#";
                 if (this.DataRow.Table.Columns.Contains("TypeID") && columnIdField != "")
                 {
                     IList<Column> columnList = ServiceFactory.ColumnService.GetMarkListByColumnId((DataRow["typeid"]).ToInt());
                     Column parentColumn = columnList.Where(p => p.MarkParentId == 0).FirstOrDefault();
                     if (parentColumn != null)
                     {
-                        if (!parentColumn.DefaultTemp.IsEmpty()) str = ServiceFactory.ColumnService.GetColumnListLink(parentColumn.ColumnId, 1);
-                        else if (!parentColumn.ListTemp.IsEmpty()) str = ServiceFactory.ColumnService.GetColumnListLink(parentColumn.ColumnId, 2);
-                        else if (!parentColumn.ContentTemp.IsEmpty()) str = ServiceFactory.ColumnService.GetColumnListLink(parentColumn.ColumnId, 3);
+                        if (!parentColumn.DefaultTemp.IsEmpty()) url = ServiceFactory.ColumnService.GetColumnListLink(parentColumn.ColumnId, 1);
+                        else if (!parentColumn.ListTemp.IsEmpty()) url = ServiceFactory.ColumnService.GetColumnListLink(parentColumn.ColumnId, 2);
+                        else if (!parentColumn.ContentTemp.IsEmpty()) url = ServiceFactory.ColumnService.GetColumnListLink(parentColumn.ColumnId, 3);
 
-                        if (str.Contains(".html"))
+                        if (url.Contains(".html"))
                         {
                             string temp = "";
                             string[] pList = urlParm.Split('&');
@@ -245,17 +245,17 @@ namespace Calsarex.Label.Dynamic
                                     temp += "_{0}_{1}".FormatWith(p.Split('=')[0], p.Split('=')[1]);
                                 }
                             }
-                            str = str.Replace(".html", "");
-                            str = "{0}_cid_{1}{2}.html".FormatWith(str, DataRow[columnIdField].ToStr(), temp);
+                            url = url.Replace(".html", "");
+                            url = "{0}_cid_{1}{2}.html".FormatWith(url, DataRow[columnIdField].ToStr(), temp);
                         }
                         else
                         {
                             string pTemp = urlParm.IsEmpty() ? "" : "&" + urlParm;
-                            str = str + "?cid={0}{1}".FormatWith(DataRow[columnIdField].ToStr(), pTemp);
+                            url = url + "?cid={0}{1}".FormatWith(DataRow[columnIdField].ToStr(), pTemp);
                         }
                     }
                 }
-                return str;
+                return url;
             }
         }
         #endregion
