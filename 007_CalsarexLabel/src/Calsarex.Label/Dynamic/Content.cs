@@ -186,8 +186,8 @@ namespace Calsarex.Label.Dynamic
             ColumnID = GetCurrentPageColumnId(ColumnID, PageColumn);
             if (Sql.ToStr().Trim() == "" && Where.ToStr() != "") //如果同时指定Where和Sql优先使用sql
             {
-                DynamicLabelBase db = new DynamicLabelBase();
-                List<String> value = db.GetContentDynamicPropertyValue(this, "where");
+                DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
+                List<String> value = dynamicLabelBase.GetContentDynamicPropertyValue(this, "where");
                 if (value.Count > 0)
                 {
                     Where = string.Format(Where, value.ToArray());
@@ -196,8 +196,8 @@ namespace Calsarex.Label.Dynamic
 
             if (Sql.ToStr() != "")
             {
-                DynamicLabelBase db = new DynamicLabelBase();
-                List<String> value = db.GetContentDynamicPropertyValue(this, "sql");
+                DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
+                List<String> value = dynamicLabelBase.GetContentDynamicPropertyValue(this, "sql");
                 if (value.Count > 0)
                 {
                     Sql = string.Format(Sql, value.ToArray());
@@ -206,8 +206,8 @@ namespace Calsarex.Label.Dynamic
 
             if (TopWhere.ToStr() != "")
             {
-                DynamicLabelBase db = new DynamicLabelBase();
-                List<String> value = db.GetContentDynamicPropertyValue(this, "topwhere");
+                DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
+                List<String> value = dynamicLabelBase.GetContentDynamicPropertyValue(this, "topwhere");
                 if (value.Count > 0)
                 {
                     TopWhere = string.Format(TopWhere, value.ToArray());
@@ -228,18 +228,18 @@ namespace Calsarex.Label.Dynamic
                 {
                     //得到基于文件名的URL
                     String lefturl = url.Substring(0, url.IndexOf('?'));
-                    String rightstr = url.Substring(url.IndexOf('?') + 1, url.Length - (url.IndexOf('?') + 1));
+                    String queryString = url.Substring(url.IndexOf('?') + 1, url.Length - (url.IndexOf('?') + 1));
                     lefturl = lefturl.Replace(".aspx", "");
-                    if (!rightstr.IsEmpty())
+                    if (!queryString.IsEmpty())
                     {
-                        String[] arrrightstr = rightstr.Split('&');
-                        foreach (String str in arrrightstr)
+                        String[] queryPairs = queryString.Split('&');
+                        foreach (String pair in queryPairs)
                         {
                             //检查是否是element=value的形式
-                            if (str.Contains("="))
+                            if (pair.Contains("="))
                             {
-                                String element = str.Split('=')[0];
-                                String value = str.Split('=')[1];
+                                String element = pair.Split('=')[0];
+                                String value = pair.Split('=')[1];
                                 if (element.ToLower() == "ezeip") continue; //当使用预览时，ezeip参数跳过
                                 lefturl = lefturl + "_{0}_{1}".FormatWith(element, value);
                             }
