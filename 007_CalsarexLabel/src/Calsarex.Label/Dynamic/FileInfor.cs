@@ -57,17 +57,17 @@ namespace Calsarex.Label.Dynamic
         /// <param name="itemId"></param>
         /// <param name="field"></param>
         /// <param name="downloadsField"></param>
-        /// <param name="IsConvert"></param>
+        /// <param name="isConvert"></param>
         /// <param name="pageColumn"></param>
         /// <param name="pageSiteInfo"></param>
         /// <param name="c"></param>
-        public FileInfor(int columnId, int itemId, string field, string downloadsField, string IsConvert, Column pageColumn, SiteInfo pageSiteInfo, System.Web.UI.UserControl c)
+        public FileInfor(int columnId, int itemId, string field, string downloadsField, string isConvert, Column pageColumn, SiteInfo pageSiteInfo, System.Web.UI.UserControl c)
         {
             ColumnId = GetCurrentPageColumnId(columnId, pageColumn);
             ItemId = itemId;
             Field = field;
             DownloadsField = downloadsField;
-            this.IsConvert = IsConvert.ToBoolean(true);
+            IsConvert = isConvert.ToBoolean(true);
             PageColumn = pageColumn;
             PageSiteInfo = pageSiteInfo;
             CurrentUserControl = c;
@@ -92,14 +92,14 @@ namespace Calsarex.Label.Dynamic
 
             #region Write Data
             Upload upload = new Upload();
-            string imgPath = "";
-            int DownloadsCount = 0;
+            string filePath = "";
+            int downloadsCount = 0;
             string tableName = "";
 
-            Model m = ServiceFactory.ModelService.GetModelByColumnId(ColumnId);
-            if (m != null)
+            Model model = ServiceFactory.ModelService.GetModelByColumnId(ColumnId);
+            if (model != null)
             {
-                tableName = m.TableName;
+                tableName = model.TableName;
                 string itemPID = tableName + "_PID";
                 string where = " AND IsDel=0 AND " + itemPID + "=" + ItemId;
                 if (ItemId == 0)
@@ -107,7 +107,7 @@ namespace Calsarex.Label.Dynamic
                     where = " AND IsDel=0 AND typeid=" + ColumnId;
                 }
                 string sql = "";
-                if (m.ModuleMark == "SinglePage_v0.0.01"){
+                if (model.ModuleMark == "SinglePage_v0.0.01"){
                     Column col = DbHelper.CurrentDb.SingleOrDefault<Column>(ColumnId);
                     if (col.WorkFlow > 0)
                     {
@@ -120,32 +120,32 @@ namespace Calsarex.Label.Dynamic
                     }
                     else
                         sql = string.Format("SELECT @field FROM {0} WHERE TypeID={1} ORDER BY Sort DESC", tableName, ColumnId);
-                    imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
+                    filePath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
 
                     if (!DownloadsField.IsEmpty())
                     {
-                        DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
+                        downloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
                     }
                 }
              
-                if (imgPath.IsEmpty())
+                if (filePath.IsEmpty())
                 {
                     if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
                     {
                         sql = "SELECT @field FROM " + tableName + " WHERE 1=1 " + where + " ORDER BY sort DESC,createdate DESC LIMIT 1";
-                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
+                        filePath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
                         if (!DownloadsField.IsEmpty())
                         {
-                            DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
+                            downloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
                         }
                     }
                     else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                     {
                         sql = "SELECT @field FROM (SELECT @field FROM " + tableName + " WHERE 1=1 " + where + " ORDER BY sort DESC,createdate DESC) WHERE ROWNUM=1";
-                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
+                        filePath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
                         if (!DownloadsField.IsEmpty())
                         {
-                            DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
+                            downloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
                         }
                     }
                     else
@@ -153,26 +153,26 @@ namespace Calsarex.Label.Dynamic
 
                         sql = "SELECT top 1 @field FROM " + tableName + " WHERE 1=1 " + where + " ORDER BY sort DESC,createdate DESC";
 
-                        imgPath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
+                        filePath = DbHelper.CurrentDb.ExecuteScalar<string>(sql.Replace("@field", Field)).ToStr();
                         if (!DownloadsField.IsEmpty())
                         {
-                            DownloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
+                            downloadsCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql.Replace("@field", DownloadsField));
                         }
                     }
                 }
             }
-            if (!(imgPath.IndexOf('?') == -1))
+            if (!(filePath.IndexOf('?') == -1))
             {
-                imgPath = imgPath.Substring(0, imgPath.IndexOf('?'));
+                filePath = filePath.Substring(0, filePath.IndexOf('?'));
             }
             DataRow dr = dtInfo.NewRow();
-            dr["Path"] = imgPath.IsEmpty() ? imgPath : LabelBase.UploadFilePath + imgPath;
-            dr["Count"] = DownloadsCount;
+            dr["Path"] = filePath.IsEmpty() ? filePath : LabelBase.UploadFilePath + filePath;
+            dr["Count"] = downloadsCount;
             dr["Size"] = GetFileSize(0);
             dr["DownloadUrl"] = "javascript:void(0)";
-            if (!imgPath.IsEmpty())
+            if (!filePath.IsEmpty())
             {
-                upload = DbHelper.CurrentDb.FirstOrDefault<Upload>("where isdel=0 and Path=@0 order by CreateDate desc", imgPath);
+                upload = DbHelper.CurrentDb.FirstOrDefault<Upload>("where isdel=0 and Path=@0 order by CreateDate desc", filePath);
                 string name = string.Empty;
                 string realname = string.Empty;
                 if (upload != null && upload.FileId > 0)
@@ -180,7 +180,7 @@ namespace Calsarex.Label.Dynamic
                     name = upload.Name;
                     realname = upload.RealName;
                 }
-                FileInfo fi = new FileInfo(HttpContext.Current.Server.MapPath(LabelBase.UploadFilePath + imgPath));
+                FileInfo fi = new FileInfo(HttpContext.Current.Server.MapPath(LabelBase.UploadFilePath + filePath));
                 dr["Name"] = name.IsEmpty() ? fi.Name : name;
                 dr["RealName"] = realname.IsEmpty() ? fi.Name : realname;
                 if (fi.Exists)
@@ -190,7 +190,7 @@ namespace Calsarex.Label.Dynamic
                     download.ColumnId = this.ColumnId;
                     download.TableName = tableName;
                     download.ItemId = ItemId;
-                    download.Path = imgPath;
+                    download.Path = filePath;
                     download.FileName = dr["Name"].ToStr();
                     download.DownloadsField = DownloadsField;
                     download.Guid = Guid.NewGuid().ToString("N");
