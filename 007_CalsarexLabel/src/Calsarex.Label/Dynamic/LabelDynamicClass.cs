@@ -191,8 +191,8 @@ namespace Calsarex.Label.Dynamic
             }
             else
             {
-                var formidtmp = FormID.Trim();
-                IList<SubmitForm> list = ServiceFactory.SubmitFormService.Query<SubmitForm>("WHERE Name=@0 Order By SubmitId ASC", formidtmp).ToList();
+                var formName = FormID.Trim();
+                IList<SubmitForm> list = ServiceFactory.SubmitFormService.Query<SubmitForm>("WHERE Name=@0 Order By SubmitId ASC", formName).ToList();
                 
                 if (list.Count > 0)
                 {
@@ -328,10 +328,10 @@ namespace Calsarex.Label.Dynamic
             {
                 string tableName = "";
                 //TypeID 当做PageColumnId
-                Model aimmodel = ServiceFactory.ModelService.GetModelByColumnId(ColumnID);
-                if (aimmodel != null)
+                Model model = ServiceFactory.ModelService.GetModelByColumnId(ColumnID);
+                if (model != null)
                 {
-                    tableName = aimmodel.TableName;
+                    tableName = model.TableName;
                     var pidDbName = tableName + "_PID";
                     string whereSql = " AND IsDel=0 AND " + pidDbName + "=" + ItemID;
                     if (ItemID == 0)
@@ -413,14 +413,14 @@ namespace Calsarex.Label.Dynamic
         /// <summary>
         /// 获取标签数据
         /// </summary>
-        public bool GetLabelData(out bool IsShow)
+        public bool GetLabelData(out bool isShow)
         {
-            bool flag = false;
-            IsShow = true;
+            bool result = false;
+            isShow = true;
             if (TestOperate.IsEmpty())
             {
-                IsShow = false;
-                return flag;
+                isShow = false;
+                return result;
             }
             if (TestType.ToLower() == "columnid")
             {
@@ -447,55 +447,55 @@ namespace Calsarex.Label.Dynamic
             switch (TestOperate.ToLower())
             {
                 case "empty":
-                    flag = IsEmpty(TestType);
+                    result = IsEmpty(TestType);
                     break;
                 case "notempty":
-                    flag = !IsEmpty(TestType);
+                    result = !IsEmpty(TestType);
                     break;
                 case "equals":
-                    flag = Equals(TestType, TestValue);
+                    result = Equals(TestType, TestValue);
                     break;
                 case "notequals":
-                    flag = !Equals(TestType, TestValue);
+                    result = !Equals(TestType, TestValue);
                     break;
                 case "greatthan":
                     if (TestType.IsInt() && TestValue.IsInt())
                     {
-                        flag = GreatThan(TestType.ToInt(), TestValue.ToInt());
+                        result = GreatThan(TestType.ToInt(), TestValue.ToInt());
                     }
                     else if (TestType.IsDataTime() && TestValue.IsDataTime())
                     {
-                        flag = GreatThan(TestType.ToDateTime(), TestValue.ToDateTime());
+                        result = GreatThan(TestType.ToDateTime(), TestValue.ToDateTime());
                     }
                     else
                     {
-                        IsShow = false;
+                        isShow = false;
                     }
                     break;
                 case "lessthan":
                     if (TestType.IsInt() && TestValue.IsInt())
                     {
-                        flag = GreatThan(TestValue.ToInt(), TestType.ToInt());
+                        result = GreatThan(TestValue.ToInt(), TestType.ToInt());
                     }
                     else if (TestType.IsDataTime() && TestValue.IsDataTime())
                     {
-                        flag = GreatThan(TestValue.ToDateTime(), TestType.ToDateTime());
+                        result = GreatThan(TestValue.ToDateTime(), TestType.ToDateTime());
                     }
                     else
                     {
-                        IsShow = false;
+                        isShow = false;
                     }
                     break;
                 case "in":
-                    flag = In(TestType, TestValue);
+                    result = In(TestType, TestValue);
                     break;
                 case "notin":
-                    flag = !In(TestType, TestValue);
+                    result = !In(TestType, TestValue);
                     break;
                 default:
                     break;
             }
-            return flag;
+            return result;
         }
         /// <summary>
         /// 为空
