@@ -104,9 +104,9 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         public Menu()
         { }
-        public Menu(string Id, int columnId, int subjectId, string categoryId, bool isEnd, bool onlyOne, int menuType, ITemplate itemTemplate, System.Web.UI.Page page, Calsarex.Domain.Column pageColumn, SiteInfo pageSiteInfo, UserControl c)
+        public Menu(string id, int columnId, int subjectId, string categoryId, bool isEnd, bool onlyOne, int menuType, ITemplate itemTemplate, System.Web.UI.Page page, Calsarex.Domain.Column pageColumn, SiteInfo pageSiteInfo, UserControl c)
         {
-            this.Id = Id.ToStr();
+            this.Id = id.ToStr();
             this.ColumnId = columnId == 0 ? 0 : GetCurrentPageColumnId(columnId, pageColumn);
             this.SubjectId = subjectId;
             this.CategoryId = categoryId;
@@ -174,24 +174,24 @@ namespace Calsarex.Label.Dynamic
                     case 2:
                         if (!IsEnd)
                         {
-                            Column CurrentColumn = ServiceFactory.ColumnService.SingleOrDefault(ColumnId);
-                            while (CurrentColumn.ParentId != 0)
+                            Column currentColumn = ServiceFactory.ColumnService.SingleOrDefault(ColumnId);
+                            while (currentColumn.ParentId != 0)
                             {
-                                CurrentColumn = ServiceFactory.ColumnService.SingleOrDefault(CurrentColumn.ParentId);
+                                currentColumn = ServiceFactory.ColumnService.SingleOrDefault(currentColumn.ParentId);
                             }
-                            ColumnId = CurrentColumn.ColumnId;
+                            ColumnId = currentColumn.ColumnId;
                         }
                         GetAllRecordSql = "Select ColumnId,ColumnName,ColumnNameStage,SiteId from Calsarex_Dev_Column Where ColumnId=@0 and IsDel=0 And SiteId=@1 And SiteType=@2 Order by Sort ,CreateDate desc";
                         break;
                     default:
                         if (!IsEnd)
                         {
-                            Column CurrentColumn = ServiceFactory.ColumnService.SingleOrDefault(ColumnId);
-                            while (CurrentColumn.ParentId != 0)
+                            Column currentColumn = ServiceFactory.ColumnService.SingleOrDefault(ColumnId);
+                            while (currentColumn.ParentId != 0)
                             {
-                                CurrentColumn = ServiceFactory.ColumnService.SingleOrDefault(CurrentColumn.ParentId);
+                                currentColumn = ServiceFactory.ColumnService.SingleOrDefault(currentColumn.ParentId);
                             }
-                            ColumnId = CurrentColumn.ColumnId;
+                            ColumnId = currentColumn.ColumnId;
                         }
 
                         if (OnlyOne)
@@ -269,14 +269,14 @@ namespace Calsarex.Label.Dynamic
                     }
                     if (col.IsCategoryShow && col.IsCategory)
                     {
-                        Column c = ServiceFactory.ColumnService.GetCategoryByMarkParentId(columnid);
-                        if (c != null)
+                        Column categoryColumn = ServiceFactory.ColumnService.GetCategoryByMarkParentId(columnid);
+                        if (categoryColumn != null)
                         {
                             int subjectId = DataRow["SubjectId"].ToInt();
                             string tableNameSql = @"SELECT TableName FROM calsarex_dev_column wdc INNER JOIN calsarex_dev_model wdm ON wdc.modelid=wdm.modelid WHERE columnid=@0 and wdc.IsDel=0";
-                            string tableName = DbHelper.CurrentDb.ExecuteScalar<string>(tableNameSql, c.ColumnId);
-                            string markSql = "SELECT top 1 {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
-                            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) markSql = "SELECT {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC LIMIT 1".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
+                            string tableName = DbHelper.CurrentDb.ExecuteScalar<string>(tableNameSql, categoryColumn.ColumnId);
+                            string markSql = "SELECT top 1 {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC".FormatWith(tableName, categoryColumn.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
+                            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) markSql = "SELECT {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC LIMIT 1".FormatWith(tableName, categoryColumn.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
                             int markId = DbHelper.CurrentDb.SingleOrDefault<int>(markSql);
                             if (markId > 0)
                                 urlParam += urlParam.IsEmpty() ? "lcid=" + markId : "&lcid=" + markId;
@@ -323,13 +323,13 @@ namespace Calsarex.Label.Dynamic
                     if (col.IsCategoryShow && col.IsCategory)
                     {
                         int subjectId = DataRow["SubjectId"].ToInt();
-                        Column c = ServiceFactory.ColumnService.GetCategoryByMarkParentId(columnid);
-                        if (c != null)
+                        Column categoryColumn = ServiceFactory.ColumnService.GetCategoryByMarkParentId(columnid);
+                        if (categoryColumn != null)
                         {
                             string tableNameSql = @"SELECT TableName FROM calsarex_dev_column wdc INNER JOIN calsarex_dev_model wdm ON wdc.modelid=wdm.modelid WHERE columnid=@0 and wdc.IsDel=0";
-                            string tableName = DbHelper.CurrentDb.ExecuteScalar<string>(tableNameSql, c.ColumnId);
-                            string markSql = "SELECT top 1 {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
-                            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) markSql = "SELECT {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC LIMIT 1".FormatWith(tableName, c.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
+                            string tableName = DbHelper.CurrentDb.ExecuteScalar<string>(tableNameSql, categoryColumn.ColumnId);
+                            string markSql = "SELECT top 1 {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC".FormatWith(tableName, categoryColumn.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
+                            if (CurrentDbType.CurDbType == EnumType.DbType.MySql) markSql = "SELECT {0}_PID  FROM {0} WHERE IsDel=0 and Typeid={1} {2} ORDER BY Sort DESC LIMIT 1".FormatWith(tableName, categoryColumn.ColumnId, subjectId > 0 ? " and SubjectId=" + subjectId : "");
                             int markId = DbHelper.CurrentDb.SingleOrDefault<int>(markSql);
                             if (markId > 0)
                                 urlParam += urlParam.IsEmpty() ? "lcid=" + markId : "&lcid=" + markId;
