@@ -252,7 +252,6 @@ namespace Calsarex.Label.Dynamic
             {
                 int columnid = DataRow["ColumnId"].ToInt();
                 int siteId = DataRow["SiteId"].ToInt();
-                string url = "#";
                 Column col = ServiceFactory.ColumnService.SingleOrDefault(columnid);
                 if (!col.LocationUrl.IsEmpty())
                     return col.LocationUrl.IsUrl() ? col.LocationUrl : WebUtil.Instance.AppPath().TrimEnd('/') + col.LocationUrl;
@@ -290,8 +289,7 @@ namespace Calsarex.Label.Dynamic
                     else if (!col.ContentTemp.IsEmpty())
                         type = 3;
 
-                    url = ServiceFactory.ColumnService.GetColumnListLink(columnid, urlParam, type);
-                    return url;
+                    return ServiceFactory.ColumnService.GetColumnListLink(columnid, urlParam, type);
                 }
             }
 
@@ -303,8 +301,6 @@ namespace Calsarex.Label.Dynamic
             {
                 int columnid = DataRow["ColumnId"].ToInt();
                 int siteId = DataRow["SiteId"].ToInt();
-
-                string url = "#";
 
                 Column col = ServiceFactory.ColumnService.SingleOrDefault(columnid);
                 if (!col.LocationUrl.IsEmpty())
@@ -335,8 +331,7 @@ namespace Calsarex.Label.Dynamic
                                 urlParam += urlParam.IsEmpty() ? "lcid=" + markId : "&lcid=" + markId;
                         }
                     }
-                    url = ServiceFactory.ColumnService.GetColumnListLink(columnid, urlParam, type);
-                    return url;
+                    return ServiceFactory.ColumnService.GetColumnListLink(columnid, urlParam, type);
                 }
             }
         }
