@@ -103,7 +103,7 @@ namespace Calsarex.Label.Dynamic
         /// <param name="filename"></param>
         /// <param name="postfix"></param>
         /// <returns></returns>
-        private bool GetPostfix(string filename, string postfix)
+        private bool HasPostfix(string filename, string postfix)
         {
             return filename.Substring(filename.LastIndexOf('.') + 1) == postfix;
         }
@@ -140,8 +140,8 @@ namespace Calsarex.Label.Dynamic
                     IsShowError = false;
                 }
             }
-            string PostfixName = GetPostfix(FileName);
-            switch (PostfixName.ToLower())   //取得文件类型的后缀
+            string postfix = GetPostfix(FileName);
+            switch (postfix.ToLower())   //取得文件类型的后缀
             {
                 /* ====wmv文件播放======*/
                 case "asf":
@@ -157,8 +157,8 @@ namespace Calsarex.Label.Dynamic
                         else
                         {
                             /**修改视频无法播放bug**/
-                            string ss = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
-                            if (!GetPostfix(ErrorFile, "wmv") || !isExist(ss))
+                            string errorFilePath = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
+                            if (!HasPostfix(ErrorFile, "wmv") || !isExist(errorFilePath))
                             {
                                 ErrorFile = "nofile.wmv";
                             }
@@ -179,8 +179,8 @@ namespace Calsarex.Label.Dynamic
                         else
                         {
                             /**修改视频无法播放bug**/
-                            string ss = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
-                            if (!GetPostfix(ErrorFile, "wmv") || !isExist(ss))
+                            string errorFilePath = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
+                            if (!HasPostfix(ErrorFile, "wmv") || !isExist(errorFilePath))
                             {
                                 ErrorFile = "nofile.wmv";
                             }
@@ -218,8 +218,8 @@ namespace Calsarex.Label.Dynamic
                         else
                         {
                             /**修改视频无法播放bug**/
-                            string ss = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
-                            if (!GetPostfix(ErrorFile, "swf") || !isExist(ss))
+                            string errorFilePath = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
+                            if (!HasPostfix(ErrorFile, "swf") || !isExist(errorFilePath))
                             {
                                 ErrorFile = "nofile.swf";
                             }
@@ -237,8 +237,8 @@ namespace Calsarex.Label.Dynamic
                         else
                         {
                             /**修改视频无法播放bug**/
-                            string ss = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
-                            if (!GetPostfix(ErrorFile, "swf") || !isExist(ss))
+                            string errorFilePath = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
+                            if (!HasPostfix(ErrorFile, "swf") || !isExist(errorFilePath))
                             {
                                 ErrorFile = "nofile.swf";
                             }
@@ -270,8 +270,8 @@ namespace Calsarex.Label.Dynamic
                         else
                         {
                             /**修改视频无法播放bug**/
-                            string ss = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
-                            if (!GetPostfix(ErrorFile, "jpg") || !isExist(ss))
+                            string errorFilePath = WebUtil.Instance.AppPath() + "res/images/" + ErrorFile;
+                            if (!HasPostfix(ErrorFile, "jpg") || !isExist(errorFilePath))
                             {
                                 ErrorFile = "nofile.jpg";
                             }
@@ -288,8 +288,8 @@ namespace Calsarex.Label.Dynamic
                         else
                         {
                             /**修改视频无法播放bug**/
-                            string ss = String.Format("{0}res/images/{1}", Calsarex.Framework.WebUtil.Instance.AppPath(), ErrorFile);
-                            if (!GetPostfix(ErrorFile, "jpg") || !isExist(ss))
+                            string errorFilePath = String.Format("{0}res/images/{1}", Calsarex.Framework.WebUtil.Instance.AppPath(), ErrorFile);
+                            if (!HasPostfix(ErrorFile, "jpg") || !isExist(errorFilePath))
                             {
                                 ErrorFile = "nofile.jpg";
                             }
