@@ -56,7 +56,6 @@ namespace Calsarex.Label.Dynamic
         public void GetLabelData(out List<DataContainer> itemplateList)
         {
             var result = new List<DataContainer>();
-            int subjectid = 0;
             var dataTable = GetItemplateQueryData();
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
