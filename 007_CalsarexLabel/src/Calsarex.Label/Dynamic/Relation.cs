@@ -108,16 +108,16 @@ namespace Calsarex.Label.Dynamic
                     if (model == null)
                         continue;
                     var sql = Calsarex.Repository.Sql.Builder.Select("*").From(model.TableName).Where(model.TableName + "_PID=@0 AND IsDel=0", rel.AttachPrimaryId);
-                    var getData = DbHelper.CurrentDb.Query(sql.SQL, sql.Arguments).Tables[0];
-                    if (getData.Rows.Count > 0)
+                    var attachTable = DbHelper.CurrentDb.Query(sql.SQL, sql.Arguments).Tables[0];
+                    if (attachTable.Rows.Count > 0)
                     {
-                        var attachData = getData.Rows[0];
+                        var attachData = attachTable.Rows[0];
                         var titleField = "Title";
                         var workflowTitleField = fieldList.FirstOrDefault(p => p.ModelId == model.ModelId && p.IsWorkFlowTitle);
                         if (workflowTitleField != null)
                             titleField = workflowTitleField.FieldName;
                         //检查是否启用跳转页面Url
-                        if (getData.Columns.Contains("EnableRedirectUrl") && getData.Columns.Contains("RedirectUrl") && attachData["EnableRedirectUrl"].ToBoolean())
+                        if (attachTable.Columns.Contains("EnableRedirectUrl") && attachTable.Columns.Contains("RedirectUrl") && attachData["EnableRedirectUrl"].ToBoolean())
                         {
                             dt.Rows.Add(attachData[titleField], attachData["RedirectUrl"]);
                             continue;
