@@ -151,12 +151,12 @@ namespace Calsarex.Label.Dynamic
             {
                 int siteid = dt.Rows[0][0].ToInt();
                 string tablename = dt.Rows[0][1].ToStr();
-                string mm = dt.Rows[0][2].ToStr();
+                string moduleMark = dt.Rows[0][2].ToStr();
 
                 string sql2 = "SELECT MetaTitle,MetaKeyword,MetaDesc FROM {0} WHERE {0}_PID=@0 UNION ALL SELECT MetaTitle,MetaKeyword,MetaDesc FROM Calsarex_Dev_Column WHERE ColumnId=@1 UNION ALL SELECT MetaTitle,MetaKeyword,MetaDesc FROM Calsarex_Sit_SiteInfo WHERE SiteID=@2"
                     .FormatWith(tablename);
                 DataTable dt2 = new DataTable();
-                if (mm.ToLower().Contains("singlepage_v0.0.01"))
+                if (moduleMark.ToLower().Contains("singlepage_v0.0.01"))
                 {
                     sql2 = "SELECT  MetaTitle,MetaKeyword,MetaDesc FROM {0} WHERE typeid=@0 UNION ALL SELECT MetaTitle,MetaKeyword,MetaDesc FROM Calsarex_Dev_Column WHERE ColumnId=@1 UNION ALL SELECT MetaTitle,MetaKeyword,MetaDesc FROM Calsarex_Sit_SiteInfo WHERE SiteID=@2"
                     .FormatWith(tablename);
@@ -168,15 +168,15 @@ namespace Calsarex.Label.Dynamic
                 }
                 foreach (DataRow dr in dt2.Rows)
                 {
-                    string a = dr[0].ToStr();
-                    if (!a.IsEmpty())
+                    string title = dr[0].ToStr();
+                    if (!title.IsEmpty())
                     {
                         if (JustShowNear)
                         {
-                            result[0] = a.RemoveHtml();
+                            result[0] = title.RemoveHtml();
                             break;
                         }
-                        result[0] = result[0] + "-" + a.RemoveHtml();
+                        result[0] = result[0] + "-" + title.RemoveHtml();
                     }
                 }
                 result[0] = result[0].TrimStart('-');
