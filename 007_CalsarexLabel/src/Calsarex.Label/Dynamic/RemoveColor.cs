@@ -23,12 +23,12 @@ namespace Calsarex.Label.Dynamic
             try
             {
                 CheckProperties();
-                var sub = new StringBuilder();
+                var html = new StringBuilder();
                 if (AppSettingUtil.AppSettings["IsRemoveColor"].ToBoolean())
                 {
-                    sub.AppendFormat("<style>{0}</style>", ConfigHelper.GetSystemConfig().RemoveColorStyle);
+                    html.AppendFormat("<style>{0}</style>", ConfigHelper.GetSystemConfig().RemoveColorStyle);
                 }
-                output.Write(sub.ToStr());
+                output.Write(html.ToStr());
             }
             catch (Exception e)
             {
