@@ -65,8 +65,7 @@ namespace Calsarex.Label.Dynamic
             }
             catch (Exception ex)
             {
-                string errorInfo = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(this.ID, ex.Message, ex.StackTrace);
-                output.Write(errorInfo);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(this.ID, ex.Message, ex.StackTrace));
             }
         }
 

@@ -61,8 +61,7 @@ namespace Calsarex.Label.Dynamic
             }
             catch (Exception ex)
             {
-                string html = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, ex.Message, ex.StackTrace);
-                output.Write(html);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, ex.Message, ex.StackTrace));
             }
         }
         #endregion

@@ -84,15 +84,11 @@ namespace Calsarex.Label.Dynamic
             try
             {
                 ColumnID = GetCurrentPageColumnId(ColumnID, PageColumn);
-                var content = GetQueryData();
-                output.Write(content);
+                output.Write(GetQueryData());
             }
             catch (Exception ex)
             {
-                string errorMsg =
-                    "'{0}'标签解析异常!<br />{1}<br />".FormatWith(ID,
-                                                                    ex.Message);
-                output.Write(errorMsg);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />".FormatWith(ID, ex.Message));
             }
         }
 
@@ -153,16 +149,12 @@ namespace Calsarex.Label.Dynamic
             {
                 if ( CheckProperties() )
                 {
-                    var content = GetContent();
-                    output.Write(content);
+                    output.Write(GetContent());
                 }
             }
             catch ( Exception ex )
             {
-                string errorMsg =
-                        "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID,
-                                                                          ex.Message, ex.StackTrace);
-                output.Write(errorMsg);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, ex.Message, ex.StackTrace));
             }
         }
 

@@ -70,8 +70,7 @@ namespace Calsarex.Label.Dynamic
             }
             catch (Exception err)
             {
-                string errorMsg = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(this.ID, err.Message, err.StackTrace);
-                writer.Write(errorMsg);
+                writer.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(this.ID, err.Message, err.StackTrace));
             }
         }
         #endregion

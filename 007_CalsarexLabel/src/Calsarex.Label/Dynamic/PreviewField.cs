@@ -57,8 +57,7 @@ namespace Calsarex.Label.Dynamic
             try
             {
                 //取标签命中结果
-                string str = GetData();
-                output.Write(str);
+                output.Write(GetData());
             }
             catch (Exception xe)
             {

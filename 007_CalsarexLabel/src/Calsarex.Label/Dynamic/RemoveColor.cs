@@ -32,8 +32,7 @@ namespace Calsarex.Label.Dynamic
             }
             catch (Exception e)
             {
-                string str = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, e.Message, e.StackTrace);
-                output.Write(str);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, e.Message, e.StackTrace));
             }
         }
 

@@ -116,8 +116,7 @@ namespace Calsarex.Label.Dynamic
             }
             catch (Exception er)
             {
-                string s = "'{0}'标签解析异常!<br />{1}<br />".FormatWith(ID, er.Message);
-                output.Write(s);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />".FormatWith(ID, er.Message));
             }
         }
 

@@ -32,14 +32,12 @@ namespace Calsarex.Label.Dynamic
             try
             {
                 CheckProperties();
-                string html = ReplaceContent();
-                output.Write(html);
+                output.Write(ReplaceContent());
 
             }
             catch (Exception er)
             {
-                string s = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, er.Message, er.StackTrace);
-                output.Write(s);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, er.Message, er.StackTrace));
             }
         }
 

@@ -135,13 +135,11 @@ namespace Calsarex.Label.Dynamic
             {
                 //获得栏目传递的参数
                 ColumnID = GetCurrentPageColumnId(ColumnID, PageColumn);
-                string html = GetQueryData();
-                output.Write(html);
+                output.Write(GetQueryData());
             }
             catch (Exception er)
             {
-                string s = "'{0}'标签解析异常!<br />{1}<br />".FormatWith(ID, er.Message);
-                output.Write(s);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />".FormatWith(ID, er.Message));
             }
         }
 

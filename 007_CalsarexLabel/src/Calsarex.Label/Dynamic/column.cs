@@ -74,8 +74,7 @@ namespace Calsarex.Label.Dynamic
             }
             catch (Exception e)
             {
-                string msg = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(this.ID, e.Message, e.StackTrace);
-                output.Write(msg);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(this.ID, e.Message, e.StackTrace));
             }
         }
 
@@ -145,8 +144,7 @@ namespace Calsarex.Label.Dynamic
 
             if (this.ColumnID.ToInt(0) == 0)
             {
-                string message = "'{0}'标签未找到可识别的栏目ID".FormatWith(this.ID);
-                throw new Exception(message);
+                throw new Exception("'{0}'标签未找到可识别的栏目ID".FormatWith(this.ID));
             }
             Field = Field.Trim();
             PropertyInfo pInfo = null;
@@ -160,8 +158,7 @@ namespace Calsarex.Label.Dynamic
 
             if (pInfo == null)
             {
-                string message = "未找到'{0}'字段".FormatWith(Field);
-                throw new Exception(message);
+                throw new Exception("未找到'{0}'字段".FormatWith(Field));
             }
             return true;
         }
