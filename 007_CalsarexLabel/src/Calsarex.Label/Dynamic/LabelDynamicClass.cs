@@ -241,7 +241,7 @@ namespace Calsarex.Label.Dynamic
                     if (i < Count)
                     {
                         DataRow dr = tableSource.NewRow();
-                        dr["value"] = arrSplitStr[i].ToString();
+                        dr["value"] = arrSplitStr[i];
                         tableSource.Rows.Add(dr);
                     }
                 }
