@@ -75,7 +75,7 @@ namespace Calsarex.Label.Dynamic
         /// <returns></returns>
         string GetColumnInfo()
         {
-            string strimgpath = string.Empty;
+            string imagePath = string.Empty;
             Column = ServiceFactory.ColumnService.SingleOrDefault(ColumnId.ToInt());
             if (Column != null)
             {
@@ -89,33 +89,33 @@ namespace Calsarex.Label.Dynamic
                     SubjectColumn subjectColumn = ServiceFactory.SubjectColumnService.GetColumn(Column.ColumnId, SubjectId.ToInt());
                     if (subjectColumn != null)
                     {
-                        strimgpath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
+                        imagePath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
                     }
-                    while (Column.ParentId != 0 && strimgpath.IsEmpty())
+                    while (Column.ParentId != 0 && imagePath.IsEmpty())
                     {
                         Column = ServiceFactory.ColumnService.SingleOrDefault(Column.ParentId);
                         subjectColumn = ServiceFactory.SubjectColumnService.GetColumn(Column.ColumnId, SubjectId.ToInt());
                         if (subjectColumn != null)
                         {
-                            strimgpath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
+                            imagePath = IsSmall ? subjectColumn.SmallImageUrl : subjectColumn.ImageUrl;
                         }
                     }
                 }
                 else
                 {
-                    strimgpath = IsSmall ? Column.SmallImageUrl : Column.ImageUrl;
-                    while (Column.ParentId != 0 && strimgpath.IsEmpty())
+                    imagePath = IsSmall ? Column.SmallImageUrl : Column.ImageUrl;
+                    while (Column.ParentId != 0 && imagePath.IsEmpty())
                     {
                         Column = ServiceFactory.ColumnService.SingleOrDefault(Column.ParentId);
-                        strimgpath = IsSmall ? Column.SmallImageUrl : Column.ImageUrl;
+                        imagePath = IsSmall ? Column.SmallImageUrl : Column.ImageUrl;
                     }
                 }
             }
             if (IsFullPath)
             {
-                strimgpath = strimgpath.IsEmpty() ? "" : LabelBase.UploadFilePath + strimgpath;
+                imagePath = imagePath.IsEmpty() ? "" : LabelBase.UploadFilePath + imagePath;
             }
-            return strimgpath;
+            return imagePath;
         }
         /// <summary>
         /// 检查属性集

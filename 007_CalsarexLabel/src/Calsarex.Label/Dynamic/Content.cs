@@ -80,8 +80,8 @@ namespace Calsarex.Label.Dynamic
 
             if (EnableCategory)
             {
-                int targetTypeID = dt.Select(TableName + "_PID=" + this.ItemID).Select(r => r["categoryid"]).FirstOrDefault().ToInt(0);
-                dt.DefaultView.RowFilter = "categoryid=" + targetTypeID;
+                int targetCategoryID = dt.Select(TableName + "_PID=" + this.ItemID).Select(r => r["categoryid"]).FirstOrDefault().ToInt(0);
+                dt.DefaultView.RowFilter = "categoryid=" + targetCategoryID;
                 dt = dt.DefaultView.ToTable();
             }
             var dataRows = dt.Select(TableName + "_PID=" + this.ItemID);
