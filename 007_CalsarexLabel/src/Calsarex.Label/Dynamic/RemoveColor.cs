@@ -23,17 +23,16 @@ namespace Calsarex.Label.Dynamic
             try
             {
                 CheckProperties();
-                var sub = new StringBuilder();
+                var html = new StringBuilder();
                 if (AppSettingUtil.AppSettings["IsRemoveColor"].ToBoolean())
                 {
-                    sub.AppendFormat("<style>{0}</style>", ConfigHelper.GetSystemConfig().RemoveColorStyle);
+                    html.AppendFormat("<style>{0}</style>", ConfigHelper.GetSystemConfig().RemoveColorStyle);
                 }
-                output.Write(sub.ToStr());
+                output.Write(html.ToStr());
             }
             catch (Exception e)
             {
-                string str = "'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, e.Message, e.StackTrace);
-                output.Write(str);
+                output.Write("'{0}'标签解析异常!<br />{1}<br />{2}".FormatWith(ID, e.Message, e.StackTrace));
             }
         }
 
