@@ -27,7 +27,7 @@ namespace Calsarex.Label.Dynamic
             if (sql.ToStr().Trim() == "" && Where.ToStr() != "")
             {
                 DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
-                List<string> plist = dynamicLabelBase.GetIserControlArgDynamicPropertyValue(c, "where");
+                List<string> plist = dynamicLabelBase.GetUserControlArgDynamicPropertyValue(c, "where");
                 if (plist.Count > 0)
                 {
                     Where = string.Format(Where, plist.ToArray());
@@ -140,7 +140,7 @@ namespace Calsarex.Label.Dynamic
             if (!Sql.IsEmpty())
             {
                 DynamicLabelBase dynamicLabelBase = new DynamicLabelBase();
-                List<string> plist = dynamicLabelBase.GetIserControlArgDynamicPropertyValue(this.CurrentUserControl);
+                List<string> plist = dynamicLabelBase.GetUserControlArgDynamicPropertyValue(this.CurrentUserControl);
                 if (plist.Count > 0)
                 {
                     Sql = string.Format(Sql, plist.ToArray());

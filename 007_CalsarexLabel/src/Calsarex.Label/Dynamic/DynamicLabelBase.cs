@@ -143,7 +143,7 @@ namespace Calsarex.Label.Dynamic
         /// <param name="c">用户控件</param>
         /// <param name="tagName">用户控件的标签名如(where,order等)属性名将通过tagName+number的方式进行识别。如sql1</param>
         /// <returns></returns>
-        public List<string> GetIserControlArgDynamicPropertyValue(UserControl c,string tagName)
+        public List<string> GetUserControlArgDynamicPropertyValue(UserControl c,string tagName)
         {
             Dictionary<string, string> dataDictionary = GetUserControlDynamicPropertyValue(c);
             var query = from s in dataDictionary where s.Key.ToLower().StartsWith(tagName.ToLower()) orderby s.Key select s;
@@ -161,9 +161,9 @@ namespace Calsarex.Label.Dynamic
         /// </summary>
         /// <param name="c"></param>
         /// <returns></returns>
-        public List<string> GetIserControlArgDynamicPropertyValue(UserControl c)
+        public List<string> GetUserControlArgDynamicPropertyValue(UserControl c)
         {
-            return GetIserControlArgDynamicPropertyValue(c, "sql");
+            return GetUserControlArgDynamicPropertyValue(c, "sql");
         }
 
         /// <summary>

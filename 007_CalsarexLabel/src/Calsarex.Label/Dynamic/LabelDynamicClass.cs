@@ -308,7 +308,7 @@ namespace Calsarex.Label.Dynamic
             if (!Sql.IsEmpty())
             {
                 var dynamicLabelBase = new DynamicLabelBase();
-                List<string> parms = dynamicLabelBase.GetIserControlArgDynamicPropertyValue(CurrentUserControl);
+                List<string> parms = dynamicLabelBase.GetUserControlArgDynamicPropertyValue(CurrentUserControl);
                 if (parms.Count > 0)
                 {
                     Sql = string.Format(Sql, parms.ToArray());

@@ -330,7 +330,7 @@ namespace Calsarex.Label.Dynamic
             if (sql.ToStr().Trim() == "" && Where.ToStr() != "")
             {
                 DynamicLabelBase labelBase = new DynamicLabelBase();
-                List<string> arguments = labelBase.GetIserControlArgDynamicPropertyValue(c, "where");
+                List<string> arguments = labelBase.GetUserControlArgDynamicPropertyValue(c, "where");
                 if (arguments.Count > 0)
                 {
                     Where = string.Format(Where, arguments.ToArray());
@@ -341,7 +341,7 @@ namespace Calsarex.Label.Dynamic
             if (sql.ToStr() != "")
             {
                 DynamicLabelBase labelBase = new DynamicLabelBase();
-                List<string> arguments = labelBase.GetIserControlArgDynamicPropertyValue(c);
+                List<string> arguments = labelBase.GetUserControlArgDynamicPropertyValue(c);
                 if (arguments.Count > 0)
                 {
                     Sql = string.Format(Sql, arguments.ToArray());
@@ -359,7 +359,7 @@ namespace Calsarex.Label.Dynamic
             TopWhere = topWhere;
             if (TopWhere.ToStr() != "")
             {
-                List<string> arguments = GetIserControlArgDynamicPropertyValue(c, "topwhere");
+                List<string> arguments = GetUserControlArgDynamicPropertyValue(c, "topwhere");
                 if (arguments.Count > 0)
                 {
                     TopWhere = string.Format(TopWhere, arguments.ToArray());
