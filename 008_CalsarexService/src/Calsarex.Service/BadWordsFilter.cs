@@ -15,11 +15,11 @@ namespace Calsarex.Service
         //要过滤的单词列表
         private static IList<string> _hash = new List<string>();
         private static IList<string> _replaceWord = new List<string>();
-        private static byte[] _fastCheck = new byte[65535];
-        private static byte[] _fastLength = new byte[65535];
-        private static BitArray _charCheck = new BitArray(65535);
-        private static BitArray _endCheck = new BitArray(65535);
-        private static int _minWordLength = 2147483647, _maxWordLength = 0;
+        private static byte[] _fastCheck = new byte[char.MaxValue];
+        private static byte[] _fastLength = new byte[char.MaxValue];
+        private static BitArray _charCheck = new BitArray(char.MaxValue);
+        private static BitArray _endCheck = new BitArray(char.MaxValue);
+        private static int _minWordLength = int.MaxValue, _maxWordLength = 0;
 
         //初始化过滤器
         public static void InitBadWords()
