@@ -25,10 +25,10 @@ namespace Calsarex.Service
         public static void InitBadWords()
         {
             _hash = new List<string>();
-            IList<SensitiveWord> newList = ServiceFactory.SensitiveWordService.GetList().ToList();
+            IList<SensitiveWord> sensitiveWords = ServiceFactory.SensitiveWordService.GetList().ToList();
             IList<string> list = new List<string>();//只存查找单词
-            IList<string> list2 = new List<string>();//单词的替换值
-            foreach (var item in newList)
+            IList<string> replaceWordList = new List<string>();//单词的替换值
+            foreach (var item in sensitiveWords)
             {
                 if (!list.Contains(item.SensitiveWordName.ToLower()))
                 {
@@ -38,7 +38,7 @@ namespace Calsarex.Service
             string[] words = new string[list.Count];//敏感单词
             string[] replaceWords = new string[list.Count];
             list.CopyTo(words, 0);
-            list2.CopyTo(replaceWords, 0);
+            replaceWordList.CopyTo(replaceWords, 0);
             int i = 0;
             foreach (string word in words)
             {
@@ -72,23 +72,23 @@ namespace Calsarex.Service
         {
             ActionResult msg = new ActionResult();
             msg.Success = false;
-            int linenumber = 0;
-            StringBuilder emailMsg = new StringBuilder();
+            int index = 0;
+            StringBuilder foundWords = new StringBuilder();
 
             word = word.ToLower();//过滤的单词全部转换为小写
-            while (linenumber < word.Length)
+            while (index < word.Length)
             {
                 int k = 1;
-                if ((_fastCheck[word[linenumber]] & 1) == 0)
+                if ((_fastCheck[word[index]] & 1) == 0)
                 {
-                    while ((linenumber < (word.Length - 1)) &&
-                                ((_fastCheck[word[++linenumber]] & 1) == 0)) ;
+                    while ((index < (word.Length - 1)) &&
+                                ((_fastCheck[word[++index]] & 1) == 0)) ;
                 }
-                char ch = word[linenumber];
-                if ((_minWordLength == 1) && _charCheck[ch]) { emailMsg.AppendFormat("{0},", ch); linenumber += k; continue; }
-                for (int j = 1; j <= Math.Min(_maxWordLength, word.Length - linenumber - 1); j++)
+                char ch = word[index];
+                if ((_minWordLength == 1) && _charCheck[ch]) { foundWords.AppendFormat("{0},", ch); index += k; continue; }
+                for (int j = 1; j <= Math.Min(_maxWordLength, word.Length - index - 1); j++)
                 {
-                    char ch1 = word[linenumber + j];
+                    char ch1 = word[index + j];
                     if ((_fastCheck[ch1] & 1) == 0) k++;//如果出现非英文字符则略过不进行计数，对于多词只判断前缀
                     if ((_fastCheck[ch1] & (1 << Math.Min(j, 7))) == 0)//判断快速监测中对词长的验证
                         break;
@@ -97,17 +97,17 @@ namespace Calsarex.Service
                     if ((_fastLength[ch] & (1 << Math.Min(j - 1, 7))) <= 0) continue;
                     //单词的尾字符是否能组成一个合法的词
                     if (!_endCheck[ch1]) continue;
-                    string s = word.Substring(linenumber, (j + 1));
+                    string s = word.Substring(index, (j + 1));
                     if (_hash.Contains(s.ToLower()))
                     {
-                        emailMsg.AppendFormat("{0},", s);
+                        foundWords.AppendFormat("{0},", s);
                     }
                 }
-                linenumber = linenumber + k;
+                index = index + k;
             }
-            if (emailMsg.Length > 0)
+            if (foundWords.Length > 0)
             {
-                msg.Message = emailMsg.ToString().TrimEnd(',');
+                msg.Message = foundWords.ToString().TrimEnd(',');
                 msg.Success = true;
                 return msg;
             }
@@ -122,20 +122,20 @@ namespace Calsarex.Service
             string replaceStr = word;
             ActionResult msg = new ActionResult();
             msg.Success = false;
-            int linenumber = 0;
-            while (linenumber < word.Length)
+            int index = 0;
+            while (index < word.Length)
             {
                 int k = 1;
-                if ((_fastCheck[word[linenumber]] & 1) == 0)
+                if ((_fastCheck[word[index]] & 1) == 0)
                 {
-                    while ((linenumber < (word.Length - 1)) &&
-                                ((_fastCheck[word[++linenumber]] & 1) == 0)) ;
+                    while ((index < (word.Length - 1)) &&
+                                ((_fastCheck[word[++index]] & 1) == 0)) ;
                 }
-                char ch = word[linenumber];
-                if ((_minWordLength == 1) && _charCheck[ch]) { replaceStr = replaceStr.Replace(ch.ToString(), ""); linenumber += k; continue; }
-                for (int j = 1; j <= Math.Min(_maxWordLength, word.Length - linenumber - 1); j++)
+                char ch = word[index];
+                if ((_minWordLength == 1) && _charCheck[ch]) { replaceStr = replaceStr.Replace(ch.ToString(), ""); index += k; continue; }
+                for (int j = 1; j <= Math.Min(_maxWordLength, word.Length - index - 1); j++)
                 {
-                    char ch1 = word[linenumber + j];
+                    char ch1 = word[index + j];
                     if ((_fastCheck[ch1] & 1) == 0) k++;//如果出现非英文字符则略过不进行计数，对于多词只判断前缀
                     if ((_fastCheck[ch1] & (1 << Math.Min(j, 7))) == 0)//判断快速监测中对词长的验证
                         break;
@@ -144,17 +144,17 @@ namespace Calsarex.Service
                     if ((_fastLength[ch] & (1 << Math.Min(j - 1, 7))) <= 0) continue;
                     //单词的尾字符是否能组成一个合法的词
                     if (!_endCheck[ch1]) continue;
-                    string s = word.Substring(linenumber, (j + 1));
+                    string s = word.Substring(index, (j + 1));
 
                     for (int i = 0; i < _hash.Count; i++)
                     {
                         if (_hash[i].ToLower() == s.ToLower())
                         {
-                            replaceStr=replaceStr.Replace(word.Substring(linenumber, (j + 1)), _replaceWord[i]);
+                            replaceStr=replaceStr.Replace(word.Substring(index, (j + 1)), _replaceWord[i]);
                         }
                     }
                 }
-                linenumber = linenumber + k;
+                index = index + k;
             }
             return replaceStr;
         }
