@@ -29,17 +29,17 @@ namespace Calsarex.Service
         {
             if (!string.IsNullOrEmpty(treeids))
             {
-                string[] Ids = treeids.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                IList<ConfigStrategy> cList = new List<ConfigStrategy>();
-                foreach (string id in Ids)
+                string[] ids = treeids.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+                IList<ConfigStrategy> strategies = new List<ConfigStrategy>();
+                foreach (string id in ids)
                 {
-                    ConfigStrategy cg = ServiceFactory.ConfigStrategyService.SingleOrDefault((id).ToInt());
-                    if (cg != null)
+                    ConfigStrategy strategy = ServiceFactory.ConfigStrategyService.SingleOrDefault((id).ToInt());
+                    if (strategy != null)
                     {
-                        cList.Add(cg);
+                        strategies.Add(strategy);
                     }
                 }
-                return cList;
+                return strategies;
             }
             else
                 return null;
@@ -71,15 +71,15 @@ namespace Calsarex.Service
                             cSetting.ConfigId = node.Attribute("id").Value.ToInt();
                             cSetting.ParentId = node.Attribute("parentId").Value.ToInt();
                             ConfigSettingList.Add(cSetting);
-                            var nchildNode = node.Elements();
-                            foreach (var n in nchildNode)
+                            var childNodes = node.Elements();
+                            foreach (var childNode in childNodes)
                             {
-                                ConfigSetting cSetting1 = new ConfigSetting();
-                                cSetting1.ConfigName = n.Attribute("name").Value;
-                                cSetting1.ConfigDescription = n.Attribute("description").Value;
-                                cSetting1.ConfigId = n.Attribute("id").Value.ToInt();
-                                cSetting1.ParentId = n.Attribute("parentId").Value.ToInt();
-                                ConfigSettingList.Add(cSetting1);
+                                ConfigSetting childSetting = new ConfigSetting();
+                                childSetting.ConfigName = childNode.Attribute("name").Value;
+                                childSetting.ConfigDescription = childNode.Attribute("description").Value;
+                                childSetting.ConfigId = childNode.Attribute("id").Value.ToInt();
+                                childSetting.ParentId = childNode.Attribute("parentId").Value.ToInt();
+                                ConfigSettingList.Add(childSetting);
                             }
                         }
                         return ConfigSettingList;
@@ -132,23 +132,23 @@ namespace Calsarex.Service
         /// <returns></returns>
         public IList<ConfigStrategy> ReadXmlToUpdate(int settingid)
         {
-            IList<ConfigStrategy> cList = GetListBySettingId(settingid);
+            IList<ConfigStrategy> strategies = GetListBySettingId(settingid);
 
-            if (cList == null || !(cList.Count > 0))
+            if (strategies == null || !(strategies.Count > 0))
             {
                 return null;
             }
             //例  webconfig，scratchMode ,userConfig,pageSetting
-            var model = cList.FirstOrDefault();
+            var model = strategies.FirstOrDefault();
             if (model.ConfigStrategyName.Equals("webconfig", StringComparison.OrdinalIgnoreCase))
             {
-                ReadWebConfigXml(cList);
+                ReadWebConfigXml(strategies);
             }
             else
             {
-                ReadNoWebConfigXml(cList, model);
+                ReadNoWebConfigXml(strategies, model);
             }
-            return cList;
+            return strategies;
         }
 
         /// <summary>
@@ -287,15 +287,15 @@ namespace Calsarex.Service
         /// <param name="cmd">命令方式：insert,update,delete</param>
         public void SaveLog(int primaryKey, string cmd)
         {
-            ConfigStrategy user = this.SingleOrDefault(primaryKey);
-            if (user != null)
+            ConfigStrategy strategy = this.SingleOrDefault(primaryKey);
+            if (strategy != null)
             {
                 if (cmd.Equals("insert", StringComparison.OrdinalIgnoreCase))
-                    ServiceFactory.OperateLogService.Save(string.Format("添加，配置策略，描述【{0}】，键【{1}】，值【{2}】", user.ConfigDescription, user.ConfigKey, user.ConfigValue));
+                    ServiceFactory.OperateLogService.Save(string.Format("添加，配置策略，描述【{0}】，键【{1}】，值【{2}】", strategy.ConfigDescription, strategy.ConfigKey, strategy.ConfigValue));
                 else if (cmd.Equals("delete", StringComparison.OrdinalIgnoreCase))
-                    ServiceFactory.OperateLogService.Save(string.Format("删除，配置策略，描述【{0}】，键【{1}】，值【{2}】", user.ConfigDescription, user.ConfigKey, user.ConfigValue));
+                    ServiceFactory.OperateLogService.Save(string.Format("删除，配置策略，描述【{0}】，键【{1}】，值【{2}】", strategy.ConfigDescription, strategy.ConfigKey, strategy.ConfigValue));
                 else if (cmd.Equals("update", StringComparison.OrdinalIgnoreCase))
-                    ServiceFactory.OperateLogService.Save(string.Format("修改，配置策略，描述【{0}】，键【{1}】，值【{2}】", user.ConfigDescription, user.ConfigKey, user.ConfigValue));
+                    ServiceFactory.OperateLogService.Save(string.Format("修改，配置策略，描述【{0}】，键【{1}】，值【{2}】", strategy.ConfigDescription, strategy.ConfigKey, strategy.ConfigValue));
             }
         }
 
