@@ -83,8 +83,8 @@ namespace Calsarex.Service
         public IList<Column> GetAllChildrenColumn(int parentId, int siteId)
         {
             List<Column> list = new List<Column>();
-            var l = Query("WHERE ParentId=@0 AND (MarkType='' OR MarkType IS NULL) AND SiteID=@1 AND SiteType=0 AND IsDel=0 ORDER BY Sort ASC", parentId, siteId).ToList();
-            foreach (Column column in l)
+            var children = Query("WHERE ParentId=@0 AND (MarkType='' OR MarkType IS NULL) AND SiteID=@1 AND SiteType=0 AND IsDel=0 ORDER BY Sort ASC", parentId, siteId).ToList();
+            foreach (Column column in children)
             {
                 list.Add(column);
                 list.AddRange(GetAllChildrenColumn(column.ColumnId, siteId));
@@ -126,9 +126,9 @@ namespace Calsarex.Service
             return hasCategory;
         }
 
-        public int UpdateColumnWorkFlowState(int workFolwId)
+        public int UpdateColumnWorkFlowState(int workFlowId)
         {
-          return this.Update<Column>("SET workflow=0 WHERE workflow=@0", workFolwId);
+          return this.Update<Column>("SET workflow=0 WHERE workflow=@0", workFlowId);
         }
         public int GetListCount(int type, int siteId)
         {
@@ -194,9 +194,9 @@ namespace Calsarex.Service
                 column.ColumnName = column.ColumnName;
                 ls.Add(column);
 
-                var ltemp = GetList(column.ColumnId, siteId, subjectId, "　├─", exceptColumnId).ToList();
+                var children = GetList(column.ColumnId, siteId, subjectId, "　├─", exceptColumnId).ToList();
 
-                ls.AddRange(ltemp);
+                ls.AddRange(children);
             }
 
             return ls;
@@ -236,21 +236,21 @@ namespace Calsarex.Service
                 {
                     str = str.Replace("├─", "└─");
                 }
-                Column ccm_column = list[i];
-                ccm_column.ColumnName = str + ccm_column.ColumnName;
+                Column column = list[i];
+                column.ColumnName = str + column.ColumnName;
 
-                ls.Add(ccm_column);
+                ls.Add(column);
 
-                string stemp = str;
+                string childPrefix = str;
 
 
                 if (str.IsEmpty())
-                    stemp = "　├─";
+                    childPrefix = "　├─";
                 else
-                    stemp = stemp.Replace("├─", "│").Replace("└─", "　") + "　├─";
+                    childPrefix = childPrefix.Replace("├─", "│").Replace("└─", "　") + "　├─";
 
-                var ltemp = GetList(ccm_column.ColumnId, siteId, subjectId, stemp, exceptColumnId).ToList();
-                ls.AddRange(ltemp);
+                var children = GetList(column.ColumnId, siteId, subjectId, childPrefix, exceptColumnId).ToList();
+                ls.AddRange(children);
             }
 
             return ls;
@@ -305,16 +305,16 @@ namespace Calsarex.Service
                     continue;
                 }
 
-                string sc_columnName = subjectId > 0 ? ServiceFactory.SubjectColumnService.GetColumnName(column.ColumnId, subjectId) : column.ColumnName;
+                string subjectColumnName = subjectId > 0 ? ServiceFactory.SubjectColumnService.GetColumnName(column.ColumnId, subjectId) : column.ColumnName;
 
-                column.ColumnName = sc_columnName.IsEmpty() ? column.ColumnName : sc_columnName;
+                column.ColumnName = subjectColumnName.IsEmpty() ? column.ColumnName : subjectColumnName;
 
 
                 ls.Add(column);
 
-                var ltemp = GetList(column.ColumnId, column.SiteId, subjectId, "　├─", exceptColumnId).ToList();
+                var children = GetList(column.ColumnId, column.SiteId, subjectId, "　├─", exceptColumnId).ToList();
 
-                ls.AddRange(ltemp);
+                ls.AddRange(children);
             }
 
             return ls;
@@ -325,7 +325,7 @@ namespace Calsarex.Service
         public IList<Column> GetSubjectColumnListByNomark(int parentId, int subjectClassId, bool isCustomSubsite, int exceptColumnId)
         {
             int num = 0;
-            IList<Column> ls1 = new List<Column>();
+            IList<Column> columns = new List<Column>();
             var list = (Query("WHERE IsDel=0 AND ParentId=@0 AND SiteType=@1 AND IsCustomSubsite=@2 AND (MarkType='' OR MarkType IS NULL) ORDER BY Sort ASC", parentId, subjectClassId , isCustomSubsite)).ToList();
 
             foreach (var column in list)
@@ -336,12 +336,12 @@ namespace Calsarex.Service
                 }
 
                 column.LevelNum = num;
-                ls1.Add(column);
+                columns.Add(column);
 
-                ls1 = GetListByNoRemark(column.ColumnId, column.SiteId, num + 1, ls1);
+                columns = GetListByNoRemark(column.ColumnId, column.SiteId, num + 1, columns);
             }
 
-            return ls1;
+            return columns;
         }
 
         public Column GetSubjectIndexColumn(int subjectClassId)
@@ -371,15 +371,15 @@ namespace Calsarex.Service
                     continue;
                 }
 
-                string sc_columnName = subjectId > 0 ? ServiceFactory.SubjectColumnService.GetColumnName(column.ColumnId, subjectId) : column.ColumnName;
+                string subjectColumnName = subjectId > 0 ? ServiceFactory.SubjectColumnService.GetColumnName(column.ColumnId, subjectId) : column.ColumnName;
 
-                column.ColumnName = sc_columnName.IsEmpty() ? column.ColumnName : sc_columnName;
+                column.ColumnName = subjectColumnName.IsEmpty() ? column.ColumnName : subjectColumnName;
 
                 ls.Add(column);
 
-                var ltemp = GetList(column.ColumnId, column.SiteId, subjectId, "　├─", exceptColumnId).ToList();
+                var children = GetList(column.ColumnId, column.SiteId, subjectId, "　├─", exceptColumnId).ToList();
 
-                ls.AddRange(ltemp);
+                ls.AddRange(children);
             }
 
             return ls;
@@ -390,17 +390,17 @@ namespace Calsarex.Service
         public IList<Column> GetListByNoRemark(int parentId, int siteId)
         {
             int num = 0;
-            IList<Column> ls1 = new List<Column>();
+            IList<Column> columns = new List<Column>();
             var list = (Query("WHERE IsDel=0 AND ParentId=@0 AND SiteID=@1 AND SiteType=0 AND (MarkType='' OR MarkType IS NULL) ORDER BY Sort ASC", parentId, siteId)).ToList();
             foreach (var column in list)
             {
                 column.LevelNum = num;
-                ls1.Add(column);
+                columns.Add(column);
 
-                ls1 = GetListByNoRemark(column.ColumnId, siteId, num + 1, ls1);
+                columns = GetListByNoRemark(column.ColumnId, siteId, num + 1, columns);
 
             }
-            return ls1;
+            return columns;
         }
 
         /// <param name="parentId"></param>
@@ -409,9 +409,9 @@ namespace Calsarex.Service
         {
             if (listColumn.Count <= 0)
                 return listColumn;
-            var Catecolmn = listColumn[listColumn.Count - 1];
-            IList<Column> ls1 = GetListByParentId(Catecolmn.ColumnId, siteId);
-            foreach (var column in ls1)
+            var lastColumn = listColumn[listColumn.Count - 1];
+            IList<Column> children = GetListByParentId(lastColumn.ColumnId, siteId);
+            foreach (var column in children)
             {
                 column.LevelNum = levelNum;
                 listColumn.Add(column);
@@ -465,22 +465,22 @@ namespace Calsarex.Service
             else if (subjectTypeId == 2)
                 listClass = ServiceFactory.SubjectClassService.GetSubjectClassList(siteId);
 
-            foreach (SubjectClass sc in listClass)
+            foreach (SubjectClass subjectClass in listClass)
             {
                 json += "{";
-                json += "\"id\":\"{0}\",".FormatWith(sc.SubjectClassId);
-                json += "\"text\":\"{0}<em class='light'>[{1}]</em>\",".FormatWith(sc.SubjectClassName, sc.SubjectClassId);
+                json += "\"id\":\"{0}\",".FormatWith(subjectClass.SubjectClassId);
+                json += "\"text\":\"{0}<em class='light'>[{1}]</em>\",".FormatWith(subjectClass.SubjectClassName, subjectClass.SubjectClassId);
                 json += "\"parentid\":\"{0}\",".FormatWith(0);
                 json += "\"children\":[";
-                IList<Subject> listSubject = ServiceFactory.SubjectService.GetListBySubjectClassId(sc.SubjectClassId);
-                IList<Column> listColumn = (Query("WHERE IsDel=0 AND ParentId=@1 AND SiteType=@0 AND (MarkType='' OR MarkType IS NULL) ORDER BY Sort ASC", sc.SubjectClassId, parentId )).ToList();
+                IList<Subject> listSubject = ServiceFactory.SubjectService.GetListBySubjectClassId(subjectClass.SubjectClassId);
+                IList<Column> listColumn = (Query("WHERE IsDel=0 AND ParentId=@1 AND SiteType=@0 AND (MarkType='' OR MarkType IS NULL) ORDER BY Sort ASC", subjectClass.SubjectClassId, parentId )).ToList();
 
                 foreach (Subject subject in listSubject)
                 {
                     json += "{";
                     json += "\"id\":\"{0}\",".FormatWith(subject.SubjectId);
                     json += "\"text\":\"{0}<em class='light'>[{1}]</em>\",".FormatWith(subject.SubjectName, subject.SubjectId);
-                    json += "\"parentid\":\"{0}\",".FormatWith(sc.SubjectClassId);
+                    json += "\"parentid\":\"{0}\",".FormatWith(subjectClass.SubjectClassId);
                     json += "\"children\":";
                     json += GetJson(listColumn);
                     json += "},";
@@ -505,25 +505,25 @@ namespace Calsarex.Service
 
         public void AddColumns(int parentId, int siteId, int siteType, string batchColumn)
         {
-            string[] result = batchColumn.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = batchColumn.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
-            int temp1 = -1;
+            int level = -1;
             Dictionary<int, int> pids = new Dictionary<int, int>();
-            pids.Add(temp1, parentId);
+            pids.Add(level, parentId);
 
             int index = 1;
-            foreach (string temp in result)
+            foreach (string line in lines)
             {
                 if (index == 1)
-                    temp1 = 0;
+                    level = 0;
                 else
-                    temp1 = GetCount(temp, '-', temp1);
+                    level = GetCount(line, '-', level);
 
-                parentId = pids[temp1 - 1];
+                parentId = pids[level - 1];
 
-                string columns = temp.Substring(temp1);
+                string columnText = line.Substring(level);
 
-                if (columns.IsEmpty())
+                if (columnText.IsEmpty())
                 {
                     continue;
                 }
@@ -532,10 +532,10 @@ namespace Calsarex.Service
                 column.SiteId = siteId;
                 column.SiteType = siteType;
                 column.CategoryLevel = 2;
-                column.ColumnName = columns.Split('#')[0].Trim();
-                column.ModelId = columns.Contains("#") ? ServiceFactory.ModelService.GetModelByModelName(columns.Split('#')[1].Trim()).ModelId : 0;
+                column.ColumnName = columnText.Split('#')[0].Trim();
+                column.ModelId = columnText.Contains("#") ? ServiceFactory.ModelService.GetModelByModelName(columnText.Split('#')[1].Trim()).ModelId : 0;
                 column.Path = GetPathByColumnName(column.ColumnName, siteId);
-                column.LevelNum = temp1;
+                column.LevelNum = level;
                 column.IsShow = true;
                 column.IsCategoryShow = true;
 
@@ -548,10 +548,10 @@ namespace Calsarex.Service
 
                 ServiceFactory.ColumnService.SaveLog(column, "insert");
 
-                if (!pids.ContainsKey(temp1))
-                    pids.Add(temp1, id);
+                if (!pids.ContainsKey(level))
+                    pids.Add(level, id);
                 else
-                    pids[temp1] = id;
+                    pids[level] = id;
                 index++;
             }
         }
@@ -626,37 +626,37 @@ namespace Calsarex.Service
         {
             string[] inputs = input.Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
-            int temp1 = 0;
-            int ccm_parentId = 0;
+            int level = 0;
+            int parentId = 0;
             Dictionary<int, int> pids = new Dictionary<int, int>()
             {
                 {
-                    temp1,ccm_parentId
+                    level,parentId
                 }
             };
             IList<Column> list = new List<Column>();
             int index = 1;
-            foreach (string temp in inputs)
+            foreach (string line in inputs)
             {
                 if (index == 1)
-                    temp1 = 0;
+                    level = 0;
                 else
-                    temp1 = GetCount(temp, '-', temp1);
+                    level = GetCount(line, '-', level);
 
-                ccm_parentId = pids[temp1];
-                string temp2 = temp.Substring(temp1);
+                parentId = pids[level];
+                string columnName = line.Substring(level);
 
                 Column column = ModelFactory<Column>.Insten();
 
                 column.LevelNum = index;
-                column.ColumnName = temp2;
-                column.ParentId = ccm_parentId;
+                column.ColumnName = columnName;
+                column.ParentId = parentId;
                 list.Add(column);
 
-                if (!pids.ContainsKey(temp1 + 1))
-                    pids.Add(temp1 + 1, index);
+                if (!pids.ContainsKey(level + 1))
+                    pids.Add(level + 1, index);
                 else
-                    pids[temp1 + 1] = index;
+                    pids[level + 1] = index;
                 index++;
             }
 
@@ -664,17 +664,17 @@ namespace Calsarex.Service
             return list;
         }
 
-        private int GetCount(string temp1, char temp2, int level)
+        private int GetCount(string line, char mark, int level)
         {
-            int ccm_count = 0;
-            foreach (char c in temp1)
+            int count = 0;
+            foreach (char c in line)
             {
-                if (c == temp2 && ccm_count < level + 1)
-                    ccm_count++;
+                if (c == mark && count < level + 1)
+                    count++;
                 else
                     break;
             }
-            return ccm_count;
+            return count;
         }
 
 
@@ -776,23 +776,23 @@ namespace Calsarex.Service
 
                 IList<Form> listForm = ServiceFactory.FormService.GetListByColumnId(sourceColumnId);
 
-                foreach (Form f in listForm)
+                foreach (Form form in listForm)
                 {
-                    Form newForm = ModelFactory<Form>.CloneForm(f);
+                    Form newForm = ModelFactory<Form>.CloneForm(form);
                     newForm.ColumnId = newColumnId;
                     int newFormId = ServiceFactory.FormService.Insert(newForm).ToInt();
                     if (newFormId > 0)
                     {
-                        Field fd = ServiceFactory.FieldService.GetFieldByFormId(f.FormId);
-                        if (fd == null)
+                        Field field = ServiceFactory.FieldService.GetFieldByFormId(form.FormId);
+                        if (field == null)
                         {
                             continue;
                         }
 
-                        switch ((FieldType)fd.FieldType)
+                        switch ((FieldType)field.FieldType)
                         {
                             case FieldType.Area:
-                                FormArea area = ServiceFactory.FormAreaService.GetFormAreaByFormID(f.FormId);
+                                FormArea area = ServiceFactory.FormAreaService.GetFormAreaByFormID(form.FormId);
                                 if (area == null)
                                 {
                                     break;
@@ -802,7 +802,7 @@ namespace Calsarex.Service
                                 ServiceFactory.FormAreaService.Insert(copyArea);
                                 break;
                             case FieldType.DateTime:
-                                FormDate date = ServiceFactory.FormDateService.GetFormDateByFormID(f.FormId);
+                                FormDate date = ServiceFactory.FormDateService.GetFormDateByFormID(form.FormId);
                                 if (date == null)
                                 {
                                     break;
@@ -814,7 +814,7 @@ namespace Calsarex.Service
                             case FieldType.Picture:
                             case FieldType.File:
                             case FieldType.Video:
-                                FormUpload upload = ServiceFactory.FormUploadService.GetFormUploadByFormId(f.FormId);
+                                FormUpload upload = ServiceFactory.FormUploadService.GetFormUploadByFormId(form.FormId);
                                 if (upload == null)
                                 {
                                     break;
@@ -824,7 +824,7 @@ namespace Calsarex.Service
                                 ServiceFactory.FormUploadService.Insert(copyUpload);
                                 break;
                             case FieldType.ListBox:
-                                FormOption option = ServiceFactory.FormOptionService.GetFormOptionByFormID(f.FormId);
+                                FormOption option = ServiceFactory.FormOptionService.GetFormOptionByFormID(form.FormId);
                                 if (option == null)
                                 {
                                     break;
@@ -846,14 +846,14 @@ namespace Calsarex.Service
                 Calsarex.Security.ServiceFactory.RolesService.CopyColumnJurisdiction(srcColumn.SiteId, newSiteId, 2, sourceColumnId, newColumnId);
 
                 var listSubColumnMark = GetListByMarkParentId(sourceColumnId);
-                foreach (Column cmod in listSubColumnMark)
+                foreach (Column markColumn in listSubColumnMark)
                 {
-                    string newSubColumnName = cmod.ColumnName.Replace(srcColumn.ColumnName, newColumnName);
-                    CopyColumn(cmod.ColumnId, newSubColumnName, "", column.ParentId, newColumnId, newSiteId, newSiteType, isCustomSubsite);
+                    string newSubColumnName = markColumn.ColumnName.Replace(srcColumn.ColumnName, newColumnName);
+                    CopyColumn(markColumn.ColumnId, newSubColumnName, "", column.ParentId, newColumnId, newSiteId, newSiteType, isCustomSubsite);
                 }
 
-                var clist = (Query("WHERE ParentId=@0 AND SiteID=@1 AND SiteType=@2 AND IsCustomSubsite=@3 AND (MarkType='' OR MarkType IS NULL) AND IsDel=0 ORDER BY Sort ASC", srcColumn.ColumnId, srcColumn.SiteId, srcColumn.SiteType, srcColumn.IsCustomSubsite)).ToList();
-                foreach (var subcolumn in clist)
+                var childColumns = (Query("WHERE ParentId=@0 AND SiteID=@1 AND SiteType=@2 AND IsCustomSubsite=@3 AND (MarkType='' OR MarkType IS NULL) AND IsDel=0 ORDER BY Sort ASC", srcColumn.ColumnId, srcColumn.SiteId, srcColumn.SiteType, srcColumn.IsCustomSubsite)).ToList();
+                foreach (var subcolumn in childColumns)
                 {
                     if (IsExsitPath(subcolumn.Path, column.SiteId, subcolumn.ColumnId))
                         subcolumn.Path = subcolumn.Path + Calsarex.Framework.Rand.Instance.Number(4, true);
@@ -876,16 +876,16 @@ namespace Calsarex.Service
             if (model != null)
                 column.ModuleMark = model.ModuleMark;
 
-            Column obj = this.SingleOrDefault(column.ColumnId);
+            Column oldColumn = this.SingleOrDefault(column.ColumnId);
             this.Update(column);
 
-            if (obj != null && obj.WorkFlow != column.WorkFlow)
+            if (oldColumn != null && oldColumn.WorkFlow != column.WorkFlow)
             {
                 string sql = "update {0} Set State=0 Where State<>-1 And TypeId=@0".FormatWith(model.TableName);
                 this.Execute(sql, column.ColumnId);
             }
 
-            if (obj != null && obj.ModelId != column.ModelId)
+            if (oldColumn != null && oldColumn.ModelId != column.ModelId)
             {
                 ServiceFactory.FormService.RemoveFormByColumn(column.ColumnId);
                 ServiceFactory.FormService.SaveFormByColumn(column.ColumnId);
@@ -1017,18 +1017,18 @@ namespace Calsarex.Service
 
         public string GetCategorysByColumn(int columnId, string categoryValue, string field)
         {
-            Column ccm_column = GetCategoryByMarkParentId(columnId);
+            Column categoryColumn = GetCategoryByMarkParentId(columnId);
 
-            Model ccm_model = ServiceFactory.ModelService.SingleOrDefault(ccm_column.ModelId);
-            string ccm_pField = ccm_model.TableName + "_PID";
-            string sql = "SELECT {2},{0},ParentId FROM {1} WHERE {2}={3} AND Isdel=0".FormatWith(field, ccm_model.TableName, ccm_pField, categoryValue.ToInt());
+            Model categoryModel = ServiceFactory.ModelService.SingleOrDefault(categoryColumn.ModelId);
+            string primaryKeyField = categoryModel.TableName + "_PID";
+            string sql = "SELECT {2},{0},ParentId FROM {1} WHERE {2}={3} AND Isdel=0".FormatWith(field, categoryModel.TableName, primaryKeyField, categoryValue.ToInt());
             DataTable dt = DbHelper.CurrentDb.Query(sql).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 if (dt.Rows[0]["ParentId"].ToInt() == 0)
-                    return dt.Rows[0][ccm_pField].ToStr() + "*" + dt.Rows[0][field].ToStr();
+                    return dt.Rows[0][primaryKeyField].ToStr() + "*" + dt.Rows[0][field].ToStr();
                 else
-                    return dt.Rows[0][ccm_pField].ToStr() + "*" + dt.Rows[0][field].ToStr() + "," + GetCategorysByColumn(columnId, dt.Rows[0]["ParentId"].ToStr(), field);
+                    return dt.Rows[0][primaryKeyField].ToStr() + "*" + dt.Rows[0][field].ToStr() + "," + GetCategorysByColumn(columnId, dt.Rows[0]["ParentId"].ToStr(), field);
             }
             else
             {
@@ -1038,20 +1038,20 @@ namespace Calsarex.Service
 
         public string GetCurrentCategorysByColumn(int columnId, string categoryValue, string field)
         {
-            Column ccm_column = GetCategoryByMarkParentId(columnId);
+            Column categoryColumn = GetCategoryByMarkParentId(columnId);
 
-            if (ccm_column == null)
+            if (categoryColumn == null)
                 return "";
-            Model ccm_model = ServiceFactory.ModelService.SingleOrDefault(ccm_column.ModelId);
-            string ccm_pField = ccm_model.TableName + "_PID";
-            string sql = "SELECT {2},{0},ParentId FROM {1} WHERE {2}={3} and TypeId={4} AND Isdel=0".FormatWith(field, ccm_model.TableName, ccm_pField, categoryValue.ToInt(), ccm_column.ColumnId);
+            Model categoryModel = ServiceFactory.ModelService.SingleOrDefault(categoryColumn.ModelId);
+            string primaryKeyField = categoryModel.TableName + "_PID";
+            string sql = "SELECT {2},{0},ParentId FROM {1} WHERE {2}={3} and TypeId={4} AND Isdel=0".FormatWith(field, categoryModel.TableName, primaryKeyField, categoryValue.ToInt(), categoryColumn.ColumnId);
             DataTable dt = DbHelper.CurrentDb.Query(sql).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 if (dt.Rows[0]["ParentId"].ToInt() == 0)
-                    return dt.Rows[0][ccm_pField].ToStr() + "*" + dt.Rows[0][field].ToStr();
+                    return dt.Rows[0][primaryKeyField].ToStr() + "*" + dt.Rows[0][field].ToStr();
                 else
-                    return dt.Rows[0][ccm_pField].ToStr() + "*" + dt.Rows[0][field].ToStr() + "," + GetCategorysByColumn(columnId, dt.Rows[0]["ParentId"].ToStr(), field);
+                    return dt.Rows[0][primaryKeyField].ToStr() + "*" + dt.Rows[0][field].ToStr() + "," + GetCategorysByColumn(columnId, dt.Rows[0]["ParentId"].ToStr(), field);
             }
             else
             {
@@ -1094,44 +1094,44 @@ namespace Calsarex.Service
                 if (i == list.Count - 1)
                     str = str.Replace("├─", "└─");
 
-                Column ccm_column = list[i];
+                Column column = list[i];
 
-                if (ccm_column.ModuleMark.ToStr().ToLower() == "member_v0.0.01")
+                if (column.ModuleMark.ToStr().ToLower() == "member_v0.0.01")
                 {
                     continue;
                 }
-                if (ccm_column.ModelId <= 0)
+                if (column.ModelId <= 0)
                 {
-                    ccm_column.ModuleMark = "";
+                    column.ModuleMark = "";
                 }
 
                 if(siteType != 0)
                 {
-                    string columnName = ServiceFactory.SubjectColumnService.GetColumnName(ccm_column.ColumnId, subjectId).ToStr();
-                    ccm_column.ColumnName = columnName == "" ? ccm_column.ColumnName : columnName;
+                    string columnName = ServiceFactory.SubjectColumnService.GetColumnName(column.ColumnId, subjectId).ToStr();
+                    column.ColumnName = columnName == "" ? column.ColumnName : columnName;
 
                 }
                 else
                 {
-                    ccm_column.ColumnName = ccm_column.ColumnName;
+                    column.ColumnName = column.ColumnName;
                 }
-                ccm_column.ColumnName =  str + ccm_column.ColumnName;
+                column.ColumnName =  str + column.ColumnName;
 
-                ls.Add(ccm_column);
+                ls.Add(column);
 
-                string stemp = str;
+                string childPrefix = str;
 
                 if (string.IsNullOrEmpty(str))
-                    stemp = "&nbsp;├─";
+                    childPrefix = "&nbsp;├─";
                 else
-                    stemp = stemp.Replace("├─", "│").Replace("└─", "　") + "&nbsp;├─ ";
+                    childPrefix = childPrefix.Replace("├─", "│").Replace("└─", "　") + "&nbsp;├─ ";
 
-                var ltemp = GetColumnList(ccm_column.ColumnId, roleId, siteId, stemp, true, isShowClient, siteType, subjectId).ToList();
-                ls.AddRange(ltemp);
+                var children = GetColumnList(column.ColumnId, roleId, siteId, childPrefix, true, isShowClient, siteType, subjectId).ToList();
+                ls.AddRange(children);
 
-                if (ltemp.Count == 0 && !string.IsNullOrEmpty(ccm_column.ModuleMark) && ccm_column.ModelId > 0)
+                if (children.Count == 0 && !string.IsNullOrEmpty(column.ModuleMark) && column.ModelId > 0)
                 {
-                    ls.AddRange(GetColumnList(ccm_column.ColumnId, roleId, siteId, stemp, false, isShowClient, siteType, subjectId).ToList());
+                    ls.AddRange(GetColumnList(column.ColumnId, roleId, siteId, childPrefix, false, isShowClient, siteType, subjectId).ToList());
                 }
             }
             return ls;
@@ -1162,30 +1162,30 @@ namespace Calsarex.Service
                 if (i == list.Count - 1)
                     str = str.Replace("├─", "└─");
 
-                Column ccm_column = list[i];
+                Column column = list[i];
 
-                if (ccm_column.ModuleMark.ToStr().ToLower() == "member_v0.0.01")
+                if (column.ModuleMark.ToStr().ToLower() == "member_v0.0.01")
                 {
                     continue;
                 }
-                if (ccm_column.ModelId <= 0)
+                if (column.ModelId <= 0)
                 {
-                    ccm_column.ModuleMark = "";
+                    column.ModuleMark = "";
                 }
 
-                ccm_column.ColumnName = str + ccm_column.ColumnName;
+                column.ColumnName = str + column.ColumnName;
 
-                ls.Add(ccm_column);
+                ls.Add(column);
 
-                string stemp = str;
+                string childPrefix = str;
 
                 if (string.IsNullOrEmpty(str))
-                    stemp = "├─";
+                    childPrefix = "├─";
                 else
-                    stemp = stemp.Replace("├─", "│").Replace("└─", "　") + "├─ ";
+                    childPrefix = childPrefix.Replace("├─", "│").Replace("└─", "　") + "├─ ";
 
-                var ltemp = GetColumnList(ccm_column.ColumnId, roleId, siteId, stemp).ToList();
-                ls.AddRange(ltemp);
+                var children = GetColumnList(column.ColumnId, roleId, siteId, childPrefix).ToList();
+                ls.AddRange(children);
             }
 
             return ls;
@@ -1321,94 +1321,94 @@ GROUP BY sit.SiteID,sit.SiteName";
         public List<SubjectShow> GetSubjectList(int subjectType, int roleId, int siteId, bool isShowClient)
         {
             List<SubjectShow> ls = new List<SubjectShow>();
-            IList<SubjectClass> list_sc = new List<SubjectClass>();
+            IList<SubjectClass> subjectClasses = new List<SubjectClass>();
 
             if (subjectType == 1)
             {
-                list_sc = ServiceFactory.SubjectClassService.GetSubsiteClassList(siteId);
+                subjectClasses = ServiceFactory.SubjectClassService.GetSubsiteClassList(siteId);
             }
             else if (subjectType == 2)
-                list_sc = ServiceFactory.SubjectClassService.GetSubjectClassList(siteId);
+                subjectClasses = ServiceFactory.SubjectClassService.GetSubjectClassList(siteId);
 
             string str;
-            for (int j = 0; j < list_sc.Count; j++)
+            for (int j = 0; j < subjectClasses.Count; j++)
             {
                 str = string.Empty;
 
-                if (j == list_sc.Count - 1)
+                if (j == subjectClasses.Count - 1)
                 {
                     str = str.Replace("├─", "└─");
                 }
 
-                SubjectClass ccm_SubjectClass_c = list_sc[j];
+                SubjectClass subjectClass = subjectClasses[j];
 
-                ccm_SubjectClass_c.SubjectClassName = str + "<b>" + ccm_SubjectClass_c.SubjectClassName + "</b>";
+                subjectClass.SubjectClassName = str + "<b>" + subjectClass.SubjectClassName + "</b>";
 
-                SubjectShow mm = new SubjectShow();
-                mm.IdValue = ccm_SubjectClass_c.SubjectClassId;
-                mm.Name = ccm_SubjectClass_c.SubjectClassName;
-                mm.ResultType = "subjectclass";
-                mm.ClassId = ccm_SubjectClass_c.SubjectClassId;
+                SubjectShow item = new SubjectShow();
+                item.IdValue = subjectClass.SubjectClassId;
+                item.Name = subjectClass.SubjectClassName;
+                item.ResultType = "subjectclass";
+                item.ClassId = subjectClass.SubjectClassId;
 
-                ls.Add(mm);
+                ls.Add(item);
 
-                IList<Subject> list_s = ServiceFactory.SubjectService.GetListBySubjectClassId(ccm_SubjectClass_c.SubjectClassId);
+                IList<Subject> subjects = ServiceFactory.SubjectService.GetListBySubjectClassId(subjectClass.SubjectClassId);
 
-                if (list_sc[j].SubjectClassId == 0)
+                if (subjectClasses[j].SubjectClassId == 0)
                 {
-                    list_s = list_s.Where(p => p.SiteId == siteId).ToList();
+                    subjects = subjects.Where(p => p.SiteId == siteId).ToList();
                 }
 
-                int scid = ccm_SubjectClass_c.SubjectClassId;
-                IList<Column> list_column = new List<Column>();
-                for (int i = 0; i < list_s.Count; i++)
+                int subjectClassId = subjectClass.SubjectClassId;
+                IList<Column> columns = new List<Column>();
+                for (int i = 0; i < subjects.Count; i++)
                 {
-                    if (scid == 0)
-                        list_column = GetColumnList(0, roleId, siteId, "&nbsp;│ &nbsp;├─ ", true, false, list_s[i].SubjectId, list_s[i].SubjectId).Where(p => p.IsCustomSubsite).ToList();
-                    else if(scid != 0)
-                        list_column = GetColumnList(0, roleId, siteId, "&nbsp;│ &nbsp;├─ ", true, false, list_s[i].SubjectClassId, list_s[i].SubjectId).ToList();
+                    if (subjectClassId == 0)
+                        columns = GetColumnList(0, roleId, siteId, "&nbsp;│ &nbsp;├─ ", true, false, subjects[i].SubjectId, subjects[i].SubjectId).Where(p => p.IsCustomSubsite).ToList();
+                    else if(subjectClassId != 0)
+                        columns = GetColumnList(0, roleId, siteId, "&nbsp;│ &nbsp;├─ ", true, false, subjects[i].SubjectClassId, subjects[i].SubjectId).ToList();
 
                     str = " &nbsp;├─";
 
-                    if (i == list_s.Count - 1)
+                    if (i == subjects.Count - 1)
                         str = str.Replace("├─", "└─");
 
-                    Subject ccm_subject_s = list_s[i];
+                    Subject subject = subjects[i];
 
-                    ccm_subject_s.SubjectName = str + ccm_subject_s.SubjectName;
+                    subject.SubjectName = str + subject.SubjectName;
 
-                    mm = new SubjectShow();
-                    mm.IdValue = ccm_subject_s.SubjectId;
-                    mm.Name = ccm_subject_s.SubjectName;
-                    mm.ResultType = "subject";
-                    mm.ClassId = ccm_SubjectClass_c.SubjectClassId;
-                    ls.Add(mm);
+                    item = new SubjectShow();
+                    item.IdValue = subject.SubjectId;
+                    item.Name = subject.SubjectName;
+                    item.ResultType = "subject";
+                    item.ClassId = subjectClass.SubjectClassId;
+                    ls.Add(item);
 
-                    if (i == list_s.Count - 1)
+                    if (i == subjects.Count - 1)
                     {
-                        if (scid == 0)
-                            list_column = GetColumnList(0, roleId, siteId, "&nbsp;&nbsp;├─ ", true, false, list_s[i].SubjectId, list_s[i].SubjectId).Where(p=>p.IsCustomSubsite).ToList();
+                        if (subjectClassId == 0)
+                            columns = GetColumnList(0, roleId, siteId, "&nbsp;&nbsp;├─ ", true, false, subjects[i].SubjectId, subjects[i].SubjectId).Where(p=>p.IsCustomSubsite).ToList();
                         else
-                            list_column = GetColumnList(0, roleId, siteId, "&nbsp; &nbsp;├─", true, false, ccm_SubjectClass_c.SubjectClassId, list_s[i].SubjectId);
+                            columns = GetColumnList(0, roleId, siteId, "&nbsp; &nbsp;├─", true, false, subjectClass.SubjectClassId, subjects[i].SubjectId);
                     }
 
-                    foreach (var column in list_column)
+                    foreach (var column in columns)
                     {
-                        mm = new SubjectShow();
-                        mm.IdValue = column.ColumnId;
-                        mm.Name = column.ColumnName;
-                        mm.ResultType = "subjectcolumn";
-                        mm.ClassId = ccm_SubjectClass_c.SubjectClassId;
-                        mm.SubjectId = ccm_subject_s.SubjectId;
-                        if (scid == 0)
+                        item = new SubjectShow();
+                        item.IdValue = column.ColumnId;
+                        item.Name = column.ColumnName;
+                        item.ResultType = "subjectcolumn";
+                        item.ClassId = subjectClass.SubjectClassId;
+                        item.SubjectId = subject.SubjectId;
+                        if (subjectClassId == 0)
                         {
-                            mm.FunctionIDs = column.FunctionIDs;
+                            item.FunctionIDs = column.FunctionIDs;
                         }
                         else
                         {
-                            mm.FunctionIDs = ("," + column.FunctionIDs+",").Replace(",24,",",").Replace(",,",",").Trim(',');
+                            item.FunctionIDs = ("," + column.FunctionIDs+",").Replace(",24,",",").Replace(",,",",").Trim(',');
                         }
-                        ls.Add(mm);
+                        ls.Add(item);
                     }
 
                 }
@@ -1430,61 +1430,61 @@ GROUP BY sit.SiteID,sit.SiteName";
 
             str = str.Replace("├─", "└─");
 
-            SubjectClass ccm_SubjectClass_c = ServiceFactory.SubjectClassService.SingleOrDefault(classId);
-            if (ccm_SubjectClass_c == null)
+            SubjectClass subjectClass = ServiceFactory.SubjectClassService.SingleOrDefault(classId);
+            if (subjectClass == null)
                 return ls;
 
-            ccm_SubjectClass_c.SubjectClassName = str + "<b>" + ccm_SubjectClass_c.SubjectClassName + "</b>";
+            subjectClass.SubjectClassName = str + "<b>" + subjectClass.SubjectClassName + "</b>";
 
-            SubjectShow mm = new SubjectShow();
-            mm.IdValue = ccm_SubjectClass_c.SubjectClassId;
-            mm.Name = ccm_SubjectClass_c.SubjectClassName;
-            mm.ResultType = "subjectclass";
-            mm.ClassId = ccm_SubjectClass_c.SubjectClassId;
+            SubjectShow item = new SubjectShow();
+            item.IdValue = subjectClass.SubjectClassId;
+            item.Name = subjectClass.SubjectClassName;
+            item.ResultType = "subjectclass";
+            item.ClassId = subjectClass.SubjectClassId;
 
-            ls.Add(mm);
+            ls.Add(item);
 
-            int scid = ccm_SubjectClass_c.SubjectClassId;
+            int subjectClassId = subjectClass.SubjectClassId;
 
-            IList<Column> list_column = new List<Column>();
+            IList<Column> columns = new List<Column>();
 
-            Subject ccm_subject_s = ServiceFactory.SubjectService.SingleOrDefault(subjectId);
-            if (ccm_subject_s == null)
+            Subject subject = ServiceFactory.SubjectService.SingleOrDefault(subjectId);
+            if (subject == null)
                 return ls;
             str = " &nbsp;├─";
 
             str = str.Replace("├─", "└─");
 
-            ccm_subject_s.SubjectName = str + ccm_subject_s.SubjectName;
-            mm = new SubjectShow();
-            mm.IdValue = ccm_subject_s.SubjectId;
-            mm.Name = ccm_subject_s.SubjectName;
-            mm.ResultType = "subject";
-            mm.ClassId = ccm_SubjectClass_c.SubjectClassId;
-            ls.Add(mm);
+            subject.SubjectName = str + subject.SubjectName;
+            item = new SubjectShow();
+            item.IdValue = subject.SubjectId;
+            item.Name = subject.SubjectName;
+            item.ResultType = "subject";
+            item.ClassId = subjectClass.SubjectClassId;
+            ls.Add(item);
 
-            if (scid == 0)
-                list_column = GetColumnList(0, roleId, siteId, "&nbsp;&nbsp;├─ ", true, false, ccm_subject_s.SubjectId, ccm_subject_s.SubjectId).Where(p => p.IsCustomSubsite).ToList();
+            if (subjectClassId == 0)
+                columns = GetColumnList(0, roleId, siteId, "&nbsp;&nbsp;├─ ", true, false, subject.SubjectId, subject.SubjectId).Where(p => p.IsCustomSubsite).ToList();
             else
-                list_column = GetColumnList(0, roleId, siteId, "&nbsp; &nbsp;├─", true, false, ccm_SubjectClass_c.SubjectClassId, ccm_subject_s.SubjectId);
+                columns = GetColumnList(0, roleId, siteId, "&nbsp; &nbsp;├─", true, false, subjectClass.SubjectClassId, subject.SubjectId);
 
-            foreach (var column in list_column)
+            foreach (var column in columns)
             {
-                mm = new SubjectShow();
-                mm.IdValue = column.ColumnId;
-                mm.Name = column.ColumnName;
-                mm.ResultType = "subjectcolumn";
-                mm.ClassId = ccm_SubjectClass_c.SubjectClassId;
-                mm.SubjectId = ccm_subject_s.SubjectId;
-                if (scid == 0)
+                item = new SubjectShow();
+                item.IdValue = column.ColumnId;
+                item.Name = column.ColumnName;
+                item.ResultType = "subjectcolumn";
+                item.ClassId = subjectClass.SubjectClassId;
+                item.SubjectId = subject.SubjectId;
+                if (subjectClassId == 0)
                 {
-                    mm.FunctionIDs = column.FunctionIDs;
+                    item.FunctionIDs = column.FunctionIDs;
                 }
                 else
                 {
-                    mm.FunctionIDs = ("," + column.FunctionIDs + ",").Replace(",24,", ",").Replace(",,", ",").Trim(',');
+                    item.FunctionIDs = ("," + column.FunctionIDs + ",").Replace(",24,", ",").Replace(",,", ",").Trim(',');
                 }
-                ls.Add(mm);
+                ls.Add(item);
             }
             return ls;
         }
@@ -1612,8 +1612,8 @@ GROUP BY sit.SiteID,sit.SiteName";
                 if(path.Contains(".html"))
                 {
                     path = path.Replace(".html", "");
-                    string[] tmp = param.Split(new char[] { '&' });
-                    foreach(string s in tmp)
+                    string[] pairs = param.Split(new char[] { '&' });
+                    foreach(string s in pairs)
                     {
                         if (s.Contains("="))
                         {
