@@ -19,8 +19,7 @@ namespace Calsarex.Service
         public IList<Column> GetListByParentId(int parentId, int siteId)
         {
             var list = Query("WHERE ParentId=@0 AND (MarkType='' OR MarkType IS NULL) AND SiteID=@1 AND IsDel=0 ORDER BY Sort ASC", parentId, siteId);
-            IList<Column> result = list.ToList();
-            return result;
+            return list.ToList();
         }
 
         public IList<Column> GetListByColumnIds(int[] columnIds)
@@ -28,15 +27,13 @@ namespace Calsarex.Service
             if (columnIds.Length == 0)
                 return new List<Column>();
             var list = Query("WHERE IsDel = 0 AND ColumnId IN(@0) ORDER BY Sort ASC", columnIds);
-            IList<Column> result = list.ToList();
-            return result;
+            return list.ToList();
         }
 
         public IList<Column> GetListByMarkParentId(int markParentId)
         {
             var list = Query("WHERE MarkParentID=@0 AND IsDel=0 ORDER BY Sort ASC", markParentId);
-            IList<Column> ls = list.ToList();
-            return ls;
+            return list.ToList();
         }
 
         public Column GetCategoryByMarkParentId(int markParentId)
@@ -48,8 +45,7 @@ namespace Calsarex.Service
         public IList<Column> GetListByMainColumnId(int columnId)
         {
             var list = Query("WHERE (MarkParentID=@0 OR ColumnId=@0) AND IsDel=0 ORDER BY Sort ASC", columnId);
-            IList<Column> ls = list.ToList();
-            return ls;
+            return list.ToList();
         }
 
         public IList<Column> GetMarkListByColumnId(int columnId)
@@ -122,8 +118,7 @@ namespace Calsarex.Service
 
         public bool IsCategoryParent(int columnId)
         {
-            bool hasCategory = GetListByMarkParentId(columnId).Any(p => p.MarkType == "Category");
-            return hasCategory;
+            return GetListByMarkParentId(columnId).Any(p => p.MarkType == "Category");
         }
 
         public int UpdateColumnWorkFlowState(int workFlowId)
@@ -278,8 +273,7 @@ namespace Calsarex.Service
         /// <returns></returns>
         public IList<Column> GetSubjectColumnList(int parentId, int subjectClassId, int subjectId, bool isCustomSubsite)
         {
-            IList<Column> ls = GetSubjectColumnList(parentId, subjectClassId, subjectId, isCustomSubsite, -1);
-            return ls.ToList();
+            return GetSubjectColumnList(parentId, subjectClassId, subjectId, isCustomSubsite, -1).ToList();
         }
 
         /// <param name="parentId"></param>
@@ -426,8 +420,7 @@ namespace Calsarex.Service
         public string GetColumnJson(int parentId, int siteId)
         {
             IList<Column> list = Query("WHERE IsDel=0 AND ParentId=@0 AND SiteID=@1 AND SiteType=0 AND (MarkType='' OR MarkType IS NULL) ORDER BY Sort ASC", parentId, siteId).ToList();
-            string json = GetJson(list);
-            return json;
+            return GetJson(list);
         }
 
         private string GetJson(IList<Column> listColumn)
