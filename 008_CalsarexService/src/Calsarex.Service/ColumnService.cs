@@ -177,7 +177,7 @@ namespace Calsarex.Service
             var list = (Query("WHERE IsDel=0 AND ParentId=@0 AND SiteID=@1 AND SiteType=@2 AND (MarkType='' OR MarkType IS NULL) ORDER BY Sort ASC,UpdateDate DESC", parentId, siteId, siteType)).ToList();
             foreach (Column column in list)
             {
-                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, ((Calsarex.Security.Domain.Users)Calsarex.Security.Service.AuthenticateHelper.User).RolesId, column.SiteId))
+                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, Calsarex.Security.Service.AuthenticateHelper.User.RolesId, column.SiteId))
                 {
                     continue;
                 }
@@ -214,14 +214,14 @@ namespace Calsarex.Service
 
                 if (subjectId > 0)
                 {
-                    if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveSubjectJurisdiction("subjectcolumn", ModuleFunctionType.GetFunctionNameById(1), list[i].ColumnId, ((Calsarex.Security.Domain.Users)Calsarex.Security.Service.AuthenticateHelper.User).RolesId, list[i].SiteId, subjectId))
+                    if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveSubjectJurisdiction("subjectcolumn", ModuleFunctionType.GetFunctionNameById(1), list[i].ColumnId, Calsarex.Security.Service.AuthenticateHelper.User.RolesId, list[i].SiteId, subjectId))
                     {
                         continue;
                     }
                 }
                 else
                 {
-                    if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), list[i].ColumnId, ((Calsarex.Security.Domain.Users)Calsarex.Security.Service.AuthenticateHelper.User).RolesId, siteId))
+                    if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), list[i].ColumnId, Calsarex.Security.Service.AuthenticateHelper.User.RolesId, siteId))
                     {
                         continue;
                     }
@@ -294,7 +294,7 @@ namespace Calsarex.Service
                     continue;
                 }
 
-                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveSubjectJurisdiction("subjectcolumn", ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, ((Calsarex.Security.Domain.Users)Calsarex.Security.Service.AuthenticateHelper.User).RolesId, column.SiteId, subjectId))
+                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveSubjectJurisdiction("subjectcolumn", ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, Calsarex.Security.Service.AuthenticateHelper.User.RolesId, column.SiteId, subjectId))
                 {
                     continue;
                 }
@@ -360,7 +360,7 @@ namespace Calsarex.Service
                     continue;
                 }
 
-                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, ((Calsarex.Security.Domain.Users)Calsarex.Security.Service.AuthenticateHelper.User).RolesId, column.SiteId))
+                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, Calsarex.Security.Service.AuthenticateHelper.User.RolesId, column.SiteId))
                 {
                     continue;
                 }
@@ -428,7 +428,7 @@ namespace Calsarex.Service
             string json = "[";
             foreach (Column column in listColumn)
             {
-                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, ((Calsarex.Security.Domain.Users)Calsarex.Security.Service.AuthenticateHelper.User).RolesId, column.SiteId))
+                if (!Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveColumnJurisdiction(ModuleFunctionType.GetFunctionNameById(1), column.ColumnId, Calsarex.Security.Service.AuthenticateHelper.User.RolesId, column.SiteId))
                 {
                     continue;
                 }

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Calsarex.Repository;
 using System.Data;
 using Calsarex.Domain;
-using Calsarex.Security.Domain;
 using Calsarex.Security.Service;
 
 namespace Calsarex.Service
@@ -172,7 +171,7 @@ namespace Calsarex.Service
                     if (isCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
-                        ((Users)AuthenticateHelper.User).RolesId,
+                        AuthenticateHelper.User.RolesId,
                         cate.SiteId, subjectID)) continue;
                     ListItem item = new ListItem();
                     item.Value = val;
@@ -209,7 +208,7 @@ namespace Calsarex.Service
                 if (isCategoryPower
                     && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                     columnId,
-                    ((Users)AuthenticateHelper.User).RolesId,
+                    AuthenticateHelper.User.RolesId,
                     siteId, subjectID)) continue;
                 ListItem item = new ListItem();
                 item.Value = val;
@@ -369,7 +368,7 @@ namespace Calsarex.Service
                     if (btColum != null && btColum.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
-                        ((Users)AuthenticateHelper.User).RolesId,
+                        AuthenticateHelper.User.RolesId,
                         cate.SiteId, subjectID)) continue;
                     jsonBySql += "{";
                     jsonBySql += "id:'{0}',".FormatWith(val);
@@ -677,7 +676,7 @@ namespace Calsarex.Service
                     if (btColum != null && btColum.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
-                        ((Users)AuthenticateHelper.User).RolesId,
+                        AuthenticateHelper.User.RolesId,
                         cate.SiteId, subjectID)) continue;
 
                     ZTreeNode node = new ZTreeNode();
