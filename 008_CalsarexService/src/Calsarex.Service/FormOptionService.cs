@@ -580,7 +580,7 @@ namespace Calsarex.Service
             string bindSql = formOption.BindSql;
             bool isKeywordNotNull = !keyword.IsEmpty();
             bindSql = Regex.Replace(bindSql, "@SubjectID", subjectID.ToStr(), RegexOptions.IgnoreCase).ToLower();
-            DataTable dt = DbHelper.CurrentDb.Query((long)pageIndex, (long)pageSize, bindSql).Items.Tables[0];
+            DataTable dt = DbHelper.CurrentDb.Query(pageIndex, pageSize, bindSql).Items.Tables[0];
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 string text = dt.Rows[i][formOption.BindTextField].ToStr().ToLower();
@@ -663,7 +663,7 @@ namespace Calsarex.Service
                 }
                 else
                 {
-                    dt = DbHelper.CurrentDb.Query((long)pageIndex, (long)pageSize, sqlString, keyword).Items.Tables[0];
+                    dt = DbHelper.CurrentDb.Query(pageIndex, pageSize, sqlString, keyword).Items.Tables[0];
                 }
                 
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -750,7 +750,7 @@ namespace Calsarex.Service
             }
             else
             {
-                dt = DbHelper.CurrentDb.Query((long)pageIndex, (long)pageSize, sqlString, keyword).Items.Tables[0];
+                dt = DbHelper.CurrentDb.Query(pageIndex, pageSize, sqlString, keyword).Items.Tables[0];
             }
             for (int i = 0; i < dt.Rows.Count; i++)
             {
