@@ -144,10 +144,10 @@ namespace Calsarex.Service
                 text, value, tableName, categoryColumn, subjectID != -99999 ? "AND SubjectID=" + subjectID : "", 0);
 
                 int maxLevel = 99999;
-                Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
-                if (btColum != null)
+                Domain.Column mainColumn = columns.FirstOrDefault(p => p.MarkParentId == 0);
+                if (mainColumn != null)
                 {
-                    maxLevel = btColum.CategoryLevel;
+                    maxLevel = mainColumn.CategoryLevel;
                     Domain.Column column = columns.FirstOrDefault(p => p.ColumnId == form.ColumnId);
                     Field field = ServiceFactory.FieldService.SingleOrDefault<Field>(form.FieldId);
                     if (column != null && field != null)
@@ -159,7 +159,7 @@ namespace Calsarex.Service
 
                 DataTable dt = DbHelper.CurrentDb.Query(sqlString).Tables[0];
                 bool isCategoryPower = false;
-                if (btColum != null && btColum.IsCategoryPower)
+                if (mainColumn != null && mainColumn.IsCategoryPower)
                 {
                     isCategoryPower = true;
                 }
@@ -346,10 +346,10 @@ namespace Calsarex.Service
                     text, value, tableName, categoryColumn, subjectID != -999999 ? "AND SubjectID=" + subjectID : "", parentID);
 
                 int maxLevel = 999;
-                Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
-                if (btColum != null)
+                Domain.Column mainColumn = columns.FirstOrDefault(p => p.MarkParentId == 0);
+                if (mainColumn != null)
                 {
-                    maxLevel = btColum.CategoryLevel;
+                    maxLevel = mainColumn.CategoryLevel;
                     Domain.Column column = columns.FirstOrDefault(p => p.ColumnId == form.ColumnId);
                     Field field = ServiceFactory.FieldService.SingleOrDefault<Field>(form.FieldId);
                     if (column != null && field != null)
@@ -365,7 +365,7 @@ namespace Calsarex.Service
                     string val = dt.Rows[i][value].ToStr();
                     string txt = dt.Rows[i][text].ToStr();
                     if (val.ToInt() == exceptID) continue;
-                    if (btColum != null && btColum.IsCategoryPower
+                    if (mainColumn != null && mainColumn.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
                         AuthenticateHelper.User.RolesId,
@@ -465,12 +465,12 @@ namespace Calsarex.Service
         /// <summary>
         /// 根据字段查询FormOption表信息
         /// </summary>
-        /// <param name="field">字段</param>
+        /// <param name="fieldId">字段</param>
         /// <returns></returns>
-        public FormOption GetFormOptionByFieldID(int field)
+        public FormOption GetFormOptionByFieldID(int fieldId)
         {
             string strSQL = @"SELECT a.* FROM calsarex_dev_form a INNER JOIN calsarex_dev_formoption b ON a.formid=b.formid WHERE fieldid=@0";
-            return FirstOrDefault(strSQL, field);
+            return FirstOrDefault(strSQL, fieldId);
         }
 
         /// <summary>
@@ -643,10 +643,10 @@ namespace Calsarex.Service
                         isKeywordNotNull ? "" : "AND ParentId=" + parentID, isKeywordNotNull ? "AND " + text + " LIKE " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") : "");
 
                 int maxLevel = 999;
-                Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
-                if (btColum != null)
+                Domain.Column mainColumn = columns.FirstOrDefault(p => p.MarkParentId == 0);
+                if (mainColumn != null)
                 {
-                    maxLevel = btColum.CategoryLevel;
+                    maxLevel = mainColumn.CategoryLevel;
                     Domain.Column column = columns.FirstOrDefault(p => p.ColumnId == form.ColumnId);
                     Field field = ServiceFactory.FieldService.SingleOrDefault<Field>(form.FieldId);
                     if (column != null && field != null)
@@ -673,7 +673,7 @@ namespace Calsarex.Service
                     string parentId = dt.Rows[i]["parentId"].ToStr();
 
                     if (val.ToInt() == exceptID) continue;
-                    if (btColum != null && btColum.IsCategoryPower
+                    if (mainColumn != null && mainColumn.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
                         AuthenticateHelper.User.RolesId,
