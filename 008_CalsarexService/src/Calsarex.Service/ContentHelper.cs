@@ -54,14 +54,14 @@ namespace Calsarex.Service
             int modelid,
             int columnid,
             SubmitForm submitForm,
-            out List<object> parems,
+            out List<object> args,
             out string emailContent,
             out IList<KeyValuePair<string, string>> onlyList,
             out string sql,
             out string msg)
         {
             int index = 0;
-            parems = new List<object>();
+            args = new List<object>();
             StringBuilder sqlheader = new StringBuilder();
             StringBuilder sqlupdate = new StringBuilder();
             StringBuilder sqlvalue = new StringBuilder();
@@ -74,7 +74,7 @@ namespace Calsarex.Service
             //映射物理路径
             string fileAbsolutePath = HttpContext.Current.Server.MapPath(filePath);
 
-            string[] key = HttpContext.Current.Request.Files.AllKeys;
+            string[] fileKeys = HttpContext.Current.Request.Files.AllKeys;
 
             //获取表单获取的数据
             IList<FormField> formFields = DbHelper.CurrentDb.Query<FormField>(
@@ -109,7 +109,7 @@ namespace Calsarex.Service
                         sqlvalue.AppendFormat("@{0},", index);
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
-                        parems.Add(fieldType == FieldType.Money ? (object)fieldValue.ToDecimal() : fieldValue.ToInt());
+                        args.Add(fieldType == FieldType.Money ? (object)fieldValue.ToDecimal() : fieldValue.ToInt());
                         if (submitForm.IsSubmitDataMsg)
                         {
                             emailMsg.Append(GetFieldData(item.FieldAlias, WebUtil.Instance.HtmlEncode(fieldValue)));
@@ -120,7 +120,7 @@ namespace Calsarex.Service
                         sqlheader.Append(ServiceFactory.DbService.GetColumnName(item.FieldName) + ",");
                         sqlvalue.AppendFormat("@{0},", index);
                         //密码进行加密
-                        parems.Add(TripleDESUtil.Encrypt(fieldValue));
+                        args.Add(TripleDESUtil.Encrypt(fieldValue));
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
                         if (submitForm.IsSubmitDataMsg)
@@ -144,7 +144,7 @@ namespace Calsarex.Service
                         //进行敏感词过滤
                         fieldValue = ServiceFactory.SensitiveWordService.ReplaceBadWord(WebUtil.Instance.HtmlEncode(fieldValue));
                         sqlvalue.AppendFormat("@{0},", index);
-                        parems.Add(fieldValue);
+                        args.Add(fieldValue);
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
                         if (submitForm.IsSubmitDataMsg)
@@ -160,13 +160,13 @@ namespace Calsarex.Service
                             {
                                 if (submitForm.IsSubmitDataMsg)
                                 {
-                                    string hostProt = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
-                                    string path = hostProt + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fieldValue.Split('*')[j];
+                                    string hostUrl = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
+                                    string path = hostUrl + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fieldValue.Split('*')[j];
                                     emailMsg.Append(GetFieldData(item.FieldAlias, "<a href=\"{0}\" target=\"_blank\"><img src=\"{0}\"/></a>".FormatWith(path)));
                                 }
                             }
                         }
-                        else if (key.Length != 0)
+                        else if (fileKeys.Length != 0)
                         {
                             FormUpload formUpload = ServiceFactory.FormUploadService.GetFormUploadByFormId(item.FormId);
 
@@ -187,11 +187,11 @@ namespace Calsarex.Service
                                 }
                             }
 
-                            for (int i = 0; i < key.Length; i++)
+                            for (int i = 0; i < fileKeys.Length; i++)
                             {
-                                if (reg.IsMatch(key[i]))
+                                if (reg.IsMatch(fileKeys[i]))
                                 {
-                                    HttpPostedFile file = HttpContext.Current.Request.Files[key[i]];
+                                    HttpPostedFile file = HttpContext.Current.Request.Files[fileKeys[i]];
                                     //文件为空的话 略过
                                     if (file.FileName.IsEmpty())
                                     {
@@ -201,8 +201,8 @@ namespace Calsarex.Service
                                     fieldValue += fileName + "*";
                                     if (submitForm.IsSubmitDataMsg)
                                     {
-                                        string hostProt = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
-                                        string path = hostProt + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fileName;
+                                        string hostUrl = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
+                                        string path = hostUrl + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fileName;
                                         emailMsg.Append(GetFieldData(item.FieldAlias, "<a href=\"{0}\" target=\"_blank\"><img src=\"{0}\"/></a>".FormatWith(path)));
                                     }
                                 }
@@ -217,7 +217,7 @@ namespace Calsarex.Service
                         sqlvalue.AppendFormat("@{0},", index);
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
-                        parems.Add(fieldValue.Trim('*'));
+                        args.Add(fieldValue.Trim('*'));
                         break;
                     case FieldType.File:
                     case FieldType.Video:
@@ -228,20 +228,20 @@ namespace Calsarex.Service
                             {
                                 if (submitForm.IsSubmitDataMsg)
                                 {
-                                    string hostProt = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
-                                    string path = hostProt + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fieldValue.Split('*')[j];
+                                    string hostUrl = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
+                                    string path = hostUrl + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fieldValue.Split('*')[j];
                                     emailMsg.Append(GetFieldData(item.FieldAlias, "<a href=\"{0}\" target=\"_blank\">{1}</a>".FormatWith(path, fieldValue.Split('*')[j])));
                                 }
                             }
                         }
-                        else if (key.Length != 0)
+                        else if (fileKeys.Length != 0)
                         {
                             FormUpload formUpload = ServiceFactory.FormUploadService.GetFormUploadByFormId(item.FormId);
-                            for (int i = 0; i < key.Length; i++)
+                            for (int i = 0; i < fileKeys.Length; i++)
                             {
-                                if (reg.IsMatch(key[i]))
+                                if (reg.IsMatch(fileKeys[i]))
                                 {
-                                    HttpPostedFile file = HttpContext.Current.Request.Files[key[i]];
+                                    HttpPostedFile file = HttpContext.Current.Request.Files[fileKeys[i]];
                                     //文件为空的话 略过
                                     if (file.FileName.IsEmpty())
                                     {
@@ -251,8 +251,8 @@ namespace Calsarex.Service
                                     fieldValue += fileName + "*";
                                     if (submitForm.IsSubmitDataMsg)
                                     {
-                                        string hostProt = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
-                                        string path = hostProt + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fileName;
+                                        string hostUrl = "http://" + HttpContext.Current.Request.ServerVariables["HTTP_HOST"];
+                                        string path = hostUrl + WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + fileName;
                                         emailMsg.Append(GetFieldData(item.FieldAlias, "<a href=\"{0}\" target=\"_blank\">{1}</a>".FormatWith(path, fileName)));
                                     }
                                 }
@@ -267,7 +267,7 @@ namespace Calsarex.Service
                         sqlvalue.AppendFormat("@{0},", index);
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
-                        parems.Add(fieldValue.Trim('*'));
+                        args.Add(fieldValue.Trim('*'));
                         break;
                     case FieldType.Area:
                         if (fieldValue.IsEmpty())
@@ -278,7 +278,7 @@ namespace Calsarex.Service
                         sqlvalue.AppendFormat("@{0},", index);
                         sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                         index++;
-                        parems.Add(fieldValue.ToInt());
+                        args.Add(fieldValue.ToInt());
                         if (submitForm.IsSubmitDataMsg)
                         {
                             var areaParent = ServiceFactory.AreaService.GetParentsName(fieldValue.ToInt());
@@ -292,7 +292,7 @@ namespace Calsarex.Service
                             sqlvalue.AppendFormat("@{0},", index);
                             sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                             index++;
-                            parems.Add(fieldValue);
+                            args.Add(fieldValue);
                             if (submitForm.IsSubmitDataMsg)
                             {
                                 var form = ServiceFactory.FormService.GetFormByColumnIdAndFieldId(columnid, item.FieldId);
@@ -316,7 +316,7 @@ namespace Calsarex.Service
                             sqlvalue.AppendFormat("@{0},", index);
                             sqlupdate.AppendFormat("{0}=@{1},", item.FieldName, index);
                             index++;
-                            parems.Add(fieldValue);
+                            args.Add(fieldValue);
                         }
                         break;
                     default:
@@ -344,17 +344,17 @@ namespace Calsarex.Service
             {
                 sqlheader.Append("TypeID,State,Sort,IsDel,CreateDate,UpdateDate");
                 sqlvalue.AppendFormat("@{0},", index++);
-                parems.Add(columnid);
+                args.Add(columnid);
                 sqlvalue.AppendFormat("@{0},", index++);
-                parems.Add(submitForm.IsVerify ? 0 : -1);
+                args.Add(submitForm.IsVerify ? 0 : -1);
                 sqlvalue.AppendFormat("@{0},", index++);
-                parems.Add(Convert.ToInt64(DateTime.Now.ToString("yyMMddHHmmssff", System.Globalization.DateTimeFormatInfo.InvariantInfo)));
+                args.Add(Convert.ToInt64(DateTime.Now.ToString("yyMMddHHmmssff", System.Globalization.DateTimeFormatInfo.InvariantInfo)));
                 sqlvalue.AppendFormat("@{0},", index++);
-                parems.Add(0);
+                args.Add(0);
                 sqlvalue.AppendFormat("@{0},", index++);
-                parems.Add(DateTime.Now);
+                args.Add(DateTime.Now);
                 sqlvalue.AppendFormat("@{0}", index++);
-                parems.Add(DateTime.Now);
+                args.Add(DateTime.Now);
 
                 if(CurrentDbType.CurDbType==EnumType.DbType.Oracle)
                 {
@@ -453,7 +453,7 @@ namespace Calsarex.Service
                     string valueString = string.Empty;
                     List<object> data = new List<object>();
                     //参数值
-                    List<object> whereParem = new List<object>();
+                    List<object> whereArgs = new List<object>();
                     string where = "";
                     string updateWhere = "";
                     //参数的下标
@@ -462,16 +462,16 @@ namespace Calsarex.Service
                     foreach (var item in dict)
                     {
                         //根据所传入字段转换类型
-                        object dytestDic = TransformType(row[item.Value[0]], item.Value[1]);
+                        object fieldValue = TransformType(row[item.Value[0]], item.Value[1]);
                         //判断是否需要作为查询列
                         if (item.Value[2] == "1")
                         {
                             where += item.Key + "=" + "@" + whereIndex.ToStr() + " AND ";
                             updateWhere += item.Key + "=" + "@" + (dict.Count + whereIndex).ToStr() + " AND ";
-                            whereParem.Add(dytestDic);
+                            whereArgs.Add(fieldValue);
                             whereIndex++;
                         }
-                        data.Add(dytestDic);
+                        data.Add(fieldValue);
                         columnNameString += item.Key + ",";
                         valueString += "@" + propertyIndex + ",";
                         updateSb.AppendFormat("{0}=@{1},", item.Key, propertyIndex);
@@ -479,19 +479,19 @@ namespace Calsarex.Service
                     }
 
                     //根据是否有查询标识列来处理数据库是否已有数据
-                    if (whereParem.Count > 0)
+                    if (whereArgs.Count > 0)
                     {
                         string tableIsHaveDataStr = "SELECT COUNT(1) FROM {0} WHERE {1} TYPEID={2} AND SUBJECTID={3}".FormatWith(tableName, where, columnId, subjectId);
-                        int tableIsHaveData = DbHelper.CurrentDb.ExecuteScalar<object>(tableIsHaveDataStr, whereParem.ToArray()).ToInt();
+                        int tableIsHaveData = DbHelper.CurrentDb.ExecuteScalar<object>(tableIsHaveDataStr, whereArgs.ToArray()).ToInt();
                         if (tableIsHaveData > 0)
                         {
                             if (strategy)
                             {
-                                data.AddRange(whereParem);
+                                data.AddRange(whereArgs);
                                 updateSb.Remove(updateSb.Length - 1, 1);
                                 updateSb.AppendFormat(" WHERE {0} TYPEID={1} AND SUBJECTID={2}", updateWhere, columnId, subjectId);
-                                var b = DbHelper.CurrentDb.Execute(updateSb.ToStr(), data.ToArray()) > 0;
-                                if (b) { successCount++; }
+                                var updated = DbHelper.CurrentDb.Execute(updateSb.ToStr(), data.ToArray()) > 0;
+                                if (updated) { successCount++; }
                                 else { failedCount++; }
                             }
                             continue;
@@ -553,7 +553,7 @@ namespace Calsarex.Service
 
         private static object TransformType(object value, string typeName)
         {
-            object dytestDic;
+            object result;
             switch (typeName.ToLower())
             {
                 case "nvarchar":
@@ -561,22 +561,22 @@ namespace Calsarex.Service
                 case "varchar":
                 case "ntext":
                 case "text":
-                    dytestDic = value.ToStr();
+                    result = value.ToStr();
                     break;
                 case "datetime":
-                    dytestDic = value.ToDateTime(DateTime.Now);
+                    result = value.ToDateTime(DateTime.Now);
                     break;
                 case "int":
-                    dytestDic = value.ToInt();
+                    result = value.ToInt();
                     break;
                 case "bit":
-                    dytestDic = value.ToBoolean();
+                    result = value.ToBoolean();
                     break;
                 default:
-                    dytestDic = value.ToStr();
+                    result = value.ToStr();
                     break;
             }
-            return dytestDic;
+            return result;
         }
     }
 }
