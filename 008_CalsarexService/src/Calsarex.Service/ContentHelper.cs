@@ -21,15 +21,13 @@ namespace Calsarex.Service
         //获取自定义表名
         public static string GetCustomTableName(string tableName)
         {
-            string tablename = "Calsarex_U_" + tableName;
-            return tablename;
+            return "Calsarex_U_" + tableName;
         }
 
         //获取自定义表主键
         public static string GetCustomTablePrimaryKeyName(string tableName)
         {
-            string primarykeyname = tableName + "_PID";
-            return primarykeyname;
+            return tableName + "_PID";
         }
 
         //获取子栏目的ID
@@ -371,8 +369,7 @@ namespace Calsarex.Service
 
         private static string GetFieldData(string fieldName, object value)
         {
-            string fieldStringValue = "<tr align=\"right\">\n<td>{0}：</td><td align=\"left\">{1}</td>\n</tr>\n".FormatWith(fieldName, value.ToStr());
-            return fieldStringValue;
+            return "<tr align=\"right\">\n<td>{0}：</td><td align=\"left\">{1}</td>\n</tr>\n".FormatWith(fieldName, value.ToStr());
         }
 
         /// <summary>
