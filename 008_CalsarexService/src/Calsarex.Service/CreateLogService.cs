@@ -36,14 +36,14 @@ namespace Calsarex.Service
                     if (attached.CreateFileUrl.IsEmpty() == false)
                     {
                         string fileName = attached.CreateFileUrl;
-                        string _extension = Path.GetExtension(fileName);
+                        string extension = Path.GetExtension(fileName);
                         fileName = Path.GetFileName(fileName).ToStr().ToLower();
-                        string _dir = Path.GetDirectoryName(HttpContext.Current.Server.MapPath(WebUtil.Instance.AppPath() + attached.CreateFileUrl));
-                        bool breturn = Directory.Exists(_dir) &&
-                        !_dir.ToLower().Contains(AppSettingUtil.GetString("SystemPath").Replace("/", ""));
-                        if (breturn)
+                        string directory = Path.GetDirectoryName(HttpContext.Current.Server.MapPath(WebUtil.Instance.AppPath() + attached.CreateFileUrl));
+                        bool canDeleteFiles = Directory.Exists(directory) &&
+                        !directory.ToLower().Contains(AppSettingUtil.GetString("SystemPath").Replace("/", ""));
+                        if (canDeleteFiles)
                         {
-                            var files = Directory.GetFiles(_dir, "*" + _extension, SearchOption.TopDirectoryOnly).
+                            var files = Directory.GetFiles(directory, "*" + extension, SearchOption.TopDirectoryOnly).
                                 Where(p => Path.GetFileName(p).ToStr().ToLower()==fileName);
                             foreach (string p in files)
                             {
@@ -54,15 +54,15 @@ namespace Calsarex.Service
                     break;
                 case "Column":
                     path = ServiceFactory.ColumnService.GetColumnListLink(createId, 1);
-                    bool breturn1 = path.IsNotEmpty() && path != "#";
-                    if (breturn1)
+                    bool hasColumnLink = path.IsNotEmpty() && path != "#";
+                    if (hasColumnLink)
                     {
-                        string _extension = Path.GetExtension(path);
-                        string _dir = Path.GetDirectoryName(HttpContext.Current.Server.MapPath(path));
-                        if (Directory.Exists(_dir) &&
-                            !_dir.ToLower().Contains(AppSettingUtil.GetString("SystemPath").Replace("/", "")))
+                        string extension = Path.GetExtension(path);
+                        string directory = Path.GetDirectoryName(HttpContext.Current.Server.MapPath(path));
+                        if (Directory.Exists(directory) &&
+                            !directory.ToLower().Contains(AppSettingUtil.GetString("SystemPath").Replace("/", "")))
                         {
-                            var files = Directory.GetFiles(_dir, "*" + _extension, SearchOption.TopDirectoryOnly).
+                            var files = Directory.GetFiles(directory, "*" + extension, SearchOption.TopDirectoryOnly).
                                                       Where(p => Path.GetFileName(p).ToLower().Contains("index") || Path.GetFileName(p).ToLower().Contains("list") || Path.GetFileName(p).ToLower().Contains("info"));
                             foreach (string p in files)
                             {
@@ -88,8 +88,7 @@ namespace Calsarex.Service
                 model.HtmlPath = htmlPath;
                 try
                 {
-                    object newId = Insert(model);
-                    return newId.ToInt();
+                    return Insert(model).ToInt();
                 }
                 catch {
                     return -1;                    
