@@ -30,11 +30,11 @@ namespace Calsarex.Service
             }
 
             // 创建明细表
-            foreach (Model modetemp in modelList)
+            foreach (Model subModel in modelList)
             {
-                if (!IsExsitTable(modetemp.TableName))
+                if (!IsExsitTable(subModel.TableName))
                 {
-                    CreateTable(modetemp.TableName);
+                    CreateTable(subModel.TableName);
                 }
             }
 
@@ -55,9 +55,9 @@ namespace Calsarex.Service
             DropTable(model.TableName + "_Bak");
 
             // 删除明细表
-            foreach (Model modetemp in modelList)
+            foreach (Model subModel in modelList)
             {
-                DropTable(modetemp.TableName);
+                DropTable(subModel.TableName);
             }
 
             return true;
@@ -430,14 +430,14 @@ namespace Calsarex.Service
         /// <returns></returns>
         public string GetDateCompareCondition(string columnName, string columnValue, CompareType compareType)
         {
-            string compareSlot = "";
+            string compareSymbol = "";
             switch (compareType)
             {
-                case CompareType.Eq: compareSlot = "="; break;
-                case CompareType.Ge: compareSlot = ">="; break;
-                case CompareType.Gt: compareSlot = ">"; break;
-                case CompareType.Le: compareSlot = "<="; break;
-                case CompareType.Lt: compareSlot = "<"; break;
+                case CompareType.Eq: compareSymbol = "="; break;
+                case CompareType.Ge: compareSymbol = ">="; break;
+                case CompareType.Gt: compareSymbol = ">"; break;
+                case CompareType.Le: compareSymbol = "<="; break;
+                case CompareType.Lt: compareSymbol = "<"; break;
                 default: break;
             }
 
@@ -445,11 +445,11 @@ namespace Calsarex.Service
 
             string dateCompare = "";
             if (CurrentDbType.CurDbType == EnumType.DbType.SqlServer)
-                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSlot, columnValue);
+                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSymbol, columnValue);
             else if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
-                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSlot, columnValue);
+                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSymbol, columnValue);
             else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
-                dateCompare = "{0}{1}to_date('{2}','YYYY-MM-DD HH24:MI:SS')".FormatWith(GetColumnName(columnName), compareSlot, columnValue);
+                dateCompare = "{0}{1}to_date('{2}','YYYY-MM-DD HH24:MI:SS')".FormatWith(GetColumnName(columnName), compareSymbol, columnValue);
             return dateCompare;
         }
 
