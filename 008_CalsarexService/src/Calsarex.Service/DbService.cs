@@ -135,7 +135,7 @@ namespace Calsarex.Service
             else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                 sql = "SELECT COUNT(*) FROM USER_TAB_COLUMNS C WHERE C.TABLE_NAME=UPPER('{0}') AND C.COLUMN_NAME=UPPER('{1}')".FormatWith(tableName, columnName);
             int returnCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql);
-            return returnCount.ToInt() > 0;
+            return returnCount > 0;
         }
 
         /// <summary>
@@ -463,9 +463,7 @@ namespace Calsarex.Service
         {
             columnValue = EscapeLiteral(columnValue);
 
-            string where = "{0} LIKE '%{1}%'".FormatWith(GetColumnName(columnName), columnValue);
-
-            return where;
+            return "{0} LIKE '%{1}%'".FormatWith(GetColumnName(columnName), columnValue);
         }
 
         /// <summary>
