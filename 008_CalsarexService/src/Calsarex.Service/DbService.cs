@@ -513,10 +513,10 @@ namespace Calsarex.Service
             switch (fieldType)
             {
                 case FieldType.Number: //整数
-                    value = ObjExt.ToStr(ObjExt.ToLong(columnValue, 0L));
+                    value = columnValue.ToLong(0L).ToStr();
                     break;
                 case FieldType.Money: //小数
-                    value = ObjExt.ToStr(ObjExt.ToDecimal(columnValue));
+                    value = columnValue.ToDecimal().ToStr();
                     break;
                 case FieldType.Bool:
                     value = columnValue.ToBoolean() ? "1" : "0";

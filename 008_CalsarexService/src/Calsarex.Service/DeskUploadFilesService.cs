@@ -55,7 +55,7 @@ namespace Calsarex.Service
         public string UploadImage(HttpPostedFile file, string savePath, string fileExt, int fileMaxSize)
         {
             string imgExts = fileExt;
-            if (StrExt.IsEmpty(fileExt)) imgExts = AppSettingUtil.AppSettings["DeskAllowImgType"];
+            if (fileExt.IsEmpty()) imgExts = AppSettingUtil.AppSettings["DeskAllowImgType"];
 
             string fileName = file.FileName;
             string extension = FileUtil.Instance.GetExtension(file.FileName).ToLower();
