@@ -38,10 +38,10 @@ namespace Calsarex.Service
                 string saveFileName = "{0}.{1}".FormatWith(DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
 
                 //文件保存路径
-                string savefilename = savePath + '\\' + saveFileName;
+                string saveFilePath = savePath + '\\' + saveFileName;
 
                 Thread.Sleep(1000);
-                file.SaveAs(savefilename);
+                file.SaveAs(saveFilePath);
 
                 return saveFileName;
             }
@@ -74,10 +74,10 @@ namespace Calsarex.Service
                 string saveFileName = "{0}.{1}".FormatWith(DateTime.Now.ToString("yyyyMMddHHmmssfff"), extension);
 
                 //图片保存路径
-                string savefilename = savePath + '\\' + saveFileName;
+                string saveFilePath = savePath + '\\' + saveFileName;
 
                 Thread.Sleep(1000);
-                file.SaveAs(savefilename);
+                file.SaveAs(saveFilePath);
 
                 return saveFileName;
             }
