@@ -22,10 +22,10 @@ namespace Calsarex.Service
         /// <returns>删除状态</returns>
         public bool DeleteByModel(Model model)
         {
-            IList<Model> mlist = ServiceFactory.ModelService.GetListByParentId(model.ModelId);
-            foreach (Model mitem in mlist)
+            IList<Model> subModels = ServiceFactory.ModelService.GetListByParentId(model.ModelId);
+            foreach (Model subModel in subModels)
             {
-                DeleteByModelID(mitem.ModelId);
+                DeleteByModelID(subModel.ModelId);
             }
             DeleteByModelID(model.ModelId);
             return true;
@@ -134,10 +134,10 @@ namespace Calsarex.Service
         public IList<Field> GetListByColumnId(int columnId)
         {
             IList<Field> list = new List<Field>();
-            IList<Form> fromList = ServiceFactory.FormService.GetListByColumnId(columnId);
-            foreach (Form fromItem in fromList)
+            IList<Form> formList = ServiceFactory.FormService.GetListByColumnId(columnId);
+            foreach (Form formItem in formList)
             {
-                Field field = ServiceFactory.FieldService.SingleOrDefault(fromItem.FieldId);
+                Field field = ServiceFactory.FieldService.SingleOrDefault(formItem.FieldId);
                 if (field != null)
                     list.Add(field);
             }
@@ -152,10 +152,10 @@ namespace Calsarex.Service
         public IList<Field> GetMainListByColumnID(int columnID)
         {
             IList<Field> list = new List<Field>();
-            IList<Form> fromList = ServiceFactory.FormService.GetMainListByColumnId(columnID);
-            foreach (Form fromItem in fromList)
+            IList<Form> formList = ServiceFactory.FormService.GetMainListByColumnId(columnID);
+            foreach (Form formItem in formList)
             {
-                Field field = ServiceFactory.FieldService.SingleOrDefault(fromItem.FieldId);
+                Field field = ServiceFactory.FieldService.SingleOrDefault(formItem.FieldId);
                 if (field != null)
                     list.Add(field);
             }
@@ -207,15 +207,15 @@ namespace Calsarex.Service
         {
             string configPath = WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["SystemPath"] + "Config/NotAllowFieldName.config";
             string configFile = HttpContext.Current.Server.MapPath(configPath);
-            XDocument Doc = XDocument.Load(configFile);
-            XElement Root = Doc.Root;
-            var items = from node in Root.Elements()
+            XDocument doc = XDocument.Load(configFile);
+            XElement root = doc.Root;
+            var items = from node in root.Elements()
                         select node;
 
             foreach (XElement ele in items)
             {
-                var ss = from p in ele.Value.Split('|') select p.ToLower();
-                if (ss.Contains(fieldName.ToLower()))
+                var names = from p in ele.Value.Split('|') select p.ToLower();
+                if (names.Contains(fieldName.ToLower()))
                     return true;
             }
 
@@ -324,62 +324,62 @@ namespace Calsarex.Service
         /// <returns></returns>
         public string GetFieldTypeDesc(FieldType fieldType)
         {
-            string rest;
+            string description;
             switch (fieldType)
             {
                 case FieldType.Bool:
-                    rest = "是/否";
+                    description = "是/否";
                     break;
                 case FieldType.Color:
-                    rest = "颜色代码";
+                    description = "颜色代码";
                     break;
                 case FieldType.DateTime:
-                    rest = "日期和时间";
+                    description = "日期和时间";
                     break;
                 case FieldType.File:
-                    rest = "上传文件";
+                    description = "上传文件";
                     break;
                 case FieldType.Link:
-                    rest = "超链接";
+                    description = "超链接";
                     break;
                 case FieldType.ListBox:
-                    rest = "选项";
+                    description = "选项";
                     break;
                 case FieldType.Money:
-                    rest = "货币";
+                    description = "货币";
                     break;
                 case FieldType.MultipleHtmlText:
-                    rest = "文本编辑器";
+                    description = "文本编辑器";
                     break;
                 case FieldType.MultipleText:
-                    rest = "多行文本框";
+                    description = "多行文本框";
                     break;
                 case FieldType.Number:
-                    rest = "数字";
+                    description = "数字";
                     break;
                 case FieldType.Picture:
-                    rest = "上传图片";
+                    description = "上传图片";
                     break;
                 case FieldType.Text:
-                    rest = "单行文本框";
+                    description = "单行文本框";
                     break;
                 case FieldType.None:
-                    rest = "传参";
+                    description = "传参";
                     break;
                 case FieldType.Area:
-                    rest = "地区";
+                    description = "地区";
                     break;
                 case FieldType.PassWord:
-                    rest = "密码型文本框";
+                    description = "密码型文本框";
                     break;
                 case FieldType.Video:
-                    rest = "上传视频";
+                    description = "上传视频";
                     break;
                 default:
-                    rest = "";
+                    description = "";
                     break;
             }
-            return rest;
+            return description;
         }
 
         /// <summary>
