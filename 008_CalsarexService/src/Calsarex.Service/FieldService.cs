@@ -120,8 +120,7 @@ namespace Calsarex.Service
             Form form = ServiceFactory.FormService.SingleOrDefault(formId);
             if (form != null)
             {
-                Field field = this.SingleOrDefault(form.FieldId);
-                return field;
+                return this.SingleOrDefault(form.FieldId);
             }
             return null;
         }
@@ -189,8 +188,7 @@ namespace Calsarex.Service
                     //增加Bak表 字段  按主表结构处理
                     ServiceFactory.DbService.AddColumnToTable(tableName + "_bak", field);
                 }
-                var FieldId = this.Insert(field);
-                return FieldId.ToInt();
+                return this.Insert(field).ToInt();
             }
             else
             {
