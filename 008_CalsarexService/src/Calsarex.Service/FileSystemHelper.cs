@@ -85,20 +85,20 @@ namespace Calsarex.Service
                 for (int i = 0; i < getDirs(dir).Length; i++)
                 {
                     dr = dt.NewRow();
-                    DirectoryInfo dic = new DirectoryInfo(getDirs(dir)[i]);
-                    if (!string.IsNullOrEmpty(outFolder) && outFolder.Contains(("|" + dic.Name + "|"))) { continue; }
+                    DirectoryInfo folder = new DirectoryInfo(getDirs(dir)[i]);
+                    if (!string.IsNullOrEmpty(outFolder) && outFolder.Contains(("|" + folder.Name + "|"))) { continue; }
 
-                    if (!string.IsNullOrEmpty(Format) && !Format.ToLower().Contains(dic.Extension.ToLower().Replace(".", ""))) continue;
+                    if (!string.IsNullOrEmpty(Format) && !Format.ToLower().Contains(folder.Extension.ToLower().Replace(".", ""))) continue;
 
-                    if (!string.IsNullOrEmpty(Where) && !(dic.Name.ToLower().Contains(Where.ToLower()))) continue;
+                    if (!string.IsNullOrEmpty(Where) && !(folder.Name.ToLower().Contains(Where.ToLower()))) continue;
 
-                    long[] info = DirInfo(dic);
-                    dr[0] = dic.Name;
+                    long[] info = DirInfo(folder);
+                    dr[0] = folder.Name;
                     dr[1] = 1;
                     dr[2] = info[0];
                     dr[3] = "folder";
-                    dr[4] = dic.CreationTime;
-                    dr[5] = dic.LastWriteTime;
+                    dr[4] = folder.CreationTime;
+                    dr[5] = folder.LastWriteTime;
 
                     dt.Rows.Add(dr);
                 }
@@ -155,22 +155,22 @@ namespace Calsarex.Service
         {
             long[] info = new Int64[3];
             long Size = 0;
-            long floderCount = 0;
+            long folderCount = 0;
             long fileCount = 0;
             FileInfo[] fis = d.GetFiles(); fileCount += fis.Length;
             foreach (FileInfo f in fis)
             {
                 Size += f.Length;
             }
-            DirectoryInfo[] dis = d.GetDirectories(); floderCount += dis.Length;
+            DirectoryInfo[] dis = d.GetDirectories(); folderCount += dis.Length;
             foreach (DirectoryInfo di in dis)
             {
                 Size += DirInfo(di)[0];
-                floderCount += DirInfo(di)[1];
+                folderCount += DirInfo(di)[1];
                 fileCount += DirInfo(di)[2];
             }
             info[0] = Size;
-            info[1] = floderCount;
+            info[1] = folderCount;
             info[2] = fileCount;
             return info;
         }
@@ -276,12 +276,12 @@ namespace Calsarex.Service
             return ReadFile(file, Encoding.UTF8);
         }
 
-        public static string ReadFile(string file, Encoding encodeing)
+        public static string ReadFile(string file, Encoding encoding)
         {
             string Content = "";
             using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
             {
-                using (StreamReader stream = new StreamReader(fs, encodeing))
+                using (StreamReader stream = new StreamReader(fs, encoding))
                 {
                     try
                     {
