@@ -407,7 +407,7 @@ namespace Calsarex.Label
         public void WritePublishStatus(int count, int index, string message, string previewUrl)
         {
             string path = HttpContext.Current.Server.MapPath(BuildXmlPath);
-            if (!FileSystemHelper.IsFieldExist(path))
+            if (!FileSystemHelper.IsFileExist(path))
                 FileSystemHelper.WriteFile(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n\n<items>\n</items>");
             XElement root = XElement.Load(path);
             XElement item = new XElement("item");

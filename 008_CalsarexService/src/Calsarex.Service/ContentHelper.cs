@@ -416,7 +416,7 @@ namespace Calsarex.Service
             int failedCount = 0;
             string path = HttpContext.Current.Server.MapPath(filePath);
 
-            if (!FileSystemHelper.IsFieldExist(path)) throw new Exception("未找到导入文件".ToLang());
+            if (!FileSystemHelper.IsFileExist(path)) throw new Exception("未找到导入文件".ToLang());
 
             if (dict == null || dict.Count <= 0) throw new Exception("无导入匹配项".ToLang());
 

@@ -18,7 +18,7 @@ namespace Calsarex.Service
             {
                 path = WebUtil.Instance.AppPath() + item.HtmlPath;
                 path = HttpContext.Current.Server.MapPath(path);
-                if (FileSystemHelper.IsFieldExist(path))
+                if (FileSystemHelper.IsFileExist(path))
                     FileSystemHelper.DeleteFile(path);
             }
             switch (createType)

@@ -373,7 +373,7 @@ namespace Calsarex.Service
         /// </summary>
         /// <param name="file"></param>
         /// <returns></returns>
-        public static bool IsFieldExist(string file)
+        public static bool IsFileExist(string file)
         {
             return File.Exists(file);
         }

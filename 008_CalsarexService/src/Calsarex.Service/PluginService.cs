@@ -441,7 +441,7 @@ namespace Calsarex.Service
                 //开启了事物的环境下主要防止菜单与序列表是空情况下的错误
                 if (!Model.IsHadInstall)
                 {
-                    if (FileSystemHelper.IsFieldExist(strSerialPath))
+                    if (FileSystemHelper.IsFileExist(strSerialPath))
                     {
                         try
                         {
@@ -538,7 +538,7 @@ namespace Calsarex.Service
                 //1、成功
                 if (returnValue == "")
                 {
-                    if (FileSystemHelper.IsFieldExist(strMenuPath))
+                    if (FileSystemHelper.IsFileExist(strMenuPath))
                     {
                         string strDelMenuIds = FileSystemHelper.ReadFile(strMenuPath).ToStr().Trim(',');
                         string[] strIDsArray = strDelMenuIds.Split(',');
@@ -576,7 +576,7 @@ namespace Calsarex.Service
                     string strPluginPath = HttpContext.Current.Server.MapPath("~/") + AppSettingUtil.GetString("SystemPath") + "Plugin/" + Model.ModuleFolder + "/";
                     string uninstallPath = strPluginPath + "uninstall.config";
                     string unmodulesqlPath = strPluginPath + "/unmodulesql.sql";
-                    if (FileSystemHelper.IsFieldExist(unmodulesqlPath))
+                    if (FileSystemHelper.IsFileExist(unmodulesqlPath))
                     {
                         try
                         {
@@ -594,7 +594,7 @@ namespace Calsarex.Service
                     if (returnValue == "")
                     {
                         //4、程序文件清理
-                        if (FileSystemHelper.IsFieldExist(uninstallPath))
+                        if (FileSystemHelper.IsFileExist(uninstallPath))
                         {
                             string[] fileListArray = FileSystemHelper.ReadFile(uninstallPath).Replace("\r\n", "?").Split('?');
                             foreach (string lin in fileListArray)
@@ -603,7 +603,7 @@ namespace Calsarex.Service
                                 if (linArray[0].ToStr() == "0")
                                 {
                                     string fileName = HttpContext.Current.Server.MapPath("~/") + linArray[1].ToStr();
-                                    if (FileSystemHelper.IsFieldExist(fileName))
+                                    if (FileSystemHelper.IsFileExist(fileName))
                                     {
                                         FileSystemHelper.DeleteFile(fileName);
                                     }

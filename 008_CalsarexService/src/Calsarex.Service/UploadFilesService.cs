@@ -845,7 +845,7 @@ namespace Calsarex.Service
                 {
                     string markImgPath = HttpContext.Current.Server.MapPath(markImagePath + p.WaterMarkPic);
                     //没有上传图处理,直接原文件复制
-                    if (!FileSystemHelper.IsFieldExist(markImgPath)) return dirTime + saveFileName;
+                    if (!FileSystemHelper.IsFileExist(markImgPath)) return dirTime + saveFileName;
 
                     Calsarex.Framework.ImageUtil.Instance.MakeImageWatermark(filePath, savePath + dirTime + @"\w_" + saveFileName, markImgPath, savePath + dirTime + @"\temp_" + saveFileName, point, p.WaterMarkTransparent.ToInt(200), p.Proportion);
                     File.Delete(filePath);
@@ -1029,7 +1029,7 @@ namespace Calsarex.Service
             {
                 string markImgPath = HttpContext.Current.Server.MapPath(markImagePath + p.WaterMarkPic);
 
-                if (!FileSystemHelper.IsFieldExist(markImgPath)) return saveFileName;
+                if (!FileSystemHelper.IsFileExist(markImgPath)) return saveFileName;
                 bool flag = Calsarex.Framework.ImageUtil.Instance.MakeImageWatermark(filePath, waterPath, markImgPath, savePath + @"\temp_" + saveFileName, point, p.WaterMarkTransparent.ToInt(200), p.Proportion);
 
                 //覆盖源文件，删除w_文件

@@ -63,7 +63,7 @@ namespace Calsarex.Label.Dynamic
 
                 templateUrl += sitePath + "/template/" + column.DefaultTemp;
                 templateUrl = HttpContext.Current.Server.MapPath(templateUrl);
-                if (FileSystemHelper.IsFieldExist(templateUrl))
+                if (FileSystemHelper.IsFileExist(templateUrl))
                 {
                     if (!siteInfo.IsRootPath)
                     {
@@ -115,7 +115,7 @@ namespace Calsarex.Label.Dynamic
                 templateUrl += sitePath + "/template/" + column.ListTemp;
                 templateUrl = HttpContext.Current.Server.MapPath(templateUrl);
 
-                if (FileSystemHelper.IsFieldExist(templateUrl))
+                if (FileSystemHelper.IsFileExist(templateUrl))
                 {
                     if (!siteInfo.IsRootPath)
                     {
@@ -169,7 +169,7 @@ namespace Calsarex.Label.Dynamic
 
                 templateUrl += sitePath + "/template/" + column.ContentTemp;
                 templateUrl = HttpContext.Current.Server.MapPath(templateUrl);
-                if (FileSystemHelper.IsFieldExist(templateUrl))
+                if (FileSystemHelper.IsFileExist(templateUrl))
                 {
                     if (!siteInfo.IsRootPath)
                     {
@@ -247,7 +247,7 @@ namespace Calsarex.Label.Dynamic
             string buiderMsg;
             inputUrl += siteInfo.Path + "/template/" + siteInfo.DefaultTemp;
             inputUrl = HttpContext.Current.Server.MapPath(inputUrl);
-            if (!FileSystemHelper.IsFieldExist(inputUrl))
+            if (!FileSystemHelper.IsFileExist(inputUrl))
             {
                 WritePublishStatus(count, index, "{0}[{1}] -{2}{3}".FormatWith(siteInfo.SiteName, siteInfo.SiteId,
                                                                                Language.LanguageHelper.ToLang(
@@ -300,7 +300,7 @@ namespace Calsarex.Label.Dynamic
                 templateUrl += sitePath + "/template/" + column.PreviewTemp;
 
                 templateUrl = HttpContext.Current.Server.MapPath(templateUrl);
-                if (FileSystemHelper.IsFieldExist(templateUrl))
+                if (FileSystemHelper.IsFileExist(templateUrl))
                 {
                     if (!siteInfo.IsRootPath)
                     {
@@ -355,7 +355,7 @@ namespace Calsarex.Label.Dynamic
             templateUrl += sitePath + "/template/" + attached.TemplateUrl;
             templateUrl = HttpContext.Current.Server.MapPath(templateUrl);
 
-            if (FileSystemHelper.IsFieldExist(templateUrl))
+            if (FileSystemHelper.IsFileExist(templateUrl))
             {
                 string createFileUrl = attached.CreateFileUrl;
                 createFileUrl = createFileUrl.Substring(0, createFileUrl.LastIndexOf("."));
@@ -534,7 +534,7 @@ namespace Calsarex.Label.Dynamic
             string outputPath = AppRootPath + siteInfo.Path + "/include/";
             string inputFile = AppRootPath +
                                AppSettingUtil.GetString("SystemPath") + "temp/labeltemp/include.txt"; //标签函数模板路径
-            if (!FileSystemHelper.IsFieldExist(inputFile))
+            if (!FileSystemHelper.IsFileExist(inputFile))
             {
                 WritePublishStatus(count, index, "{0}: {1}".FormatWith(
                     Language.LanguageHelper.ToLang("未找到模板文件："), inputFile));
@@ -548,7 +548,7 @@ namespace Calsarex.Label.Dynamic
                 {
                     if (fileTable.Rows[i]["content_type"].ToStr().ToLower() != "html") continue;
                     string inFile = inputPath + fileTable.Rows[i]["name"]; //模板包含文件全路径            
-                    if (!FileSystemHelper.IsFieldExist(inFile)) continue;;
+                    if (!FileSystemHelper.IsFileExist(inFile)) continue;;
                     StringBuilder stringBuild = new StringBuilder();
                     //没有设置模板本地值
                     stringBuild.Append(labelFunction);

@@ -131,7 +131,7 @@ namespace Calsarex.Label.Dynamic
             if (!FileName.StartsWith("http://") && !FileName.StartsWith("https://"))
             {
                 FileName = WebUtil.Instance.AppPath() + AppSettingUtil.AppSettings["UploadFilePath"] + FileName;
-                if ((!Calsarex.Service.FileSystemHelper.IsFieldExist(HttpContext.Current.Server.MapPath(FileName))) && (IsShowError))
+                if ((!Calsarex.Service.FileSystemHelper.IsFileExist(HttpContext.Current.Server.MapPath(FileName))) && (IsShowError))
                 {
                     IsShowError = true;
                 }

@@ -71,7 +71,7 @@ namespace Calsarex.Label.Static
                 var outfilePath = HttpContext.Current.Server.MapPath(path);
                 FileSystemHelper.WriteFile(outfilePath, content);
                 //如果生成成功，添加生成日志
-                if (FileSystemHelper.IsFieldExist(outfilePath))
+                if (FileSystemHelper.IsFileExist(outfilePath))
                 {
                     //将物理路径改为根路径便于目录移动
                     if (!string.IsNullOrWhiteSpace(createType) && createID != 0)
