@@ -230,7 +230,7 @@ namespace Calsarex.Service
             var column = ServiceFactory.ColumnService.SingleOrDefault<Column>(columnId);
             if(column==null) throw new Exception("无法找到ColumnId为{0}的栏目".FormatWith(columnId));
             IList<Field> fields = ServiceFactory.FieldService.GetListByModelId(column.ModelId).Where(q=>q.IsDefaultForm).ToList();
-            var ValidateType = new[] { "title", "loginname", "magazinename", "categoryname", "jobname", "name", "linkurl", "productname", "productmodel", "chaptername", "fileurl", "company", "begindate", "enddate", "enable", "isiplimit", "questiontype" };
+            var requiredFieldNames = new[] { "title", "loginname", "magazinename", "categoryname", "jobname", "name", "linkurl", "productname", "productmodel", "chaptername", "fileurl", "company", "begindate", "enddate", "enable", "isiplimit", "questiontype" };
             foreach (var item in fields)
             {
                 var formModel = ModelFactory<Form>.Insten();
@@ -246,7 +246,7 @@ namespace Calsarex.Service
                 formModel.ValidateText = "";
                 formModel.ValidateType = item.ValidateType;
                 formModel.ValidateExpression = item.ValidateExpression;
-                if (ValidateType.Contains(item.FieldName.ToLower()))
+                if (requiredFieldNames.Contains(item.FieldName.ToLower()))
                     formModel.IsAllowNull = false;
                 switch ((FieldType)item.FieldType)
                 {
@@ -338,14 +338,14 @@ namespace Calsarex.Service
                                     {
                                         IList<Model> models = ServiceFactory.ModelService.GetModelListByColumnId(form.ColumnId);
                                         IList<Column> columns = ServiceFactory.ColumnService.GetMarkListByColumnId(form.ColumnId);
-                                        var rModel = models.SingleOrDefault(p => p.ModuleMark == "Jobs_v0.0.01");//职位分类
-                                        var rColumn = columns.SingleOrDefault(p => p.MarkType.IsEmpty());
-                                        if (rModel != null && rColumn != null)
+                                        var jobsModel = models.SingleOrDefault(p => p.ModuleMark == "Jobs_v0.0.01");//职位分类
+                                        var mainColumn = columns.SingleOrDefault(p => p.MarkType.IsEmpty());
+                                        if (jobsModel != null && mainColumn != null)
                                         {
                                             model.BindType = 2;
-                                            model.BindSql = "SELECT {0}_PID,JobName FROM {0} WHERE TypeID='{1}'".FormatWith(rModel.TableName, rColumn.ColumnId);
+                                            model.BindSql = "SELECT {0}_PID,JobName FROM {0} WHERE TypeID='{1}'".FormatWith(jobsModel.TableName, mainColumn.ColumnId);
                                             model.BindTextField = "JobName";
-                                            model.BindValueField = "{0}_PID".FormatWith(rModel.TableName);
+                                            model.BindValueField = "{0}_PID".FormatWith(jobsModel.TableName);
                                         }
                                     }
                                 }
@@ -373,8 +373,8 @@ namespace Calsarex.Service
             IList<Form> formlist = GetListByColumnId(columnId);
             foreach (var item in formlist)
             {
-                bool rs=RemoveFormByFormId(item.FormId);
-                if (rs) num++;
+                bool removed=RemoveFormByFormId(item.FormId);
+                if (removed) num++;
             }
             return num;
         }
@@ -407,25 +407,25 @@ namespace Calsarex.Service
         /// </summary>
         public void AddBoldAndColorColumn(Form form, Field field) {
             if (form.IsBold || form.IsColor) {
-                var mode = ServiceFactory.ModelService.SingleOrDefault<Model>(field.ModelId);
-                if (mode == null) throw new Exception("无法添加加粗/颜色字段, 事务中断");
+                var model = ServiceFactory.ModelService.SingleOrDefault<Model>(field.ModelId);
+                if (model == null) throw new Exception("无法添加加粗/颜色字段, 事务中断");
                 if (form.IsBold)
                 {
-                    if (!ServiceFactory.DbService.IsExsitColumn(mode.TableName, field.FieldName + "_bold")) ServiceFactory.DbService.AddColumnToTable(mode.TableName, field.FieldName + "_bold", "bit", 1);
-                    if (!ServiceFactory.DbService.IsExsitColumn(mode.TableName + "_bak", field.FieldName + "_bold")) ServiceFactory.DbService.AddColumnToTable(mode.TableName + "_bak", field.FieldName + "_bold", "bit", 1);
+                    if (!ServiceFactory.DbService.IsExsitColumn(model.TableName, field.FieldName + "_bold")) ServiceFactory.DbService.AddColumnToTable(model.TableName, field.FieldName + "_bold", "bit", 1);
+                    if (!ServiceFactory.DbService.IsExsitColumn(model.TableName + "_bak", field.FieldName + "_bold")) ServiceFactory.DbService.AddColumnToTable(model.TableName + "_bak", field.FieldName + "_bold", "bit", 1);
                 }
                 else {
-                    if (ServiceFactory.DbService.IsExsitColumn(mode.TableName, field.FieldName + "_bold")) ServiceFactory.DbService.RemoveColumnFromTable(mode.TableName, field.FieldName + "_bold");
-                    if (ServiceFactory.DbService.IsExsitColumn(mode.TableName+"_bak", field.FieldName + "_bold")) ServiceFactory.DbService.RemoveColumnFromTable(mode.TableName + "_bak", field.FieldName + "_bold");
+                    if (ServiceFactory.DbService.IsExsitColumn(model.TableName, field.FieldName + "_bold")) ServiceFactory.DbService.RemoveColumnFromTable(model.TableName, field.FieldName + "_bold");
+                    if (ServiceFactory.DbService.IsExsitColumn(model.TableName+"_bak", field.FieldName + "_bold")) ServiceFactory.DbService.RemoveColumnFromTable(model.TableName + "_bak", field.FieldName + "_bold");
                 }
                 if (form.IsColor)
                 {
-                    if (!ServiceFactory.DbService.IsExsitColumn(mode.TableName, field.FieldName + "_color")) ServiceFactory.DbService.AddColumnToTable(mode.TableName, field.FieldName + "_color", "nvarchar", 10);
-                    if (!ServiceFactory.DbService.IsExsitColumn(mode.TableName + "_bak", field.FieldName + "_color")) ServiceFactory.DbService.AddColumnToTable(mode.TableName + "_bak", field.FieldName + "_color", "nvarchar", 10);
+                    if (!ServiceFactory.DbService.IsExsitColumn(model.TableName, field.FieldName + "_color")) ServiceFactory.DbService.AddColumnToTable(model.TableName, field.FieldName + "_color", "nvarchar", 10);
+                    if (!ServiceFactory.DbService.IsExsitColumn(model.TableName + "_bak", field.FieldName + "_color")) ServiceFactory.DbService.AddColumnToTable(model.TableName + "_bak", field.FieldName + "_color", "nvarchar", 10);
                 }
                 else {
-                    if (ServiceFactory.DbService.IsExsitColumn(mode.TableName, field.FieldName + "_color")) ServiceFactory.DbService.RemoveColumnFromTable(mode.TableName, field.FieldName + "_color");
-                    if (ServiceFactory.DbService.IsExsitColumn(mode.TableName + "_bak", field.FieldName + "_color")) ServiceFactory.DbService.RemoveColumnFromTable(mode.TableName + "_bak", field.FieldName + "_color");
+                    if (ServiceFactory.DbService.IsExsitColumn(model.TableName, field.FieldName + "_color")) ServiceFactory.DbService.RemoveColumnFromTable(model.TableName, field.FieldName + "_color");
+                    if (ServiceFactory.DbService.IsExsitColumn(model.TableName + "_bak", field.FieldName + "_color")) ServiceFactory.DbService.RemoveColumnFromTable(model.TableName + "_bak", field.FieldName + "_color");
                 }
             }
         }
