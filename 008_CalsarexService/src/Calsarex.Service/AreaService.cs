@@ -73,7 +73,7 @@ namespace Calsarex.Service
 
         public string GetParentsName(int areaID)
         {
-            string _name = "";
+            string name = "";
 
             Area location = SingleOrDefault(areaID);
             if (location!=null)
@@ -81,40 +81,40 @@ namespace Calsarex.Service
                 LanguageType currentLang = LanguageHelper.GetCurrentUseLanguage();
                 //判断是否多语言，中文与英文的相互转换
                 if (currentLang == LanguageType.English)
-                    _name += location.EnName;
+                    name += location.EnName;
                 else
-                    _name += location.Name;
+                    name += location.Name;
                 if (location.Pid != 0) {
-                    _name = GetParentsName(location.Pid) +_name;
+                    name = GetParentsName(location.Pid) +name;
                 }
             }
             
-            return _name;
+            return name;
         }
 
         public string GetParentsName(int areaID, string lang, string splitStr)
         {
-            string _name = "";
+            string name = "";
             Area location = SingleOrDefault(areaID);
             if (location != null)
             {
                 switch (lang.ToLower())
                 {
                     case "cn":
-                        _name = _name + location.Name + splitStr;
+                        name = name + location.Name + splitStr;
                         break;
                     case "en":
-                        _name = _name + location.EnName + splitStr;
+                        name = name + location.EnName + splitStr;
                         break;
                     default:
-                        _name = _name + location.Name + splitStr;
+                        name = name + location.Name + splitStr;
                         break;
                 }
                 if (location.Pid != 0) {
-                    _name = GetParentsName(location.Pid, lang, splitStr) +_name ;
+                    name = GetParentsName(location.Pid, lang, splitStr) +name ;
                 }
             }
-            return _name;
+            return name;
         }
     }
 }
