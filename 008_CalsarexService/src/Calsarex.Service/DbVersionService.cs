@@ -64,8 +64,7 @@ namespace Calsarex.Service
                     doc = XDocument.Load(sr);
                 }
             }
-            XElement strDns = doc.Root.Element("DNS");
-            return strDns.Value;
+            return doc.Root.Element("DNS").Value;
         }
     }
 }
