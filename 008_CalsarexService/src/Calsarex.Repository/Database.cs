@@ -176,7 +176,7 @@ namespace Calsarex.Repository
             return Run(cmd =>
             {
                 cmd.ExecuteNonQuery();
-                return (object)cmd.LastInsertedId;
+                return cmd.LastInsertedId;
             }, sql, args);
         }
 
