@@ -30,11 +30,11 @@ namespace Calsarex.Service
             }
 
             // 创建明细表
-            foreach (Model modetemp in modelList)
+            foreach (Model subModel in modelList)
             {
-                if (!IsExsitTable(modetemp.TableName))
+                if (!IsExsitTable(subModel.TableName))
                 {
-                    CreateTable(modetemp.TableName);
+                    CreateTable(subModel.TableName);
                 }
             }
 
@@ -55,9 +55,9 @@ namespace Calsarex.Service
             DropTable(model.TableName + "_Bak");
 
             // 删除明细表
-            foreach (Model modetemp in modelList)
+            foreach (Model subModel in modelList)
             {
-                DropTable(modetemp.TableName);
+                DropTable(subModel.TableName);
             }
 
             return true;
@@ -135,7 +135,7 @@ namespace Calsarex.Service
             else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
                 sql = "SELECT COUNT(*) FROM USER_TAB_COLUMNS C WHERE C.TABLE_NAME=UPPER('{0}') AND C.COLUMN_NAME=UPPER('{1}')".FormatWith(tableName, columnName);
             int returnCount = DbHelper.CurrentDb.ExecuteScalar<int>(sql);
-            return returnCount.ToInt() > 0;
+            return returnCount > 0;
         }
 
         /// <summary>
@@ -430,14 +430,14 @@ namespace Calsarex.Service
         /// <returns></returns>
         public string GetDateCompareCondition(string columnName, string columnValue, CompareType compareType)
         {
-            string compareSlot = "";
+            string compareSymbol = "";
             switch (compareType)
             {
-                case CompareType.Eq: compareSlot = "="; break;
-                case CompareType.Ge: compareSlot = ">="; break;
-                case CompareType.Gt: compareSlot = ">"; break;
-                case CompareType.Le: compareSlot = "<="; break;
-                case CompareType.Lt: compareSlot = "<"; break;
+                case CompareType.Eq: compareSymbol = "="; break;
+                case CompareType.Ge: compareSymbol = ">="; break;
+                case CompareType.Gt: compareSymbol = ">"; break;
+                case CompareType.Le: compareSymbol = "<="; break;
+                case CompareType.Lt: compareSymbol = "<"; break;
                 default: break;
             }
 
@@ -445,11 +445,11 @@ namespace Calsarex.Service
 
             string dateCompare = "";
             if (CurrentDbType.CurDbType == EnumType.DbType.SqlServer)
-                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSlot, columnValue);
+                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSymbol, columnValue);
             else if (CurrentDbType.CurDbType == EnumType.DbType.MySql)
-                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSlot, columnValue);
+                dateCompare = "{0}{1}'{2}'".FormatWith(GetColumnName(columnName), compareSymbol, columnValue);
             else if (CurrentDbType.CurDbType == EnumType.DbType.Oracle)
-                dateCompare = "{0}{1}to_date('{2}','YYYY-MM-DD HH24:MI:SS')".FormatWith(GetColumnName(columnName), compareSlot, columnValue);
+                dateCompare = "{0}{1}to_date('{2}','YYYY-MM-DD HH24:MI:SS')".FormatWith(GetColumnName(columnName), compareSymbol, columnValue);
             return dateCompare;
         }
 
@@ -463,9 +463,7 @@ namespace Calsarex.Service
         {
             columnValue = EscapeLiteral(columnValue);
 
-            string where = "{0} LIKE '%{1}%'".FormatWith(GetColumnName(columnName), columnValue);
-
-            return where;
+            return "{0} LIKE '%{1}%'".FormatWith(GetColumnName(columnName), columnValue);
         }
 
         /// <summary>
@@ -515,10 +513,10 @@ namespace Calsarex.Service
             switch (fieldType)
             {
                 case FieldType.Number: //整数
-                    value = ObjExt.ToStr(ObjExt.ToLong(columnValue, 0L));
+                    value = columnValue.ToLong(0L).ToStr();
                     break;
                 case FieldType.Money: //小数
-                    value = ObjExt.ToStr(ObjExt.ToDecimal(columnValue));
+                    value = columnValue.ToDecimal().ToStr();
                     break;
                 case FieldType.Bool:
                     value = columnValue.ToBoolean() ? "1" : "0";

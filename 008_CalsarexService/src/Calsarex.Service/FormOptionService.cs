@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using Calsarex.Repository;
 using System.Data;
 using Calsarex.Domain;
-using Calsarex.Security.Domain;
 using Calsarex.Security.Service;
 
 namespace Calsarex.Service
@@ -145,10 +144,10 @@ namespace Calsarex.Service
                 text, value, tableName, categoryColumn, subjectID != -99999 ? "AND SubjectID=" + subjectID : "", 0);
 
                 int maxLevel = 99999;
-                Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
-                if (btColum != null)
+                Domain.Column mainColumn = columns.FirstOrDefault(p => p.MarkParentId == 0);
+                if (mainColumn != null)
                 {
-                    maxLevel = btColum.CategoryLevel;
+                    maxLevel = mainColumn.CategoryLevel;
                     Domain.Column column = columns.FirstOrDefault(p => p.ColumnId == form.ColumnId);
                     Field field = ServiceFactory.FieldService.SingleOrDefault<Field>(form.FieldId);
                     if (column != null && field != null)
@@ -160,7 +159,7 @@ namespace Calsarex.Service
 
                 DataTable dt = DbHelper.CurrentDb.Query(sqlString).Tables[0];
                 bool isCategoryPower = false;
-                if (btColum != null && btColum.IsCategoryPower)
+                if (mainColumn != null && mainColumn.IsCategoryPower)
                 {
                     isCategoryPower = true;
                 }
@@ -172,7 +171,7 @@ namespace Calsarex.Service
                     if (isCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
-                        ((Users)AuthenticateHelper.User).RolesId,
+                        AuthenticateHelper.User.RolesId,
                         cate.SiteId, subjectID)) continue;
                     ListItem item = new ListItem();
                     item.Value = val;
@@ -209,7 +208,7 @@ namespace Calsarex.Service
                 if (isCategoryPower
                     && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                     columnId,
-                    ((Users)AuthenticateHelper.User).RolesId,
+                    AuthenticateHelper.User.RolesId,
                     siteId, subjectID)) continue;
                 ListItem item = new ListItem();
                 item.Value = val;
@@ -347,10 +346,10 @@ namespace Calsarex.Service
                     text, value, tableName, categoryColumn, subjectID != -999999 ? "AND SubjectID=" + subjectID : "", parentID);
 
                 int maxLevel = 999;
-                Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
-                if (btColum != null)
+                Domain.Column mainColumn = columns.FirstOrDefault(p => p.MarkParentId == 0);
+                if (mainColumn != null)
                 {
-                    maxLevel = btColum.CategoryLevel;
+                    maxLevel = mainColumn.CategoryLevel;
                     Domain.Column column = columns.FirstOrDefault(p => p.ColumnId == form.ColumnId);
                     Field field = ServiceFactory.FieldService.SingleOrDefault<Field>(form.FieldId);
                     if (column != null && field != null)
@@ -366,10 +365,10 @@ namespace Calsarex.Service
                     string val = dt.Rows[i][value].ToStr();
                     string txt = dt.Rows[i][text].ToStr();
                     if (val.ToInt() == exceptID) continue;
-                    if (btColum != null && btColum.IsCategoryPower
+                    if (mainColumn != null && mainColumn.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
-                        ((Users)AuthenticateHelper.User).RolesId,
+                        AuthenticateHelper.User.RolesId,
                         cate.SiteId, subjectID)) continue;
                     jsonBySql += "{";
                     jsonBySql += "id:'{0}',".FormatWith(val);
@@ -466,12 +465,12 @@ namespace Calsarex.Service
         /// <summary>
         /// 根据字段查询FormOption表信息
         /// </summary>
-        /// <param name="field">字段</param>
+        /// <param name="fieldId">字段</param>
         /// <returns></returns>
-        public FormOption GetFormOptionByFieldID(int field)
+        public FormOption GetFormOptionByFieldID(int fieldId)
         {
             string strSQL = @"SELECT a.* FROM calsarex_dev_form a INNER JOIN calsarex_dev_formoption b ON a.formid=b.formid WHERE fieldid=@0";
-            return FirstOrDefault(strSQL, field);
+            return FirstOrDefault(strSQL, fieldId);
         }
 
         /// <summary>
@@ -581,7 +580,7 @@ namespace Calsarex.Service
             string bindSql = formOption.BindSql;
             bool isKeywordNotNull = !keyword.IsEmpty();
             bindSql = Regex.Replace(bindSql, "@SubjectID", subjectID.ToStr(), RegexOptions.IgnoreCase).ToLower();
-            DataTable dt = DbHelper.CurrentDb.Query((long)pageIndex, (long)pageSize, bindSql).Items.Tables[0];
+            DataTable dt = DbHelper.CurrentDb.Query(pageIndex, pageSize, bindSql).Items.Tables[0];
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 string text = dt.Rows[i][formOption.BindTextField].ToStr().ToLower();
@@ -644,10 +643,10 @@ namespace Calsarex.Service
                         isKeywordNotNull ? "" : "AND ParentId=" + parentID, isKeywordNotNull ? "AND " + text + " LIKE " + (CurrentDbType.CurDbType == EnumType.DbType.MySql ? "CONCAT('%',@0,'%')" : "'%'+@0+'%'") : "");
 
                 int maxLevel = 999;
-                Domain.Column btColum = columns.FirstOrDefault(p => p.MarkParentId == 0);
-                if (btColum != null)
+                Domain.Column mainColumn = columns.FirstOrDefault(p => p.MarkParentId == 0);
+                if (mainColumn != null)
                 {
-                    maxLevel = btColum.CategoryLevel;
+                    maxLevel = mainColumn.CategoryLevel;
                     Domain.Column column = columns.FirstOrDefault(p => p.ColumnId == form.ColumnId);
                     Field field = ServiceFactory.FieldService.SingleOrDefault<Field>(form.FieldId);
                     if (column != null && field != null)
@@ -664,7 +663,7 @@ namespace Calsarex.Service
                 }
                 else
                 {
-                    dt = DbHelper.CurrentDb.Query((long)pageIndex, (long)pageSize, sqlString, keyword).Items.Tables[0];
+                    dt = DbHelper.CurrentDb.Query(pageIndex, pageSize, sqlString, keyword).Items.Tables[0];
                 }
                 
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -674,10 +673,10 @@ namespace Calsarex.Service
                     string parentId = dt.Rows[i]["parentId"].ToStr();
 
                     if (val.ToInt() == exceptID) continue;
-                    if (btColum != null && btColum.IsCategoryPower
+                    if (mainColumn != null && mainColumn.IsCategoryPower
                         && !Calsarex.Security.ServiceFactory.RolesService.IsRoleHaveCategoryColumnRes(val,
                         cate.ColumnId,
-                        ((Users)AuthenticateHelper.User).RolesId,
+                        AuthenticateHelper.User.RolesId,
                         cate.SiteId, subjectID)) continue;
 
                     ZTreeNode node = new ZTreeNode();
@@ -751,7 +750,7 @@ namespace Calsarex.Service
             }
             else
             {
-                dt = DbHelper.CurrentDb.Query((long)pageIndex, (long)pageSize, sqlString, keyword).Items.Tables[0];
+                dt = DbHelper.CurrentDb.Query(pageIndex, pageSize, sqlString, keyword).Items.Tables[0];
             }
             for (int i = 0; i < dt.Rows.Count; i++)
             {
